@@ -1,0 +1,7 @@
+namespace solmevel
+{
+    public class ws_taltavio_procs
+    {
+        public ws_taltavio_procs() { }
+    }
+}
