@@ -3,14 +3,13 @@ using System.Linq;
 using System.Web;
 using System.Web.Services;
 using System.IO.Compression;
-using solmevel.net.microsoft.www;
 
 namespace solmevel
 {
     [WebService(Namespace = "http://tempuri.org/")]
     [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
     [System.ComponentModel.ToolboxItem(false)]
-    public class ws_esklep : System.Web.Services.WebService
+    public partial class ws_esklep : System.Web.Services.WebService
     {
         string t_FT_N = "replace(CAST(";
         string T_0 = "0",

@@ -8,15 +8,8 @@ namespace solmevel
     /// <summary>
     /// Summary description for ws_esklepy
     /// </summary>
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
-    public class ws_esklepy : System.Web.Services.WebService
+    public partial class ws_esklepy : System.Web.Services.WebService
     {
-        Polaczenie_Baza pb1;
-        Proste zmr; //wspólne zmienne
-        getID zmi;
-        ws_sys_procs zms;    //różne procedury systemu PWS
         [WebMethod]
         public string mk_parametrygrupy(string user, string g, string idurzadzenia, string grupaPr)
         {

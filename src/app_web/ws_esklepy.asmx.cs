@@ -19,16 +19,10 @@ namespace solmevel
     /// <summary>
     /// Summary description for ws_esklepy
     /// </summary>
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
-    public class ws_esklepy : System.Web.Services.WebService
+    public partial class ws_esklepy : System.Web.Services.WebService
     {
        
 
-        Polaczenie_Baza pb1;
-        Proste zmr;
-        ws_emag_procs zmm;
 
         /// <summary>
         /// Dodaj_inw_pozycje

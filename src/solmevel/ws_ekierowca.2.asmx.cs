@@ -5,14 +5,8 @@ namespace solmevel
     using System.ComponentModel;
     using System.Text.RegularExpressions;
 
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [ToolboxItem(false)]
-    public class ws_ekierowca : System.Web.Services.WebService
+    public partial class ws_ekierowca : System.Web.Services.WebService
     {
-        Polaczenie_Baza pb1 = new Polaczenie_Baza();
-        Proste zmr = new Proste();
-        ws_sys_procs zms = new ws_sys_procs();
         
         [WebMethod]
         public string Wypisz_kursy(

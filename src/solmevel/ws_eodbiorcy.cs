@@ -11,7 +11,7 @@ namespace solmevel
     {
 
         [WebMethod]
-        public string mk_Zwroty_Lista_pozycje2(string user, string g, string idurzadzenia, string sklep_skrot, string grupaPr, string dni, string tryb)
+        public string mk_Zwroty_Lista_pozycje(string user, string g, string idurzadzenia, string sklep_skrot, string grupaPr, string dni, string tryb)
         {
             string wynik2;
             string sql = "";

@@ -13,7 +13,7 @@ namespace solmevel
   [WebService(Namespace = "http://tempuri.org/")]
   [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
   [System.ComponentModel.ToolboxItem(false)]
-  public class ws_esklepy : System.Web.Services.WebService
+  public partial class ws_esklepy : System.Web.Services.WebService
   {
     Polaczenie_Baza pb1 = new Polaczenie_Baza("mainsub", "SQL_Authentication", "esklepy");
     Proste zmr = new Proste();

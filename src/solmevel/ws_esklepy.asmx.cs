@@ -9,15 +9,8 @@ using System.Runtime.Serialization.Json;
 
 namespace solmevel
 {
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
-    public class ws_esklepy : System.Web.Services.WebService
+    public partial class ws_esklepy : System.Web.Services.WebService
     {
-        Polaczenie_Baza pb1;
-        Proste zmr;
-        getID zmi;
-        ws_sys_procs zms;
         #region Sklep
 
         #region Zamówienia

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Services;
 using solmevel;
-using Autoryzacja;
 using System.Dynamic;
 using System.Data.SqlClient;
 

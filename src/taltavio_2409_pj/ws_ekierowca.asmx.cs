@@ -6,9 +6,6 @@ using System.Web.Services;
 
 namespace solmevel
 {
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
     public partial class ws_ekierowca : System.Web.Services.WebService
     {
 

@@ -7,7 +7,6 @@ using System.Web.Script.Serialization;
 using System.Web.Services;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using solmevel.synramp;
 using solmevel;
 
 namespace solmevel

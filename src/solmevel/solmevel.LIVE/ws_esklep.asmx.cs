@@ -7,16 +7,8 @@ using System.Web.Services;
 
 namespace solmevel
 {
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
-    public class ws_esklep : System.Web.Services.WebService
+    public partial class ws_esklep : System.Web.Services.WebService
     {
-        private Polaczenie_Baza pb1;
-        private Proste zmr;
-        private getID zmi;
-        private ws_sys_procs zms;
-        private ws_emag_procs zmm;
 
         [WebMethod]
         public string mk_czy_sa_dokumenty_do_potwierdzenia(string user, string g, string idurzadzenia,

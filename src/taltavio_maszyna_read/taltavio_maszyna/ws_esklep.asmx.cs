@@ -1,4 +1,3 @@
-using taltavio_mobile;
 using System;
 using System.Linq;
 using System.Web;
@@ -36,28 +35,28 @@ namespace solmevel
                         ,p.prod_naz_skrot
                         ,p.prod_nazwa_id
                         ,p.grupa2
-                        ,(select " + TSQL.ZKF("sum(dzz.ilosc1)", 3) + @"  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
+                        ,(select " + TSQ_0KF("sum(dzz.ilosc1)", 3, "") + @"  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.konh_id={0} 
                                         and {1}
                                         {4}
                                         and dz.odbiorcastr='' and (select top 1 1 from dok_zam_komentarze as dzk where dzk.zam_id=dzz.zam_id and dzk.prod_id=dzz.prod_id and dzk.id_poz=dzz.id_poz and dzk.wyjazd=dzz.wyjazd and OdbiorcaStr1<>'') is null
                          ) as ilosc1
-                        ,(select " + TSQL.ZKF("sum(dzz.ilosc2)", 3) + @"  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
+                        ,(select " + TSQ_0KF("sum(dzz.ilosc2)", 3, "") + @"  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.konh_id={0} 
                                         and {1}
                                         {4}
                                         and dz.odbiorcastr='' and (select top 1 1 from dok_zam_komentarze as dzk where dzk.zam_id=dzz.zam_id and dzk.prod_id=dzz.prod_id and dzk.id_poz=dzz.id_poz and dzk.wyjazd=dzz.wyjazd and OdbiorcaStr1<>'') is null
                          ) as ilosc2
-                        ,(select " + TSQL.ZKF("sum(dzz.ilosc1+dzz.ilosc2)", 3) + @"  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
+                        ,(select " + TSQ_0KF("sum(dzz.ilosc1+dzz.ilosc2)", 3, "") + @"  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.konh_id={0} 
                                         and {1}
                                         {4}
                                         and (dz.odbiorcastr<>'' or (select top 1 1 from dok_zam_komentarze as dzk where dzk.zam_id=dzz.zam_id and dzk.prod_id=dzz.prod_id and dzk.id_poz=dzz.id_poz and dzk.wyjazd=dzz.wyjazd and OdbiorcaStr1<>'') =1)
                          ) as iloscS
-                        ,isnull((select " + TSQL.ZKF("sum(dz.ilosc1)", 3) + @"  from dok_zam_szablony as dz  
+                        ,isnull((select " + TSQ_0KF("sum(dz.ilosc1)", 3, "") + @"  from dok_zam_szablony as dz  
                                     where dz.czyswiateczne=0 
                                           and dz.dzien='{2}'
                                           and dz.ACTIVE<>0
@@ -66,7 +65,7 @@ namespace solmevel
                                           and dz.id_rodzaju_szablonu = isnull((select top 1 kp.id_rodzaju_szablonu from kontrahenci_parametry as kp where kp.konh_id = dz.konh_id), 0)
                                          {4}
                         ),0) as iloscsz
-                        ,isnull((select " + TSQL.ZKF("sum(dz.ilosc2)", 3) + @"  from dok_zam_szablony as dz  
+                        ,isnull((select " + TSQ_0KF("sum(dz.ilosc2)", 3, "") + @"  from dok_zam_szablony as dz  
                                     where dz.czyswiateczne=0 
                                           and dz.dzien='{2}'
                                           and dz.ACTIVE<>0
@@ -75,25 +74,25 @@ namespace solmevel
                                           and dz.id_rodzaju_szablonu = isnull((select top 1 kp.id_rodzaju_szablonu from kontrahenci_parametry as kp where kp.konh_id = dz.konh_id), 0)
                                          {4}
                         ),0) as iloscsz2
-                        ,isnull((select " + TSQL.ZKF("sum(dzz.ilosc1)", 3) + @"  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
+                        ,isnull((select " + TSQ_0KF("sum(dzz.ilosc1)", 3, "") + @"  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.konh_id={0} 
                                         and {3}
                                         {4}
                                  ) ,0) as iloscm7
-                        ,isnull((select " + TSQL.ZKF("sum(dzz.ilosc2)", 3) + @"  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
+                        ,isnull((select " + TSQ_0KF("sum(dzz.ilosc2)", 3, "") + @"  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.konh_id={0} 
                                         and {3}
                                         {4}
                                  ) ,0) as iloscm72
-                        ,isnull((select " + TSQL.ZKF("sum(dzz.zddout_ilosc)", 3) + @"  from dok_par_zawart as dzz inner join dok_par as dz on dzz.ddout_id=dz.ddout_id 
+                        ,isnull((select " + TSQ_0KF("sum(dzz.zddout_ilosc)", 3, "") + @"  from dok_par_zawart as dzz inner join dok_par as dz on dzz.ddout_id=dz.ddout_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.id_sklepu={0} 
                                         and {5}
                                         {4}
                                  ) ,0) as iloscs7
-                        ,isnull((select " + TSQL.ZKF("sum(dzz.zddout_ilosc)", 3) + @"  from dok_par_zawart as dzz inner join dok_par as dz on dzz.ddout_id=dz.ddout_id 
+                        ,isnull((select " + TSQ_0KF("sum(dzz.zddout_ilosc)", 3, "") + @"  from dok_par_zawart as dzz inner join dok_par as dz on dzz.ddout_id=dz.ddout_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.id_sklepu={0} 
                                         and {5}
@@ -112,25 +111,25 @@ namespace solmevel
                                 )
                                 ,'')
                                 ) as wpisano1
-                         ,isnull((select " + TSQL.ZKF("sum(dzz.zddout_ilosc)", 3) + @"  from [fendavan_sklepy-mdb].dbo.dok_par_zawart as dzz inner join [fendavan_sklepy-mdb].dbo.dok_par as dz on dzz.ddout_id=dz.ddout_id inner join [fendavan_sklepy-mdb].dbo.produkty as pp on pp.prod_id=dzz.prod_id  
+                         ,isnull((select " + TSQ_0KF("sum(dzz.zddout_ilosc)", 3, "") + @"  from [fendavan_sklepy-mdb].dbo.dok_par_zawart as dzz inner join [fendavan_sklepy-mdb].dbo.dok_par as dz on dzz.ddout_id=dz.ddout_id inner join [fendavan_sklepy-mdb].dbo.produkty as pp on pp.prod_id=dzz.prod_id  
                                     where pp.prod_kod=p.prod_kod 
                                     and dz.id_sklepu in (Select sk.KONH_ID from [fendavan_sklepy-mdb].dbo.KONTRAHENCI as sk inner join KONTRAHENCI as skg on sk.konh_kod=skg.konh_kod where skg.KONH_NAZ_SKROT = '{12}')
                                     and {10}
                                     {4}
                                 ) ,0) 
-                         +isnull((select " + TSQL.ZKF("sum(dzz.zddout_ilosc)", 3) + @"  from [fendavan_sklep2-mdb].dbo.dok_par_zawart as dzz inner join [fendavan_sklep2-mdb].dbo.dok_par as dz on dzz.ddout_id=dz.ddout_id  inner join [fendavan_sklep2-mdb].dbo.produkty as pp on pp.prod_id=dzz.prod_id  
+                         +isnull((select " + TSQ_0KF("sum(dzz.zddout_ilosc)", 3, "") + @"  from [fendavan_sklep2-mdb].dbo.dok_par_zawart as dzz inner join [fendavan_sklep2-mdb].dbo.dok_par as dz on dzz.ddout_id=dz.ddout_id  inner join [fendavan_sklep2-mdb].dbo.produkty as pp on pp.prod_id=dzz.prod_id  
                                     where pp.prod_kod=p.prod_kod 
                                     and dz.id_sklepu in (Select sk.KONH_ID from [fendavan_sklep2-mdb].dbo.KONTRAHENCI as sk inner join KONTRAHENCI as skg on sk.konh_kod=skg.konh_kod where skg.KONH_NAZ_SKROT = '{12}')
                                     and {10}
                                     {4}
                                 ) ,0) 
-                         +isnull((select " + TSQL.ZKF("sum(dzz.zddout_ilosc)", 3) + @"  from [fendavan_sklep3-mdb].dbo.dok_par_zawart as dzz inner join [fendavan_sklep3-mdb].dbo.dok_par as dz on dzz.ddout_id=dz.ddout_id  inner join [fendavan_sklep3-mdb].dbo.produkty as pp on pp.prod_id=dzz.prod_id  
+                         +isnull((select " + TSQ_0KF("sum(dzz.zddout_ilosc)", 3, "") + @"  from [fendavan_sklep3-mdb].dbo.dok_par_zawart as dzz inner join [fendavan_sklep3-mdb].dbo.dok_par as dz on dzz.ddout_id=dz.ddout_id  inner join [fendavan_sklep3-mdb].dbo.produkty as pp on pp.prod_id=dzz.prod_id  
                                     where pp.prod_kod=p.prod_kod 
                                     and dz.id_sklepu in (Select sk.KONH_ID from [fendavan_sklep3-mdb].dbo.KONTRAHENCI as sk inner join KONTRAHENCI as skg on sk.konh_kod=skg.konh_kod where skg.KONH_NAZ_SKROT = '{12}')
                                     and {10}
                                     {4}
                                 ) ,0) 
-                         +isnull((select " + TSQL.ZKF("sum(dzz.zddout_ilosc)", 3) + @"  from [fendavan_sklep4-mdb].dbo.dok_par_zawart as dzz inner join [fendavan_sklep4-mdb].dbo.dok_par as dz on dzz.ddout_id=dz.ddout_id  inner join [fendavan_sklep4-mdb].dbo.produkty as pp on pp.prod_id=dzz.prod_id  
+                         +isnull((select " + TSQ_0KF("sum(dzz.zddout_ilosc)", 3, "") + @"  from [fendavan_sklep4-mdb].dbo.dok_par_zawart as dzz inner join [fendavan_sklep4-mdb].dbo.dok_par as dz on dzz.ddout_id=dz.ddout_id  inner join [fendavan_sklep4-mdb].dbo.produkty as pp on pp.prod_id=dzz.prod_id  
                                     where pp.prod_kod=p.prod_kod 
                                     and dz.id_sklepu in (Select sk.KONH_ID from [fendavan_sklep4-mdb].dbo.KONTRAHENCI as sk inner join KONTRAHENCI as skg on sk.konh_kod=skg.konh_kod where skg.KONH_NAZ_SKROT = '{12}')
                                     and {10}
@@ -174,28 +173,28 @@ namespace solmevel
                     pb1.dologuIU(user, g, idurzadzenia, "komenda:" + komenda);
                     komenda += string.Format(@"
                         ,p.grupa2
-                        ,(select " + TSQL.ZKF("sum(dzz.ilosc1)", 3) + @"  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
+                        ,(select " + TSQ_0KF("sum(dzz.ilosc1)", 3, "") + @"  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.konh_id={0} 
                                         and {1}
                                         {4}
                                         and (select top 1 1 from dok_zam_komentarze as dzk where dzk.zam_id=dzz.zam_id and dzk.prod_id=dzz.prod_id and dzk.id_poz=dzz.id_poz and dzk.wyjazd=dzz.wyjazd and OdbiorcaStr1<>'') is null
                          ) as ilosc1
-                        ,(select " + TSQL.ZKF("sum(dzz.ilosc2)", 3) + @"  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
+                        ,(select " + TSQ_0KF("sum(dzz.ilosc2)", 3, "") + @"  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.konh_id={0} 
                                         and {1}
                                         {4}
                                         and (select top 1 1 from dok_zam_komentarze as dzk where dzk.zam_id=dzz.zam_id and dzk.prod_id=dzz.prod_id and dzk.id_poz=dzz.id_poz and dzk.wyjazd=dzz.wyjazd and OdbiorcaStr1<>'') is null
                          ) as ilosc2
-                        ,(select " + TSQL.ZKF("sum(dzz.ilosc1+dzz.ilosc2+dzz.ilosc3+dzz.ilosc4+dzz.ilosc5+dzz.ilosc6+dzz.ilosc7+dzz.ilosc8)", 3) + @" from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
+                        ,(select " + TSQ_0KF("sum(dzz.ilosc1+dzz.ilosc2+dzz.ilosc3+dzz.ilosc4+dzz.ilosc5+dzz.ilosc6+dzz.ilosc7+dzz.ilosc8)", 3, "") + @" from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.konh_id={0} 
                                         and {1}
                                         {4}
                                         and (dz.odbiorcastr<>'' or (select top 1 1 from dok_zam_komentarze as dzk where dzk.zam_id=dzz.zam_id and dzk.prod_id=dzz.prod_id and dzk.id_poz=dzz.id_poz and dzk.wyjazd=dzz.wyjazd and OdbiorcaStr1<>'') =1)
                          ) as iloscS
-                        ,isnull((select " + TSQL.ZKF("sum(dz.ilosc1)", 3) + @"  from dok_zam_szablony as dz  
+                        ,isnull((select " + TSQ_0KF("sum(dz.ilosc1)", 3, "") + @"  from dok_zam_szablony as dz  
                                     where dz.czyswiateczne=0 
                                           and dz.dzien='{2}'
                                           and dz.ACTIVE<>0
@@ -204,19 +203,19 @@ namespace solmevel
                                           and dz.id_rodzaju_szablonu = isnull((select top 1 kp.id_rodzaju_szablonu from kontrahenci_parametry as kp where kp.konh_id = dz.konh_id), 0)
                                          {4}
                         ),'') as iloscsz
-                        ,isnull((select " + TSQL.ZKF("sum(dzz.ilosc1)", 3) + @"  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
+                        ,isnull((select " + TSQ_0KF("sum(dzz.ilosc1)", 3, "") + @"  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.konh_id={0}
                                         and {3}
                                         {4}
                                  ) ,'') as iloscm7
-                        ,isnull((select " + TSQL.ZKF("sum(dzz.ilosc2+dzz.ilosc3+dzz.ilosc4+dzz.ilosc5+dzz.ilosc6+dzz.ilosc7+dzz.ilosc8)", 3) + @"  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
+                        ,isnull((select " + TSQ_0KF("sum(dzz.ilosc2+dzz.ilosc3+dzz.ilosc4+dzz.ilosc5+dzz.ilosc6+dzz.ilosc7+dzz.ilosc8)", 3, "") + @"  from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.konh_id={0}
                                         and {3}
                                         {4}
                                  ) ,'') as iloscm72
-                        ,isnull((select " + TSQL.ZKF("sum(dzz.zddout_ilosc)", 3) + @"  from dok_par_zawart as dzz inner join dok_par as dz on dzz.ddout_id=dz.ddout_id 
+                        ,isnull((select " + TSQ_0KF("sum(dzz.zddout_ilosc)", 3, "") + @"  from dok_par_zawart as dzz inner join dok_par as dz on dzz.ddout_id=dz.ddout_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.id_sklepu={0}
                                         and {5}
@@ -236,7 +235,7 @@ namespace solmevel
                                 )
                                 ,'')
                                 ) as wpisano1
-                        ,isnull((select " + TSQL.ZKF("sum(dzz.zddout_ilosc)", 3) + @" from dok_par_zawart as dzz inner join dok_par as dz on dzz.ddout_id=dz.ddout_id 
+                        ,isnull((select " + TSQ_0KF("sum(dzz.zddout_ilosc)", 3, "") + @" from dok_par_zawart as dzz inner join dok_par as dz on dzz.ddout_id=dz.ddout_id 
                                 where dzz.prod_id=p.prod_id 
                                 and dz.id_sklepu={0}
                                 and {10}
@@ -250,7 +249,7 @@ namespace solmevel
                                 {4}
                                 order by dzz.zdata_operacji desc) ,'') as GodzOS
                         ,"+
-                        TSQL.ZKF("isnull((select round(sum(" + pole_zwr + @"),3)  from dok_pw_zawart as dzz inner join dok_pw as dz on dzz.ddout_id=dz.ddout_id 
+                        TSQ_0KF("isnull((select round(sum(" + pole_zwr + @"),3)  from dok_pw_zawart as dzz inner join dok_pw as dz on dzz.ddout_id=dz.ddout_id 
                                     where dzz.prod_id=p.prod_id 
                                     and dz.konh_id={0}
                                     and {10}
@@ -261,7 +260,7 @@ namespace solmevel
                                     and dz.konh_id={0}
                                     and {10}
                                     {4}
-                                    ) ,0)", 3) + @" 
+                                    ) ,0)", 3, "") + @" 
                         as Zwrot7
                     from produkty as p where 1=1
                             and prod_on <> 0 and ACT_mobile_sklep <> 0",

@@ -11,7 +11,7 @@ namespace solmevel
     [WebService(Namespace = "http://tempuri.org/")]
     [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
     [System.ComponentModel.ToolboxItem(false)]
-    public class ws_eodbiorca : System.Web.Services.WebService
+    public partial class ws_eodbiorca : System.Web.Services.WebService
     {
 
         Polaczenie_Baza pb1 = new Polaczenie_Baza("mainsub", "SQL_Authentication", "eodbiorca");

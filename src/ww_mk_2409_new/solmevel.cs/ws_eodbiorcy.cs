@@ -11,7 +11,6 @@ namespace solmevel
     /// </summary>
     public partial class ws_eodbiorcy : System.Web.Services.WebService
     {
-        [WebMethod]
         public string mk_Dodaj_zwr(string user, string g, string idurzadzenia, string Tablica, string kon_naz_skrot, string Magazyn, string Sklep, string GrupaProd,string BrakiNadwyzki)
         {
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_Dodaj_zwr")) { return "Błąd"; }

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Web;
 using System.Web.Services;
-using prod_mag_data;
 
 namespace solmevel
 {

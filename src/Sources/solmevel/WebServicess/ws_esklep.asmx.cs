@@ -1,4 +1,3 @@
-using solmevel.Właściwe;
 using System;
 using System.Linq;
 using System.Web;

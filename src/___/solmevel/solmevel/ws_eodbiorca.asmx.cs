@@ -15,7 +15,6 @@ using System.Web.Script.Serialization;
 using System.Runtime.ConstrainedExecution;
 using System.Data.Sql;
 using System.Web.Configuration;
-using WebGrease.Css.Ast.Selectors;
 using System.Security.Cryptography.X509Certificates;
 
 

@@ -7,30 +7,21 @@ using System.Web.Services;
 using System.Xml.XPath;
 using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
-using Endow;
 using System.Windows;
 using Newtonsoft.Json;
 using System.Web.Script.Serialization;
 using System.Data.SqlTypes;
 using System.Net.Mime;
-using CHKGE10;
 
 using System.Net.Http;
 using System.Net.Http.Headers;
 
 namespace solmevel
 {
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
-    public class ws_eodbiorca : System.Web.Services.WebService
+    public partial class ws_eodbiorca : System.Web.Services.WebService
     {
-        Polaczenie_Baza pb1;
-        Proste zmr;
-        ws_sys_procs zms;
 
 
-        string dokdok;
 
 
         [WebMethod]

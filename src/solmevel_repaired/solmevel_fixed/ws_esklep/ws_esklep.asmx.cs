@@ -10,15 +10,8 @@ using System.Data.SqlClient;
 
 namespace solmevel
 {
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
-    public class ws_esklep : System.Web.Services.WebService
+    public partial class ws_esklep : System.Web.Services.WebService
     {
-        private Polaczenie_Baza pb1;
-        private Proste zmr;
-        private getID zmi;
-        private ws_sys_procs zms;
         
 
 

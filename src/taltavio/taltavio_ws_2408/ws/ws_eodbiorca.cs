@@ -9,9 +9,6 @@ using System.Web.Services.Description;
 
 namespace solmevel
 {
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
     public partial class ws_eodbiorca : System.Web.Services.WebService
     {
         [WebMethod]

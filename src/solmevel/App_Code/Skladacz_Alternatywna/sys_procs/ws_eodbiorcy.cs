@@ -11,16 +11,9 @@ using System.Globalization;
 
 namespace solmevel
 {
-    [WebService(Namespace = "http://tempuri.org/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
-    public class ws_eodbiorcy : System.Web.Services.WebService
+    public partial class ws_eodbiorcy : System.Web.Services.WebService
     {
 
-        Polaczenie_Baza pb1 = new Polaczenie_Baza();
-        Proste zmr = new Proste();
-        getID zmi = new getID();
-        ws_sys_procs zms = new ws_sys_procs();
 
 
         [WebMethod]
