@@ -186,7 +186,7 @@ namespace solmevel
                 if (pb1.WykonajIIN_pusta(user, g, idurzadzenia,
                     sql).Equals("wykonano"))
                 {
-                    sql = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where ZRODLO_IMPORTU='" + this.zmr.ReplaceAmrykany(ZRODLO_IMPORTU) + "'", new object[0]);
+                    sql = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where ZRODLO_IMPORTU='" + this.zmr.ReplaceAmrykany(ZRODLO_IMPORTU) + "' and dz.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '" + this.zmr.ReplaceAmrykany(Sklep_skr) + "'),0)", new object[0]);
                     sql += str;
                     sql += string.Format(@"order by ZAM_ID desc", new object[0]);
                     string[] propertys = { "ZAM_ID" };

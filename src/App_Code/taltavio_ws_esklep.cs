@@ -310,7 +310,7 @@ namespace solmevel
                     return "mk_kopiuj_zamowienie-Błąd:";
                 string sql;
 
-                sql = string.Format(@"delete from dok_zam_zawart as t where zam_id={0}"
+                sql = string.Format(@"delete from dok_zam_zawart where zam_id={0}"
                     , zmr.ReplaceAmrykany(zamid)
                 );
                 pb1.WykonajDEL(user, g, idurzadzenia, sql);
@@ -323,7 +323,7 @@ namespace solmevel
                   ,prod_id
                   ,[ilosc_wds]
                   ,zlogin_id
-                  ) select top 1 
+                  ) select 
                   {0},id_poz
                   ,[ilosc1],[ilosc2],[ilosc3],[ilosc4],[ilosc5],[ilosc6],[ilosc7],[ilosc8]
                   ,prod_id
@@ -347,7 +347,7 @@ namespace solmevel
                   ,prod_id
                   ,[ilosc_wds]
                   ,zlogin_id
-                  ) select top 1 
+                  ) select 
                   {0},id_poz
                   ,[ilosc{6}]
                   ,prod_id
@@ -367,7 +367,7 @@ namespace solmevel
                 if (wynik.Equals("wykonano"))
                     return "mk_kopiuj_zamowienie:OK";
                 else
-                    if (wynik.Equals("BRAK"))
+                    if (wynik.Equals("Brak"))
                     return "mk_kopiuj_zamowienie:BRAK";
                 else
                     return "mk_kopiuj_zamowienie:" + wynik;
@@ -416,7 +416,7 @@ namespace solmevel
                 if (!CzyLiczba(zamid))
                     return "mk_zapisz_do_szablonu-Błąd:";
 
-                string sql2 = string.Format(@"delete from dok_zam_szablony as dz where  
+                string sql2 = string.Format(@"delete dz from dok_zam_szablony as dz where  
                     dz.konH_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot = '{0}'), 0)
                     and dz.id_rodzaju_szablonu=isnull((select top 1 kp.id_rodzaju_szablonu from kontrahenci_parametry as kp where kp.konh_id = dz.konh_id), 0)
                     and dz.czyswiateczne=0

@@ -419,7 +419,7 @@ namespace solmevel
                 sSQL1 = string.Format(@"
                                 Insert into [dok_zam](data,KONH_ID,STATUS_ID,[ID_GRPROD],czyswiateczne,ZRODLO_IMPORTU,tryb) 
                                 Values(
-                                {2}
+                                '{2}'
                                 ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                                 ,1
                                 ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{3}'),0)
@@ -432,7 +432,7 @@ namespace solmevel
                 if (wynik.Equals("wykonano"))
                 {
                     String emag_Selekt = "";
-                    emag_Selekt = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1");
+                    emag_Selekt = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1 and dz.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(Sklep_skr));
                     emag_Selekt += war_grpr;
                     emag_Selekt += string.Format(@"order by ZAM_ID desc");
 

@@ -357,7 +357,7 @@ namespace solmevel
                 var xczy = pb1.WykonajIIN_pusta(user, g, idurzadzenia, zdm);
                 if (xczy.Equals("wykonano"))
                 {
-                    string swarpr = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1");
+                    string swarpr = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1 and dz.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(Sklep_skr));
                     swarpr += swarzmgrz;
                     swarpr += string.Format(@"order by ZAM_ID desc");
                     string[] ilekolpr = { "ZAM_ID" };
@@ -381,7 +381,8 @@ namespace solmevel
                                         )"
                             , dp[0]
                             , zmr.ReplaceAmrykany(iksz));
-                        return pb1.WykonajIIN_pusta(user, g, idurzadzenia, zdmpx);
+                        pb1.WykonajIIN_pusta(user, g, idurzadzenia, zdmpx);
+                        return dp[0];
                     }
                     catch (Exception e)
                     {
@@ -469,7 +470,7 @@ namespace solmevel
                 var xczy = pb1.WykonajIIN_pusta(user, g, idurzadzenia, zdm);
                 if (xczy.Equals("wykonano"))
                 {
-                    string swarpr = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1");
+                    string swarpr = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1 and dz.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(Sklep_skr));
                     swarpr += swarzmgrz;
                     swarpr += string.Format(@"order by ZAM_ID desc");
                     string[] ilekolpr = { "ZAM_ID" };

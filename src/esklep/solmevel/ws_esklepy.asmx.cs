@@ -342,7 +342,7 @@ namespace solmevel
                 {
 
                     string sql3 = String.Format(
-                      @"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1"
+                      @"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1 and dz.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(Sklep_skr)
                    );
 
                     sql3 = sql3 + dod;
@@ -456,7 +456,7 @@ namespace solmevel
                 if (aa2.Equals("wykonano"))
                 {
                     string sql3 = String.Format(
-                      @"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1"
+                      @"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1 and dz.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(Sklep_skr)
                   );
 
                     sql3 = sql3 + dod;
@@ -550,7 +550,7 @@ namespace solmevel
                 {
                     
                     string sql3 = String.Format(
-                      @"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1"
+                      @"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1 and dz.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(Sklep_skr)
                   );
 
                     sql3 = sql3 + dod;
@@ -616,9 +616,8 @@ namespace solmevel
                                 (SELECT top 1 1 FROM [usunieto] inner join usunieto_zawart on usunieto.poprawiano_id=usunieto_zawart.poprawiano_id where 
                                 rodzaj='zamowienia' and login_id={6}  and kto_usunol='{7}' and komp='ANDR:'+'{8}' and usunieto_zawart.prod_id=p.prod_id and {5}
                                 and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot = '{0}'),0) 
-                                )
                                 ) is null"
-                    , zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)dZam), "Dz.DATA", DateTime.Today.AddDays((double)dZam)), zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays((double)dZam), "0"), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)(dZam- 7)), "Dz.DATA", DateTime.Today.AddDays((double)(dZam - 7))), 0, zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)dZam), "usunieto.DATA_DOKUMENTU", DateTime.Today.AddDays((double)dZam)), userID, user, idurzadzenia)
+                    , zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)dZam), "Dz.DATA", DateTime.Today.AddDays((double)dZam)), zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays((double)dZam), "0"), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)(dZam- 7)), "Dz.DATA", DateTime.Today.AddDays((double)(dZam - 7))), "", zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)dZam), "usunieto.DATA_DOKUMENTU", DateTime.Today.AddDays((double)dZam)), userID, user, idurzadzenia)
                    ;
 
                 sql = sql + dod.Replace("dz.", "p.");

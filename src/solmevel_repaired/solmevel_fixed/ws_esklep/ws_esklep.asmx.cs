@@ -458,7 +458,7 @@ namespace solmevel
                 string wynik = pb1.WykonajIIN_pusta(user, g, idurzadzenia, Inserty);
                 if (wynik.Equals("wykonano"))
                 {
-                    string syntax4 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(ZRODLO_IMPORTU) + "'");
+                    string syntax4 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(ZRODLO_IMPORTU) + "'" + " and dz.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '" + zmr.ReplaceAmrykany(Sklep_skr) + "'),0)");
                     syntax4 = syntax4 + syntax_grprod;
                     syntax4 = syntax4 + string.Format("order by ZAM_ID desc");
                     string[] zap4 = { "ZAM_ID" };
@@ -574,7 +574,7 @@ namespace solmevel
                 string wynik = pb1.WykonajIIN_pusta(user, g, idurzadzenia, Inserty);
                 if (wynik.Equals("wykonano"))
                 {
-                    string syntax4 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where  ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(ZRODLO_IMPORTU) + "'");
+                    string syntax4 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where  ZRODLO_IMPORTU='" + zmr.ReplaceAmrykany(ZRODLO_IMPORTU) + "'" + " and dz.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '" + zmr.ReplaceAmrykany(Sklep_skr) + "'),0)");
                     syntax4 = syntax4 + syntax_grprod;
                     syntax4 = syntax4 + string.Format("order by ZAM_ID desc");
                     string[] zap4 = { "ZAM_ID" };

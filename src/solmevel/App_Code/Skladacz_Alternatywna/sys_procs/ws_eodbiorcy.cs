@@ -374,7 +374,7 @@ namespace solmevel
                 string os = pb1.WykonajIIN_pusta(user, g, idurzadzenia, stT);
                 if (os.Equals("wykonano"))
                 {
-                    string sw2 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1");
+                    string sw2 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1 and dz.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(Sklep_skr));
                     sw2 = sw2 + stT2;
                     sw2 += string.Format(@"order by ZAM_ID desc");
 
@@ -478,7 +478,7 @@ namespace solmevel
                                     @"
                                 Insert into [dok_zam](data,KONH_ID,STATUS_ID,[ID_GRPROD],czyswiateczne,ZRODLO_IMPORTU,tryb) 
                                 Values(
-                                {2}
+                                '{2}'
                                 ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                                 ,1
                                 ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{3}'),0)
@@ -495,7 +495,7 @@ namespace solmevel
                 string os = pb1.WykonajIIN_pusta(user, g, idurzadzenia, stT);
                 if (os.Equals("wykonano"))
                 {
-                    string sw2 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1");
+                    string sw2 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1 and dz.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(Sklep_skr));
                     sw2 = sw2 + stT2;
                     sw2 += string.Format(@"order by ZAM_ID desc");
 
@@ -594,7 +594,7 @@ namespace solmevel
                 string os = pb1.WykonajIIN_pusta(user, g, idurzadzenia, stT);
                 if (os.Equals("wykonano"))
                 {
-                    string sw2 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1");
+                    string sw2 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1 and dz.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(Sklep_skr));
                     sw2 = sw2 + stT2;
                     sw2 += string.Format(@"order by ZAM_ID desc");
 
@@ -660,13 +660,12 @@ namespace solmevel
                                 (SELECT top 1 1 FROM [usunieto] inner join usunieto_zawart on usunieto.poprawiano_id=usunieto_zawart.poprawiano_id where 
                                 rodzaj='zamowienia' and login_id={6}  and kto_usunol='{7}' and komp='ANDR:'+'{8}' and usunieto_zawart.prod_id=p.prod_id and {5}
                                 and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot = '{0}'),0) 
-                                )
                                 ) is null",
                                 zmr.ReplaceAmrykany(sklep_skrot), 
                                 zmr.Dat(user,g,idurzadzenia,System.DateTime.Today.AddDays(dni1),"Dz.DATA",System.DateTime.Today.AddDays(dni1)),
                                 zmi.Conver_Szablony(user, g, idurzadzenia, System.DateTime.Today.AddDays(dni1), "0"),
                                 zmr.Dat(user,g,idurzadzenia,System.DateTime.Today.AddDays(dni1 - 7),"Dz.DATA",System.DateTime.Today.AddDays(dni1 - 7)),
-                                0,
+                                "",
                                 zmr.Dat(user,g,idurzadzenia,System.DateTime.Today.AddDays(dni1),"usunieto.DATA_DOKUMENTU",System.DateTime.Today.AddDays(dni1)),
                                 nloginusunol,
                                 zmr.ReplaceAmrykany(user),
