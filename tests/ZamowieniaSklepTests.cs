@@ -55,7 +55,7 @@ namespace solmevel.tests
             var f = s.mk_Zamowienia_Lista_pozycje(U, G, I, "ZS1", "", "0", "całość", "", "1", "", "");
             Assert.StartsWith("9611#ZP1#5.0000#", f);
             Assert.Contains("!@$!9612#ZP2#12.0000#", f);
-            Assert.StartsWith("9611#ZP1#5.0000#", s.mk_Zamowienia_Lista_pozycje12(U, G, I, "ZS1", "", "0", "całość", ""));
+            Assert.StartsWith("9611#ZP1#5#", s.mk_Zamowienia_Lista_pozycje12(U, G, I, "ZS1", "", "0", "całość", ""));
             var sw = s.mk_Dodaj_zam_sw(U, G, I, "ZS1", "", "", Dzien(2, "yyyyMMdd"), "1", "imp");
             s.mk_Dodaj_zam_pozycje(U, G, I, sw, "ZP1", "3", "", "ZS1", "Jan", "", "1");
             Assert.StartsWith("9611#ZP1#", s.mk_Zamowienia_Lista_pozycje_SW(U, G, I, "ZS1", "", Dzien(2, "yyyyMMdd"), "", ""));
@@ -114,6 +114,7 @@ namespace solmevel.tests
             Assert.Equal("2", Baza.Wartosc("select count(*) from dok_zam_szablony where konh_id=9601"));
             Assert.Equal("ok", s.jest_Szablon(U, G, I, "ZS1", "", "", "0", "0"));
             var kopia = s.mk_Dodaj_zam(U, G, I, "ZS2", "", "", "1", "", "imp");
+            Assert.Equal("mk_kopiuj_zamowienie:BRAK", s.mk_kopiuj_zamowienie(U, G, I, kopia, "", kopia));
             Assert.Equal("mk_kopiuj_zamowienie:OK", s.mk_kopiuj_zamowienie(U, G, I, kopia, "", id));
             Assert.Equal("mk_kopiuj_zamowienie:OK", s.mk_kopiuj_zamowienie(U, G, I, kopia, "", id));
             Assert.Equal("2", Baza.Wartosc("select count(*) from dok_zam_zawart where zam_id=" + kopia));
