@@ -247,6 +247,17 @@ public class TSql {
                 }
             }
         }
+        Matcher sub = Pattern.compile("(?i)\\bisnull\\s*\\(\\s*(\\()\\s*select\\s+(?:top\\s+1\\s+)?" + ID + "\\s+from\\b").matcher(q);
+        while (sub.find()) {  // isnull((select top 1 col from ...), '')
+            int e = close(q, sub.start(1));
+            Matcher m = e < 0 ? null : Pattern.compile("\\G\\s*,\\s*('')\\s*\\)").matcher(q);
+            if (m == null || !m.find(e + 1)) continue;
+            String col = sub.group(2) != null ? sub.group(2) : sub.group(3);
+            for (Map<String, Character> t : tables) {
+                Character c = t.get(col.toLowerCase());
+                if (c != null && c != 'S') { repl.put(m.start(1), literal(c)); break; }
+            }
+        }
         Matcher ins = INSERT.matcher(q);
         if (ins.find()) {
             Map<String, Character> t = types.get(bare(s.substring(ins.start(1), ins.end(1))).toLowerCase());
