@@ -61,44 +61,44 @@ public partial class ws_esklepy : System.Web.Services.WebService
             else
             {
                 zwisk1 = string.Format(@"
-                                    isnull((select replace(cast(round(sum(dzz.zddout_ilosc), 3) as nvarchar), '.000000', '')
+                                    replace(cast((isnull((select round(sum(dzz.zddout_ilosc), 3)
                                     from[dok_par] as dz inner join[dok_par_zawart] as dzz on dz.ddout_id = dzz.ddout_id
                                     inner join kontrahenci as s on dz.id_sklepu = s.konh_id
                                     where s.[konh_naz_skrot] = '{0}'
                                       and year(dz.ddout_data_wyst + 1) = year(getdate()) and month(dz.ddout_data_wyst + 1) = month(getdate())  and day(dz.ddout_data_wyst + 1) = day(getdate())
-                                      and dzz.prod_id = p.prod_id) ,'')
-                                    +isnull((select replace(cast(round(sum(dzz.zddout_ilosc), 3) as nvarchar), '.000000', '')
+                                      and dzz.prod_id = p.prod_id) ,0)
+                                    +isnull((select round(sum(dzz.zddout_ilosc), 3)
                                     from[dok_dd] as dz inner join[dok_dd_zawart] as dzz on dz.ddout_id = dzz.ddout_id
                                     inner join kontrahenci as s on dz.konh_id = s.konh_id
                                     where s.[konh_naz_skrot] = '{0}'
                                       and year(dz.ddout_data_wyst + 1) = year(getdate()) and month(dz.ddout_data_wyst + 1) = month(getdate())  and day(dz.ddout_data_wyst + 1) = day(getdate())
-                                      and dzz.prod_id = p.prod_id) ,'')
-                                    +isnull((select replace(cast(round(sum(dzz.zddout_ilosc), 3) as nvarchar), '.000000', '')
+                                      and dzz.prod_id = p.prod_id) ,0)
+                                    +isnull((select round(sum(dzz.zddout_ilosc), 3)
                                     from[dok_fak] as dz inner join[dok_fak_zawart] as dzz on dz.ddout_id = dzz.ddout_id
                                     inner join kontrahenci as s on dz.konh_id = s.konh_id 
                                     where s.[konh_naz_skrot] = '{0}' and zbiorcza=0
                                       and year(dz.ddout_data_wyst + 1) = year(getdate()) and month(dz.ddout_data_wyst + 1) = month(getdate())  and day(dz.ddout_data_wyst + 1) = day(getdate())
-                                      and dzz.prod_id = p.prod_id) ,'')
+                                      and dzz.prod_id = p.prod_id) ,0)) as nvarchar), '.000000', '')
                                 ", zmr.ReplaceAmrykany(sklep_skrot));
                 zwisk2 = string.Format(@"
-                                    isnull((select replace(cast(round(sum(dzz.zddout_ilosc), 3) as nvarchar), '.000000', '')
+                                    replace(cast((isnull((select round(sum(dzz.zddout_ilosc), 3)
                                     from[dok_par] as dz inner join[dok_par_zawart] as dzz on dz.ddout_id = dzz.ddout_id
                                     inner join kontrahenci as s on dz.id_sklepu = s.konh_id
                                     where s.[konh_naz_skrot] = '{0}'
                                       and year(dz.ddout_data_wyst ) = year(getdate()) and month(dz.ddout_data_wyst ) = month(getdate())  and day(dz.ddout_data_wyst ) = day(getdate())
-                                      and dzz.prod_id = p.prod_id) ,'')
-                                    +isnull((select replace(cast(round(sum(dzz.zddout_ilosc), 3) as nvarchar), '.000000', '')
+                                      and dzz.prod_id = p.prod_id) ,0)
+                                    +isnull((select round(sum(dzz.zddout_ilosc), 3)
                                     from[dok_dd] as dz inner join[dok_dd_zawart] as dzz on dz.ddout_id = dzz.ddout_id
                                     inner join kontrahenci as s on dz.konh_id = s.konh_id
                                     where s.[konh_naz_skrot] = '{0}'
                                       and year(dz.ddout_data_wyst ) = year(getdate()) and month(dz.ddout_data_wyst ) = month(getdate())  and day(dz.ddout_data_wyst ) = day(getdate())
-                                      and dzz.prod_id = p.prod_id) ,'')
-                                    +isnull((select replace(cast(round(sum(dzz.zddout_ilosc), 3) as nvarchar), '.000000', '')
+                                      and dzz.prod_id = p.prod_id) ,0)
+                                    +isnull((select round(sum(dzz.zddout_ilosc), 3)
                                     from[dok_fak] as dz inner join[dok_fak_zawart] as dzz on dz.ddout_id = dzz.ddout_id
                                     inner join kontrahenci as s on dz.konh_id = s.konh_id
                                     where s.[konh_naz_skrot] = '{0}' and zbiorcza=0
                                       and year(dz.ddout_data_wyst ) = year(getdate()) and month(dz.ddout_data_wyst ) = month(getdate())  and day(dz.ddout_data_wyst ) = day(getdate())
-                                      and dzz.prod_id = p.prod_id) ,'')
+                                      and dzz.prod_id = p.prod_id) ,0)) as nvarchar), '.000000', '')
                                 ", zmr.ReplaceAmrykany(sklep_skrot));
                 zdata1 = string.Format(@"
                                     isnull((select top 1 cast(dzz.zdata_operacji as nvarchar)

@@ -79,12 +79,11 @@ namespace solmevel
         public string Zwroc_List_Kontrahentow(
             string user, string g
             , string idurzadzenia)
-        {
-            
-
-
-            return "";
-        }
+        {try {
+            if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Zwroc_List_Kontrahentow") != true) { return "Błąd"; }
+            string komendastr = "Select k.Konh_naz_skrot from KOntrahenci as k inner join kontrahenci_parametry as kp on k.konh_id=kp.konh_id where k.konh_activ<>0 and (k.kartotekakh='KO' ) and kp.jestsklepStacionarny=0 ORDER BY k.Konh_naz_skrot";
+            return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, komendastr, new string[] { "Konh_naz_skrot" });
+        } catch (Exception es) { pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Zwroc_List_Kontrahentow:" + es.ToString()); return "Błąd"; } }
         [WebMethod]
         public string ListaUserow(
             string user, string g

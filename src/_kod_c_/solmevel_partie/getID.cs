@@ -627,7 +627,7 @@ namespace solmevel
                 {
                     return "Błąd";
                 }
-                string zapytanie = String.Format(@"Select id_receptury from [produkty_receptury] as d  where prod_id={0}order by id_receptury desc", pid);
+                string zapytanie = String.Format(@"Select id_receptury from [produkty_receptury] as d  where prod_id={0} order by id_receptury desc", pid);
                 string[] kolumny = { "id_receptury" };
                 string wynik = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, zapytanie, kolumny);
                 pb1.dologuIU(user, g, idurzadzenia, "id_receptury:" + wynik);
