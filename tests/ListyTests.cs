@@ -40,7 +40,7 @@ namespace solmevel.tests
             }
             Dok("dok_fak(zbiorcza,konh_id", "0,801", 1, 1, sp, ",getdate()-1");
             Dok("dok_pw(konh_id", "801", 1, 1, zw, ",0,0,0,0,0,0");
-            Dok("dok_dz(konh_id", "801", 1, 1, zw, ",0,0,0,0,0,0");
+            Dok("dok_dz(konh_id", "801", 1, 1, ",zddout_ilosc_braki", ",0");
         }
 
         static void Dok(string tabKol, string wart, int dni, int ilosc, string zKol, string zWart)
