@@ -247,6 +247,12 @@ public class TSql {
                 }
             }
         }
+        Matcher n = Pattern.compile("(?i)\\bisnull\\s*\\(\\s*(\\(\\s*select\\s+(?:top\\s+\\d+\\s+)?\\d+\\s)").matcher(q);
+        while (n.find()) {  // ISNULL((SELECT [TOP n] 1 …), '') is a number
+            int c = close(q, n.start(1));
+            Matcher e = Pattern.compile("\\G\\s*,\\s*('')\\s*\\)").matcher(q);
+            if (c > 0 && e.find(c + 1)) repl.put(e.start(1), "0");
+        }
         Matcher ins = INSERT.matcher(q);
         if (ins.find()) {
             Map<String, Character> t = types.get(bare(s.substring(ins.start(1), ins.end(1))).toLowerCase());
