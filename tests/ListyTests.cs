@@ -53,8 +53,9 @@ namespace solmevel.tests
         /// The card of BUL in SK1: yesterday's and today's order, sale, return, the last sale's time and the stock.
         static void Karta(int wczoraj, int dzis, string karta)
         {
-            Assert.Matches("^Nazwa:Bułka#Wczorajsze zamówienie:5#Wczorajsza Sprzedaż:" + wczoraj + "#Wczorajszy Zwrot:1#Zamówiono na dziś:7#Sprzedano dziś:" + dzis
-                + "#Godzina aktualizacji sprzedaży:[^-#][^#]*#Stan na sklepie:12$", karta);
+            const string z = @"(\.0+)?#"; // the quantity columns' scale stays, as in T-SQL
+            Assert.Matches("^Nazwa:Bułka#Wczorajsze zamówienie:5" + z + "Wczorajsza Sprzedaż:" + wczoraj + z + "Wczorajszy Zwrot:1" + z + "Zamówiono na dziś:7" + z
+                + "Sprzedano dziś:" + dzis + z + "Godzina aktualizacji sprzedaży:[^-#][^#]*#Stan na sklepie:12(\\.0+)?$", karta);
         }
 
         // ---------- 1. menus, courses, groups, day parameters ----------
@@ -244,7 +245,7 @@ namespace solmevel.tests
             Assert.Equal("BUL", s.Wypisz_Produkty_skrot_na_sklepie(U, G, I, "SK1"));
             Karta(3, 4, s.Wypisz_Produkty_skrot_na_sklepie_odp(U, G, I, "SK1", "BUL"));
             // the customer's card (…2_odp goes to …_odp_go): deliveries in place of sales, no stock
-            Assert.Equal("Nazwa:Bułka#Wczorajsze zamówienie:5#Wczorajsza dostawa:2#Wczorajszy Zwrot:1#Zamówiono na dziś:7#dostawa dziś:1##",
+            Assert.Matches(@"^Nazwa:Bułka#Wczorajsze zamówienie:5(\.0+)?#Wczorajsza dostawa:2(\.0+)?#Wczorajszy Zwrot:1(\.0+)?#Zamówiono na dziś:7(\.0+)?#dostawa dziś:1(\.0+)?##$",
                 s.Wypisz_Produkty_skrot_na_sklepie2_odp(U, G, I, "SK1", "Bułka/BUL/"));
             Assert.Equal("!pusta!", s.Wypisz_Produkty_skrot_na_sklepie_odp_go(U, G, I, "SK1", "NIEMA"));
         }
