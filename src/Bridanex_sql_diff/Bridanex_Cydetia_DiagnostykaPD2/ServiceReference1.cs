@@ -1,0 +1,43 @@
+// Client of the GUS BIR registry (UslugaBIRzewnPubl), as "Add Service Reference" makes it, cut to what ws_pos calls.
+// Endpoint and binding: system.serviceModel/client in Web.config (contract ServiceReference1.IUslugaBIRzewnPubl).
+using System.Runtime.Serialization;
+using System.ServiceModel;
+
+namespace solmevel.ServiceReference1
+{
+    [DataContract(Name = "ParametryWyszukiwania", Namespace = "http://CIS/BIR/PUBL/2014/07/DataContract")]
+    public partial class ParametryWyszukiwania
+    {
+        [DataMember(EmitDefaultValue = false)]
+        public string Nip { get; set; }
+    }
+
+    [ServiceContract(Namespace = "http://CIS/BIR/PUBL/2014/07", ConfigurationName = "ServiceReference1.IUslugaBIRzewnPubl")]
+    public interface IUslugaBIRzewnPubl
+    {
+        [OperationContract(Action = "http://CIS/BIR/PUBL/2014/07/IUslugaBIRzewnPubl/Zaloguj", ReplyAction = "http://CIS/BIR/PUBL/2014/07/IUslugaBIRzewnPubl/ZalogujResponse")]
+        string Zaloguj(string pKluczUzytkownika);
+
+        [OperationContract(Action = "http://CIS/BIR/PUBL/2014/07/IUslugaBIRzewnPubl/Wyloguj", ReplyAction = "http://CIS/BIR/PUBL/2014/07/IUslugaBIRzewnPubl/WylogujResponse")]
+        bool Wyloguj(string pIdentyfikatorSesji);
+
+        [OperationContract(Action = "http://CIS/BIR/PUBL/2014/07/IUslugaBIRzewnPubl/DaneSzukaj", ReplyAction = "http://CIS/BIR/PUBL/2014/07/IUslugaBIRzewnPubl/DaneSzukajResponse")]
+        string DaneSzukaj(ParametryWyszukiwania pParametryWyszukiwania);
+
+        [OperationContract(Action = "http://CIS/BIR/PUBL/2014/07/IUslugaBIRzewnPubl/DanePobierzPelnyRaport", ReplyAction = "http://CIS/BIR/PUBL/2014/07/IUslugaBIRzewnPubl/DanePobierzPelnyRaportResponse")]
+        string DanePobierzPelnyRaport(string pRegon, string pNazwaRaportu);
+    }
+
+    public partial class UslugaBIRzewnPublClient : ClientBase<IUslugaBIRzewnPubl>, IUslugaBIRzewnPubl
+    {
+        public UslugaBIRzewnPublClient() { }
+
+        public string Zaloguj(string pKluczUzytkownika) { return Channel.Zaloguj(pKluczUzytkownika); }
+
+        public bool Wyloguj(string pIdentyfikatorSesji) { return Channel.Wyloguj(pIdentyfikatorSesji); }
+
+        public string DaneSzukaj(ParametryWyszukiwania pParametryWyszukiwania) { return Channel.DaneSzukaj(pParametryWyszukiwania); }
+
+        public string DanePobierzPelnyRaport(string pRegon, string pNazwaRaportu) { return Channel.DanePobierzPelnyRaport(pRegon, pNazwaRaportu); }
+    }
+}
