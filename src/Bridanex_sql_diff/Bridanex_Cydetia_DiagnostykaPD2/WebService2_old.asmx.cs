@@ -44,7 +44,7 @@ namespace solmevel
             {
                 string sqlZapytanie = "select top 1 konh_numer from KONTRAHENCI order by konh_numer desc";
                 string[] Wyrazenia_zwracane = { "konh_numer" };
-                string wynik = pb1.SQL_SelectStr(user, g, idurzadzenia, sqlZapytanie, Wyrazenia_zwracane, "", ";");
+                string wynik = pb1.SQL_SelectStr(user, g, idurzadzenia, sqlZapytanie, Wyrazenia_zwracane, "", "");
                 pb1.dologuIU(user, g, idurzadzenia, "DodajKontrahenta:konh_numer:" + wynik);
                 lid = zmr.varlong(wynik);
             }
@@ -158,7 +158,7 @@ namespace solmevel
             }
             else
             {
-                string sqlZapytanie = string.Format(@"Select (select top 1 Nr_w_kasie from PRODUKTY_KODY_KAS where PRODUKTY_KODY_KAS.prod_id=produkty.prod_id and PRODUKTY_KODY_KAS.NR_KODU=0) as PLU from produkty where ACT_SALE_SKLEP<>0 and prod_on <>0 and DATEDIFF ( minute , " + dobranyczasserwera + ", data_operacji) >0");
+                string sqlZapytanie = string.Format(@"Select (select top 1 Nr_w_kasie from PRODUKTY_KODY_KAS where PRODUKTY_KODY_KAS.prod_id=produkty.prod_id and PRODUKTY_KODY_KAS.NR_KODU=0) as PLU from produkty where ACT_SALE_SKLEP<>0 and prod_on <>0 and DATEDIFF ( minute , '" + dobranyczasserwera + "', data_operacji) >0");
                 try
                 {
                     string[] Wyrazenia_zwracane = { "PLU" };
