@@ -652,7 +652,7 @@ namespace solmevel
                 string id_dokumentu = "";
                 try
                 {
-                    string zapytanie2 = string.Format(@"SELECT top 1 DDOUT_ID FROM [DOK_FAK] where year(ddout_data_wyst)=" + DateTime.Today.Year + " and month(ddout_data_wyst)=" + DateTime.Today.Month + " and day(ddout_data_wyst)=" + DateTime.Today.Day + " and konh_id=" + idkontr + " and id_sklepu=" + ids + " order by DDOUT_ID desc");
+                    string zapytanie2 = string.Format(@"SELECT top 1 DDOUT_ID FROM [DOK_FAK] where year(ddout_data_wyst)=" + DateTime.Today.Year + " and month(ddout_data_wyst)=" + DateTime.Today.Month + " and day(ddout_data_wyst)=" + DateTime.Today.Day + " and id_sklepu=" + ids + " order by DDOUT_ID desc");
                     string[] Wyrazenia_zwracane = { "DDOUT_ID" };
                     string[] dane = pb1.SQL_Select(user, g, idurzadzenia, zapytanie2, Wyrazenia_zwracane);
 
