@@ -100,8 +100,8 @@ namespace solmevel.tests
         public void TowaryCenyLokalizacje()
         {
             Sklep(Towar(91013, "-1").Concat(Towar(91014, "-1")).Concat(new[] {
-                "delete from cenniki where LCEN_NAZWA_ID='POSCEN'",
-                "insert into cenniki(LCEN_NAZWA_ID,CennikNadrzedny,CennikPromocyjny) values('POSCEN','','')",
+                "delete from cenniki where LCEN_NAZWA_ID='POSCEN'", "delete from cenniki_zawart where id_cennika=" + K,
+                "insert into cenniki(id_cennika,LCEN_NAZWA_ID,CennikNadrzedny,CennikPromocyjny) values(" + K + ",'POSCEN','','')",
                 "insert into cenniki_zawart(id_cennika,prod_id,cen_brutto) select c.id_cennika,p.prod_id,3.5 from cenniki as c, produkty as p where c.LCEN_NAZWA_ID='POSCEN' and p.prod_kod='POS91013'",
                 "delete from setup_zm where nazwa='ostatnio sprawdzana lista towarów idurzadzenia:(" + K + ")'",
                 "delete from s_lokalizacje where nazwa='POS Sala'", "delete from s_stoliki where Lokalizacja='POS Sala'",
@@ -133,7 +133,7 @@ namespace solmevel.tests
             string dzis = DateTime.Today.ToString("yyyyMMdd");
             Assert.Equal("ok;", p.POS_czyjestzamowienie(U, G, K, "POSSKL", dzis, "1"));
             Assert.Equal("!pusta!", p.POS_czyjestzamowienie(U, G, K, "POSSKL", dzis, "2"));
-            Assert.Equal("POS91015#0##5#0#0#0#0#0#0#0###!@$!", p.POS_Zamowienia_Lista_pozycje(U, G, K, "POSSKL", dzis, "1"));
+            Assert.Equal("POS91015#0##5.0000#0.0000#0.0000#0.0000#0.0000#0.0000#0.0000#0.0000###!@$!", p.POS_Zamowienia_Lista_pozycje(U, G, K, "POSSKL", dzis, "1"));
         }
     }
 }
