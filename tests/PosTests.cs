@@ -94,6 +94,7 @@ namespace solmevel.tests
                 p.POS_DajKontrahenta(U, G, K, false, true, "5261040828"));
             Assert.Equal("PIEKARNIA KOWALSKI!23;123;PIEKARNIA KOWALSKI!23;123;PIEKARNIA JAN KOWALSKI!23;123;09-400 Płock!23;123;ul. Tumska 12 3!23;123;09-400!23;123;Płock!23;123;ul. Tumska!23;123;12!23;123;3",
                 p.POS_DajKontrahenta(U, G, K, false, true, "7740001454"));
+            Assert.Equal("Brak danych:1111111111", p.POS_DajKontrahenta(U, G, K, false, true, "1111111111"));
         }
 
         [Fact]
