@@ -8,7 +8,7 @@ namespace solmevel.tests
         [Theory]
         [InlineData("ws_esklep")] [InlineData("ws_esklepy")] [InlineData("ws_eodbiorca")] [InlineData("ws_eodbiorcy")]
         [InlineData("ws_ekierowca")] [InlineData("ws_sys")] [InlineData("ws_ap")] [InlineData("ws_kelner")]
-        [InlineData("ws_emag")] [InlineData("ws_emagwyrobow")] [InlineData("ws_wydawka")] [InlineData("ws_crm")] [InlineData("ws_sskl")]
+        [InlineData("ws_emag")] [InlineData("ws_emagwyrobow")] [InlineData("ws_wydawka")] [InlineData("ws_crm")] [InlineData("ws_sskl")] [InlineData("ws_pos")]
         public void KazdaUslugaPodajeWsdlPrzezHost(string usluga)
         {
             using (var h = new HttpClient { Timeout = System.TimeSpan.FromMinutes(3) })
