@@ -391,7 +391,7 @@ namespace solmevel
                 
                 string komDod = "";
                 komDod = string.Format(@"
-                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok) 
+                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,id_grprod) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -400,9 +400,10 @@ namespace solmevel
                                 ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
                                 ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
                                 ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
+                                ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{9}'), 0)
                                 )",
                                 zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(TablDST),
-                                                          zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), "1", "", zmr.ReplaceAmrykany(Magazyn), user
+                                                          zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), "1", "", zmr.ReplaceAmrykany(Magazyn), user, zmr.ReplaceAmrykany(GrupaProd)
                                 );
                 string odpo3 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, komDod);
                 if (odpo3.Equals("wykonano"))
@@ -466,7 +467,7 @@ namespace solmevel
                 if (ddout_id.Equals("")||ddout_id.Equals("0"))
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zwr:2a");
-                    war_numer_dok_wis = " and substring(numer_dok_wis,1,1) = '" + numer_dok_wis + "'";
+                    war_numer_dok_wis = " and substring(numer_dok_wis,1," + numer_dok_wis.Length + ") = '" + numer_dok_wis + "'";
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zwr:2b");
 
                 }

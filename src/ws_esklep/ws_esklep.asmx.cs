@@ -340,9 +340,9 @@ namespace solmevel
 					string komenda_ = "";
 					pb1.dologuIU(user, g, idurzadzenia, "k_zwr");
 					komenda_ = string.Format(@"Insert into [{8}_ZAWART](DDOUT_ID,PROD_ID,CENAMAG,Zddout_ilosc,Zddout_ilosc_braki,ilosc_na_magazyn,zid_parti,id_poz
-							,ZDDOUT_CENA_n_BEZR ,ZDDOUT_CENA_B_BEZR ,RABAT_CEN,zddout_vat,zddout_cena_n,zddout_cena_b,zddout_cena_n2,zddout_cena_b2,ZDDOUT_ILOSC_WYBRAKI,zOpisWybr)
+							,ZDDOUT_CENA_n_BEZR ,ZDDOUT_CENA_B_BEZR ,RABAT_CEN,zddout_vat,zddout_cena_n,zddout_cena_b,zddout_cena_n2,zddout_cena_b2,ZDDOUT_ILOSC_WYBRAKI,zOpisWybr,Zddout_ilosc_degustacje)
 					Values({0},{1},{2},{3},{4},{5},{6},{9}
-							,{10},{11},{12},{13},{14},{15},{16},{17},{18},'{19}'
+							,{10},{11},{12},{13},{14},{15},{16},{17},{18},'{19}',{20}
 							)", zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(cena.Replace(",", ".")),
 					Zddout_ilosc, Zddout_ilosc_braki, Zddout_ilosc, "0", "", zmr.ReplaceAmrykany(TablZWR), id_poz
 					, kw_zwr_ZDDOUT_CENA_n_BEZR, kw_zwr_ZDDOUT_CENA_B_BEZR, kw_zwr_RABAT_CEN, kw_zwr_zddout_vat, kw_zwr_zddout_cena_n, kw_zwr_zddout_cena_b, kw_zwr_zddout_cena_n2, kw_zwr_zddout_cena_b2, Zddout_ilosc_wybraki, zmr.ReplaceAmrykany(Opis), Zddout_ilosc_inwe);
@@ -354,7 +354,7 @@ namespace solmevel
 				{
 					pb1.dologuIU(user, g, idurzadzenia, "Poprawiam pozycję id_poz:" + id_poz);
 					zmm.setmagazynDOKwyc_(user, g, idurzadzenia, TablZWR, ZwrotId, id_poz);
-					string komenda_poprawa1 = string.Format(@"update t set Zddout_ilosc={1},ilosc_na_magazyn={1},Zddout_ilosc_BRAKI={2},Zddout_ilosc_wyBRAKI={3},zOpisWybr='{4}' from {0}_ZAWART as t where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + id_poz
+					string komenda_poprawa1 = string.Format(@"update t set Zddout_ilosc={1},ilosc_na_magazyn={1},Zddout_ilosc_BRAKI={2},Zddout_ilosc_wyBRAKI={3},zOpisWybr='{4}',Zddout_ilosc_degustacje={5} from {0}_ZAWART as t where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + id_poz
 					, zmr.ReplaceAmrykany(TablZWR), Zddout_ilosc, Zddout_ilosc_braki, Zddout_ilosc_wybraki, zmr.ReplaceAmrykany(Opis), Zddout_ilosc_inwe);
 					resulta = pb1.WykonajUPD_pusta(user, g, idurzadzenia, komenda_poprawa1);
 					zmm.setmagazynDOK_ilosc_(user, g, idurzadzenia, TablZWR, ZwrotId, id_poz, Ilosc);
