@@ -365,7 +365,7 @@ namespace solmevel
                 pb1.dologuIU(user, g, idurzadzenia, "Brak init");
                 return "Brak init";
             }
-            Tablica = dokzwr;
+            Tablica = dokdok;
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_Dodaj_dost_pozycje"))
             {
                 return "Błąd";
@@ -479,7 +479,7 @@ namespace solmevel
                 pb1.dologuIU(user, g, idurzadzenia, "Brak init");
                 return "Brak init";
             }
-            Tablica = dokzwr;
+            Tablica = dokdok;
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_Dodaj_dost"))
             {
                 return "Błąd";
@@ -538,7 +538,7 @@ namespace solmevel
                 pb1.dologuIU(user, g, idurzadzenia, "dodaje dokument");
                 string komenda1 = "";
                 komenda1 = string.Format(@"
-                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,rodzdok,numer_dok_wis) 
+                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,rodzdok,numer_dok_wis,id_grprod) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -550,7 +550,8 @@ namespace solmevel
                                 ,'{8}'
                                 ,29
                                 ,'{9}'
-                                )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), "1", "", zmr.ReplaceAmrykany(Magazyn), user, num);
+                                ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{10}'), 0)
+                                )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), "1", "", zmr.ReplaceAmrykany(Magazyn), user, num, zmr.ReplaceAmrykany(GrupaProd));
                 string daneC = pb1.WykonajIIN_pusta(user, g, idurzadzenia, komenda1);
                 if (daneC.Equals("wykonano"))
                 {

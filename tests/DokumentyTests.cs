@@ -132,13 +132,13 @@ namespace solmevel.tests
         {
             var s = new ws_esklep();
             var k = Sklep("EMM");
-            var mm = s.mk_Dodaj_MM(U, G, I, "dok_pw", "EMM", "0", "EMMN", "");
-            Assert.Equal(mm, s.mk_Dodaj_MM(U, G, I, "dok_pw", "EMM", "0", "EMMN", ""));
-            Assert.Equal("mk_Dodaj_MM_pozycje:" + mm, s.mk_Dodaj_MM_pozycje(U, G, I, "dok_pw", "dok_dz", mm, "EMMP1", "2", ""));
-            Assert.Equal("mk_Dodaj_MM_pozycje:" + mm, s.mk_Dodaj_MM_pozycje_pid(U, G, I, "dok_pw", mm, k[2], "3", "dok_dz", ""));
-            Assert.Equal("Brak ASORTYMENTU :EMMX", s.mk_Dodaj_MM_pozycje(U, G, I, "dok_pw", "dok_dz", mm, "EMMX", "1", ""));
-            Assert.Equal(2m, L(Wiersz(s.mk_MM_Lista_pozycje(U, G, I, "EMM", "", "0", "", mm, "", "dok_pw"), k[1])[2]));
-            Assert.Equal(3m, L(Wiersz(s.mk_MM_Lista_pozycje(U, G, I, "EMM", "", "0", "", "", "EMMN", "dok_pw"), k[2])[2]));
+            var mm = s.mk_Dodaj_MM(U, G, I, "dok_dd", "EMM", "0", "EMMN", "");
+            Assert.Equal(mm, s.mk_Dodaj_MM(U, G, I, "dok_dd", "EMM", "0", "EMMN", ""));
+            Assert.Equal("mk_Dodaj_MM_pozycje:" + mm, s.mk_Dodaj_MM_pozycje(U, G, I, "dok_dd", "dok_dz", mm, "EMMP1", "2", ""));
+            Assert.Equal("mk_Dodaj_MM_pozycje:" + mm, s.mk_Dodaj_MM_pozycje_pid(U, G, I, "dok_dd", mm, k[2], "3", "dok_dz", ""));
+            Assert.Equal("Brak ASORTYMENTU :EMMX", s.mk_Dodaj_MM_pozycje(U, G, I, "dok_dd", "dok_dz", mm, "EMMX", "1", ""));
+            Assert.Equal(2m, L(Wiersz(s.mk_MM_Lista_pozycje(U, G, I, "EMM", "", "0", "", mm, "", "dok_dd"), k[1])[2]));
+            Assert.Equal(3m, L(Wiersz(s.mk_MM_Lista_pozycje(U, G, I, "EMM", "", "0", "", "", "EMMN", "dok_dd"), k[2])[2]));
         }
 
         /// Two RUD items for the day settlement.

@@ -128,7 +128,7 @@ namespace solmevel
                                                 + " where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + poz_id
                                                  , zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
                    }
-                   else if (Ilosc.Equals(""))
+                   else
                    {
                        sql = string.Format(@"update t set Zddout_ilosc={1},ilosc_na_magazyn={1},Zddout_ilosc_BRAKI={1}" +
                             @" from {0}_ZAWART as t"
@@ -306,17 +306,17 @@ namespace solmevel
                         p.prod_id
                         ,p.prod_naz_skrot
                         ,p.prod_nazwa_id
-                        isnull((select replace(cast(round((dzz.zddout_ilosc),3) as nvarchar),'.000000','') from " + dokzwr + @"_zawart as dzz inner join " + dokzwr + @" as dz on dzz.ddout_id=dz.ddout_id 
+                        ,isnull((select round((dzz.zddout_ilosc),3) from " + dokzwr + @"_zawart as dzz inner join " + dokzwr + @" as dz on dzz.ddout_id=dz.ddout_id 
                                     where dzz.prod_id=p.prod_id 
-                                        and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}' and {1}),0)
+                                        and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}'),0) and {1}
                                         {2}
                                 ),0)
-                        +isnull((select replace(cast(round((dzz.ilosc2),3) as nvarchar),'.000000','') from dok_zam_zawart as dzz inner join " + dokzwr + @" as dz on dzz.ddout_id=dz.ddout_id 
+                        +isnull((select round((dzz.ilosc2),3) from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
                                     where dzz.prod_id=p.prod_id 
-                                        and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}' and {1}),0)
+                                        and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}'),0) and {3}
                                         {2}
                                 ),0) as ilosc
-                        from produkty as p where 1=1", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today, "D.DATA", DateTime.Today), warun1);
+                        from produkty as p where 1=1", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today, "dz.ddout_data_wyst", DateTime.Today), warun1, zmr.Dat(user, g, idurzadzenia, DateTime.Today, "dz.DATA", DateTime.Today));
                sql2 += warun1;
                sql2 += string.Format(@"
                         order by p.prod_naz_skrot",zmr.ReplaceAmrykany(sklep_skrot));

@@ -184,7 +184,7 @@ namespace solmevel
 				pb1.dologuIU(user, g, idurzadzenia, "dodaje dokument");
 				string queryString = "";
 				queryString = string.Format(@"
-								Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,rodzdok,numer_dok_wis) 
+								Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,rodzdok,numer_dok_wis,id_grprod) 
 								Values(
 								getdate()
 								,getdate()
@@ -196,8 +196,9 @@ namespace solmevel
 								,'{8}'
 								,29
 								,'{9}'
+								,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{10}'), 0)
 								)", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(TablDST),
-								 zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), "1", "", zmr.ReplaceAmrykany(Magazyn), user, swys_string);
+								 zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), "1", "", zmr.ReplaceAmrykany(Magazyn), user, swys_string, zmr.ReplaceAmrykany(GrupaProd));
 				string resulta = pb1.WykonajIIN_pusta(user, g, idurzadzenia, queryString);
 				if (resulta.Equals("wykonano"))
 				{

@@ -626,7 +626,7 @@ namespace solmevel
 
 
                 sqli = String.Format(@"
-                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,rodzdok,numer_dok_wis) 
+                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,rodzdok,numer_dok_wis,id_grprod) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -639,9 +639,10 @@ namespace solmevel
                                 ,'{8}'
                                 ,29
                                 ,'{9}'
+                                ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{11}'), 0)
                                 )"
                             , zmr.ReplaceAmrykany(na_sklep_skrot), System.DateTime.Now.Month.ToString(), System.DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica),
-                            zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), "1", "", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), Register, zmr.ReplaceAmrykany(sklep_skrot)
+                            zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), "1", "", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), Register, zmr.ReplaceAmrykany(sklep_skrot), zmr.ReplaceAmrykany(GrupaProd)
                             );
                 String wyn = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sqli);
                 if (wyn.Equals("wykonano"))
