@@ -164,5 +164,83 @@ namespace solmevel.tests
             Assert.Equal(13m, L(Wiersz(lista, id + "#901")[3]));
             Assert.Equal(7m, L(Wiersz(lista, id + "#902")[3]));
         }
+        [Fact]
+        public void EodbiorcaZwrotyDokumentLinieLista()
+        {
+            var s = new ws_eodbiorca();
+            var k = Sklep("OZW");
+            var id = s.mk_Dodaj_zwr(U, G, I, "dok_dz", "OZW", "0", "", "", "", "");
+            Assert.Equal(id, s.mk_Dodaj_zwr(U, G, I, "dok_dz", "OZW", "0", "", "", "", ""));
+            Assert.Equal("mk_Dodaj_zwr_pozycje:" + id, s.mk_Dodaj_zwr_pozycje(U, G, I, "dok_dz", id, "OZWP1", "2", ""));
+            Assert.Equal("mk_Dodaj_zwr_pozycje:" + id, s.mk_Dodaj_zwr_pozycje_pkod(U, G, I, "dok_dz", id, "OZWK2", "3", ""));
+            Assert.Equal("mk_Dodaj_zwr_pozycje:" + id, s.mk_Dodaj_zwr_pozycje_pid(U, G, I, "dok_dz", id, k[1], "5", ""));
+            Assert.Equal("Brak ASORTYMENTU :OZWX", s.mk_Dodaj_zwr_pozycje(U, G, I, "dok_dz", id, "OZWX", "1", ""));
+            var lista = s.mk_Zwroty_Lista_pozycje(U, G, I, "OZW", "", "0", "");
+            Assert.Equal(5m, L(Wiersz(lista, k[1])[2]));
+            Assert.Equal(3m, L(Wiersz(lista, k[2])[2]));
+            Assert.Equal(5m, L(Wiersz(s.mk_Zwroty_Lista_pozycje2(U, G, I, "OZW", ""), k[1])[3]));
+        }
+
+        [Fact]
+        public void EodbiorcaDostawyListaPotwierdzenieIWprowadzenie()
+        {
+            var s = new ws_eodbiorca();
+            var k = Sklep("ODS");
+            var dd = Dostawa(k[0], "ODS/1", k[1], "4");
+            Assert.Equal(dd + "#ODS/1#Centrala#1#1#!@$!", s.mk_dost_Lista(U, G, I, "ODS", "", "0", ""));
+            Assert.Equal("ODS/1#!@$!", s.mk_czy_sa_dokumenty_do_potwierdzenia(U, G, I, "ODS", "", ""));
+            Assert.Equal(4m, L(Wiersz(s.mk_dost_Lista_pozycje(U, G, I, "ODS", "", "0", "", ""), k[1])[2]));
+            var zw = s.mk_Dodaj_zwr(U, G, I, "dok_dz", "ODS", "0", "", "", "B", "");
+            Assert.Equal("mk_Dodaj_zwr_pozycje:" + zw, s.mk_Dodaj_zwr_pozycje(U, G, I, "dok_dz", zw, "ODSP1", "", "1"));
+            Assert.Equal("mk_Potw_Dost_zmienStatus:wykonano", s.mk_Potw_Dost_zmienStatus(U, G, I, dd, zw));
+            Assert.Equal("!pusta!", s.mk_czy_sa_dokumenty_do_potwierdzenia(U, G, I, "ODS", "", ""));
+            Assert.Equal(3m, L(Wiersz(s.mk_dost_Lista_pozycje(U, G, I, "ODS", "", "0", "", ""), k[1])[4]));
+
+            var nowa = s.mk_Dodaj_dost(U, G, I, "dok_dd", "ODS", "0", "", "");
+            Assert.Equal(nowa, s.mk_Dodaj_dost(U, G, I, "dok_dd", "ODS", "0", "", ""));
+            Assert.Equal("mk_Dodaj_dost_pozycje:" + nowa, s.mk_Dodaj_dost_pozycje(U, G, I, "dok_dd", nowa, "ODSP2", "6"));
+            Assert.Equal(6m, L(Wiersz(s.mk_dost_Lista_pozycje(U, G, I, "ODS", "", "0", "", nowa), k[2])[2]));
+        }
+
+        [Fact]
+        public void EodbiorcaInwentaryzacja()
+        {
+            var s = new ws_eodbiorca();
+            var k = Sklep("OIN");
+            var id = s.mk_Dodaj_inw(U, G, I, "dok_rei", "OIN", "0", "", "");
+            Assert.Equal(id, s.mk_Dodaj_inw(U, G, I, "dok_rei", "OIN", "0", "", ""));
+            Assert.Equal("mk_Dodaj_inw_pozycje:" + id, s.mk_Dodaj_inw_pozycje(U, G, I, "dok_rei", id, "OINP1", "7"));
+            Assert.Equal("mk_Dodaj_inw_pozycje:" + id, s.mk_Dodaj_inw_pozycje_pkod(U, G, I, "dok_rei", id, "OINK2", "8"));
+            Assert.Equal("mk_Dodaj_inw_pozycje:" + id, s.mk_Dodaj_inw_pozycje_pid(U, G, I, "dok_rei", id, k[1], "9,5"));
+            var lista = s.mk_inw_Lista_pozycje(U, G, I, "OIN", "", "0", "");
+            Assert.Equal(9.5m, L(Wiersz(lista, k[1])[2]));
+            Assert.Equal(8m, L(Wiersz(lista, k[2])[2]));
+        }
+
+        [Fact]
+        public void EodbiorcaPrzesunieciaMM()
+        {
+            var s = new ws_eodbiorca();
+            var k = Sklep("OMM");
+            var mm = s.mk_Dodaj_MM(U, G, I, "dok_dd", "OMM", "0", "OMMN", "");
+            Assert.Equal(mm, s.mk_Dodaj_MM(U, G, I, "dok_dd", "OMM", "0", "OMMN", ""));
+            Assert.Equal("mk_Dodaj_MM_pozycje:" + mm, s.mk_Dodaj_MM_pozycje(U, G, I, "dok_dd", mm, "OMMP1", "2"));
+            Assert.Equal("mk_Dodaj_MM_pozycje:" + mm, s.mk_Dodaj_MM_pozycje_pid(U, G, I, "dok_dd", mm, k[2], "3"));
+            Assert.Equal(2m, L(Wiersz(s.mk_MM_Lista_pozycje(U, G, I, "OMM", "", "0", "", mm, ""), k[1])[2]));
+            Assert.Equal(3m, L(Wiersz(s.mk_MM_Lista_pozycje(U, G, I, "OMM", "", "0", "", "", "OMMN"), k[2])[2]));
+        }
+
+        [Fact]
+        public void EodbiorcaRozliczenieDniaRUD()
+        {
+            var s = new ws_eodbiorca();
+            Sklep("ORU");
+            Rud();
+            var id = s.mk_Dodaj_RUD(U, G, I, "ORU");
+            Assert.Equal(id, s.mk_Dodaj_RUD(U, G, I, "ORU"));
+            Assert.Equal("mk_Dodaj_RUD_pozycje:" + id, s.mk_Dodaj_RUD_pozycje(U, G, I, id, "901", "12,5"));
+            Assert.Equal("mk_Dodaj_RUD_pozycje:" + id, s.mk_Dodaj_RUD_pozycje(U, G, I, id, "901", "13"));
+            Assert.Equal(13m, L(Wiersz(s.mk_RUD_lista(U, G, I, "ORU", ""), id + "#901")[3]));
+        }
     }
 }
