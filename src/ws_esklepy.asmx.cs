@@ -352,7 +352,7 @@ namespace solmevel
                 pb1.dologuIU(user,g, idurzadzenia,Magazyn);
                 string sqlu = "";
 				sqlu = string.Format(@"
-                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok) 
+                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,id_grprod) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -361,7 +361,8 @@ namespace solmevel
                                 ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
                                 ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
                                 ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
-                                )", zmr.ReplaceAmrykany(kon_naz_skrot),DateTime.Now.Month.ToString(),DateTime.Now.Year.ToString(),zmr.ReplaceAmrykany(Tablica),zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)),"1","", zmr.ReplaceAmrykany(Magazyn), user);
+                                ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{9}'), 0)
+                                )", zmr.ReplaceAmrykany(kon_naz_skrot),DateTime.Now.Month.ToString(),DateTime.Now.Year.ToString(),zmr.ReplaceAmrykany(Tablica),zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)),"1","", zmr.ReplaceAmrykany(Magazyn), user, zmr.ReplaceAmrykany(GrupaProd));
 
                 string ret0 = pb1.WykonajIIN_pusta(user,g, idurzadzenia,sqlu);
                 if (ret0.Equals("wykonano"))
@@ -477,16 +478,19 @@ namespace solmevel
                 string sqlu = "";
 
                 sqlu = string.Format(@"
-                            Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,id_grprod) 
+                            Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,id_grprod,numer_dok_wis) 
                             Values(
                             getdate()
                             ,getdate()
                             ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                             ,'{5}'
+                            ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
                             ,{10}
                             ,{9}
                             ,'{8}'
-                            )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)),FakWyst1,"", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user),nr,nr3);
+                            ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{11}'), 0)
+                            ,'{12}'
+                            )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)),FakWyst1,"", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user),nr,nr3, zmr.ReplaceAmrykany(GrupaProd), numdokwis);
 
                 string ret0 = pb1.WykonajIIN_pusta(user, g, idurzadzenia,sqlu);
                 if (ret0.Equals("wykonano"))

@@ -236,7 +236,7 @@ namespace solmevel
                 var sj = "";
 
                 sj = $@"
-                                Insert into [{zmr.ReplaceAmrykany(Tablica)}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,rodzdok) 
+                                Insert into [{zmr.ReplaceAmrykany(Tablica)}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,rodzdok,id_grprod) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -248,6 +248,7 @@ namespace solmevel
                                 ,isnull((select max(num_ndok) from {zmr.ReplaceAmrykany(Tablica)} where year(ddout_data_wyst)={DateTime.Now.Year.ToString()} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{zmr.ReplaceAmrykany(Magazyn)}'),0) and  smz_id=0),0)+1
                                 ,'{zmr.ReplaceAmrykany(user)}'
                                 ,29
+                                ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{zmr.ReplaceAmrykany(GrupaProd)}'), 0)
                                 )";
 
 
@@ -399,7 +400,7 @@ namespace solmevel
                                 )";
 
                     }
-                    else if (Ilosc.Equals(""))
+                    else
                     {
                         s2 = $@"Insert into [{zmr.ReplaceAmrykany(Tablica)}_ZAWART](DDOUT_ID,PROD_ID,CENAMAG,Zddout_ilosc,Zddout_ilosc_braki,ilosc_na_magazyn,zid_parti,id_poz
                                 ,ZDDOUT_CENA_n_BEZR ,ZDDOUT_CENA_B_BEZR ,RABAT_CEN,zddout_vat,zddout_cena_n,zddout_cena_b,zddout_cena_n2,zddout_cena_b2)
@@ -433,7 +434,7 @@ namespace solmevel
                     {
                         s3 = $"update t set Zddout_ilosc={zmr.ReplaceAmrykany(Ilosc.Replace(",", "."))},ilosc_na_magazyn={zmr.ReplaceAmrykany(Ilosc.Replace(",", "."))},Zddout_ilosc_BRAKI=0   from {zmr.ReplaceAmrykany(Tablica)}_ZAWART as t where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + id_poz;
                     }
-                    else if (Ilosc.Equals(""))
+                    else
                     {
                         s3 = $"update t set Zddout_ilosc={zmr.ReplaceAmrykany(BrakiNadwyzki.Replace(",", "."))},ilosc_na_magazyn={zmr.ReplaceAmrykany(BrakiNadwyzki.Replace(",", "."))},Zddout_ilosc_BRAKI={zmr.ReplaceAmrykany(BrakiNadwyzki.Replace(",", "."))} from {zmr.ReplaceAmrykany(Tablica)}_ZAWART as t where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + id_poz;
                     }
