@@ -222,17 +222,17 @@ namespace solmevel
                         p.prod_id
                         ,p.prod_naz_skrot
                         ,p.prod_nazwa_id
-                        ,isnull((select replace(cast(round((dzz.zddout_ilosc),3) as nvarchar),'.000000','') from dok_dz_zawart as dzz inner join dok_dz as dz on dzz.ddout_id=dz.ddout_id 
+                        ,isnull((select round((dzz.zddout_ilosc),3) from dok_dz_zawart as dzz inner join dok_dz as dz on dzz.ddout_id=dz.ddout_id 
                                     where dzz.prod_id=p.prod_id 
-                                        and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}' and {1}),0)
+                                        and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}'),0) and {1}
                                         {2}
                                 ),0)
-                        +isnull((select replace(cast(round((dzz.ilosc2),3) as nvarchar),'.000000','') from dok_zam_zawart as dzz inner join dok_dz as dz on dzz.ddout_id=dz.ddout_id 
+                        +isnull((select round((dzz.ilosc2),3) from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
                                     where dzz.prod_id=p.prod_id 
-                                        and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}' and {1}),0)
+                                        and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}'),0) and {3}
                                         {2}
                                 ),0) as ilosc
-                        from produkty as p where 1=1", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today, "D.DATA", DateTime.Today), sql_z_grupaPr);
+                        from produkty as p where 1=1", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today, "dz.ddout_data_wyst", DateTime.Today), sql_z_grupaPr, zmr.Dat(user, g, idurzadzenia, DateTime.Today, "dz.DATA", DateTime.Today));
 
                 SQL_ilosc += sql_z_grupaPr;
 
