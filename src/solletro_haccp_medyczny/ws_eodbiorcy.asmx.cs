@@ -411,7 +411,7 @@ namespace solmevel
 
                 String insertSQL1 = "";
                 insertSQL1 = String.Format(@"
-                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok) 
+                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,id_grprod) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -420,6 +420,7 @@ namespace solmevel
                                 ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
                                 ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
                                 ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
+                                ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{9}'), 0)
                                 )", zmr.ReplaceAmrykany(kon_naz_skrot),
                                         DateTime.Now.Month.ToString(),
                                         DateTime.Now.Year.ToString(),
@@ -428,7 +429,7 @@ namespace solmevel
                                                 "1",
                                         "",
                                         zmr.ReplaceAmrykany(Magazyn),
-                                        user);
+                                        user, zmr.ReplaceAmrykany(GrupaProd));
 
                 String ok = pb1.WykonajIIN_pusta(user, g, idurzadzenia, insertSQL1);
                 if (ok.Equals("wykonano"))
@@ -552,7 +553,7 @@ namespace solmevel
 
                 String insertSQL1 = "";
                 String aamodyfikacja = @"
-                            Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,id_grprod,kier_id) 
+                            Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,id_grprod,kier_id,numer_dok_wis) 
                             Values(
                             DATEADD(day, {10}, getdate())
                             ,DATEADD(day, {10}, getdate())
@@ -564,6 +565,7 @@ namespace solmevel
                             ,'{8}'
                             ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{9}'), 0)
                             ,isnull((Select top 1 kier.KONH_ID from [KONTRAHENCI] as kier WHERE kier.KONH_NAZ_SKROT='{11}'),0)
+                            ,'{14}'
                             )";
 
                 insertSQL1 = String.Format(aamodyfikacja, zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(),
@@ -574,7 +576,7 @@ namespace solmevel
                                         "",
                                         zmr.ReplaceAmrykany(Magazyn),
                                         user,
-                                        zmr.ReplaceAmrykany(GrupaProd), idni, zmr.ReplaceAmrykany(kier_skrot), num_str, num_ndok);
+                                        zmr.ReplaceAmrykany(GrupaProd), idni, zmr.ReplaceAmrykany(kier_skrot), num_str, num_ndok, bilansData);
 
                 
                 String ok = pb1.WykonajIIN_pusta(user, g, idurzadzenia, insertSQL1);

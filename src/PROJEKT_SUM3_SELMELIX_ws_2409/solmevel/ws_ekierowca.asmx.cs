@@ -472,7 +472,7 @@ namespace solmevel
                                 , SQL_CENY_1, SQL_CENY_2, SQL_CENY_3, SQL_CENY_4, SQL_CENY_5, SQL_CENY_6, SQL_CENY_7, SQL_CENY_8);
 
                     }
-                    else if (Ilosc.Equals(""))
+                    else
                     {
                         SQL4 = String.Format(@"Insert into [{8}_ZAWART](DDOUT_ID,PROD_ID,CENAMAG,Zddout_ilosc,Zddout_ilosc_braki,ilosc_na_magazyn,zid_parti,id_poz
                                 ,ZDDOUT_CENA_n_BEZR ,ZDDOUT_CENA_B_BEZR ,RABAT_CEN,zddout_vat,zddout_cena_n,zddout_cena_b,zddout_cena_n2,zddout_cena_b2)
@@ -497,7 +497,7 @@ namespace solmevel
                     {
                         SQL4 = String.Format(@"update t set Zddout_ilosc={1},ilosc_na_magazyn={1},Zddout_ilosc_BRAKI=0   from {0}_ZAWART as t where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + id_poz_do_aktual + "", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
                     }
-                    else if (Ilosc.Equals(""))
+                    else
                     {
                         SQL4 = String.Format(@"update t set Zddout_ilosc={1},ilosc_na_magazyn={1},Zddout_ilosc_BRAKI={1} from {0}_ZAWART as t where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + id_poz_do_aktual + "", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(BrakiNadwyzki.Replace(",", ".")));
                     }

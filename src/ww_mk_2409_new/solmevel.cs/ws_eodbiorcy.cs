@@ -84,13 +84,14 @@ namespace solmevel
                             ,{10}
                             ,{9}
                             ,'{8}'
+                            ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{11}'), 0)
                             )", zmr.ReplaceAmrykany(kon_naz_skrot)
                 , DateTime.Now.Month.ToString()
                 , DateTime.Now.Year.ToString()
                 , zmr.ReplaceAmrykany(Tablica)
                 , zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn))
                 , pole_priorytet_str
-                        , "", zmr.ReplaceAmrykany(Magazyn), user, sql_ndok, sql_nd_wew);
+                        , "", zmr.ReplaceAmrykany(Magazyn), user, sql_ndok, sql_nd_wew, zmr.ReplaceAmrykany(GrupaProd));
 
 
                 string wynik = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql_zamowienie);
@@ -454,7 +455,7 @@ namespace solmevel
                 string sql_zamowienie = "";
 
                 sql_zamowienie = String.Format(@"
-                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,rodzdok) 
+                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,rodzdok,id_grprod) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -465,12 +466,13 @@ namespace solmevel
                                 ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
                                 ,'{8}'
                                 ,29
+                                ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{9}'), 0)
                                 )", zmr.ReplaceAmrykany(kon_naz_skrot)
                                 , DateTime.Now.Month.ToString()
                                 , DateTime.Now.Year.ToString()
                                 , zmr.ReplaceAmrykany(Tablica)
                                 , zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn))
-                                , "1", "", zmr.ReplaceAmrykany(Magazyn), user);
+                                , "1", "", zmr.ReplaceAmrykany(Magazyn), user, zmr.ReplaceAmrykany(GrupaProd));
                 string wynik = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql_zamowienie);
 
 

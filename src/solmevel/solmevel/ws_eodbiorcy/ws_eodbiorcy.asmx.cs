@@ -156,7 +156,6 @@ namespace solmevel
                     }
                     else
                     {
-                        if (Ilosc.Equals(""))
                         {
                             zapytanie = string.Format(@"Insert into [{8}_ZAWART](DDOUT_ID,PROD_ID,CENAMAG,Zddout_ilosc,Zddout_ilosc_braki,ilosc_na_magazyn,zid_parti,id_poz
                                 ,ZDDOUT_CENA_n_BEZR ,ZDDOUT_CENA_B_BEZR ,RABAT_CEN,zddout_vat,zddout_cena_n,zddout_cena_b,zddout_cena_n2,zddout_cena_b2)
@@ -182,7 +181,6 @@ namespace solmevel
                     }
                     else
                     {
-                        if (Ilosc.Equals(""))
                         {
                             upd = string.Format(@"update t set Zddout_ilosc={1},ilosc_na_magazyn={1},Zddout_ilosc_BRAKI={1} from {0}_ZAWART as t where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + idpoz, zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(BrakiNadwyzki.Replace(",", ".")));
                         }
