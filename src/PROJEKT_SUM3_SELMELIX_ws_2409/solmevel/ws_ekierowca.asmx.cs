@@ -83,7 +83,7 @@ namespace solmevel
                 }
                 string SQL4 = "";
                 string pole = @"
-                            Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,id_grprod,kier_id) 
+                            Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,id_grprod,kier_id,numer_dok_wis) 
                             Values( 
                             DATEADD(day, {10}, getdate())
                             ,DATEADD(day, {10}, getdate())
@@ -95,6 +95,7 @@ namespace solmevel
                             ,'{8}'
                             ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{9}'), 0)
                             ,isnull((Select top 1 kier.KONH_ID from [KONTRAHENCI] as kier WHERE kier.KONH_NAZ_SKROT='{11}'),0)
+                            ,'{14}'
                             )";
                 SQL4 = String.Format(pole,
                     zmr.ReplaceAmrykany(kon_naz_skrot),
@@ -110,7 +111,7 @@ namespace solmevel
                     dnizwr_,
                     zmr.ReplaceAmrykany(kier_skrot),
                     numer_wew2,
-                    numer_wew);
+                    numer_wew, broki_brak);
                 string dod = pb1.WykonajIIN_pusta(user, g, idurzadzenia, SQL4);
                 if (dod.Equals("wykonano"))
                 {

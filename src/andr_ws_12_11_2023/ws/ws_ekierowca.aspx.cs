@@ -542,7 +542,7 @@ namespace solmevel
 
                 var sw = "";
                 sw = String.Format(@"
-                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok) 
+                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,id_grprod) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -551,13 +551,14 @@ namespace solmevel
                                 ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
                                 ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
                                 ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
+                                ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{9}'), 0)
                                 )", zmr.ReplaceAmrykany(kon_naz_skrot)
                                 , DateTime.Now.Month.ToString()
                                 , DateTime.Now.Year.ToString()
                                 , zmr.ReplaceAmrykany(Tablica)
                                 , zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn))
                                 , "1", ""
-                                , zmr.ReplaceAmrykany(Magazyn), user);
+                                , zmr.ReplaceAmrykany(Magazyn), user, zmr.ReplaceAmrykany(GrupaProd));
 
                 var spusta = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sw);
                 if (spusta.Equals("wykonano"))
