@@ -148,5 +148,26 @@ namespace solmevel.tests
             Assert.Equal("Błąd", s.mk_Dodaj_inw_pozycje(U, G, I, "dok_rei", id, "", "1"));
             Assert.Equal("9.5", Pole("select ilosc_stanfaktyczny from dok_rei_zawart where ddout_id=" + id + " and prod_id=" + k[1]));
         }
+        [Fact]
+        public void LiniaZwrotuZIlosciaIBrakamiZapisujeBraki()
+        {
+            var k = Sklep("QBN");
+            var a = new ws_eodbiorca();
+            var id = a.mk_Dodaj_zwr(U, G, I, "dok_dz", "QBN", "0", "", "", "B", "");
+            a.mk_Dodaj_zwr_pozycje_pid(U, G, I, "dok_dz", id, k[1], "", "1");
+            Assert.Equal("mk_Dodaj_zwr_pozycje:" + id, a.mk_Dodaj_zwr_pozycje_pid(U, G, I, "dok_dz", id, k[1], "3", "2"));
+            var y = new ws_esklepy();
+            Assert.Equal("Dodaj_zwr_pozycje:" + id, y.mk_Dodaj_zwr_pozycje(U, G, I, "dok_dz", id, "QBNP2", "3", "2"));
+            Assert.Equal("Dodaj_zwr_pozycje:" + id, y.mk_Dodaj_zwr_pozycje(U, G, I, "dok_dz", id, "QBNP2", "3", "4"));
+            var b = new ws_eodbiorcy();
+            Baza.Wykonaj("delete from dok_dz_zawart where ddout_id=" + id);
+            Assert.Equal("mk_Dodaj_zwr_pozycje:" + id, b.mk_Dodaj_zwr_pozycje(U, G, I, "dok_dz", id, "QBNP1", "3", "5"));
+            Assert.Equal("mk_Dodaj_zwr_pozycje:" + id, b.mk_Dodaj_zwr_pozycje(U, G, I, "dok_dz", id, "QBNP1", "3", "6"));
+            var c = new ws_ekierowca();
+            Assert.Equal("mk_Dodaj_zwr_pozycje:" + id, c.mk_Dodaj_zwr_pozycje(U, G, I, "dok_dz", id, "QBNP2", "3", "7"));
+            Assert.Equal("mk_Dodaj_zwr_pozycje:" + id, c.mk_Dodaj_zwr_pozycje(U, G, I, "dok_dz", id, "QBNP2", "3", "8"));
+            Assert.Equal("6", Pole("select zddout_ilosc_braki from dok_dz_zawart where ddout_id=" + id + " and prod_id=" + k[1]));
+            Assert.Equal("8", Pole("select zddout_ilosc_braki from dok_dz_zawart where ddout_id=" + id + " and prod_id=" + k[2]));
+        }
     }
 }
