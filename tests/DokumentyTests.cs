@@ -145,8 +145,8 @@ namespace solmevel.tests
         internal static void Rud()
         {
             Baza.Wykonaj("delete from s_RUD where id_RUD in (901,902)",
-                "insert into s_RUD(id_RUD,Nazwa,active,id_lp,Rodzajpola,komunikat) values(901,'Gotówka',1,1,'kwota','')",
-                "insert into s_RUD(id_RUD,Nazwa,active,id_lp,Rodzajpola,komunikat) values(902,'Karty',1,2,'kwota','')");
+                "insert into s_RUD(id_RUD,Nazwa,active,id_lp,Rodzajpola,komunikat) values(901,'Gotówka',1,1,1,'')",
+                "insert into s_RUD(id_RUD,Nazwa,active,id_lp,Rodzajpola,komunikat) values(902,'Karty',1,2,1,'')");
         }
 
         [Fact]
