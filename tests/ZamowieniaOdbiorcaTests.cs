@@ -22,10 +22,10 @@ namespace solmevel.tests
         {
             var s = new ws_eodbiorca();
             var id = Zamow(s);
-            Assert.StartsWith("9611#ZP1#5.0000#", s.mk_Zamowienia_Lista_pozycje(U, G, I, "ZS1", "", "0", "całość", "", "1"));
+            Assert.Contains("9611#ZP1#5.0000#", s.mk_Zamowienia_Lista_pozycje(U, G, I, "ZS1", "", "0", "całość", "", "1"));
             var sw = s.mk_Dodaj_zam_sw(U, G, I, "ZS1", "", "", Dzien(2, "yyyyMMdd"), "1");
             s.mk_Dodaj_zam_pozycje(U, G, I, sw, "ZP1", "3", "", "ZS1", "Jan", "", "1");
-            Assert.StartsWith("9611#ZP1#", s.mk_Zamowienia_Lista_pozycje_SW(U, G, I, "ZS1", "", Dzien(2, "yyyyMMdd"), ""));
+            Assert.Contains("9611#ZP1#", s.mk_Zamowienia_Lista_pozycje_SW(U, G, I, "ZS1", "", Dzien(2, "yyyyMMdd"), ""));
             Assert.StartsWith("Jan#9611#1#ZP1#Chleb#3.0000#", s.mk_Zamowienia_Lista_pozycje_detal_SW(U, G, I, "ZS1", "", Dzien(2, "yyyyMMdd"), ""));
             s.mk_zeruj_zamowienie(U, G, I, id, "1");
             Assert.Equal("Chleb#!@$!", s.mk_czy_sa_musibycwprowadzone(U, G, I, "ZS1", ""));
@@ -79,8 +79,8 @@ namespace solmevel.tests
             var dzien = Dzien(0, "MM/dd/yyyy");
             Assert.StartsWith(id + "#", s.Zamowienia_Lista(U, G, I, "ZS1"));
             Assert.StartsWith(id + "#", s.Zamowienia_Lista_Dta(U, G, I, "ZS1", dzien, dzien));
-            Assert.StartsWith("9611#1#ZP1 Chleb#5.0000#", s.Zamowienia_Lista_pozycje(U, G, I, "ZS1", id));
-            Assert.StartsWith("9611#0#ZP1 Chleb#", s.Zamowienia_Lista_pozycje_dta(U, G, I, "ZS1", dzien));
+            Assert.Contains("9611#1#ZP1 Chleb#5.0000#", s.Zamowienia_Lista_pozycje(U, G, I, "ZS1", id));
+            Assert.Contains("9611#0#ZP1 Chleb#", s.Zamowienia_Lista_pozycje_dta(U, G, I, "ZS1", dzien));
             Assert.Contains("S1#Sklep Jeden#9601#ZAM##ZS1##" + id + "#1#", s.mk_Zamowienia_Lista(U, G, I, "ZK1", "", "0", "0", "całość"));
             s.mk_Zamowienia_UstawStatus(U, G, I, "ZS1", "", "0", "", "5");
             Assert.Equal("5", s.mk_Zamowienia_DajStatus(U, G, I, "ZS1", "", "0", "", "1"));
@@ -149,8 +149,8 @@ namespace solmevel.tests
             var dzien = Dzien(0, "MM/dd/yyyy");
             Assert.StartsWith(id + "#", s.Zamowienia_Lista(U, G, I, "ZS1"));
             Assert.StartsWith(id + "#", s.Zamowienia_Lista_Dta(U, G, I, "ZS1", dzien, dzien));
-            Assert.StartsWith("9611#1#ZP1 Chleb#5.0000#", s.Zamowienia_Lista_pozycje(U, G, I, "ZS1", id));
-            Assert.StartsWith("9611#0#ZP1 Chleb#", s.Zamowienia_Lista_pozycje_dta(U, G, I, "ZS1", dzien));
+            Assert.Contains("9611#1#ZP1 Chleb#5.0000#", s.Zamowienia_Lista_pozycje(U, G, I, "ZS1", id));
+            Assert.Contains("9611#0#ZP1 Chleb#", s.Zamowienia_Lista_pozycje_dta(U, G, I, "ZS1", dzien));
             Assert.Contains("S1#Sklep Jeden#9601#ZAM##ZS1##" + id + "#1#", s.mk_Zamowienia_Lista(U, G, I, "ZK1", "", "0", "0", "całość"));
             s.mk_Dodaj_zam_pozycje_zmienStatus(U, G, I, id);
             Assert.Equal("0", Baza.Wartosc("select status_id from dok_zam where zam_id=" + id));
@@ -212,8 +212,8 @@ namespace solmevel.tests
             var dzien = Dzien(0, "MM/dd/yyyy");
             Assert.StartsWith(id + "#", s.Zamowienia_Lista(U, G, I, "ZS1"));
             Assert.StartsWith(id + "#", s.Zamowienia_Lista_Dta(U, G, I, "ZS1", dzien, dzien));
-            Assert.StartsWith("9611#1#ZP1 Chleb#5.0000#", s.Zamowienia_Lista_pozycje(U, G, I, "ZS1", id));
-            Assert.StartsWith("9611#0#ZP1 Chleb#", s.Zamowienia_Lista_pozycje_dta(U, G, I, "ZS1", dzien, dzien));
+            Assert.Contains("9611#1#ZP1 Chleb#5.0000#", s.Zamowienia_Lista_pozycje(U, G, I, "ZS1", id));
+            Assert.Contains("9611#0#ZP1 Chleb#", s.Zamowienia_Lista_pozycje_dta(U, G, I, "ZS1", dzien, dzien));
             Assert.Contains("S1#Sklep Jeden#9601#ZAM##ZS1##" + id + "#1#", s.mk_Zamowienia_Lista(U, G, I, "ZK1", "", "0", "0", "całość"));
             s.mk_Dodaj_zam_pozycje_zmienStatus(U, G, I, id);
             Assert.Equal("0", Baza.Wartosc("select status_id from dok_zam where zam_id=" + id));

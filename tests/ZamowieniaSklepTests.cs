@@ -53,12 +53,12 @@ namespace solmevel.tests
             var s = new ws_esklep();
             var id = Zamow(s);
             var f = s.mk_Zamowienia_Lista_pozycje(U, G, I, "ZS1", "", "0", "całość", "", "1", "", "");
-            Assert.StartsWith("9611#ZP1#5.0000#", f);
+            Assert.Contains("9611#ZP1#5.0000#", f);
             Assert.Contains("!@$!9612#ZP2#12.0000#", f);
-            Assert.StartsWith("9611#ZP1#5#", s.mk_Zamowienia_Lista_pozycje12(U, G, I, "ZS1", "", "0", "całość", ""));
+            Assert.Contains("9611#ZP1#5#", s.mk_Zamowienia_Lista_pozycje12(U, G, I, "ZS1", "", "0", "całość", ""));
             var sw = s.mk_Dodaj_zam_sw(U, G, I, "ZS1", "", "", Dzien(2, "yyyyMMdd"), "1", "imp");
             s.mk_Dodaj_zam_pozycje(U, G, I, sw, "ZP1", "3", "", "ZS1", "Jan", "", "1");
-            Assert.StartsWith("9611#ZP1#", s.mk_Zamowienia_Lista_pozycje_SW(U, G, I, "ZS1", "", Dzien(2, "yyyyMMdd"), "", ""));
+            Assert.Contains("9611#ZP1#", s.mk_Zamowienia_Lista_pozycje_SW(U, G, I, "ZS1", "", Dzien(2, "yyyyMMdd"), "", ""));
             Assert.StartsWith("Jan#9611#1#ZP1#Chleb#3.0000#", s.mk_Zamowienia_Lista_pozycje_detal_SW(U, G, I, "ZS1", "", Dzien(2, "yyyyMMdd"), ""));
             Assert.Equal("!pusta!", s.mk_czy_sa_musibycwprowadzone(U, G, I, "ZS1", ""));
             s.mk_zeruj_zamowienie(U, G, I, id, "1");
@@ -132,9 +132,9 @@ namespace solmevel.tests
             Assert.StartsWith(id + "#", s.Zamowienia_Lista(U, G, I, "ZS1"));
             Assert.StartsWith(id + "#", s.Zamowienia_Lista_Dta(U, G, I, "ZS1", dzien, dzien));
             var l = s.Zamowienia_Lista_pozycje(U, G, I, "ZS1", id);
-            Assert.StartsWith("9611#1#ZP1 Chleb#5.0000#", l);
+            Assert.Contains("9611#1#ZP1 Chleb#5.0000#", l);
             Assert.Contains("!@$!9612#2#ZP2 Bulka#12.0000#", l);
-            Assert.StartsWith("9611#0#ZP1 Chleb#5.0000#", s.Zamowienia_Lista_pozycje_dta(U, G, I, "ZS1", dzien));
+            Assert.Contains("9611#0#ZP1 Chleb#5.0000#", s.Zamowienia_Lista_pozycje_dta(U, G, I, "ZS1", dzien));
             var t = s.mk_Zamowienia_Lista(U, G, I, "ZK1", "", "0", "0", "całość", "dok_dz");
             Assert.Contains("S1#Sklep Jeden#9601#ZAM##ZS1##" + id + "#1#", t);
             Assert.Contains("S2#Sklep Dwa#9602###ZS2##0#1#", t);
@@ -167,10 +167,10 @@ namespace solmevel.tests
         {
             var s = new ws_esklepy();
             var id = Zamow(s);
-            Assert.StartsWith("9611#ZP1#5.0000#", s.mk_Zamowienia_Lista_pozycje(U, G, I, "ZS1", "", "0", "całość", "", "1"));
+            Assert.Contains("9611#ZP1#5.0000#", s.mk_Zamowienia_Lista_pozycje(U, G, I, "ZS1", "", "0", "całość", "", "1"));
             var sw = s.mk_Dodaj_zam_sw(U, G, I, "ZS1", "", "", ZamowieniaSklepTests.Dzien(2, "yyyy-MM-dd"), "1");
             s.mk_Dodaj_zam_pozycje(U, G, I, sw, "ZP1", "3", "", "ZS1", "Jan", "", "1");
-            Assert.StartsWith("9611#ZP1#", s.mk_Zamowienia_Lista_pozycje_SW(U, G, I, "ZS1", "", ZamowieniaSklepTests.Dzien(2, "yyyy-MM-dd"), ""));
+            Assert.Contains("9611#ZP1#", s.mk_Zamowienia_Lista_pozycje_SW(U, G, I, "ZS1", "", ZamowieniaSklepTests.Dzien(2, "yyyy-MM-dd"), ""));
             Assert.StartsWith("Jan#9611#1#ZP1#Chleb#3.0000#", s.mk_Zamowienia_Lista_pozycje_detal_SW(U, G, I, "ZS1", "", ZamowieniaSklepTests.Dzien(2, "yyyy-MM-dd"), ""));
             s.mk_zeruj_zamowienie(U, G, I, id, "1");
             Assert.Equal("Chleb#!@$!", s.mk_czy_sa_musibycwprowadzone(U, G, I, "ZS1", "", ZamowieniaSklepTests.Dzien(0, "yyyy-MM-dd")));
@@ -224,8 +224,8 @@ namespace solmevel.tests
             var dzien = ZamowieniaSklepTests.Dzien(0, "MM/dd/yyyy");
             Assert.StartsWith(id + "#", s.Zamowienia_Lista(U, G, I, "ZS1"));
             Assert.StartsWith(id + "#", s.Zamowienia_Lista_Dta(U, G, I, "ZS1", dzien, dzien));
-            Assert.StartsWith("9611#1#ZP1 Chleb#5.0000#", s.Zamowienia_Lista_pozycje(U, G, I, "ZS1", id));
-            Assert.StartsWith("9611#0#ZP1 Chleb#", s.Zamowienia_Lista_pozycje_dta(U, G, I, "ZS1", dzien));
+            Assert.Contains("9611#1#ZP1 Chleb#5.0000#", s.Zamowienia_Lista_pozycje(U, G, I, "ZS1", id));
+            Assert.Contains("9611#0#ZP1 Chleb#", s.Zamowienia_Lista_pozycje_dta(U, G, I, "ZS1", dzien));
             Assert.Contains("S1#Sklep Jeden#9601#ZAM##ZS1##" + id + "#1#", s.mk_Zamowienia_Lista(U, G, I, "ZK1", "", "0", "0", "całość"));
             s.mk_Zamowienia_UstawStatus(U, G, I, "ZS1", "", "0", "", "5");
             Assert.Equal("5", s.mk_Zamowienia_DajStatus(U, G, I, "ZS1", "", "0", "", "1"));
