@@ -37,7 +37,7 @@ namespace solmevel.tests
                 "insert into kontrahenci_rabaty_cen(konh_id,prod_id,CENA_PO_RABACIE_B) values(9601,9612,3)");
         }
 
-        /// An order for ZS1 tomorrow: ZP1 5, ZP2 12.
+        /// An order for ZS1 today: ZP1 5, ZP2 12.
         static string Zamow(ws_esklep s)
         {
             var id = s.mk_Dodaj_zam(U, G, I, "ZS1", "", "", "0", "", "imp");
