@@ -1635,7 +1635,7 @@ namespace solmevel
                             ,t.zdata_operacji=getdate() 
                             from {0}_ZAWART as t inner join {0} as td on t.ddout_id=td.ddout_id where t.ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and t.id_poz=" + id_poz + " and td.zbiorczy_id<>0", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(calla.Replace(",", ".")));
                         string sql222 = pb1.WykonajUPD(user, g, idurzadzenia, sql22);
-                        if (sql222.Equals("ok"))
+                        if (sql222.Equals("wykonano"))
                         {
                             sql2 = sql222;
                         }
@@ -1657,7 +1657,7 @@ namespace solmevel
                             ,t.zdata_operacji=getdate() 
                             from {0}_ZAWART as t inner join {0} as td on t.ddout_id=td.ddout_id where t.ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and t.id_poz=" + id_poz + " and td.zbiorczy_id<>0", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(calla.Replace(",", ".")));
                         string sql222 = pb1.WykonajUPD(user, g, idurzadzenia, sql22);
-                        if (sql222.Equals("ok"))
+                        if (sql222.Equals("wykonano"))
                         {
                             sql2 = sql222;
                         }

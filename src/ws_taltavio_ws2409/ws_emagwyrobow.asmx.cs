@@ -77,7 +77,7 @@ namespace solmevel
                     {
                         return $"Błąd zapisu wydruku (3b) {e.ToString()}";
                     }
-                    odp1 = odczytane.Split('#');
+                    odp1 = odczytane.Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
                     var xxx = "";
 
                     for (int i = 0; i < odp1.Count(); i++)
@@ -1093,7 +1093,7 @@ namespace solmevel
                                     ,getdate()
                                     ,getdate()
                                     ,isnull((select top 1 ID_KierTr from [S_trasyzam] as kie where [NAZWA_TRASY]='{0}'),0) 
-                                    ,{12}
+                                    ,{13}
                                     ,'{5}'
                                     ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
                                     ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{6}'),0)
@@ -1106,7 +1106,7 @@ namespace solmevel
                                     ";
 
 
-                 zapytdodaj = zapytdodaj + string.Format(zapytwartosci, zmr.ReplaceAmrykany(trasa), zmr.ReplaceAmrykany(DateTime.Now.Month.ToString()), zmr.ReplaceAmrykany(DateTime.Now.Year.ToString()), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(kurs), zmr.ReplaceAmrykany(Sklep), zmr.ReplaceAmrykany(mwp_id),konh_id);
+                 zapytdodaj = zapytdodaj + string.Format(zapytwartosci, zmr.ReplaceAmrykany(trasa), zmr.ReplaceAmrykany(DateTime.Now.Month.ToString()), zmr.ReplaceAmrykany(DateTime.Now.Year.ToString()), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(kurs), zmr.ReplaceAmrykany(Sklep), zmr.ReplaceAmrykany(mwp_id),konh_id,filtrkier);
 
                 //mwp_id
                 if (!mwp_id.Equals(""))

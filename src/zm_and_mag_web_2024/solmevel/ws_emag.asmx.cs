@@ -264,6 +264,7 @@ namespace solmevel
                 string[] wynik=pb1.SQL_Select(user, g, idurzadzenia, byc, wyn);
                 try
                 {
+                    if (wynik[0].Equals("")) throw new IndexOutOfRangeException();
                     id_parti = wynik[0];
                     Pparti = wynik[2];
                     Pilo = wynik[3];
@@ -530,7 +531,7 @@ namespace solmevel
                             where sp.Numer_parti<>'' 
                             and dz.prod_id = sp.prod_id 
                             and d.ddout_id = {0}
-                            GROUP BY  d.MAGAZYN_ID,dz.zid_parti,d.ddout_id,dz.prod_id,d.data_utworzenia,p." + pb1.Pskr() + @",sp.Numer_parti,sp.Termin_waznosci
+                            GROUP BY  d.MAGAZYN_ID,dz.zid_parti,d.ddout_id,dz.prod_id,d.data_utworzenia,p." + pb1.Pskr() + @",sp.Numer_parti,sp.Termin_waznosci,zddout_cena_n
                             HAVING {1}>0
                             and isnull(
                               (Select round(sum(SM.ILOSC_RAZEM),3) as Ilosc 
@@ -823,7 +824,7 @@ namespace solmevel
             {
                 string byc = string.Format("Update PRODUKTY set prod_kod_ean='{0}' from produkty where " + pb1.Pskr() + " = '{1}'"
                     , zmr.ReplaceAmrykany(Kod_EAN.TrimEnd('\r', '\n')), zmr.ReplaceAmrykany(naz_skrot));
-                return pb1.Sql_Update(user, g, idurzadzenia, byc, "PROD_ID");
+                return pb1.WykonajUPD(user, g, idurzadzenia, byc);
             }
             catch (Exception ep)
             {
@@ -933,9 +934,9 @@ namespace solmevel
 
               
                 string byc2 = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, byc3, wyn);
-                if (!byc2.ToLower().Contains("invalid column name"))
+                if (!byc2.Equals("") && !byc2.ToLower().Contains("invalid column name"))
                 {
-                    byc += byc2;
+                    byc += "#" + byc2;
                 }
                 pb1.dologuIU(user, g, idurzadzenia, "Wypisz_rodzaje_dokumentow:" + byc);
                 return byc;
@@ -1939,6 +1940,7 @@ namespace solmevel
         {
             Ilosc = Ilosc.Replace(",", ".");
             Cena = Cena.Replace(",", ".");
+            if (Cena.Equals("")) Cena = "0";
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Dodaj_PZ_PozycjeEAN")) return "Błąd";
             try
             {
@@ -2056,7 +2058,7 @@ namespace solmevel
                             if (Termin.Equals("") || Termin.Equals("0"))
                             {
                                 exec = string.Format(@"Insert into [S_partie](Numer_parti,Prod_id,KODEan,POJEMNOSC_OPAKOWNIA,Konh_id)
-                              Values('{0}','{1}'      ,'{3}','{4}',isnull((SELECT top 1 dok_pz.KONH_ID FROM [{5}] WHERE dok_pz.ddout_id={6}), 0))"
+                              Values('{0}','{1}'      ,'{3}','{4}',isnull((SELECT top 1 dok_pz.KONH_ID FROM [{5}] as dok_pz WHERE dok_pz.ddout_id={6}), 0))"
                                             , zmr.ReplaceAmrykany(Partia), zmr.ReplaceAmrykany(PEan)
                                             , zmr.ReplaceAmrykany(Termin), zmr.ReplaceAmrykany(Ean), 1, zmr.ReplaceAmrykany(Tablica),
                                             zmr.ReplaceAmrykany(ZwrotId));
@@ -2064,7 +2066,7 @@ namespace solmevel
                             else
                             {
                                 exec = string.Format(@"Insert into [S_partie](Numer_parti,Prod_id,Termin_waznosci,KODEan,POJEMNOSC_OPAKOWNIA,Konh_id)
-                              Values('{0}','{1}','{2}','{3}','{4}',isnull((SELECT top 1 dok_pz.KONH_ID FROM [{5}] WHERE dok_pz.ddout_id={6}), 0))"
+                              Values('{0}','{1}','{2}','{3}','{4}',isnull((SELECT top 1 dok_pz.KONH_ID FROM [{5}] as dok_pz WHERE dok_pz.ddout_id={6}), 0))"
                                             , zmr.ReplaceAmrykany(Partia), zmr.ReplaceAmrykany(PEan)
                                             , zmr.ReplaceAmrykany(Termin), zmr.ReplaceAmrykany(Ean), 1, zmr.ReplaceAmrykany(Tablica),
                                             zmr.ReplaceAmrykany(ZwrotId));
@@ -2246,6 +2248,8 @@ namespace solmevel
             Ilosc = Ilosc.Replace(",", ".");
             IloscOP = IloscOP.Replace(",", ".");
             Cena = Cena.Replace(",", ".");
+            if (Cena.Equals("")) Cena = "0";
+            if (IloscOP.Equals("")) IloscOP = "0";
             DateTime datan = DateTime.Today.Date;
             return zmm.wew_Dodaj_Pozycje_naz_skrot(user, g, idurzadzenia, Tablica, ZwrotId, naz_skrot, Ilosc, Partia, Cena, Producent, Termin, Sccc, "", datan, "", IloscOP, "");
 
@@ -2647,7 +2651,7 @@ namespace solmevel
                 string byc1 = string.Format(@"Select konh_naz_skrot + ' ' + replace(CAST(sum(SM.ILOSC_RAZEM)  AS decimal(19,3)),'.','.') as Iloscop  FROM [STANY_MAGAZYNOWE] as SM
                         inner join  Produkty as P on P.PROD_ID = SM.PROD_ID
                         inner join kontrahenci as k on k.konh_id=sm.id_sklepu
-                        Where p." + pb1.Pskr() + "='{0}' and SM.ID_SKLEPU<>0 and SM.ID_GRPROD=0 and SM.MAGAZYN_ID=0  group by P.PROD_ID"
+                        Where p." + pb1.Pskr() + "='{0}' and SM.ID_SKLEPU<>0 and SM.ID_GRPROD=0 and SM.MAGAZYN_ID=0  group by P.PROD_ID,konh_naz_skrot"
                     , zmr.ReplaceAmrykany(prodnazskrot));
                 string[] wyn1 = { "Iloscop" };
 
