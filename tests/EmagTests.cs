@@ -11,9 +11,9 @@ namespace solmevel.tests
         /// A raw-material store EMAG1 with product EM_MAKA (EAN 5900000000011), supplier EMDOST, shop EMSKLEP.
         static string Seed(params string[] dalej)
         {
-            Baza.Wykonaj("delete from stany_magazynowe where prod_id in (select prod_id from produkty where prod_naz_skrot like 'EM[_]%')",
-                "delete from s_partie where prod_id in (select prod_id from produkty where prod_naz_skrot like 'EM[_]%')",
-                "delete from produkty where prod_naz_skrot like 'EM[_]%'",
+            Baza.Wykonaj("delete from stany_magazynowe where prod_id in (select prod_id from produkty where prod_naz_skrot='EM_MAKA')",
+                "delete from s_partie where prod_id in (select prod_id from produkty where prod_naz_skrot='EM_MAKA')",
+                "delete from produkty where prod_naz_skrot='EM_MAKA'",
                 "delete from s_magazyny where nazwa like 'EMAG%'",
                 "delete from kontrahenci_parametry where konh_id in (select konh_id from kontrahenci where konh_naz_skrot like 'EM%')",
                 "delete from kontrahenci where konh_naz_skrot like 'EM%'",
@@ -41,6 +41,58 @@ namespace solmevel.tests
             Assert.StartsWith("P7~" + idp + "~", ws.Wypisz_partie_dla_produkty(U, G, D, "EMAG1", "EM_MAKA"));
             Assert.StartsWith(idp + "#", ws.Get_id_parti_termin_MagNskrPart(U, G, D, "EM_MAKA", "P7(" + idp + ")"));
             Assert.Equal("12.500", ws.Wypisz_stan_dla_partie_dla_produkty(U, G, D, "EMAG1", "EM_MAKA", idp));
+        }
+
+        [Fact]
+        public void MenuIListy()
+        {
+            Seed("delete from setup where nazwa='pma186'",
+                "delete from uzytkownicy_magazyny where user_id in (select user_id from uzytkownicy where nazwisko_uzytkownika='emkier')",
+                "delete from uzytkownicy where nazwisko_uzytkownika='emkier'",
+                "delete from s_linieprodukcyjne where nazwa like 'EMLINIA%'",
+                "insert into s_magazyny(nazwa,active,magprodukcyjny,magproby,magsurowcowy,wggruppordukcyjnych) values('EMAG2',-1,-1,0,-1,0)",
+                "delete from s_grupy_produkcyjne where grupa_w_zam='EMG'",
+                "insert into s_grupy_produkcyjne(grupa_w_zam,active) values('EMG',-1)",
+                "insert into uzytkownicy(nazwisko_uzytkownika) values('emkier')",
+                "insert into uzytkownicy_magazyny(user_id,magazyn_id,addmenu) select u.user_id,m.mag_id,'INWENTARYZACJA' from uzytkownicy as u, s_magazyny as m where u.nazwisko_uzytkownika='emkier' and m.nazwa='EMAG1'",
+                "insert into s_linieprodukcyjne(nazwa,mag_id,active,act_mag) select 'EMLINIA1',mag_id,-1,-1 from s_magazyny where nazwa='EMAG2'",
+                "insert into s_partie(prod_id,numer_parti,pojemnosc_opakownia,konh_id,kodean) select prod_id,'P8',1,0,'' from produkty where prod_naz_skrot='EM_MAKA'",
+                "insert into stany_magazynowe(prod_id,id_grprod,id_sklepu,magazyn_id,alokacja_id,cenamag,id_parti,ilosc_razem,ilosc_zak,dzien) select p.prod_id,0,0,m.mag_id,0,2,sp.id_parti,3,3,getdate() from produkty as p, s_partie as sp, s_magazyny as m where p.prod_naz_skrot='EM_MAKA' and sp.prod_id=p.prod_id and m.nazwa='EMAG1'");
+            var ws = new ws_emag();
+            Assert.Equal("STAN MAGAZYNU#PRZYJĘCIE ZEWNĘTRZNE#PRZYJĘCIE WG ZAMÓWIENIA#WYDANIE ZEWNĘTRZNE#PRZYJĘCIE Z INNEGO MAGAZYNU#WYDANIE DO INNEGO MAGAZYNU#INWENTARYZACJA",
+                ws.Wypisz_rodzaje_dokumentow("emkier", G, D, "EMAG1"));
+            Assert.Equal("STAN MAGAZYNU#WYDANIE NA PRODUKCJĘ#ZWROT Z PRODUKCJI#PONOWNE WYDANIE NA PRODUKCJĘ", ws.Wypisz_rodzaje_dokumentow("emkier", G, D, "EMAG2"));
+            Assert.Contains("EMAG2", ws.Wypisz_Magazyny(U, G, D).Split('#'));
+            Assert.Equal("EMAG1", ws.Wypisz_MagazynyPROD("emkier", G, D));
+            Assert.Contains("EMAG2;EMG", ws.Wypisz_MagazynyNA(U, G, D, "EMAG1", "").Split('#'));
+            Assert.Equal("tak", ws.czy_sa_linie_produkcyjne(U, G, D, "EMAG2"));
+            Assert.Equal("EMLINIA1", ws.Wypisz_Linie(U, G, D, "EMAG2"));
+            Assert.Contains("EMDOST", ws.Wypisz_Dostawcy_skrot(U, G, D).Split('#'));
+            Assert.DoesNotContain("EMDOST", ws.Wypisz_Sklepy_skrot(U, G, D).Split('#'));
+            Assert.Contains("EMSKLEP", ws.Wypisz_Sklepy_skrot(U, G, D).Split('#'));
+            Assert.Contains("EM_MAKA", ws.Wypisz_Surowce(U, G, D).Split('#'));
+            Assert.Equal("EM_MAKA", ws.Wypisz_Surowce_skrot_na_magazynie(U, G, D, "EMAG1"));
+        }
+
+        [Fact]
+        public void DokumentPrzyjeciaIWydania()
+        {
+            Seed("delete from dok_pz_zawart where ddout_id in (select ddout_id from dok_pz where magazyn_id in (select mag_id from s_magazyny where nazwa like 'EMAG%'))",
+                "delete from dok_pz where magazyn_id in (select mag_id from s_magazyny where nazwa like 'EMAG%')",
+                "delete from dok_rw_zawart where ddout_id in (select ddout_id from dok_rw where magazyn_id in (select mag_id from s_magazyny where nazwa like 'EMAG%'))",
+                "delete from dok_rw where magazyn_id in (select mag_id from s_magazyny where nazwa like 'EMAG%')");
+            var ws = new ws_emag();
+            var pz = ws.Dodaj_DOK_konh_naz_skrot(U, G, D, "DOK_PZ", "EMDOST", "EMAG1", "", "", "", "", "", "", "");
+            Assert.Equal(pz, ws.Dodaj_DOK_konh_naz_skrot(U, G, D, "DOK_PZ", "EMDOST", "EMAG1", "", "", "", "", "", "", ""));
+            Assert.Equal("wykonano", ws.Dodaj_PZ_PozycjeEAN(U, G, D, "DOK_PZ", pz, "5900000000011", "10", "B1", "", "", "2027-02-01", "", ""));
+            Assert.Equal(Baza.Wartosc("select konh_id from kontrahenci where konh_naz_skrot='EMDOST'"), Baza.Wartosc("select konh_id from s_partie where numer_parti='B1'"));
+            var idp = Baza.Wartosc("select id_parti from s_partie where numer_parti='B1'");
+            var rw = ws.Dodaj_DOK_konh_naz_skrot(U, G, D, "DOK_RW", "EMSKLEP", "EMAG1", "", "", "", "", "", "", "");
+            Assert.Equal("wykonano", ws.Dodaj_Pozycje_naz_skrot(U, G, D, "DOK_RW", rw, "EM_MAKA", "4", "B1(" + idp + ")", "", "", "", "", ""));
+            Assert.Equal("6.000", ws.Wypisz_stan_dla_partie_dla_produkty(U, G, D, "EMAG1", "EM_MAKA", idp));
+            var wcz = ws.Dodaj_DOK_data_wczorajsza_konh_naz_skrot(U, G, D, "DOK_PZ", "EMDOST", "EMAG1", "", "", "", "", "", "");
+            Assert.NotEqual(pz, wcz);
+            Assert.Equal(DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), Baza.Wartosc("select convert(varchar(10),ddout_data_wyst,120) from dok_pz where ddout_id=" + wcz));
         }
     }
 }
