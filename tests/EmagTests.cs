@@ -94,5 +94,77 @@ namespace solmevel.tests
             Assert.NotEqual(pz, wcz);
             Assert.Equal(DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), Baza.Wartosc("select convert(varchar(10),ddout_data_wyst,120) from dok_pz where ddout_id=" + wcz));
         }
+
+        [Fact]
+        public void PrzegladanieDokumentow()
+        {
+            Seed("delete from s_linieprodukcyjne where nazwa='EMLINIA1'",
+                "insert into s_magazyny(nazwa,active,magprodukcyjny,magproby,magsurowcowy,wggruppordukcyjnych) values('EMAG2',-1,-1,0,-1,0)",
+                "insert into s_linieprodukcyjne(nazwa,mag_id,active,act_mag) select 'EMLINIA1',mag_id,-1,-1 from s_magazyny where nazwa='EMAG2'",
+                "insert into s_partie(prod_id,numer_parti,pojemnosc_opakownia,konh_id,kodean) select prod_id,'P9',1,0,'' from produkty where prod_naz_skrot='EM_MAKA'",
+                "delete from dok_prs_zawart where ddout_id in (select ddout_id from dok_prs where magazyn_id not in (select mag_id from s_magazyny))",
+                "delete from dok_prs where magazyn_id not in (select mag_id from s_magazyny)",
+                "delete from dok_pzs where magazyn_id not in (select mag_id from s_magazyny)");
+            var ws = new ws_emag();
+            var prs = ws.Dodaj_DOK_konh_naz_skrot(U, G, D, "DOK_PRS", "", "EMAG2", "EMAG1", "", "", "", "", "EMLINIA1", "");
+            var pzs = ws.Dodaj_DOK_data_wczorajsza_konh_naz_skrot(U, G, D, "DOK_PZS", "", "EMAG2", "EMAG1", "", "", "", "EMLINIA1", prs);
+            var idp = Baza.Wartosc("select id_parti from s_partie where numer_parti='P9'");
+            Assert.Equal("wykonano", ws.Dodaj_Pozycje_naz_skrot(U, G, D, "DOK_PRS", prs, "EM_MAKA", "2", "P9(" + idp + ")", "", "", "", "", "1"));
+            var nrs = Baza.Wartosc("select ddout_numer from dok_prs where ddout_id=" + prs);
+            var nzs = Baza.Wartosc("select ddout_numer from dok_pzs where ddout_id=" + pzs);
+            Assert.Equal("1/" + DateTime.Today.Month + "/" + DateTime.Today.Year + "/EMAG2/EMLINIA1", nrs);
+            Assert.StartsWith(nrs + " ~~ ", ws.Zwroc_Dok_dzis(U, G, D, "DOK_PRS", "EMAG2"));
+            Assert.StartsWith(nrs + " ~~ ", ws.Zwroc_Dok_dzisNRZ(U, G, D, "DOK_PRS", "EMAG2"));
+            Assert.StartsWith(nzs + " ~~ ", ws.Zwroc_Dok(U, G, D, "DOK_PZS", "EMAG2"));
+            Assert.StartsWith(nzs + " ~~ ", ws.Zwroc_Dok_poza(U, G, D, "DOK_PZS", "EMAG1"));
+            Assert.StartsWith("EM_MAKA ~ 2", ws.Zwroc_Dok_zawart(U, G, D, "DOK_PRS", prs));
+            Assert.Contains(" ~ P9(" + idp + ") ~ ", ws.Zwroc_Dok_zawart(U, G, D, "DOK_PRS", prs));
+            Assert.Equal(prs + "#0#" + DateTime.Today.ToString("yyyy-MM-dd"), ws.Zwroc_Dok_id(U, G, D, "DOK_PRS", nrs));
+            Assert.Equal(prs, ws.Zwroc_z_dok_ID_DOK_PRS(U, G, D, "DOK_PZS", nzs));
+            Assert.Equal(prs, ws.Zwroc_z_dok_ID_DOK_PRS_ID(U, G, D, "DOK_PZS", pzs));
+            Assert.Equal("0", ws.Zwroc_z_dok_ID_DOK_PZS(U, G, D, "DOK_PRS", nrs));
+            Assert.Equal("0", ws.Zwroc_z_dok_ID_DOK_PZS_ID(U, G, D, "DOK_PRS", prs));
+            Assert.Equal("EMLINIA1", ws.Zwroc_z_dok_Linieprodukcyjna_Nazwa(U, G, D, "DOK_PRS", nrs));
+            Assert.Equal("EMAG1", ws.Zwroc_z_dok_magazyn_na(U, G, D, "DOK_PRS", nrs));
+        }
+
+        [Fact]
+        public void WydanieIZwrotZProdukcji()
+        {
+            Seed("insert into s_magazyny(nazwa,active,magprodukcyjny,magproby,magsurowcowy,wggruppordukcyjnych) values('EMAG2',-1,-1,0,-1,0)",
+                "insert into s_partie(prod_id,numer_parti,pojemnosc_opakownia,konh_id,termin_waznosci,kodean) select prod_id,'P5',1,0,{d '2027-01-31'},'' from produkty where prod_naz_skrot='EM_MAKA'",
+                "insert into stany_magazynowe(prod_id,id_grprod,id_sklepu,magazyn_id,alokacja_id,cenamag,id_parti,ilosc_razem,dzien) select p.prod_id,0,0,m.mag_id,0,2,sp.id_parti,1,getdate() from produkty as p, s_partie as sp, s_magazyny as m where p.prod_naz_skrot='EM_MAKA' and sp.prod_id=p.prod_id and m.nazwa='EMAG2'",
+                "delete from dok_prs_zawart where ddout_id in (select ddout_id from dok_prs where magazyn_id not in (select mag_id from s_magazyny))",
+                "delete from dok_prs where magazyn_id not in (select mag_id from s_magazyny)",
+                "delete from dok_pzs_zawart where ddout_id in (select ddout_id from dok_pzs where magazyn_id not in (select mag_id from s_magazyny))",
+                "delete from dok_pzs where magazyn_id not in (select mag_id from s_magazyny)",
+                "insert into dok_prs(ddout_data_wyst,ddout_numer,magazyn_id,id_dok_pzs) select getdate(),'EMRS',mag_id,0 from s_magazyny where nazwa='EMAG2'",
+                "insert into dok_pzs(ddout_data_wyst,ddout_numer,magazyn_id,id_dok_prs) select getdate(),'EMZS',mag_id,0 from s_magazyny where nazwa='EMAG2'",
+                "insert into dok_prs_zawart(ddout_id,id_poz,prod_id,zid_parti,zddout_ilosc) select d.ddout_id,1,sp.prod_id,sp.id_parti,2 from dok_prs as d, s_partie as sp where d.ddout_numer='EMRS' and sp.numer_parti='P5'",
+                "insert into dok_pzs_zawart(ddout_id,id_poz,prod_id,zid_parti,zddout_ilosc,zddout_cena_n) select d.ddout_id,1,sp.prod_id,sp.id_parti,0.5,3 from dok_pzs as d, s_partie as sp where d.ddout_numer='EMZS' and sp.numer_parti='P5'",
+                "delete from dok_zpf_zawart where ddout_id in (select ddout_id from dok_zpf where ddout_numer='EMZPF')",
+                "delete from dok_zpf where ddout_numer='EMZPF'",
+                "insert into dok_zpf(ddout_data_wyst,ddout_numer,magazyn_id,id_pz) values(getdate(),'EMZPF',0,0)",
+                "insert into dok_zpf_zawart(ddout_id,id_poz,prod_id,zddout_ilosc,ilosc_na_magazyn) select d.ddout_id,1,p.prod_id,4,4 from dok_zpf as d, produkty as p where d.ddout_numer='EMZPF' and p.prod_naz_skrot='EM_MAKA'");
+            var ws = new ws_emag();
+            string rs = Baza.Wartosc("select ddout_id from dok_prs where ddout_numer='EMRS'"), zs = Baza.Wartosc("select ddout_id from dok_pzs where ddout_numer='EMZS'");
+            var idp = Baza.Wartosc("select id_parti from s_partie where numer_parti='P5'");
+            Assert.Equal("EM_MAKA", ws.Wypisz_Surowce_skrot_na_magazynieZwrotzProdukcji(U, G, D, rs, zs));
+            Assert.Equal("P5(" + idp + ")", ws.Wypisz_partie_dla_produktyZwrotzProdukcji(U, G, D, "EM_MAKA", rs, zs));
+            Assert.Equal("1.500", ws.Wypisz_stan_dla_partie_dla_produktyZwrotzProdukcji(U, G, D, "EM_MAKA", idp, rs, zs));
+            Assert.Equal("EM_MAKA ~ P5(" + idp + ") ~ 2027-01-31 ~ 0.5000 ~ 3.0000", ws.Wypisz_Surowce_skrot_na_magazynieponownewydaniedoZwrotzProdukcji(U, G, D, zs));
+            Assert.StartsWith("EM_MAKA~~~4", ws.Wypisz_Surowce_skrot_na_zpf(U, G, D, Baza.Wartosc("select ddout_id from dok_zpf where ddout_numer='EMZPF'"), "", ""));
+        }
+
+        [Fact]
+        public void StanyMagazynowe()
+        {
+            Seed("insert into stany_magazynowe(prod_id,id_grprod,id_sklepu,magazyn_id,alokacja_id,cenamag,id_parti,ilosc_razem,dzien) select p.prod_id,0,0,m.mag_id,0,2,0,7,getdate() from produkty as p, s_magazyny as m where p.prod_naz_skrot='EM_MAKA' and m.nazwa='EMAG1'",
+                "insert into stany_magazynowe(prod_id,id_grprod,id_sklepu,magazyn_id,alokacja_id,cenamag,id_parti,ilosc_razem,dzien) select p.prod_id,0,k.konh_id,0,0,2,0,5,getdate() from produkty as p, kontrahenci as k where p.prod_naz_skrot='EM_MAKA' and k.konh_naz_skrot='EMSKLEP'");
+            var ws = new ws_emag();
+            Assert.Equal("EM_MAKA ~~ 7.000", ws.StanyMagazynu(U, G, D, "EMAG1"));
+            Assert.Equal("EMSKLEP 5.000", ws.StanMagazynuProduktdlaSklepow(U, G, D, "EM_MAKA"));
+            Assert.Equal("EMSKLEP#5.000", ws.StanMagazynuSklepow(U, G, D, "EM_MAKA"));
+        }
     }
 }

@@ -564,16 +564,16 @@ namespace solmevel
 
                 string byc11 = string.Format(@"
                             and (
-                            Select sum(ff.ile)   FROM 
+                            Select isnull(
                             (
-                            select  -dz.ilosc_na_magazyn as ile from [dok_pz_zawart] as dz inner join [dok_pz]  as d on dz.ddout_id=d.ddout_id 
+                            select  sum(-dz.ilosc_na_magazyn) as ile from [dok_pz_zawart] as dz inner join [dok_pz]  as d on dz.ddout_id=d.ddout_id 
                             WHERE dz.prod_id = p.prod_id 
                                  AND D.DDOUT_ID={0} 
-                            union all 
-                            Select dz.ilosc_na_magazyn as ile FROM [dok_zpf_zawart] as dz inner join [dok_zpf] as d on dz.ddout_id = d.ddout_id 
+                            ),0) + isnull((
+                            Select sum(dz.ilosc_na_magazyn) as ile FROM [dok_zpf_zawart] as dz inner join [dok_zpf] as d on dz.ddout_id = d.ddout_id 
                             WHERE dz.prod_id = p.prod_id 
                                  and d.ddout_id={1}
-                            ) as ff
+                            ),0)
                             ) >0 ", zmr.ReplaceAmrykany(ID_Pz), zmr.ReplaceAmrykany(ID_Zpf));
 
                 string byc = string.Format(@"SELECT DISTINCT p." + pb1.Pskr() + @" + '~~~' +cast(dz.zddout_ilosc  as nvarchar) as Dane
@@ -605,18 +605,18 @@ namespace solmevel
 
                 string byc11 = string.Format(@"
                             and (
-                            Select sum(ff.ile)   FROM 
+                            Select isnull(
                             (
-                            select  dz.zddout_ilosc as ile from [dok_prs_zawart] as dz inner join [dok_prs]  as d on dz.ddout_id=d.ddout_id 
+                            select  sum(dz.zddout_ilosc) as ile from [dok_prs_zawart] as dz inner join [dok_prs]  as d on dz.ddout_id=d.ddout_id 
                             WHERE dz.prod_id = sp.prod_id 
                                  and dz.zid_parti=sp.id_parti 
                                  AND D.DDOUT_ID={0} 
-                            union all 
-                            Select -dz.zddout_ilosc as ile FROM [dok_pzs_zawart] as dz inner join [dok_pzs] as d on dz.ddout_id = d.ddout_id 
+                            ),0) + isnull((
+                            Select sum(-dz.zddout_ilosc) as ile FROM [dok_pzs_zawart] as dz inner join [dok_pzs] as d on dz.ddout_id = d.ddout_id 
                             WHERE dz.prod_id = sp.prod_id 
                                  and dz.zid_parti=sp.id_parti 
                                  and d.ddout_id={1}
-                            ) as ff
+                            ),0)
                             ) >0 ", zmr.ReplaceAmrykany(ID_Rs), zmr.ReplaceAmrykany(ID_Zs));
 
                 string byc = string.Format(@"SELECT DISTINCT p." + pb1.Pskr() + @" 
@@ -648,18 +648,18 @@ namespace solmevel
 
                 string byc11 = string.Format(@"
                             and (
-                            Select sum(ff.ile)   FROM 
+                            Select isnull(
                             (
-                            select  dz.zddout_ilosc as ile from [dok_prs_zawart] as dz inner join [dok_prs]  as d on dz.ddout_id=d.ddout_id 
+                            select  sum(dz.zddout_ilosc) as ile from [dok_prs_zawart] as dz inner join [dok_prs]  as d on dz.ddout_id=d.ddout_id 
                             WHERE dz.prod_id = sp.prod_id 
                                  and dz.zid_parti=sp.id_parti 
                                  AND D.DDOUT_ID={0} 
-                            union all 
-                            Select -dz.zddout_ilosc as ile FROM [dok_pzs_zawart] as dz inner join [dok_pzs] as d on dz.ddout_id = d.ddout_id 
+                            ),0) + isnull((
+                            Select sum(-dz.zddout_ilosc) as ile FROM [dok_pzs_zawart] as dz inner join [dok_pzs] as d on dz.ddout_id = d.ddout_id 
                             WHERE dz.prod_id = sp.prod_id 
                                  and dz.zid_parti=sp.id_parti 
                                  and d.ddout_id={1}
-                            ) as ff
+                            ),0)
                             ) >0 ", zmr.ReplaceAmrykany(ID_Rs), zmr.ReplaceAmrykany(ID_Zs));
 
                 string byc = string.Format(@"SELECT DISTINCT Numer_parti+'('+cast(id_parti as nvarchar)+')' as Numer_parti,Termin_waznosci 
@@ -1379,14 +1379,14 @@ namespace solmevel
                     zak = " and " + zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(-250), "ddout_data_wyst", DateTime.Today);
                     zak += " and UZNAJZASPAROWANY=0 ";
                     zak += @"  
-                            and (Select sum(ff.ile)   FROM
+                            and (Select isnull(
                             (
-                                              select  -dz.ilosc_na_magazyn as ile from [dok_pz_zawart] as dz inner join [dok_pz]  as d on dz.ddout_id=d.ddout_id 
+                                              select  sum(-dz.ilosc_na_magazyn) as ile from [dok_pz_zawart] as dz inner join [dok_pz]  as d on dz.ddout_id=d.ddout_id 
                                               WHERE D.DDOUT_ID=t.id_pz
-                            union all 
-                                              Select dz.ilosc_na_magazyn as ile FROM [dok_zpf_zawart] as dz inner join [dok_zpf] as d on dz.ddout_id = d.ddout_id 
+                            ),0) + isnull((
+                                              Select sum(dz.ilosc_na_magazyn) as ile FROM [dok_zpf_zawart] as dz inner join [dok_zpf] as d on dz.ddout_id = d.ddout_id 
                                               WHERE d.ddout_id=t.ddout_id
-                                              ) as ff
+                                              ),0)
                                               ) >0 ";
 
                 }
@@ -1437,14 +1437,14 @@ namespace solmevel
                     zak = " and " + zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(-250), "ddout_data_wyst", DateTime.Today);
                     zak += " and UZNAJZASPAROWANY=0 ";
                     zak += @"  
-                            and (Select sum(ff.ile)   FROM
+                            and (Select isnull(
                             (
-                                              select  -dz.ilosc_na_magazyn as ile from [dok_pz_zawart] as dz inner join [dok_pz]  as d on dz.ddout_id=d.ddout_id 
+                                              select  sum(-dz.ilosc_na_magazyn) as ile from [dok_pz_zawart] as dz inner join [dok_pz]  as d on dz.ddout_id=d.ddout_id 
                                               WHERE D.DDOUT_ID=t.id_pz
-                            union all 
-                                              Select dz.ilosc_na_magazyn as ile FROM [dok_zpf_zawart] as dz inner join [dok_zpf] as d on dz.ddout_id = d.ddout_id 
+                            ),0) + isnull((
+                                              Select sum(dz.ilosc_na_magazyn) as ile FROM [dok_zpf_zawart] as dz inner join [dok_zpf] as d on dz.ddout_id = d.ddout_id 
                                               WHERE d.ddout_id=t.ddout_id
-                                              ) as ff
+                                              ),0)
                                               ) >0 ";
 
                 }
