@@ -243,7 +243,7 @@ public class TSql {
                 int at = m.start(k == 1 ? 1 : 3);
                 for (Map<String, Character> t : tables) {
                     Character c = t.get(col.toLowerCase());
-                    if (c != null && c != 'S') { repl.put(at, literal(c)); break; }
+                    if (c != null && (c != 'S' || k < 2)) { repl.put(at, c == 'S' ? "CAST('' AS VARCHAR(1))" : literal(c)); break; }  // H2 can't re-read '' compared in a derived table
                 }
             }
         }
