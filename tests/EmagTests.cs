@@ -144,7 +144,7 @@ namespace solmevel.tests
                 "insert into dok_pzs_zawart(ddout_id,id_poz,prod_id,zid_parti,zddout_ilosc,zddout_cena_n) select d.ddout_id,1,sp.prod_id,sp.id_parti,0.5,3 from dok_pzs as d, s_partie as sp where d.ddout_numer='EMZS' and sp.numer_parti='P5'",
                 "delete from dok_zpf_zawart where ddout_id in (select ddout_id from dok_zpf where ddout_numer='EMZPF')",
                 "delete from dok_zpf where ddout_numer='EMZPF'",
-                "insert into dok_zpf(ddout_data_wyst,ddout_numer,magazyn_id,id_pz) values(getdate(),'EMZPF',0,0)",
+                "insert into dok_zpf(ddout_data_wyst,ddout_numer,magazyn_id,konh_id,id_pz) select getdate(),'EMZPF',m.mag_id,k.konh_id,0 from s_magazyny as m, kontrahenci as k where m.nazwa='EMAG2' and k.konh_naz_skrot='EMDOST'",
                 "insert into dok_zpf_zawart(ddout_id,id_poz,prod_id,zddout_ilosc,ilosc_na_magazyn) select d.ddout_id,1,p.prod_id,4,4 from dok_zpf as d, produkty as p where d.ddout_numer='EMZPF' and p.prod_naz_skrot='EM_MAKA'");
             var ws = new ws_emag();
             string rs = Baza.Wartosc("select ddout_id from dok_prs where ddout_numer='EMRS'"), zs = Baza.Wartosc("select ddout_id from dok_pzs where ddout_numer='EMZS'");
@@ -153,6 +153,8 @@ namespace solmevel.tests
             Assert.Equal("P5(" + idp + ")", ws.Wypisz_partie_dla_produktyZwrotzProdukcji(U, G, D, "EM_MAKA", rs, zs));
             Assert.Equal("1.500", ws.Wypisz_stan_dla_partie_dla_produktyZwrotzProdukcji(U, G, D, "EM_MAKA", idp, rs, zs));
             Assert.Equal("EM_MAKA ~ P5(" + idp + ") ~ 2027-01-31 ~ 0.5000 ~ 3.0000", ws.Wypisz_Surowce_skrot_na_magazynieponownewydaniedoZwrotzProdukcji(U, G, D, zs));
+            var zpf = ws.Zwroc_Dok(U, G, D, "DOK_ZPF", "EMAG2");
+            Assert.True(zpf.StartsWith("EMZPF ~~ ") && zpf.EndsWith(" ~~ EMDOST"), zpf);
             Assert.StartsWith("EM_MAKA~~~4", ws.Wypisz_Surowce_skrot_na_zpf(U, G, D, Baza.Wartosc("select ddout_id from dok_zpf where ddout_numer='EMZPF'"), "", ""));
         }
 
