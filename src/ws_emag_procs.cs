@@ -825,12 +825,12 @@ namespace solmevel
                         string sql000 = "";
                         if ((Termin.Equals("")) || (Termin.Equals("0")))
                         {
-                            sql000 = string.Format(@"Insert into [S_partie](Numer_parti,Prod_id,KODEan,POJEMNOSC_OPAKOWNIA,Konh_id)
+                            sql000 = string.Format(@"Insert into " + pb1.Spartie() + @"(Numer_parti,Prod_id,KODEan,POJEMNOSC_OPAKOWNIA,Konh_id)
                                 Values('{0}','{1}','{2}','{3}',isnull((SELECT top 1 dok.KONH_ID FROM [{4}] as dok WHERE dok.ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + "), 0))", zmr.ReplaceAmrykany(Partia2[0]), zmr.ReplaceAmrykany(pid), "", 1, zmr.ReplaceAmrykany(Tablica));
                         }
                         else
                         {
-                            sql000 = string.Format(@"Insert into [S_partie](Numer_parti,Prod_id,Termin_waznosci,KODEan,POJEMNOSC_OPAKOWNIA,Konh_id)
+                            sql000 = string.Format(@"Insert into " + pb1.Spartie() + @"(Numer_parti,Prod_id,Termin_waznosci,KODEan,POJEMNOSC_OPAKOWNIA,Konh_id)
                                 Values('{0}','{1}','{2}','{3}','{4}',isnull((SELECT top 1 dok_pz.KONH_ID FROM [{5}] as dok_pz WHERE dok_pz.ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + "), 0))", zmr.ReplaceAmrykany(Partia2[0]), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(Termin), "", 1, zmr.ReplaceAmrykany(Tablica));
                         }
 
@@ -838,11 +838,11 @@ namespace solmevel
                         string sql1;
                         if (Partia == Partia2[0])
                         {
-                            sql1 = string.Format("SELECT top 1 id_parti FROM [s_partie] where Prod_id=" + zmr.ReplaceAmrykany(sqll[0].Replace(",", ".")) + " and Numer_parti='" + zmr.ReplaceAmrykany(Partia) + "' order by id_parti desc");
+                            sql1 = string.Format("SELECT top 1 id_parti FROM " + pb1.Spartie() + " where Prod_id=" + zmr.ReplaceAmrykany(sqll[0].Replace(",", ".")) + " and Numer_parti='" + zmr.ReplaceAmrykany(Partia) + "' order by id_parti desc");
                         }
                         else
                         {
-                            sql1 = string.Format("SELECT top 1 id_parti FROM [s_partie] where Prod_id=" + zmr.ReplaceAmrykany(sqll[0].Replace(",", ".")) + " and Numer_parti+'('+cast(id_parti as nvarchar)+')'='" + zmr.ReplaceAmrykany(Partia) + "' order by id_parti desc");
+                            sql1 = string.Format("SELECT top 1 id_parti FROM " + pb1.Spartie() + " where Prod_id=" + zmr.ReplaceAmrykany(sqll[0].Replace(",", ".")) + " and Numer_parti+'('+cast(id_parti as nvarchar)+')'='" + zmr.ReplaceAmrykany(Partia) + "' order by id_parti desc");
                         }
                         string[] args1 = new string[] { "id_parti" };
                         string[] sqll1 = pb1.SQL_Select(user, g, idurzadzenia, sql1, args1);

@@ -1496,7 +1496,7 @@ namespace solmevel
                     byc = string.Format(@"Select 
                         (select p." + pb1.Pskr() + @" from produkty as p where p.prod_id=tz.prod_id) 
                         +' ~ '+cast(ILOSC_STANFAKTYCZNY as nvarchar) 
-                        +' ~ '+isnull((SELECT top 1 Numer_parti+'('+cast(s_partie.id_parti as nvarchar)+')' FROM [s_partie] where s_partie.Prod_id=tz.prod_id and s_partie.id_parti=tz.zid_parti),'')
+                        +' ~ '+isnull((SELECT top 1 Numer_parti+'('+cast(s_partie.id_parti as nvarchar)+')' FROM " + pb1.Spartie() + @" as s_partie where s_partie.Prod_id=tz.prod_id and s_partie.id_parti=tz.zid_parti),'')
                         +' ~ '+cast(cenamag as nvarchar) 
                         AS dane 
                       from {0}_zawart as tz where tz.ddout_id={1} ORDER BY id_poz"
@@ -1507,7 +1507,7 @@ namespace solmevel
                     byc = string.Format(@"Select 
                         (select p." + pb1.Pskr() + @" from produkty as p where p.prod_id=tz.prod_id) 
                         +' ~ '+cast(zddout_ilosc as nvarchar) 
-                        +' ~ '+isnull((SELECT top 1 Numer_parti+'('+cast(s_partie.id_parti as nvarchar)+')' FROM [s_partie] where s_partie.Prod_id=tz.prod_id and s_partie.id_parti=tz.zid_parti),'') 
+                        +' ~ '+isnull((SELECT top 1 Numer_parti+'('+cast(s_partie.id_parti as nvarchar)+')' FROM " + pb1.Spartie() + @" as s_partie where s_partie.Prod_id=tz.prod_id and s_partie.id_parti=tz.zid_parti),'') 
                         +' ~ '+cast(zddout_cena_n as nvarchar) 
                         AS dane 
                         from {0}_zawart as tz where tz.tryb_kor='-' and tz.ddout_id={1} ORDER BY id_poz"
@@ -1518,7 +1518,7 @@ namespace solmevel
                     byc = string.Format(@"Select 
                       (select p." + pb1.Pskr() + @" from produkty as p where p.prod_id=tz.prod_id) 
                       +' ~ '+cast(zddout_ilosc as nvarchar) 
-                      +' ~ '+isnull((SELECT top 1 Numer_parti+'('+cast(s_partie.id_parti as nvarchar)+')' FROM [s_partie] where s_partie.Prod_id=tz.prod_id and s_partie.id_parti=tz.zid_parti) ,'')
+                      +' ~ '+isnull((SELECT top 1 Numer_parti+'('+cast(s_partie.id_parti as nvarchar)+')' FROM " + pb1.Spartie() + @" as s_partie where s_partie.Prod_id=tz.prod_id and s_partie.id_parti=tz.zid_parti) ,'')
                         +' ~ '+cast(zddout_cena_n as nvarchar) 
                       AS dane 
                       from {0}_zawart as tz where tz.ddout_id={1} ORDER BY id_poz"
@@ -2057,7 +2057,7 @@ namespace solmevel
                             string exec = "";
                             if (Termin.Equals("") || Termin.Equals("0"))
                             {
-                                exec = string.Format(@"Insert into [S_partie](Numer_parti,Prod_id,KODEan,POJEMNOSC_OPAKOWNIA,Konh_id)
+                                exec = string.Format(@"Insert into " + pb1.Spartie() + @"(Numer_parti,Prod_id,KODEan,POJEMNOSC_OPAKOWNIA,Konh_id)
                               Values('{0}','{1}'      ,'{3}','{4}',isnull((SELECT top 1 dok_pz.KONH_ID FROM [{5}] as dok_pz WHERE dok_pz.ddout_id={6}), 0))"
                                             , zmr.ReplaceAmrykany(Partia), zmr.ReplaceAmrykany(PEan)
                                             , zmr.ReplaceAmrykany(Termin), zmr.ReplaceAmrykany(Ean), 1, zmr.ReplaceAmrykany(Tablica),
@@ -2065,7 +2065,7 @@ namespace solmevel
                             }
                             else
                             {
-                                exec = string.Format(@"Insert into [S_partie](Numer_parti,Prod_id,Termin_waznosci,KODEan,POJEMNOSC_OPAKOWNIA,Konh_id)
+                                exec = string.Format(@"Insert into " + pb1.Spartie() + @"(Numer_parti,Prod_id,Termin_waznosci,KODEan,POJEMNOSC_OPAKOWNIA,Konh_id)
                               Values('{0}','{1}','{2}','{3}','{4}',isnull((SELECT top 1 dok_pz.KONH_ID FROM [{5}] as dok_pz WHERE dok_pz.ddout_id={6}), 0))"
                                             , zmr.ReplaceAmrykany(Partia), zmr.ReplaceAmrykany(PEan)
                                             , zmr.ReplaceAmrykany(Termin), zmr.ReplaceAmrykany(Ean), 1, zmr.ReplaceAmrykany(Tablica),
@@ -2073,7 +2073,7 @@ namespace solmevel
                             }
 
                             pb1.WykonajIIN(user, g, idurzadzenia, exec);
-                            string byc2 = string.Format(@"SELECT top 1 id_parti FROM [s_partie] where Prod_id={0} and Numer_parti='{1}' order by id_parti desc"
+                            string byc2 = string.Format(@"SELECT top 1 id_parti FROM " + pb1.Spartie() + @" where Prod_id={0} and Numer_parti='{1}' order by id_parti desc"
                                 , zmr.ReplaceAmrykany(wynik[0].Replace(",", ".")), zmr.ReplaceAmrykany(Partia));
                             string[] wyn2 = { "id_parti" };
 
