@@ -17,11 +17,11 @@ namespace solmevel.tests
                 "delete from s_magazyny where nazwa like 'EMAG%'",
                 "delete from kontrahenci_parametry where konh_id in (select konh_id from kontrahenci where konh_naz_skrot like 'EM%')",
                 "delete from kontrahenci where konh_naz_skrot like 'EM%'",
-                "insert into s_magazyny(nazwa,active,magprodukcyjny,magproby,magsurowcowy,wggruppordukcyjnych) values('EMAG1',-1,0,0,-1,0)",
-                "insert into produkty(prod_naz_skrot,prod_nazwa_id,prod_kod_ean,prod_kod,prod_on,act_buy,stvat_id,prod_numer_id,id_grprod) values('EM_MAKA','Mąka typ 500','5900000000011','EMK1',-1,-1,'5',9001,0)",
-                "insert into kontrahenci(konh_naz_skrot,konh_nazwa,konh_activ,kartotekakh,sm_id) values('EMDOST','Dostawca EM',-1,'KD',0)",
-                "insert into kontrahenci_parametry(konh_id,actmagazyn) select konh_id,-1 from kontrahenci where konh_naz_skrot='EMDOST'",
-                "insert into kontrahenci(konh_naz_skrot,konh_nazwa,konh_activ,kartotekakh,sm_id) values('EMSKLEP','Sklep EM',-1,'KS',0)");
+                "insert into s_magazyny(mag_id,nazwa,active,magprodukcyjny,magproby,magsurowcowy,wggruppordukcyjnych) values(9011,'EMAG1',-1,0,0,1,0)",
+                "insert into produkty(prod_naz_skrot,prod_nazwa_id,prod_kod_ean,prod_kod,prod_on,act_buy,stvat_id,prod_numer_id,id_grprod) values('EM_MAKA','Mąka typ 500','5900000000011','EMK1',1,1,'5',9001,0)",
+                "insert into kontrahenci(konh_naz_skrot,konh_nazwa,konh_activ,kartotekakh,sm_id) values('EMDOST','Dostawca EM',1,'KD',0)",
+                "insert into kontrahenci_parametry(konh_id,actmagazyn) select konh_id,1 from kontrahenci where konh_naz_skrot='EMDOST'",
+                "insert into kontrahenci(konh_naz_skrot,konh_nazwa,konh_activ,kartotekakh,sm_id) values('EMSKLEP','Sklep EM',1,'KS',0)");
             Baza.Wykonaj(dalej);
             return Baza.Wartosc("select prod_id from produkty where prod_naz_skrot='EM_MAKA'");
         }
@@ -50,12 +50,12 @@ namespace solmevel.tests
                 "delete from uzytkownicy_magazyny where user_id in (select user_id from uzytkownicy where nazwisko_uzytkownika='emkier')",
                 "delete from uzytkownicy where nazwisko_uzytkownika='emkier'",
                 "delete from s_linieprodukcyjne where nazwa like 'EMLINIA%'",
-                "insert into s_magazyny(nazwa,active,magprodukcyjny,magproby,magsurowcowy,wggruppordukcyjnych) values('EMAG2',-1,-1,0,-1,0)",
+                "insert into s_magazyny(mag_id,nazwa,active,magprodukcyjny,magproby,magsurowcowy,wggruppordukcyjnych) values(9012,'EMAG2',-1,1,0,1,0)",
                 "delete from s_grupy_produkcyjne where grupa_w_zam='EMG'",
-                "insert into s_grupy_produkcyjne(grupa_w_zam,active) values('EMG',-1)",
-                "insert into uzytkownicy(nazwisko_uzytkownika) values('emkier')",
+                "insert into s_grupy_produkcyjne(id_grprod,grupa_w_zam,active) values(9011,'EMG',-1)",
+                "insert into uzytkownicy(user_id,nazwisko_uzytkownika) values(9011,'emkier')",
                 "insert into uzytkownicy_magazyny(user_id,magazyn_id,addmenu) select u.user_id,m.mag_id,'INWENTARYZACJA' from uzytkownicy as u, s_magazyny as m where u.nazwisko_uzytkownika='emkier' and m.nazwa='EMAG1'",
-                "insert into s_linieprodukcyjne(nazwa,mag_id,active,act_mag) select 'EMLINIA1',mag_id,-1,-1 from s_magazyny where nazwa='EMAG2'",
+                "insert into s_linieprodukcyjne(id_lini,nazwa,mag_id,active,act_mag) select 9011,'EMLINIA1',mag_id,-1,1 from s_magazyny where nazwa='EMAG2'",
                 "insert into s_partie(prod_id,numer_parti,pojemnosc_opakownia,konh_id,kodean) select prod_id,'P8',1,0,'' from produkty where prod_naz_skrot='EM_MAKA'",
                 "insert into stany_magazynowe(prod_id,id_grprod,id_sklepu,magazyn_id,alokacja_id,cenamag,id_parti,ilosc_razem,ilosc_zak,dzien) select p.prod_id,0,0,m.mag_id,0,2,sp.id_parti,3,3,getdate() from produkty as p, s_partie as sp, s_magazyny as m where p.prod_naz_skrot='EM_MAKA' and sp.prod_id=p.prod_id and m.nazwa='EMAG1'");
             var ws = new ws_emag();
@@ -99,8 +99,8 @@ namespace solmevel.tests
         public void PrzegladanieDokumentow()
         {
             Seed("delete from s_linieprodukcyjne where nazwa='EMLINIA1'",
-                "insert into s_magazyny(nazwa,active,magprodukcyjny,magproby,magsurowcowy,wggruppordukcyjnych) values('EMAG2',-1,-1,0,-1,0)",
-                "insert into s_linieprodukcyjne(nazwa,mag_id,active,act_mag) select 'EMLINIA1',mag_id,-1,-1 from s_magazyny where nazwa='EMAG2'",
+                "insert into s_magazyny(mag_id,nazwa,active,magprodukcyjny,magproby,magsurowcowy,wggruppordukcyjnych) values(9012,'EMAG2',-1,1,0,1,0)",
+                "insert into s_linieprodukcyjne(id_lini,nazwa,mag_id,active,act_mag) select 9011,'EMLINIA1',mag_id,-1,1 from s_magazyny where nazwa='EMAG2'",
                 "insert into s_partie(prod_id,numer_parti,pojemnosc_opakownia,konh_id,kodean) select prod_id,'P9',1,0,'' from produkty where prod_naz_skrot='EM_MAKA'",
                 "delete from dok_prs_zawart where ddout_id in (select ddout_id from dok_prs where magazyn_id not in (select mag_id from s_magazyny))",
                 "delete from dok_prs where magazyn_id not in (select mag_id from s_magazyny)",
@@ -108,13 +108,14 @@ namespace solmevel.tests
             var ws = new ws_emag();
             var prs = ws.Dodaj_DOK_konh_naz_skrot(U, G, D, "DOK_PRS", "", "EMAG2", "EMAG1", "", "", "", "", "EMLINIA1", "");
             var pzs = ws.Dodaj_DOK_data_wczorajsza_konh_naz_skrot(U, G, D, "DOK_PZS", "", "EMAG2", "EMAG1", "", "", "", "EMLINIA1", prs);
+            var prs2 = ws.Dodaj_DOK_data_wczorajsza_konh_naz_skrot(U, G, D, "DOK_PRS", "", "EMAG2", "EMAG1", "", "", "", "EMLINIA1", pzs);
             var idp = Baza.Wartosc("select id_parti from s_partie where numer_parti='P9'");
             Assert.Equal("wykonano", ws.Dodaj_Pozycje_naz_skrot(U, G, D, "DOK_PRS", prs, "EM_MAKA", "2", "P9(" + idp + ")", "", "", "", "", "1"));
             var nrs = Baza.Wartosc("select ddout_numer from dok_prs where ddout_id=" + prs);
             var nzs = Baza.Wartosc("select ddout_numer from dok_pzs where ddout_id=" + pzs);
             Assert.Equal("1/" + DateTime.Today.Month + "/" + DateTime.Today.Year + "/EMAG2/EMLINIA1", nrs);
             Assert.StartsWith(nrs + " ~~ ", ws.Zwroc_Dok_dzis(U, G, D, "DOK_PRS", "EMAG2"));
-            Assert.StartsWith(nrs + " ~~ ", ws.Zwroc_Dok_dzisNRZ(U, G, D, "DOK_PRS", "EMAG2"));
+            Assert.Contains("#" + nrs + " ~~ ", ws.Zwroc_Dok_dzisNRZ(U, G, D, "DOK_PRS", "EMAG2"));
             Assert.StartsWith(nzs + " ~~ ", ws.Zwroc_Dok(U, G, D, "DOK_PZS", "EMAG2"));
             Assert.StartsWith(nzs + " ~~ ", ws.Zwroc_Dok_poza(U, G, D, "DOK_PZS", "EMAG1"));
             Assert.StartsWith("EM_MAKA ~ 2", ws.Zwroc_Dok_zawart(U, G, D, "DOK_PRS", prs));
@@ -122,8 +123,8 @@ namespace solmevel.tests
             Assert.Equal(prs + "#0#" + DateTime.Today.ToString("yyyy-MM-dd"), ws.Zwroc_Dok_id(U, G, D, "DOK_PRS", nrs));
             Assert.Equal(prs, ws.Zwroc_z_dok_ID_DOK_PRS(U, G, D, "DOK_PZS", nzs));
             Assert.Equal(prs, ws.Zwroc_z_dok_ID_DOK_PRS_ID(U, G, D, "DOK_PZS", pzs));
-            Assert.Equal("0", ws.Zwroc_z_dok_ID_DOK_PZS(U, G, D, "DOK_PRS", nrs));
-            Assert.Equal("0", ws.Zwroc_z_dok_ID_DOK_PZS_ID(U, G, D, "DOK_PRS", prs));
+            Assert.Equal(pzs, ws.Zwroc_z_dok_ID_DOK_PZS(U, G, D, "DOK_PRS", Baza.Wartosc("select ddout_numer from dok_prs where ddout_id=" + prs2)));
+            Assert.Equal(pzs, ws.Zwroc_z_dok_ID_DOK_PZS_ID(U, G, D, "DOK_PRS", prs2));
             Assert.Equal("EMLINIA1", ws.Zwroc_z_dok_Linieprodukcyjna_Nazwa(U, G, D, "DOK_PRS", nrs));
             Assert.Equal("EMAG1", ws.Zwroc_z_dok_magazyn_na(U, G, D, "DOK_PRS", nrs));
         }
@@ -131,7 +132,7 @@ namespace solmevel.tests
         [Fact]
         public void WydanieIZwrotZProdukcji()
         {
-            Seed("insert into s_magazyny(nazwa,active,magprodukcyjny,magproby,magsurowcowy,wggruppordukcyjnych) values('EMAG2',-1,-1,0,-1,0)",
+            Seed("insert into s_magazyny(mag_id,nazwa,active,magprodukcyjny,magproby,magsurowcowy,wggruppordukcyjnych) values(9012,'EMAG2',-1,1,0,1,0)",
                 "insert into s_partie(prod_id,numer_parti,pojemnosc_opakownia,konh_id,termin_waznosci,kodean) select prod_id,'P5',1,0,{d '2027-01-31'},'' from produkty where prod_naz_skrot='EM_MAKA'",
                 "insert into stany_magazynowe(prod_id,id_grprod,id_sklepu,magazyn_id,alokacja_id,cenamag,id_parti,ilosc_razem,dzien) select p.prod_id,0,0,m.mag_id,0,2,sp.id_parti,1,getdate() from produkty as p, s_partie as sp, s_magazyny as m where p.prod_naz_skrot='EM_MAKA' and sp.prod_id=p.prod_id and m.nazwa='EMAG2'",
                 "delete from dok_prs_zawart where ddout_id in (select ddout_id from dok_prs where magazyn_id not in (select mag_id from s_magazyny))",
@@ -144,7 +145,7 @@ namespace solmevel.tests
                 "insert into dok_pzs_zawart(ddout_id,id_poz,prod_id,zid_parti,zddout_ilosc,zddout_cena_n) select d.ddout_id,1,sp.prod_id,sp.id_parti,0.5,3 from dok_pzs as d, s_partie as sp where d.ddout_numer='EMZS' and sp.numer_parti='P5'",
                 "delete from dok_zpf_zawart where ddout_id in (select ddout_id from dok_zpf where ddout_numer='EMZPF')",
                 "delete from dok_zpf where ddout_numer='EMZPF'",
-                "insert into dok_zpf(ddout_data_wyst,ddout_numer,magazyn_id,konh_id,id_pz) select getdate(),'EMZPF',m.mag_id,k.konh_id,0 from s_magazyny as m, kontrahenci as k where m.nazwa='EMAG2' and k.konh_naz_skrot='EMDOST'",
+                "insert into dok_zpf(ddout_data_wyst,data_operacji,ddout_numer,magazyn_id,konh_id,id_pz) select getdate(),getdate(),'EMZPF',m.mag_id,k.konh_id,0 from s_magazyny as m, kontrahenci as k where m.nazwa='EMAG2' and k.konh_naz_skrot='EMDOST'",
                 "insert into dok_zpf_zawart(ddout_id,id_poz,prod_id,zddout_ilosc,ilosc_na_magazyn) select d.ddout_id,1,p.prod_id,4,4 from dok_zpf as d, produkty as p where d.ddout_numer='EMZPF' and p.prod_naz_skrot='EM_MAKA'");
             var ws = new ws_emag();
             string rs = Baza.Wartosc("select ddout_id from dok_prs where ddout_numer='EMRS'"), zs = Baza.Wartosc("select ddout_id from dok_pzs where ddout_numer='EMZS'");

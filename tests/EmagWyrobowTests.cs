@@ -23,12 +23,12 @@ namespace solmevel.tests
                 "delete from s_trasyzam where id_kiertr=-901", "delete from trasy_dni where id_trasy=-901",
                 "delete from s_magazyny where nazwa='EMWMAG'", "delete from kontrahenci where konh_naz_skrot='EMWODB'",
                 "delete from produkty where prod_naz_skrot in ('EMW_CHLEB','EMW_KOSZ')",
-                "insert into s_trasyzam(id_kiertr,nazwa_trasy,active) values(-901,'EMWTRASA',-1)",
+                "insert into s_trasyzam(id_trasy,id_kiertr,nazwa_trasy,active) values(9013,-901,'EMWTRASA',-1)",
                 "insert into trasy_dni(data,id_trasy,id_grprod,kier_id1) values(getdate()-1,-901,0,777)",
-                "insert into s_magazyny(nazwa,active,magprodukcyjny,magproby,magsurowcowy,wggruppordukcyjnych) values('EMWMAG',-1,0,0,0,0)",
-                "insert into kontrahenci(konh_naz_skrot,konh_nazwa,konh_activ,kartotekakh,sm_id) values('EMWODB','Odbiorca EMW',-1,'KO',0)",
-                "insert into produkty(prod_naz_skrot,prod_nazwa_id,prod_kod,prod_on,stvat_id,prod_numer_id,grupa,rodzaj,id_grprod) values('EMW_CHLEB','Chleb EMW','EMWC',-1,'5',9101,'CH','W',0)",
-                "insert into produkty(prod_naz_skrot,prod_nazwa_id,prod_kod,prod_on,stvat_id,prod_numer_id,grupa,rodzaj,id_grprod) values('EMW_KOSZ','Kosz EMW','EMWK',-1,'23',9102,'KO','K',0)",
+                "insert into s_magazyny(mag_id,nazwa,active,magprodukcyjny,magproby,magsurowcowy,wggruppordukcyjnych) values(9013,'EMWMAG',-1,0,0,0,0)",
+                "insert into kontrahenci(konh_naz_skrot,konh_nazwa,konh_activ,kartotekakh,sm_id) values('EMWODB','Odbiorca EMW',1,'KO',0)",
+                "insert into produkty(prod_naz_skrot,prod_nazwa_id,prod_kod,prod_on,stvat_id,prod_numer_id,grupa,rodzaj,id_grprod) values('EMW_CHLEB','Chleb EMW','EMWC',1,'5',9101,'CH','W',0)",
+                "insert into produkty(prod_naz_skrot,prod_nazwa_id,prod_kod,prod_on,stvat_id,prod_numer_id,grupa,rodzaj,id_grprod) values('EMW_KOSZ','Kosz EMW','EMWK',1,'23',9102,'KO','K',0)",
                 "insert into dok_zam(konh_id,data) select konh_id," + dzien + " from kontrahenci where konh_naz_skrot='EMWODB'",
                 "insert into dok_zam_zawart(zam_id,prod_id,ilosc1) select z.zam_id,p.prod_id,5 from dok_zam as z, produkty as p, kontrahenci as k where z.konh_id=k.konh_id and k.konh_naz_skrot='EMWODB' and p.prod_naz_skrot='EMW_CHLEB'",
                 "insert into dok_zam_kierowcy(zam_id,kier_id1) select z.zam_id,-901 from dok_zam as z, kontrahenci as k where z.konh_id=k.konh_id and k.konh_naz_skrot='EMWODB'" });
@@ -41,7 +41,7 @@ namespace solmevel.tests
         {
             return new[] {
                 "insert into " + t + "(ddout_data_wyst,ddout_numer,konh_id,id_trasy,zmiany_nr,id_sklepu,id_grprod,magazyn_id,mwp_id) select " + d + ",'EMW',konh_id,-901,1,0,0,(select mag_id from s_magazyny where nazwa='EMWMAG'),0 from kontrahenci where konh_naz_skrot='EMWODB'",
-                "insert into " + t + "_zawart(ddout_id,id_poz,prod_id,zddout_ilosc,ilosc_na_magazyn,zdata_operacji,zdata_utworzenia) select max(d.ddout_id),1,max(p.prod_id)," + ilosc + "," + ilosc + ",{ts '2026-01-01 10:00:00'},{ts '2026-01-01 10:00:00'} from " + t + " as d, produkty as p where d.id_trasy=-901 and p.prod_naz_skrot='" + p + "'" };
+                "insert into " + t + "_zawart(ddout_id,id_poz,prod_id,zddout_ilosc,ilosc_na_magazyn) select max(d.ddout_id),1,max(p.prod_id)," + ilosc + "," + ilosc + " from " + t + " as d, produkty as p where d.id_trasy=-901 and p.prod_naz_skrot='" + p + "'" };
         }
 
         [Fact]
