@@ -77,15 +77,16 @@ namespace solmevel.tests
         [Fact]
         public void DokumentPrzyjeciaIWydania()
         {
-            Seed("delete from dok_pz_zawart where ddout_id in (select ddout_id from dok_pz where magazyn_id in (select mag_id from s_magazyny where nazwa like 'EMAG%'))",
-                "delete from dok_pz where magazyn_id in (select mag_id from s_magazyny where nazwa like 'EMAG%')",
-                "delete from dok_rw_zawart where ddout_id in (select ddout_id from dok_rw where magazyn_id in (select mag_id from s_magazyny where nazwa like 'EMAG%'))",
-                "delete from dok_rw where magazyn_id in (select mag_id from s_magazyny where nazwa like 'EMAG%')");
+            foreach (var t in new[] { "dok_pz", "dok_zak", "dok_rw" })
+                Baza.Wykonaj("delete from " + t + "_zawart where ddout_id in (select ddout_id from " + t + " where magazyn_id=9011)", "delete from " + t + " where magazyn_id=9011");
+            Seed();
             var ws = new ws_emag();
             var pz = ws.Dodaj_DOK_konh_naz_skrot(U, G, D, "DOK_PZ", "EMDOST", "EMAG1", "", "", "", "", "", "", "");
             Assert.Equal(pz, ws.Dodaj_DOK_konh_naz_skrot(U, G, D, "DOK_PZ", "EMDOST", "EMAG1", "", "", "", "", "", "", ""));
             Assert.Equal("wykonano", ws.Dodaj_PZ_PozycjeEAN(U, G, D, "DOK_PZ", pz, "5900000000011", "10", "B1", "", "", "2027-02-01", "", ""));
-            Assert.Equal(Baza.Wartosc("select konh_id from kontrahenci where konh_naz_skrot='EMDOST'"), Baza.Wartosc("select konh_id from s_partie where numer_parti='B1'"));
+            var zak = ws.Dodaj_DOK_konh_naz_skrot(U, G, D, "DOK_ZAK", "EMDOST", "EMAG1", "", "", "", "", "", "", "");
+            Assert.Equal("wykonano", ws.Dodaj_PZ_PozycjeEAN(U, G, D, "DOK_ZAK", zak, "5900000000011", "1", "B2", "", "", "", "", ""));
+            Assert.Equal(Baza.Wartosc("select konh_id from kontrahenci where konh_naz_skrot='EMDOST'"), Baza.Wartosc("select konh_id from s_partie where numer_parti='B2'"));
             var idp = Baza.Wartosc("select id_parti from s_partie where numer_parti='B1'");
             var rw = ws.Dodaj_DOK_konh_naz_skrot(U, G, D, "DOK_RW", "EMSKLEP", "EMAG1", "", "", "", "", "", "", "");
             Assert.Equal("wykonano", ws.Dodaj_Pozycje_naz_skrot(U, G, D, "DOK_RW", rw, "EM_MAKA", "4", "B1(" + idp + ")", "", "", "", "", ""));
