@@ -264,6 +264,7 @@ namespace solmevel
                 string[] wynik=pb1.SQL_Select(user, g, idurzadzenia, byc, wyn);
                 try
                 {
+                    if (wynik[0].Equals("")) throw new IndexOutOfRangeException();
                     id_parti = wynik[0];
                     Pparti = wynik[2];
                     Pilo = wynik[3];
@@ -530,7 +531,7 @@ namespace solmevel
                             where sp.Numer_parti<>'' 
                             and dz.prod_id = sp.prod_id 
                             and d.ddout_id = {0}
-                            GROUP BY  d.MAGAZYN_ID,dz.zid_parti,d.ddout_id,dz.prod_id,d.data_utworzenia,p." + pb1.Pskr() + @",sp.Numer_parti,sp.Termin_waznosci
+                            GROUP BY  d.MAGAZYN_ID,dz.zid_parti,d.ddout_id,dz.prod_id,d.data_utworzenia,p." + pb1.Pskr() + @",sp.Numer_parti,sp.Termin_waznosci,zddout_cena_n
                             HAVING {1}>0
                             and isnull(
                               (Select round(sum(SM.ILOSC_RAZEM),3) as Ilosc 
@@ -563,16 +564,16 @@ namespace solmevel
 
                 string byc11 = string.Format(@"
                             and (
-                            Select sum(ff.ile)   FROM 
+                            Select isnull(
                             (
-                            select  -dz.ilosc_na_magazyn as ile from [dok_pz_zawart] as dz inner join [dok_pz]  as d on dz.ddout_id=d.ddout_id 
+                            select  sum(-dz.ilosc_na_magazyn) as ile from [dok_pz_zawart] as dz inner join [dok_pz]  as d on dz.ddout_id=d.ddout_id 
                             WHERE dz.prod_id = p.prod_id 
                                  AND D.DDOUT_ID={0} 
-                            union all 
-                            Select dz.ilosc_na_magazyn as ile FROM [dok_zpf_zawart] as dz inner join [dok_zpf] as d on dz.ddout_id = d.ddout_id 
+                            ),0) + isnull((
+                            Select sum(dz.ilosc_na_magazyn) as ile FROM [dok_zpf_zawart] as dz inner join [dok_zpf] as d on dz.ddout_id = d.ddout_id 
                             WHERE dz.prod_id = p.prod_id 
                                  and d.ddout_id={1}
-                            ) as ff
+                            ),0)
                             ) >0 ", zmr.ReplaceAmrykany(ID_Pz), zmr.ReplaceAmrykany(ID_Zpf));
 
                 string byc = string.Format(@"SELECT DISTINCT p." + pb1.Pskr() + @" + '~~~' +cast(dz.zddout_ilosc  as nvarchar) as Dane
@@ -604,18 +605,18 @@ namespace solmevel
 
                 string byc11 = string.Format(@"
                             and (
-                            Select sum(ff.ile)   FROM 
+                            Select isnull(
                             (
-                            select  dz.zddout_ilosc as ile from [dok_prs_zawart] as dz inner join [dok_prs]  as d on dz.ddout_id=d.ddout_id 
+                            select  sum(dz.zddout_ilosc) as ile from [dok_prs_zawart] as dz inner join [dok_prs]  as d on dz.ddout_id=d.ddout_id 
                             WHERE dz.prod_id = sp.prod_id 
                                  and dz.zid_parti=sp.id_parti 
                                  AND D.DDOUT_ID={0} 
-                            union all 
-                            Select -dz.zddout_ilosc as ile FROM [dok_pzs_zawart] as dz inner join [dok_pzs] as d on dz.ddout_id = d.ddout_id 
+                            ),0) + isnull((
+                            Select sum(-dz.zddout_ilosc) as ile FROM [dok_pzs_zawart] as dz inner join [dok_pzs] as d on dz.ddout_id = d.ddout_id 
                             WHERE dz.prod_id = sp.prod_id 
                                  and dz.zid_parti=sp.id_parti 
                                  and d.ddout_id={1}
-                            ) as ff
+                            ),0)
                             ) >0 ", zmr.ReplaceAmrykany(ID_Rs), zmr.ReplaceAmrykany(ID_Zs));
 
                 string byc = string.Format(@"SELECT DISTINCT p." + pb1.Pskr() + @" 
@@ -647,18 +648,18 @@ namespace solmevel
 
                 string byc11 = string.Format(@"
                             and (
-                            Select sum(ff.ile)   FROM 
+                            Select isnull(
                             (
-                            select  dz.zddout_ilosc as ile from [dok_prs_zawart] as dz inner join [dok_prs]  as d on dz.ddout_id=d.ddout_id 
+                            select  sum(dz.zddout_ilosc) as ile from [dok_prs_zawart] as dz inner join [dok_prs]  as d on dz.ddout_id=d.ddout_id 
                             WHERE dz.prod_id = sp.prod_id 
                                  and dz.zid_parti=sp.id_parti 
                                  AND D.DDOUT_ID={0} 
-                            union all 
-                            Select -dz.zddout_ilosc as ile FROM [dok_pzs_zawart] as dz inner join [dok_pzs] as d on dz.ddout_id = d.ddout_id 
+                            ),0) + isnull((
+                            Select sum(-dz.zddout_ilosc) as ile FROM [dok_pzs_zawart] as dz inner join [dok_pzs] as d on dz.ddout_id = d.ddout_id 
                             WHERE dz.prod_id = sp.prod_id 
                                  and dz.zid_parti=sp.id_parti 
                                  and d.ddout_id={1}
-                            ) as ff
+                            ),0)
                             ) >0 ", zmr.ReplaceAmrykany(ID_Rs), zmr.ReplaceAmrykany(ID_Zs));
 
                 string byc = string.Format(@"SELECT DISTINCT Numer_parti+'('+cast(id_parti as nvarchar)+')' as Numer_parti,Termin_waznosci 
@@ -823,7 +824,7 @@ namespace solmevel
             {
                 string byc = string.Format("Update PRODUKTY set prod_kod_ean='{0}' from produkty where " + pb1.Pskr() + " = '{1}'"
                     , zmr.ReplaceAmrykany(Kod_EAN.TrimEnd('\r', '\n')), zmr.ReplaceAmrykany(naz_skrot));
-                return pb1.Sql_Update(user, g, idurzadzenia, byc, "PROD_ID");
+                return pb1.WykonajUPD(user, g, idurzadzenia, byc);
             }
             catch (Exception ep)
             {
@@ -933,9 +934,9 @@ namespace solmevel
 
               
                 string byc2 = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, byc3, wyn);
-                if (!byc2.ToLower().Contains("invalid column name"))
+                if (!byc2.Equals("") && !byc2.ToLower().Contains("invalid column name"))
                 {
-                    byc += byc2;
+                    byc += "#" + byc2;
                 }
                 pb1.dologuIU(user, g, idurzadzenia, "Wypisz_rodzaje_dokumentow:" + byc);
                 return byc;
@@ -1378,14 +1379,14 @@ namespace solmevel
                     zak = " and " + zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(-250), "ddout_data_wyst", DateTime.Today);
                     zak += " and UZNAJZASPAROWANY=0 ";
                     zak += @"  
-                            and (Select sum(ff.ile)   FROM
+                            and (Select isnull(
                             (
-                                              select  -dz.ilosc_na_magazyn as ile from [dok_pz_zawart] as dz inner join [dok_pz]  as d on dz.ddout_id=d.ddout_id 
+                                              select  sum(-dz.ilosc_na_magazyn) as ile from [dok_pz_zawart] as dz inner join [dok_pz]  as d on dz.ddout_id=d.ddout_id 
                                               WHERE D.DDOUT_ID=t.id_pz
-                            union all 
-                                              Select dz.ilosc_na_magazyn as ile FROM [dok_zpf_zawart] as dz inner join [dok_zpf] as d on dz.ddout_id = d.ddout_id 
+                            ),0) + isnull((
+                                              Select sum(dz.ilosc_na_magazyn) as ile FROM [dok_zpf_zawart] as dz inner join [dok_zpf] as d on dz.ddout_id = d.ddout_id 
                                               WHERE d.ddout_id=t.ddout_id
-                                              ) as ff
+                                              ),0)
                                               ) >0 ";
 
                 }
@@ -1436,14 +1437,14 @@ namespace solmevel
                     zak = " and " + zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(-250), "ddout_data_wyst", DateTime.Today);
                     zak += " and UZNAJZASPAROWANY=0 ";
                     zak += @"  
-                            and (Select sum(ff.ile)   FROM
+                            and (Select isnull(
                             (
-                                              select  -dz.ilosc_na_magazyn as ile from [dok_pz_zawart] as dz inner join [dok_pz]  as d on dz.ddout_id=d.ddout_id 
+                                              select  sum(-dz.ilosc_na_magazyn) as ile from [dok_pz_zawart] as dz inner join [dok_pz]  as d on dz.ddout_id=d.ddout_id 
                                               WHERE D.DDOUT_ID=t.id_pz
-                            union all 
-                                              Select dz.ilosc_na_magazyn as ile FROM [dok_zpf_zawart] as dz inner join [dok_zpf] as d on dz.ddout_id = d.ddout_id 
+                            ),0) + isnull((
+                                              Select sum(dz.ilosc_na_magazyn) as ile FROM [dok_zpf_zawart] as dz inner join [dok_zpf] as d on dz.ddout_id = d.ddout_id 
                                               WHERE d.ddout_id=t.ddout_id
-                                              ) as ff
+                                              ),0)
                                               ) >0 ";
 
                 }
@@ -1495,7 +1496,7 @@ namespace solmevel
                     byc = string.Format(@"Select 
                         (select p." + pb1.Pskr() + @" from produkty as p where p.prod_id=tz.prod_id) 
                         +' ~ '+cast(ILOSC_STANFAKTYCZNY as nvarchar) 
-                        +' ~ '+isnull((SELECT top 1 Numer_parti+'('+cast(s_partie.id_parti as nvarchar)+')' FROM [s_partie] where s_partie.Prod_id=tz.prod_id and s_partie.id_parti=tz.zid_parti),'')
+                        +' ~ '+isnull((SELECT top 1 Numer_parti+'('+cast(s_partie.id_parti as nvarchar)+')' FROM " + pb1.Spartie() + @" as s_partie where s_partie.Prod_id=tz.prod_id and s_partie.id_parti=tz.zid_parti),'')
                         +' ~ '+cast(cenamag as nvarchar) 
                         AS dane 
                       from {0}_zawart as tz where tz.ddout_id={1} ORDER BY id_poz"
@@ -1506,7 +1507,7 @@ namespace solmevel
                     byc = string.Format(@"Select 
                         (select p." + pb1.Pskr() + @" from produkty as p where p.prod_id=tz.prod_id) 
                         +' ~ '+cast(zddout_ilosc as nvarchar) 
-                        +' ~ '+isnull((SELECT top 1 Numer_parti+'('+cast(s_partie.id_parti as nvarchar)+')' FROM [s_partie] where s_partie.Prod_id=tz.prod_id and s_partie.id_parti=tz.zid_parti),'') 
+                        +' ~ '+isnull((SELECT top 1 Numer_parti+'('+cast(s_partie.id_parti as nvarchar)+')' FROM " + pb1.Spartie() + @" as s_partie where s_partie.Prod_id=tz.prod_id and s_partie.id_parti=tz.zid_parti),'') 
                         +' ~ '+cast(zddout_cena_n as nvarchar) 
                         AS dane 
                         from {0}_zawart as tz where tz.tryb_kor='-' and tz.ddout_id={1} ORDER BY id_poz"
@@ -1517,7 +1518,7 @@ namespace solmevel
                     byc = string.Format(@"Select 
                       (select p." + pb1.Pskr() + @" from produkty as p where p.prod_id=tz.prod_id) 
                       +' ~ '+cast(zddout_ilosc as nvarchar) 
-                      +' ~ '+isnull((SELECT top 1 Numer_parti+'('+cast(s_partie.id_parti as nvarchar)+')' FROM [s_partie] where s_partie.Prod_id=tz.prod_id and s_partie.id_parti=tz.zid_parti) ,'')
+                      +' ~ '+isnull((SELECT top 1 Numer_parti+'('+cast(s_partie.id_parti as nvarchar)+')' FROM " + pb1.Spartie() + @" as s_partie where s_partie.Prod_id=tz.prod_id and s_partie.id_parti=tz.zid_parti) ,'')
                         +' ~ '+cast(zddout_cena_n as nvarchar) 
                       AS dane 
                       from {0}_zawart as tz where tz.ddout_id={1} ORDER BY id_poz"
@@ -1939,6 +1940,7 @@ namespace solmevel
         {
             Ilosc = Ilosc.Replace(",", ".");
             Cena = Cena.Replace(",", ".");
+            if (Cena.Equals("")) Cena = "0";
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Dodaj_PZ_PozycjeEAN")) return "Błąd";
             try
             {
@@ -2055,23 +2057,23 @@ namespace solmevel
                             string exec = "";
                             if (Termin.Equals("") || Termin.Equals("0"))
                             {
-                                exec = string.Format(@"Insert into [S_partie](Numer_parti,Prod_id,KODEan,POJEMNOSC_OPAKOWNIA,Konh_id)
-                              Values('{0}','{1}'      ,'{3}','{4}',isnull((SELECT top 1 dok_pz.KONH_ID FROM [{5}] WHERE dok_pz.ddout_id={6}), 0))"
+                                exec = string.Format(@"Insert into " + pb1.Spartie() + @"(Numer_parti,Prod_id,KODEan,POJEMNOSC_OPAKOWNIA,Konh_id)
+                              Values('{0}','{1}'      ,'{3}','{4}',isnull((SELECT top 1 dok_pz.KONH_ID FROM [{5}] as dok_pz WHERE dok_pz.ddout_id={6}), 0))"
                                             , zmr.ReplaceAmrykany(Partia), zmr.ReplaceAmrykany(PEan)
                                             , zmr.ReplaceAmrykany(Termin), zmr.ReplaceAmrykany(Ean), 1, zmr.ReplaceAmrykany(Tablica),
                                             zmr.ReplaceAmrykany(ZwrotId));
                             }
                             else
                             {
-                                exec = string.Format(@"Insert into [S_partie](Numer_parti,Prod_id,Termin_waznosci,KODEan,POJEMNOSC_OPAKOWNIA,Konh_id)
-                              Values('{0}','{1}','{2}','{3}','{4}',isnull((SELECT top 1 dok_pz.KONH_ID FROM [{5}] WHERE dok_pz.ddout_id={6}), 0))"
+                                exec = string.Format(@"Insert into " + pb1.Spartie() + @"(Numer_parti,Prod_id,Termin_waznosci,KODEan,POJEMNOSC_OPAKOWNIA,Konh_id)
+                              Values('{0}','{1}','{2}','{3}','{4}',isnull((SELECT top 1 dok_pz.KONH_ID FROM [{5}] as dok_pz WHERE dok_pz.ddout_id={6}), 0))"
                                             , zmr.ReplaceAmrykany(Partia), zmr.ReplaceAmrykany(PEan)
                                             , zmr.ReplaceAmrykany(Termin), zmr.ReplaceAmrykany(Ean), 1, zmr.ReplaceAmrykany(Tablica),
                                             zmr.ReplaceAmrykany(ZwrotId));
                             }
 
                             pb1.WykonajIIN(user, g, idurzadzenia, exec);
-                            string byc2 = string.Format(@"SELECT top 1 id_parti FROM [s_partie] where Prod_id={0} and Numer_parti='{1}' order by id_parti desc"
+                            string byc2 = string.Format(@"SELECT top 1 id_parti FROM " + pb1.Spartie() + @" where Prod_id={0} and Numer_parti='{1}' order by id_parti desc"
                                 , zmr.ReplaceAmrykany(wynik[0].Replace(",", ".")), zmr.ReplaceAmrykany(Partia));
                             string[] wyn2 = { "id_parti" };
 
@@ -2246,6 +2248,8 @@ namespace solmevel
             Ilosc = Ilosc.Replace(",", ".");
             IloscOP = IloscOP.Replace(",", ".");
             Cena = Cena.Replace(",", ".");
+            if (Cena.Equals("")) Cena = "0";
+            if (IloscOP.Equals("")) IloscOP = "0";
             DateTime datan = DateTime.Today.Date;
             return zmm.wew_Dodaj_Pozycje_naz_skrot(user, g, idurzadzenia, Tablica, ZwrotId, naz_skrot, Ilosc, Partia, Cena, Producent, Termin, Sccc, "", datan, "", IloscOP, "");
 
@@ -2647,7 +2651,7 @@ namespace solmevel
                 string byc1 = string.Format(@"Select konh_naz_skrot + ' ' + replace(CAST(sum(SM.ILOSC_RAZEM)  AS decimal(19,3)),'.','.') as Iloscop  FROM [STANY_MAGAZYNOWE] as SM
                         inner join  Produkty as P on P.PROD_ID = SM.PROD_ID
                         inner join kontrahenci as k on k.konh_id=sm.id_sklepu
-                        Where p." + pb1.Pskr() + "='{0}' and SM.ID_SKLEPU<>0 and SM.ID_GRPROD=0 and SM.MAGAZYN_ID=0  group by P.PROD_ID"
+                        Where p." + pb1.Pskr() + "='{0}' and SM.ID_SKLEPU<>0 and SM.ID_GRPROD=0 and SM.MAGAZYN_ID=0  group by P.PROD_ID,konh_naz_skrot"
                     , zmr.ReplaceAmrykany(prodnazskrot));
                 string[] wyn1 = { "Iloscop" };
 
