@@ -198,6 +198,7 @@ namespace solmevel.tests
                 "insert into setup(nazwa,wartosc,user_id) values('psp987','0',0)");
             Assert.Equal("zamówienie można wprowadzać od godziny:23:59", s.mk_czy_moge_wpr_zam(U, G, I, "ZS1", "", ""));
             Assert.Equal("ok", s.mk_czy_moge_wpr_inw(U, G, I, "ZS1", "", ""));
+            Assert.Equal("ok", s.mk_czy_moge_wpr_zwr(U, G, I, "ZS1", "", ""));
         }
 
         [Fact]
