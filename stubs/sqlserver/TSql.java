@@ -101,7 +101,15 @@ public class TSql {
         s = calls(s, "len", a -> "TSQL_LEN(" + String.join(",", a) + ")");
         s = calls(s, "cast", a -> cast(String.join(",", a)));
         s = calls(s, "convert", TSql::convert);
-        return s;
+        return mdy(s);
+    }
+
+    /** A datetime text as .NET's invariant culture writes it, 'MM/dd/yyyy HH:mm:ss', read month first as SQL Server's us_english does. */
+    static String mdy(String s) {
+        Matcher m = Pattern.compile("'(\\d{1,2})/(\\d{1,2})/(\\d{4}) (\\d{1,2}):(\\d\\d:\\d\\d)'").matcher(s);
+        StringBuilder b = new StringBuilder();
+        while (m.find()) m.appendReplacement(b, String.format("'%s-%02d-%02d %02d:%s'", m.group(3), Integer.parseInt(m.group(1)), Integer.parseInt(m.group(2)), Integer.parseInt(m.group(4)), m.group(5)));
+        return m.appendTail(b).toString();
     }
 
     static final String NAME = "((?:[^\\s,()\\[]+|\\[[^\\]]*\\])+)";

@@ -75,11 +75,11 @@ namespace solmevel
             {
                 foreach (FileInfo file in fileList)
                 {
-                    if (File.Exists(sciezka + file.Name))
+                    if (File.Exists(file.FullName))
                     {
-                        FileInfo fileend = new FileInfo(sciezka + file.Name);
+                        FileInfo fileend = new FileInfo(file.FullName);
                         string plik;
-                        using (BinaryReader b = new BinaryReader(File.Open(sciezka + file.Name, FileMode.Open, FileAccess.Read)))
+                        using (BinaryReader b = new BinaryReader(File.Open(file.FullName, FileMode.Open, FileAccess.Read)))
                         {
                             plik = b.ReadString();
                             b.Close();
@@ -112,11 +112,11 @@ namespace solmevel
             {
                 foreach (FileInfo file in fileList)
                 {
-                    if (File.Exists(sciezka + file.Name))
+                    if (File.Exists(file.FullName))
                     {
-                        FileInfo fileend = new FileInfo(sciezka + file.Name);
+                        FileInfo fileend = new FileInfo(file.FullName);
                         string plik;
-                        using (BinaryReader b = new BinaryReader(File.Open(sciezka + file.Name, FileMode.Open, FileAccess.Read)))
+                        using (BinaryReader b = new BinaryReader(File.Open(file.FullName, FileMode.Open, FileAccess.Read)))
                         {
                             plik = b.ReadString();
                             b.Close();
@@ -537,14 +537,14 @@ namespace solmevel
 
             foreach (FileInfo file in fileList)
             {
-                if (File.Exists(@"C:\TALTAVIO_POCKET\" + kierowca + @"\ANDROID\EXP\" + file.Name))
+                if (File.Exists(file.FullName))
                 {
                     string[] str = file.Name.Split(new char[] { '_' });
                     string[] dostarka2 = file.Name.Split(new char[] { '.' });
 
                     if (str[0] == customerName[0] || str[0] == customerName[1])
                     {
-                        string sciezkax = @"C:\TALTAVIO_POCKET\" + kierowca + @"\ANDROID\EXP\" + file.Name;
+                        string sciezkax = file.FullName;
                         string modifiedDate = File.GetLastWriteTime(sciezkax).ToShortDateString();
                         if (modifiedDate == data)
                         {
@@ -572,7 +572,7 @@ namespace solmevel
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia)) { return "Błąd"; }
                 string sql = string.Format(@"Insert into [Wymiana_Kolejka](Serwis,NazwaKatalogu,NazwaPliku,ZawartoscPlik,Utworzył)
-                            Values('{0}','{1}','{2}',{3},{4})"
+                            Values('{0}','{1}','{2}','{3}','{4}')"
                             , "taltavio_ws", zmr.ReplaceAmrykany(katalog), zmr.ReplaceAmrykany(plik), zmr.ReplaceAmrykany(file), zmr.ReplaceAmrykany(Utworzyl));
                 return pb1.WykonajIIN(user, g, idurzadzenia, sql) + ":" + plik;
             }
@@ -590,7 +590,7 @@ namespace solmevel
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia)) { return "Błąd"; }
                 string sql = string.Format(@"Insert into [Wymiana_Katalogi](Serwis,NazwaKatalogu,NazwaPliku,ZawartoscPlik,Utworzył)
-                            Values('{0}','{1}','{2}',{3},{4})"
+                            Values('{0}','{1}','{2}','{3}','{4}')"
                             , "taltavio_ws", zmr.ReplaceAmrykany(katalog), zmr.ReplaceAmrykany(plik), zmr.ReplaceAmrykany(file), zmr.ReplaceAmrykany(Utworzyl));
                 return pb1.WykonajIIN(user, g, idurzadzenia, sql) + ":" + plik;
             }
@@ -723,10 +723,10 @@ namespace solmevel
                 string[] kolumna = new string[] { "nazwa", "wersja", "dane", "countt" };
                 string[] toSend1 = pb1.SQL_Select(user, g, idurzadzenia, sql, kolumna);
 
-                if (toSend1[0].Equals("!pusta!"))
+                if (toSend1[0].Equals(""))
                     return "!pusta!";
 
-                if (toSend1[0].Equals("błąd"))
+                if (toSend1[0].Equals("Błąd"))
                     return "błąd";
 
                 sql = string.Format("Insert into {1}_archiwum(licencja,nazwa,wersja,dane) select licencja,nazwa,wersja,dane from {1} where countt='{0}'", zmr.ReplaceAmrykany(toSend1[3]), tablica);
