@@ -492,7 +492,7 @@ namespace solmevel
                             )  as dok
                             ,0 as wagawydania
                             ,replace(cast(
-                            isnull((select 1
+                            isnull((select top 1 1
                                     from  [dok_dd] as dz inner join [dok_dd_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join Produkty as P on dzz.prod_id=p.prod_id
                                     where p.[prod_naz_skrot] = '{2}' 
@@ -501,7 +501,7 @@ namespace solmevel
                                       {4}
                                       {6}
                                     ) ,0)  
-                            +isnull((select 1
+                            +isnull((select top 1 1
                                     from  [dok_rw] as dz inner join [dok_rw_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join Produkty as P on dzz.prod_id=p.prod_id
                                     where p.[prod_naz_skrot] = '{2}' 
@@ -510,7 +510,7 @@ namespace solmevel
                                       {4}
                                       {6}
                                       ) ,0)
-                            +isnull((select 1
+                            +isnull((select top 1 1
                                     from  [dok_dar] as dz inner join [dok_dar_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join Produkty as P on dzz.prod_id=p.prod_id
                                     where p.[prod_naz_skrot] = '{2}' 
@@ -519,7 +519,7 @@ namespace solmevel
                                       {4}
                                       {6}
                                       ) ,0)
-                            +isnull((select 1
+                            +isnull((select top 1 1
                                     from  [dok_fwe] as dz inner join [dok_fwe_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join Produkty as P on dzz.prod_id=p.prod_id
                                     where p.[prod_naz_skrot] = '{2}' 
@@ -870,7 +870,7 @@ namespace solmevel
                                       {6}
                                     ) ,0) as nvarchar),'.000000','.0') as wyd
                             ,replace(cast(
-                            isnull((select 1
+                            isnull((select top 1 1
                                     from  [dok_dd] as dz inner join [dok_dd_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join Kontrahenci as k on dz.konh_id=k.konh_id
                                     where dzz.prod_id=p.prod_id
@@ -879,7 +879,7 @@ namespace solmevel
                                       {4}
                                       {6}
                                     ) ,0)  
-                            +isnull((select 1
+                            +isnull((select top 1 1
                                     from  [dok_rw] as dz inner join [dok_rw_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join Kontrahenci as k on dz.konh_id=k.konh_id
                                     where dzz.prod_id=p.prod_id
@@ -888,7 +888,7 @@ namespace solmevel
                                       {4}
                                       {6}
                                       ) ,0)
-                            +isnull((select 1
+                            +isnull((select top 1 1
                                     from  [dok_dar] as dz inner join [dok_dar_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join Kontrahenci as k on dz.konh_id=k.konh_id
                                     where dzz.prod_id=p.prod_id
@@ -897,7 +897,7 @@ namespace solmevel
                                       {4}
                                       {6}
                                     ) ,0)  
-                            +isnull((select 1
+                            +isnull((select top 1 1
                                     from  [dok_fwe] as dz inner join [dok_fwe_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join Kontrahenci as k on dz.konh_id=k.konh_id
                                     where dzz.prod_id=p.prod_id
@@ -1338,39 +1338,39 @@ namespace solmevel
                             else if (tryb.Equals("niewydane_0"))
                             {
                                 sq = sq + string.Format(@"
-                       nie testowane ,  and isnull((select sum(dzz.ilosc{1})
+                       and isnull((select sum(dzz.ilosc{1})
                                 from  [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id=dzz.zam_id  
                                 left join [dok_zam_kierowcy] as dzk on dz.zam_id=dzk.zam_id  
-                                    where dzk.kier_id{1}= t.ID_KierTr
+                                    where 1=1
                                       {4}
                                     ) ,0)<>
                         isnull((select sum(dzz." + polewydanie1 + @")
                                     from  [dok_dd] as dz inner join [dok_dd_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                    where dz.id_trasy=t.ID_KierTr
+                                    where 1=1
                                       and dz.zmiany_nr='{1}' 
                                       {5}
                                         ) ,0)  
                         +isnull((select sum(dzz." + polewydanie1 + @")
                                     from  [dok_rw] as dz inner join [dok_rw_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                    where dz.id_trasy=t.ID_KierTr
+                                    where 1=1
                                       and dz.zmiany_nr='{1}' 
                                       {5}
                                         ) ,0)
                         +isnull((select sum(dzz." + polewydanie1 + @")
                                     from  [dok_dar] as dz inner join [dok_dar_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                    where dz.id_trasy=t.ID_KierTr
+                                    where 1=1
                                       and dz.zmiany_nr='{1}' 
                                       {5}
                                         ) ,0)
                         +isnull((select sum(dzz." + polewydanie1 + @")
                                     from  [dok_fwe] as dz inner join [dok_fwe_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                    where dz.id_trasy=t.ID_KierTr
+                                    where 1=1
                                       and dz.zmiany_nr='{1}' 
                                       {5}
                                         ) ,0)
                         +isnull((select sum(dzz." + polewydanie1 + @")
                                     from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                    where dz.id_trasy=t.ID_KierTr
+                                    where 1=1
                                       and dz.zmiany_nr='{1}' 
                                       {5}
                                         ) ,0)
@@ -1561,39 +1561,39 @@ namespace solmevel
                 else if (tryb.Equals("niewydane_0"))
                 {
                     sq = sq + string.Format(@"
-                      nie testowane and isnull((select sum(dzz.ilosc{1})
+                      and isnull((select sum(dzz.ilosc{1})
                               from  [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id=dzz.zam_id  
                               left join [dok_zam_kierowcy] as dzk on dz.zam_id=dzk.zam_id  
-                                  where dzk.kier_id{1}= t.ID_KierTr
+                                  where 1=1
                                     {4}
                                   ) ,0)<>
                       isnull((select sum(dzz." + polewydanie1 + @")
                                   from  [dok_dd] as dz inner join [dok_dd_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                  where dz.id_trasy=t.ID_KierTr
+                                  where 1=1
                                     and dz.zmiany_nr='{1}' 
                                     {5}
                                       ) ,0)  
                       +isnull((select sum(dzz." + polewydanie1 + @")
                                   from  [dok_rw] as dz inner join [dok_rw_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                  where dz.id_trasy=t.ID_KierTr
+                                  where 1=1
                                     and dz.zmiany_nr='{1}' 
                                     {5}
                                       ) ,0)
                       +isnull((select sum(dzz." + polewydanie1 + @")
                                   from  [dok_dar] as dz inner join [dok_dar_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                  where dz.id_trasy=t.ID_KierTr
+                                  where 1=1
                                     and dz.zmiany_nr='{1}' 
                                     {5}
                                       ) ,0)
                       +isnull((select sum(dzz." + polewydanie1 + @")
                                   from  [dok_fwe] as dz inner join [dok_fwe_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                  where dz.id_trasy=t.ID_KierTr
+                                  where 1=1
                                     and dz.zmiany_nr='{1}' 
                                     {5}
                                       ) ,0)
                       +isnull((select sum(dzz." + polewydanie1 + @")
                                   from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id
-                                  where dz.id_trasy=t.ID_KierTr
+                                  where 1=1
                                     and dz.zmiany_nr='{1}' 
                                     {5}
                                       ) ,0)
@@ -1902,10 +1902,9 @@ namespace solmevel
                                 from  [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id=dzz.zam_id  
                                 left join [dok_zam_kierowcy] as dzk on dz.zam_id=dzk.zam_id  
                                     where dzz.prod_id=p.prod_id
-                                    {3}
+                                    {2} {3}
                                     ) ,0)<>0
-                                    {2}
-                        order by p.prod_numer_id"
+                        "
                     /*dla zamówionych*/ , zmr.ReplaceAmrykany(kier_skrot)
                         , zmr.ReplaceAmrykany(kurs)
                         , dodw1
