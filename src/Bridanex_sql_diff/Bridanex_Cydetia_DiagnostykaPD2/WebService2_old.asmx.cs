@@ -44,7 +44,7 @@ namespace solmevel
             {
                 string sqlZapytanie = "select top 1 konh_numer from KONTRAHENCI order by konh_numer desc";
                 string[] Wyrazenia_zwracane = { "konh_numer" };
-                string wynik = pb1.SQL_SelectStr(user, g, idurzadzenia, sqlZapytanie, Wyrazenia_zwracane, "", ";");
+                string wynik = pb1.SQL_SelectStr(user, g, idurzadzenia, sqlZapytanie, Wyrazenia_zwracane, "", "");
                 pb1.dologuIU(user, g, idurzadzenia, "DodajKontrahenta:konh_numer:" + wynik);
                 lid = zmr.varlong(wynik);
             }
@@ -158,7 +158,7 @@ namespace solmevel
             }
             else
             {
-                string sqlZapytanie = string.Format(@"Select (select top 1 Nr_w_kasie from PRODUKTY_KODY_KAS where PRODUKTY_KODY_KAS.prod_id=produkty.prod_id and PRODUKTY_KODY_KAS.NR_KODU=0) as PLU from produkty where ACT_SALE_SKLEP<>0 and prod_on <>0 and DATEDIFF ( minute , " + dobranyczasserwera + ", data_operacji) >0");
+                string sqlZapytanie = string.Format(@"Select (select top 1 Nr_w_kasie from PRODUKTY_KODY_KAS where PRODUKTY_KODY_KAS.prod_id=produkty.prod_id and PRODUKTY_KODY_KAS.NR_KODU=0) as PLU from produkty where ACT_SALE_SKLEP<>0 and prod_on <>0 and DATEDIFF ( minute , '" + dobranyczasserwera + "', data_operacji) >0");
                 try
                 {
                     string[] Wyrazenia_zwracane = { "PLU" };
@@ -652,7 +652,7 @@ namespace solmevel
                 string id_dokumentu = "";
                 try
                 {
-                    string zapytanie2 = string.Format(@"SELECT top 1 DDOUT_ID FROM [DOK_FAK] where year(ddout_data_wyst)=" + DateTime.Today.Year + " and month(ddout_data_wyst)=" + DateTime.Today.Month + " and day(ddout_data_wyst)=" + DateTime.Today.Day + " and konh_id=" + idkontr + " and id_sklepu=" + ids + " order by DDOUT_ID desc");
+                    string zapytanie2 = string.Format(@"SELECT top 1 DDOUT_ID FROM [DOK_FAK] where year(ddout_data_wyst)=" + DateTime.Today.Year + " and month(ddout_data_wyst)=" + DateTime.Today.Month + " and day(ddout_data_wyst)=" + DateTime.Today.Day + " and id_sklepu=" + ids + " order by DDOUT_ID desc");
                     string[] Wyrazenia_zwracane = { "DDOUT_ID" };
                     string[] dane = pb1.SQL_Select(user, g, idurzadzenia, zapytanie2, Wyrazenia_zwracane);
 

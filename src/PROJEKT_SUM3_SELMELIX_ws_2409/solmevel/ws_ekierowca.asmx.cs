@@ -83,7 +83,7 @@ namespace solmevel
                 }
                 string SQL4 = "";
                 string pole = @"
-                            Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,id_grprod,kier_id) 
+                            Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,id_grprod,kier_id,numer_dok_wis) 
                             Values( 
                             DATEADD(day, {10}, getdate())
                             ,DATEADD(day, {10}, getdate())
@@ -95,6 +95,7 @@ namespace solmevel
                             ,'{8}'
                             ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{9}'), 0)
                             ,isnull((Select top 1 kier.KONH_ID from [KONTRAHENCI] as kier WHERE kier.KONH_NAZ_SKROT='{11}'),0)
+                            ,'{14}'
                             )";
                 SQL4 = String.Format(pole,
                     zmr.ReplaceAmrykany(kon_naz_skrot),
@@ -110,7 +111,7 @@ namespace solmevel
                     dnizwr_,
                     zmr.ReplaceAmrykany(kier_skrot),
                     numer_wew2,
-                    numer_wew);
+                    numer_wew, broki_brak);
                 string dod = pb1.WykonajIIN_pusta(user, g, idurzadzenia, SQL4);
                 if (dod.Equals("wykonano"))
                 {
@@ -472,7 +473,7 @@ namespace solmevel
                                 , SQL_CENY_1, SQL_CENY_2, SQL_CENY_3, SQL_CENY_4, SQL_CENY_5, SQL_CENY_6, SQL_CENY_7, SQL_CENY_8);
 
                     }
-                    else if (Ilosc.Equals(""))
+                    else
                     {
                         SQL4 = String.Format(@"Insert into [{8}_ZAWART](DDOUT_ID,PROD_ID,CENAMAG,Zddout_ilosc,Zddout_ilosc_braki,ilosc_na_magazyn,zid_parti,id_poz
                                 ,ZDDOUT_CENA_n_BEZR ,ZDDOUT_CENA_B_BEZR ,RABAT_CEN,zddout_vat,zddout_cena_n,zddout_cena_b,zddout_cena_n2,zddout_cena_b2)
@@ -497,7 +498,7 @@ namespace solmevel
                     {
                         SQL4 = String.Format(@"update t set Zddout_ilosc={1},ilosc_na_magazyn={1},Zddout_ilosc_BRAKI=0   from {0}_ZAWART as t where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + id_poz_do_aktual + "", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
                     }
-                    else if (Ilosc.Equals(""))
+                    else
                     {
                         SQL4 = String.Format(@"update t set Zddout_ilosc={1},ilosc_na_magazyn={1},Zddout_ilosc_BRAKI={1} from {0}_ZAWART as t where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + id_poz_do_aktual + "", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(BrakiNadwyzki.Replace(",", ".")));
                     }
