@@ -81,5 +81,17 @@ namespace solmevel.tests
             Assert.Equal(Zam("WYDK2"), Baza.Wartosc("select d.zam_id from dok_dd d inner join kontrahenci k on k.konh_id=d.konh_id where k.konh_naz_skrot='WYDK2'"));
             Assert.Equal("-8.0000", Baza.Wartosc("select sum(s.ilosc_razem) from stany_magazynowe s inner join produkty p on p.prod_id=s.prod_id where p.prod_naz_skrot='WYDP2'"));
         }
+    
+        [Fact]
+        public void GrupaProdukcyjnaZPma176ZawezaListeProduktow()
+        {
+            Dane();
+            Baza.Wykonaj("delete from s_grupy_produkcyjne", "insert into s_grupy_produkcyjne(Grupa_w_Zam,id_grprod) values('PIECZ',5)",
+                "insert into setup(nazwa,wartosc,user_id) values('pma176','PIECZ',0)", "insert into setup(nazwa,wartosc,user_id) values('pma177','0',0)",
+                "update produkty set id_grprod=5 where prod_naz_skrot='WYDP1'", "update produkty set id_grprod=6 where prod_naz_skrot='WYDP2'");
+            var w = new ws_wydawka();
+            Assert.Equal("WYDP1", w.Wypisz_Produkty_dla_kier("u", Baza.G, "77", "1", "TRW", "zamówione", D));
+            Assert.Equal("WYDP1", w.Wypisz_Produkty_dla_kier("u", Baza.G, "77", "1", "TRW", "", D));
+        }
     }
 }

@@ -2004,11 +2004,11 @@ namespace solmevel
                 {
                     if (yy2.Equals("1"))
                     {
-                        ss = ss + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + yy1 + " or pp.rodzaj='T'))=1";
+                        ss = ss + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + zms.SYS_GrProdID(user, g, idurzadzenia, yy1) + " or pp.rodzaj='T'))=1";
                     }
                     else
                     {
-                        ss = ss + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + yy1 + " ))=1";
+                        ss = ss + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + zms.SYS_GrProdID(user, g, idurzadzenia, yy1) + " ))=1";
                     }
                 }
 
