@@ -11,7 +11,7 @@ namespace solmevel.tests
         /// A raw-material store EMAG1 with product EM_MAKA (EAN 5900000000011), supplier EMDOST, shop EMSKLEP.
         static string Seed(params string[] dalej)
         {
-            Baza.Wykonaj("delete from stany_magazynowe where prod_id in (select prod_id from produkty where prod_naz_skrot='EM_MAKA')",
+            Baza.Wykonaj("delete from stany_magazynowe",
                 "delete from s_partie where prod_id in (select prod_id from produkty where prod_naz_skrot='EM_MAKA')",
                 "delete from produkty where prod_naz_skrot='EM_MAKA'",
                 "delete from s_magazyny where nazwa like 'EMAG%'",

@@ -20,8 +20,8 @@ namespace solmevel.tests
                 "insert into s_trasyzam(id_trasy,ID_KierTr,NAZWA_TRASY,ACTIVE) values(61,-61,'TRW',-1)",
                 "insert into kontrahenci(konh_naz_skrot,konh_kod,konh_numer,konh_activ) values('WYDK1','KW1',1,1)",
                 "insert into kontrahenci(konh_naz_skrot,konh_kod,konh_numer,konh_activ) values('WYDK2','KW2',2,1)",
-                "insert into produkty(prod_naz_skrot,prod_nazwa_id,prod_numer_id,prod_on,act_sale,rodzaj,grupa6,prod_kod_ean,stvat_id) values('WYDP1','Chleb W',1,1,1,'P','G6','5900000000011','5')",
-                "insert into produkty(prod_naz_skrot,prod_nazwa_id,prod_numer_id,prod_on,act_sale,rodzaj,grupa6,prod_kod_ean,stvat_id) values('WYDP2','Bułka W',2,1,1,'P','G6','5900000000028','5')",
+                "insert into produkty(prod_naz_skrot,prod_nazwa_id,prod_numer_id,prod_on,act_sale,rodzaj,grupa6,prod_kod_ean,stvat_id) values('WYDP1','Chleb W',1,1,1,'P','G6','5901000000011','5')",
+                "insert into produkty(prod_naz_skrot,prod_nazwa_id,prod_numer_id,prod_on,act_sale,rodzaj,grupa6,prod_kod_ean,stvat_id) values('WYDP2','Bułka W',2,1,1,'P','G6','5901000000028','5')",
                 "insert into dok_zam(konh_id,data,tryb) select konh_id,'" + D + "',1 from kontrahenci where konh_naz_skrot like 'WYDK%' order by konh_numer",
                 "insert into dok_zam_kierowcy(zam_id,kier_id1) select zam_id,-61 from dok_zam",
                 "insert into dok_zam_zawart(zam_id,prod_id,ilosc1) select z.zam_id,p.prod_id,10 from dok_zam z,kontrahenci k,produkty p where k.konh_id=z.konh_id and k.konh_naz_skrot='WYDK1' and p.prod_naz_skrot='WYDP1'",
@@ -56,7 +56,7 @@ namespace solmevel.tests
             Assert.Equal("WYDP2", w.Wypisz_Produkty_dla_kier(u, g, d, "1", "TRW", "niewydane", D));
             Assert.Equal("WYDK1#" + Zam("WYDK1") + "#dd#!@$!WYDK2#" + Zam("WYDK2") + "#dd#!@$!", w.Wypisz_zam_Kontrahenci_dla_kier(u, g, d, "1", "TRW", "", D));
             Assert.Equal("WYDK1#KW1#10.0000#0.0000#dd#0#####1#!@$!", w.Wypisz_Produkty_szczegoly(u, g, d, "1", "TRW", "WYDP1", "całość", D, ""));
-            Assert.Equal("WYDP1#Chleb W#10.0000#0.0000#5900000000011#0.0000#####1#!@$!WYDP2#Bułka W#5.0000#5.0000#5900000000028#0.0000#####0#!@$!",
+            Assert.Equal("WYDP1#Chleb W#10.0000#0.0000#5901000000011#0.0000#####1#!@$!WYDP2#Bułka W#5.0000#5.0000#5901000000028#0.0000#####0#!@$!",
                 w.Wypisz_Zam_Kontrahenci_szczegoly(u, g, d, "1", "TRW", "WYDK1", "całość", D, "", ""));
         }
     
@@ -73,7 +73,7 @@ namespace solmevel.tests
             Assert.Equal("ok", w.zam_Dodaj_Pozycje_naz_skrot(u, g, d, "WYDK2", "WYDP2", "3", "1", "TRW", D, Zam("WYDK2"), "", "3", "false"));
             Assert.Equal("ok", w.Dodaj_Pozycje_naz_skrot(u, g, d, "WYDK3", "WYDP1", "2", "1", "TRW", D, "2", "false"));
             Assert.Equal("ok", w.zam_Dodaj_Pozycje_ean(u, g, d, "WYDK1", "2000030012345", "1", "TRW", D, "", Zam("WYDK1"), "", "", "false"));
-            Assert.Equal("Błąd", w.zam_Dodaj_Pozycje_ean(u, g, d, "WYDK2", "5900000000011", "1", "TRW", D, "1", Zam("WYDK2"), "", "", "false"));
+            Assert.Equal("Błąd", w.zam_Dodaj_Pozycje_ean(u, g, d, "WYDK2", "5901000000011", "1", "TRW", D, "1", Zam("WYDK2"), "", "", "false"));
             Assert.Equal("8.0000", Ilosc("dok_dd", "WYDP2", "ilosc_na_magazyn"));
             Assert.Equal("1.2340", Ilosc("dok_dd", "WYDP3", "ilosc_na_magazyn"));
             Assert.Equal("2.0000", Ilosc("dok_rw", "WYDP1", "ilosc_na_magazyn"));
