@@ -37,7 +37,7 @@ namespace solmevel
                     return "Błąd";
                 }
                 
-                string Compilation = string.Format("Select [MiesiacProgramu]+'.'+[NumerWersji]+'.'+NumerKompilacji+'.'+[NumerPodWersji]+'.'+[NumerPodWersjiDOD]+' z dnia '+[Numer_ZDNIA] from [NIERUSZAC] ");
+                string Compilation = string.Format("Select [MiesiacProgramu]+'.'+[NumerWersji]+'.'+NumerKompilacji+'.'+[NumerPodWersji]+'.'+[NumerPodWersjiDOD]+' z dnia '+[Numer_ZDNIA] as NumerWersji from [NIERUSZAC] ");
                 string[] columnNames = new[] { "NumerWersji" };
                 string Compilations = pb1.SQL_Select_ciag_PZ(user,g, idurzadzenia,  Compilation, columnNames);
       
@@ -569,7 +569,7 @@ namespace solmevel
             {
                 string[] columnNames = new[] { "Wartosc" };
                 string[] ltekscik2;
-                ltekscik2 = pb1.SQL_Select(user,g, idurzadzenia,  lwats, columnNames);
+                ltekscik2 = pb1.SQL_SelectSilent(user,g, idurzadzenia,  lwats, columnNames);
                 return (zmr.ReplaceAmrykany(NazwaZmiennej) + "=" + ltekscik2[0]);
             }
             catch (Exception e1)
@@ -638,7 +638,7 @@ namespace solmevel
             try
             {
                 string[] columnNames = new[] { "Wartosc" };
-                string[] ltekscik2 = pb1.SQL_Select(user, g, idurzadzenia, lwat, columnNames);
+                string[] ltekscik2 = pb1.SQL_SelectSilent(user, g, idurzadzenia, lwat, columnNames);
                 return (zmr.ReplaceAmrykany(NazwaZmiennej) + "=" + ltekscik2[0]);
             }
             catch (Exception e1)
@@ -662,7 +662,7 @@ namespace solmevel
                 try
                 {
                     string[] columnNames = new[] { "id" };
-                    return (pb1.SQL_Select(user,g, idurzadzenia,  stan, columnNames))[0];  
+                    return (pb1.SQL_SelectSilent(user,g, idurzadzenia,  stan, columnNames))[0];  
                 }
                 catch
                 {
@@ -950,7 +950,7 @@ namespace solmevel
                         if (wynik > 0)
                             {
                             return "ok";
-                            }else if (wynik == 0)
+                            }else if (wynik == -2)
                             {
                             return "brak";
 
