@@ -80,7 +80,6 @@ namespace solmevel
                                 (SELECT top 1 1 FROM [usunieto] inner join usunieto_zawart on usunieto.poprawiano_id=usunieto_zawart.poprawiano_id where 
                                 rodzaj='zamowienia' and login_id={6}  and kto_usunol='{7}' and komp='ANDR:'+'{8}' and usunieto_zawart.prod_id=p.prod_id and {5}
                                 and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot = '{0}'),0) 
-                                )
                                 ) is null";
 
                 zapytanie = string.Format(zapytanie,
@@ -89,7 +88,7 @@ namespace solmevel
 
                                                 zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays(i_dzisiaj), "0"),
                                  zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(i_dzisiaj - 7), "Dz.DATA", DateTime.Today.AddDays(i_dzisiaj - 7)),
-                                 0,
+                                 "",
                                  zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(i_dzisiaj), "usunieto.DATA_DOKUMENTU", DateTime.Today.AddDays(i_dzisiaj)),
                                  i_user_id, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia));
 
@@ -619,7 +618,7 @@ namespace solmevel
                 pb1.dologuIU(user, g, idurzadzenia, Magazyn);
                 zapytanie = "";
                 zapytanie = string.Format(@"
-                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok) 
+                                Insert into [{3}](DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,id_grprod) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -628,8 +627,9 @@ namespace solmevel
                                 ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
                                 ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
                                 ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
+                                ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{9}'), 0)
                                 )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica),
-                                zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), "1", "", zmr.ReplaceAmrykany(Magazyn), user);
+                                zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), "1", "", zmr.ReplaceAmrykany(Magazyn), user, zmr.ReplaceAmrykany(GrupaProd));
                 string zwr = pb1.WykonajIIN_pusta(user, g, idurzadzenia, zapytanie);
 
                 if (zwr.Equals("wykonano"))
