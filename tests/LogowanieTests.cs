@@ -11,12 +11,12 @@ namespace solmevel.tests
         /// The only users: Jan (flag pole on, logged in under Gs) and Ewa (flag off).
         static void Uzytkownicy(string pole)
         {
-            Func<string, string, int, string, string> w = (n, h, f, z) => "insert into uzytkownicy(nazwisko_uzytkownika,haslo,ACTIVE,LOCKED,WebTylko,WidocznyNaSklepach,"
-                + pole + "," + pole + "_z) values('" + n + "','" + h + "',-1,0,0,''," + f + ",'" + z + "')";
+            Func<string, string, int, string, string> w = (n, h, f, z) => "insert into uzytkownicy(user_id,nazwisko_uzytkownika,haslo,ACTIVE,LOCKED,WebTylko,WidocznyNaSklepach,"
+                + pole + "," + pole + "_z) values(" + (f + 2) + ",'" + n + "','" + h + "',-1,0,0,''," + f + ",'" + z + "')";
             Baza.Wykonaj("delete from uzytkownicy", w("Jan", "tajne", -1, Gs), w("Ewa", "x", 0, ""));
         }
 
-        static string Jan(string kolumna = "user_id") { return Baza.Wartosc("select " + kolumna + " from uzytkownicy where nazwisko_uzytkownika='Jan'"); }
+        static string Jan(string kolumna) { return Baza.Wartosc("select " + kolumna + " from uzytkownicy where nazwisko_uzytkownika='Jan'"); }
 
         /// Log-in: wrong password, refusal without a licence (no session written); log-out, and a second log-out.
         static void Sesja(string pole, Func<string, string> czyOk, Func<string, string> wyloguj)
@@ -36,8 +36,8 @@ namespace solmevel.tests
         {
             Uzytkownicy("ActESklep");
             Baza.Wykonaj("delete from kontrahenci where konh_naz_skrot in ('SKLEP1','KASA1')", "delete from kontrahenci_kasyekspedientki", "delete from kontrahenci_loginy",
-                "insert into kontrahenci(konh_naz_skrot,konh_kod,konh_activ,KartotekaKH,konh_platnik_kto) values('SKLEP1','S1',-1,'KS','')",
-                "insert into kontrahenci(konh_naz_skrot,konh_kod,konh_activ,KartotekaKH,konh_platnik_kto) values('KASA1','K1',-1,'KO','SKLEP1')",
+                "insert into kontrahenci(konh_naz_skrot,konh_kod,konh_activ,KartotekaKH,konh_platnik_kto) values('SKLEP1','S1',1,'KS','')",
+                "insert into kontrahenci(konh_naz_skrot,konh_kod,konh_activ,KartotekaKH,konh_platnik_kto) values('KASA1','K1',1,'KO','SKLEP1')",
                 "insert into kontrahenci_kasyekspedientki(konh_id,NazwiskoIImie,haslo,ActESklep_z) select konh_id,'Ola','123','' from kontrahenci where konh_naz_skrot='KASA1'",
                 "insert into kontrahenci_loginy(konh_id,konh_login,konh_haslo,ACTIVE,ActESklep_z) select konh_id,'sklep1','abc',-1,'' from kontrahenci where konh_naz_skrot='SKLEP1'");
             Assert.Equal("Jan#Ola#sklep1", lista());
@@ -56,7 +56,7 @@ namespace solmevel.tests
         {
             var s = new ws_esklep();
             Sklep(() => s.SYS_ListaUserow(U, G, "1", "1", "SKLEP1"), (u, h) => s.SYS_CzyLogowanieOk(u, G, "1", "SKLEP1", "1", h), u => s.SYS_Wyloguj(u, G, "1", "SKLEP1"));
-            Assert.Equal(Jan(), s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
+            Assert.Equal("1", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
             Assert.Equal("KS", s.SYS_katoteka_kontrahenta(U, G, "1", "SKLEP1"));
         }
 
@@ -65,7 +65,7 @@ namespace solmevel.tests
         {
             var s = new ws_eodbiorca();
             Sklep(() => s.SYS_ListaUserow(U, G, "1", "1", "SKLEP1"), (u, h) => s.SYS_CzyLogowanieOk(u, G, "1", "SKLEP1", "1", h), u => s.SYS_Wyloguj(u, G, "1", "SKLEP1"));
-            Assert.Equal(Jan(), s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
+            Assert.Equal("1", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
         }
 
         [Fact]
@@ -74,7 +74,7 @@ namespace solmevel.tests
             var s = new ws_esklepy();
             Sesja("ActESklepy", h => s.SYS_CzyLogowanieOk(U, G, "1", "1", h), g => s.SYS_Wyloguj(U, g, "1"));
             Assert.Equal("Jan", s.SYS_ListaUserow(U, G, "1", "1", ""));
-            Assert.Equal(Jan(), s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
+            Assert.Equal("1", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
         }
 
         [Fact]
@@ -83,7 +83,7 @@ namespace solmevel.tests
             var s = new ws_eodbiorcy();
             Sesja("ActEOdbiorcy", h => s.SYS_CzyLogowanieOk(U, G, "1", "1", h), g => s.SYS_Wyloguj(U, g, "1"));
             Assert.Equal("Jan", s.SYS_ListaUserow(U, G, "1", "1", ""));
-            Assert.Equal(Jan(), s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
+            Assert.Equal("1", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
         }
 
         [Fact]
@@ -93,7 +93,7 @@ namespace solmevel.tests
             Sesja("ActEKierowca", h => s.SYS_CzyLogowanieOk(U, G, "1", "1", h), g => s.SYS_Wyloguj(U, g, "1"));
             Assert.Equal("Jan", s.ListaUserow(U, G, "1", "1", ""));
             Assert.Equal("Ewa#Jan", s.SYS_ListaUserow(U, G, "1", "1", ""));
-            Assert.Equal(Jan(), s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
+            Assert.Equal("1", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
         }
 
         [Fact]

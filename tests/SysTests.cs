@@ -28,13 +28,13 @@ namespace solmevel.tests
         [Fact]
         public void UstawieniaOdczytIZapis()
         {
-            Baza.Wykonaj("delete from setup where nazwa='T:progr'", "delete from setup_zm", "delete from uzytkownicy where nazwisko_uzytkownika='Jan'",
+            Baza.Wykonaj("delete from setup where nazwa='T:progr'", "delete from setup_zm", "delete from uzytkownicy where nazwisko_uzytkownika='Jan' or user_id=71",
                 "delete from uzytkownicy_setup", "delete from setup_zm_uzytkownicy", "delete from setup_stanowisko", "delete from setup_zm_stanowisko",
                 "insert into setup(nazwa,wartosc,user_id) values('T:progr','P1',0)",
-                "insert into uzytkownicy(nazwisko_uzytkownika,ACTIVE,LOCKED) values('Jan',-1,0)",
-                "insert into uzytkownicy_setup(user_id,nazwa,wartosc) select user_id,'T:u','U1' from uzytkownicy where nazwisko_uzytkownika='Jan'",
+                "insert into uzytkownicy(user_id,nazwisko_uzytkownika,ACTIVE,LOCKED) values(71,'Jan',-1,0)",
+                "insert into uzytkownicy_setup(user_id,nazwa,wartosc) values(71,'T:u','U1')",
                 "insert into setup_stanowisko(stan,nazwa,wartosc) values(5,'T:s','S1')");
-            int lid = int.Parse(Baza.Wartosc("select user_id from uzytkownicy where nazwisko_uzytkownika='Jan'"));
+            const int lid = 71;
             var s = new ws_sys();
             Assert.Equal("T:progr=P1", s.SYS_Setup_Progr_READ(U, G, "1", "T:progr"));
             s.SYS_Setup_zm_Progr_SAVE(U, G, "1", "T:zm", "A");
