@@ -8,12 +8,12 @@ namespace solmevel.tests
         const string U = "Jan";
         static readonly string G = Baza.G, Gs = Baza.G + "-Act.1.9";
 
-        /// The only users: Jan (flag pole on, logged in under Gs) and Ewa (flag off).
+        /// The only users: Jan (id 2, flag pole on, logged in under Gs) and Ewa (id 1, flag off).
         static void Uzytkownicy(string pole)
         {
-            Func<string, string, int, string, string> w = (n, h, f, z) => "insert into uzytkownicy(user_id,nazwisko_uzytkownika,haslo,ACTIVE,LOCKED,WebTylko,WidocznyNaSklepach,"
-                + pole + "," + pole + "_z) values(" + (f + 2) + ",'" + n + "','" + h + "',-1,0,0,''," + f + ",'" + z + "')";
-            Baza.Wykonaj("delete from uzytkownicy", w("Jan", "tajne", -1, Gs), w("Ewa", "x", 0, ""));
+            Func<string, int, string, string> w = (n, f, z) => "insert into uzytkownicy(user_id,nazwisko_uzytkownika,haslo,ACTIVE,LOCKED,WebTylko,WidocznyNaSklepach,"
+                + pole + "," + pole + "_z) values(" + (1 - f) + ",'" + n + "','tajne',-1,0,0,''," + f + ",'" + z + "')";
+            Baza.Wykonaj("delete from uzytkownicy", w("Jan", -1, Gs), w("Ewa", 0, ""));
         }
 
         static string Jan(string kolumna) { return Baza.Wartosc("select " + kolumna + " from uzytkownicy where nazwisko_uzytkownika='Jan'"); }
@@ -56,7 +56,7 @@ namespace solmevel.tests
         {
             var s = new ws_esklep();
             Sklep(() => s.SYS_ListaUserow(U, G, "1", "1", "SKLEP1"), (u, h) => s.SYS_CzyLogowanieOk(u, G, "1", "SKLEP1", "1", h), u => s.SYS_Wyloguj(u, G, "1", "SKLEP1"));
-            Assert.Equal("1", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
+            Assert.Equal("2", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
             Assert.Equal("KS", s.SYS_katoteka_kontrahenta(U, G, "1", "SKLEP1"));
         }
 
@@ -65,7 +65,7 @@ namespace solmevel.tests
         {
             var s = new ws_eodbiorca();
             Sklep(() => s.SYS_ListaUserow(U, G, "1", "1", "SKLEP1"), (u, h) => s.SYS_CzyLogowanieOk(u, G, "1", "SKLEP1", "1", h), u => s.SYS_Wyloguj(u, G, "1", "SKLEP1"));
-            Assert.Equal("1", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
+            Assert.Equal("2", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
         }
 
         [Fact]
@@ -74,7 +74,7 @@ namespace solmevel.tests
             var s = new ws_esklepy();
             Sesja("ActESklepy", h => s.SYS_CzyLogowanieOk(U, G, "1", "1", h), g => s.SYS_Wyloguj(U, g, "1"));
             Assert.Equal("Jan", s.SYS_ListaUserow(U, G, "1", "1", ""));
-            Assert.Equal("1", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
+            Assert.Equal("2", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
         }
 
         [Fact]
@@ -83,7 +83,7 @@ namespace solmevel.tests
             var s = new ws_eodbiorcy();
             Sesja("ActEOdbiorcy", h => s.SYS_CzyLogowanieOk(U, G, "1", "1", h), g => s.SYS_Wyloguj(U, g, "1"));
             Assert.Equal("Jan", s.SYS_ListaUserow(U, G, "1", "1", ""));
-            Assert.Equal("1", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
+            Assert.Equal("2", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
         }
 
         [Fact]
@@ -93,7 +93,7 @@ namespace solmevel.tests
             Sesja("ActEKierowca", h => s.SYS_CzyLogowanieOk(U, G, "1", "1", h), g => s.SYS_Wyloguj(U, g, "1"));
             Assert.Equal("Jan", s.ListaUserow(U, G, "1", "1", ""));
             Assert.Equal("Ewa#Jan", s.SYS_ListaUserow(U, G, "1", "1", ""));
-            Assert.Equal("1", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
+            Assert.Equal("2", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
         }
 
         [Fact]
