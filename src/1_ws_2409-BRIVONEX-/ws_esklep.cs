@@ -389,6 +389,7 @@ namespace solmevel
                     pb1.dologuBłądIU(user, g, idurzadzenia, "Zamowienia_Torty_Lista_pozycje_opisowo_dodaj_pozycje:data:" + ps.ToString());
                     sql += ",'" + ps.ToString("yyyy-MM-dd") + "'";
                 }
+                else { sql += ",''"; }
                 sql += ")";
                 sql = pb1.WykonajIIN(user, g, idurzadzenia, sql);
                 if (sql.Equals("wykonano"))

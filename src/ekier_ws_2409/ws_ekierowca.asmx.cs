@@ -299,7 +299,7 @@ namespace solmevel
                 p.przedstawiciel as grupa7
                 from kontrahenci as p 
                 where p.konh_activ>0");
-            sql_b += string.Format(" group by grupa7");
+            sql_b += string.Format(" group by p.przedstawiciel");
 
             try
             {
@@ -332,7 +332,7 @@ namespace solmevel
                 sql_b = string.Format(@"Select 
                         konh_id
                         ,konh_naz_skrot as nazwa
-                        ,isnull((select round(sum(ddout_wart_n+ddoout_wart_vat),2) 
+                        ,isnull((select round(sum(ddout_wart_n+ddout_wart_vat),2) 
                                     from  [dok_par] as dz 
                                     where 1=1
                                     and dz.konh_id=k.konh_id
@@ -343,7 +343,7 @@ namespace solmevel
                                     and dz.konh_id=k.konh_id
                                     and {2}),1)  
                          as iloscpar
-                        ,isnull((select round(sum(ddout_wart_n+ddoout_wart_vat),2) 
+                        ,isnull((select round(sum(ddout_wart_n+ddout_wart_vat),2) 
                                     from  [dok_par] as dz 
                                     where 1=1
                                     and dz.konh_id=k.konh_id
@@ -355,7 +355,7 @@ namespace solmevel
                                     and {2}),1)  
                          as koszyk
 
-                        from kontrahenci as k where katrtotekakh='KS' and konh_activ<>0 ", "", "", zmr.Dat(user, g, idurzadzenia, ODdnia, "Dz.ddout_data_wyst", DOdnia));
+                        from kontrahenci as k where kartotekakh='KS' and konh_activ<>0 ", "", "", zmr.Dat(user, g, idurzadzenia, ODdnia, "Dz.ddout_data_wyst", DOdnia));
 
                 if (!grupa.Equals("")) sql_b += string.Format(" and przedstawiciel='{0}'", zmr.ReplaceAmrykany(grupa));
                 sql_b += string.Format(" order by nazwa");

@@ -247,7 +247,7 @@ namespace solmevel
                     }
                     if (itmrDane[i1].Equals("OpisZdaniaPrzeniesienia")) 
                     {
-                        string OpisZdaniaPrzeniesienia = zmr.ReplaceAmrykany(itmrDane[i1 + 1]);  Pole += ",OpisZdaniaPrzeniesienia "; Pole2 += string.Format(",'{0}'", OpisZdaniaPrzeniesienia);
+                        string OpisZdaniaPrzeniesienia = zmr.ReplaceAmrykany(itmrDane[i1 + 1]);  Pole += ",OpisZdaniaPrzeniesienia "; Pole2 += string.Format(",'{0}'", OpisZdaniaPrzeniesienia); Pole3 += string.Format(",OpisZdaniaPrzeniesienia='{0}'", OpisZdaniaPrzeniesienia);
                     }
                     if (itmrDane[i1].Equals("OsobaWykonujacaZdaniePrzeniesienie")) 
                     {

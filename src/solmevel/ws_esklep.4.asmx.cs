@@ -30,7 +30,7 @@ namespace solmevel
                 p.przedstawiciel as grupa7
                 from kontrahenci as p 
                 where p.konh_activ>0");
-            cmd += string.Format(@" group by grupa7");
+            cmd += string.Format(@" group by p.przedstawiciel");
 
             try
             {
@@ -68,7 +68,7 @@ namespace solmevel
                 cmd = $@"Select 
                         konh_id
                         ,konh_naz_skrot as nazwa
-                        ,isnull((select round(sum(ddout_wart_n+ddoout_wart_v),2) 
+                        ,isnull((select round(sum(ddout_wart_n+ddout_wart_vat),2) 
                                     from  [dok_par] as dz 
                                     where 
                                     dz.konh_id=k.konh_id
@@ -79,7 +79,7 @@ namespace solmevel
                                     dz.konh_id=k.konh_id
                                     and {zmr.Dat(user, g, idurzadzenia, _oddnia, "Dz.ddout_data_wyst", _dodnia)}),1)  
                          as iloscpar
-                        ,isnull((select round(sum(ddout_wart_n+ddoout_wart_v),2) 
+                        ,isnull((select round(sum(ddout_wart_n+ddout_wart_vat),2) 
                                     from  [dok_par] as dz 
                                     where 
                                     dz.konh_id=k.konh_id
@@ -91,11 +91,11 @@ namespace solmevel
                                     and {zmr.Dat(user, g, idurzadzenia, _oddnia, "Dz.ddout_data_wyst", _dodnia)}),1)  
                          as koszyk
 
-                        from kontrahenci as k where katrtotekakh='KS' and konh_activ<>0 ";
+                        from kontrahenci as k where kartotekakh='KS' and konh_activ<>0 ";
 
                 if (!grupa.Equals(""))
                 {
-                    cmd += $" and przedstawieciel='{zmr.ReplaceAmrykany(grupa)}'";
+                    cmd += $" and przedstawiciel='{zmr.ReplaceAmrykany(grupa)}'";
                 }
 
                 cmd += $" order by nazwa";

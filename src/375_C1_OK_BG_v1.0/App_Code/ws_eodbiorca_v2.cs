@@ -35,9 +35,9 @@ namespace solmevel
             zapytanie = $@"
             Select 
                 p.przedstawiciel as grupa7
-                from kontrehenci as p 
+                from kontrahenci as p 
                 where p.konh_activ>0";
-            zapytanie += $@" group by grupa7";
+            zapytanie += $@" group by p.przedstawiciel";
 
             try
             {
@@ -77,7 +77,7 @@ namespace solmevel
                 string zapytanie = $@"Select 
                         konh_id
                         ,konh_naz_skrot as nazwa
-                        ,isnull((select round(sum(ddout_wart_n+ddoout_wart_v),2) 
+                        ,isnull((select round(sum(ddout_wart_n+ddout_wart_vat),2) 
                                     from  [dok_par] as dz 
                                     where 
                                     dz.konh_id=k.konh_id
@@ -88,7 +88,7 @@ namespace solmevel
                                     dz.konh_id=k.konh_id
                                     and {zmr.Dat(user, g, idurzadzenia, oddn, "Dz.ddout_data_wyst", dod)}),1)  
                          as iloscpar
-                        ,isnull((select round(sum(ddout_wart_n+ddoout_wart_v),2) 
+                        ,isnull((select round(sum(ddout_wart_n+ddout_wart_vat),2) 
                                     from  [dok_par] as dz 
                                     where 
                                     dz.konh_id=k.konh_id
@@ -100,10 +100,10 @@ namespace solmevel
                                     and {zmr.Dat(user, g, idurzadzenia, oddn, "Dz.ddout_data_wyst", dod)}),1)  
                          as koszyk
 
-                        from kontrahenci as k where katrtotekakh='KS' and konh_activ<>0 ";
+                        from kontrahenci as k where kartotekakh='KS' and konh_activ<>0 ";
                 if (!grupa.Equals(""))
                 {
-                    zapytanie += $@" and przedstawieciel='{zmr.ReplaceAmrykany(grupa)}'";
+                    zapytanie += $@" and przedstawiciel='{zmr.ReplaceAmrykany(grupa)}'";
                 }
                 zapytanie += $@" order by nazwa";
                 string[] zwracane_dane_z_pytania = { "nazwa", "sprzedaz", "iloscpar", "koszyk", "konh_id" };

@@ -687,7 +687,7 @@ namespace solmevel
 
                 DateTime datadziswPrzyszlosc = DateTime.Today.Date.AddDays(60);
 
-                string gl3 = zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", (zmr.ReplaceAmrykany(grupaPr)));
+                string gl3 = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", (zmr.ReplaceAmrykany(grupaPr)));
 
 
                 sel = string.Format(@"SELECT DISTINCT 
@@ -701,7 +701,6 @@ namespace solmevel
 					          and (dz.odbiorcastr<>'')",
                                     zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, datadzis.Date, "Dz.DATA", datadziswPrzyszlosc.Date), "", "", gl3
                                     );
-                sel = sel + gl3.Replace("dz.", "p.");
 
                 sel = sel + string.Format(@"
                         order by dz.data,dz.Zam_id"

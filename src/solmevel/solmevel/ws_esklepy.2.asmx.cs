@@ -407,7 +407,7 @@ namespace solmevel
                 from kontrahenci as p 
                 where p.konh_activ>0";
             
-            selstr += $@" group by grupa7";
+            selstr += $@" group by p.przedstawiciel";
 
             string[] tabela =
             {
@@ -450,39 +450,39 @@ namespace solmevel
                 string selstr = $@"Select 
                         konh_id
                         ,konh_naz_skrot as nazwa
-                        ,isnull((select round(sum(ddout_wart_n+ddoout_wart_v),2) 
+                        ,isnull((select round(sum(ddout_wart_n+ddout_wart_vat),2) 
                                     from  [dok_par] as dz 
-                                    where 
+                                    where 1=1
                                     and dz.id_sklepu=k.konh_id
                                     and {dat}),0)  as sprzedaz
                         ,isnull((select count(zdata_operacji) 
                                     from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id 
-                                    where 
+                                    where 1=1
                                     and dz.id_sklepu=k.konh_id
                                     and {dat}),1)  
                          as iloscpar
-                        ,isnull((select round(sum(ddout_wart_n+ddoout_wart_v),2) 
+                        ,isnull((select round(sum(ddout_wart_n+ddout_wart_vat),2) 
                                     from  [dok_par] as dz 
-                                    where 
+                                    where 1=1
                                     and dz.id_sklepu=k.konh_id
                                     and {dat}),0)  / 
                             isnull((select count(zdata_operacji) 
                                     from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id 
-                                    where 
+                                    where 1=1
                                     and dz.konh_id=k.konh_id
                                     and {dat}),1)  
                          as koszyk
-                        ,(select zdata_operacji
+                        ,(select top 1 zdata_operacji
                                     from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id 
-                                    where 
+                                    where 1=1
                                     and dz.id_sklepu=k.konh_id
                                     and {dat} order by zdata_operacji desc) 
                         as dataodczytu
 
-                        from kontrahenci where (katrtotekakh='KS'   
-                        or (katrtotekakh='KO' and isnull((select round(sum(ddout_wart_n+ddoout_wart_v),2) 
+                        from kontrahenci as k where (kartotekakh='KS'   
+                        or (kartotekakh='KO' and isnull((select round(sum(ddout_wart_n+ddout_wart_vat),2) 
                                     from  [dok_par] as dz 
-                                    where 
+                                    where 1=1
                                     and dz.id_sklepu=k.konh_id
                                     and {dat}),0)<>0))
                                     and konh_activ<>0
@@ -490,7 +490,7 @@ namespace solmevel
 
                 if (!grupa.Equals("")) 
                 {
-                    selstr+= $@" and przedstawieciel='{zmr.ReplaceAmrykany(grupa) }'";
+                    selstr+= $@" and przedstawiciel='{zmr.ReplaceAmrykany(grupa) }'";
                 };
 
                 

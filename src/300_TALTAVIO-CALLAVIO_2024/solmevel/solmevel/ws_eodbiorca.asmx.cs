@@ -396,6 +396,7 @@ namespace solmevel
                         _colname += ",OpisZdaniaPrzeniesienia ";
                         _coldata += string.Format(",'{0}'", OpisZdaniaPrzeniesienia);
                         //-------------
+                        _colupdata += string.Format(",OpisZdaniaPrzeniesienia='{0}'", OpisZdaniaPrzeniesienia);
                     }
                     if (TAB[a].Equals("OsobaWykonujacaZdaniePrzeniesienie"))
                     {

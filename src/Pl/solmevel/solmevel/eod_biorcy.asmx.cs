@@ -59,7 +59,7 @@ namespace solmevel
                                     and {2}),1)  
                          as koszyk
 
-                        from kontrahenci as k where katrtotekakh='KS' and konh_activ<>0 {0}"
+                        from kontrahenci as k where kartotekakh='KS' and konh_activ<>0 {0}"
                     ,""
                     ,""
                     , zmr.Dat(user, g, idurzadzenia, oddnia1, "Dz.ddout_data_wyst"
@@ -68,7 +68,7 @@ namespace solmevel
                 //dowołanka od odbiorcy
                 if (!grupa.Equals(""))
                 {
-                    query += string.Format(" and przedstawieciel='{0}'", zmr.ReplaceAmrykany(grupa));
+                    query += string.Format(" and przedstawiciel='{0}'", zmr.ReplaceAmrykany(grupa));
                 }
                 query += string.Format(" order by nazwa");
 
@@ -185,7 +185,7 @@ namespace solmevel
                     }
 
                 query += string.Format(@"
-                        order by ddout_data_wyst");
+                        order by data");
                     string[] fieldsIU = { "rodzaj", "id", "numer", "data", "brutto", "zaplacono", "dozaplaty"};
                     var s = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, query, fieldsIU, "#", "!@$!");
                     return (s);
@@ -200,7 +200,32 @@ namespace solmevel
         [WebMethod]
         public string mk_zadluzenie_zaplac(string user, string g, string idurzadzenia, string rodzaj, string id, string zaplacono)
         {
-            return ("Błąd");
+            try
+            {
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_zadluzenie_zaplac"))
+                    return ("Błąd");
+
+                pb1.dologuIU(user, g, idurzadzenia, "mk_zadluzenie_zaplac:" + rodzaj + ":" + id + ":" + zaplacono);
+                string tabela = "";
+                if (rodzaj.Equals("SV")) tabela = "dok_fak";
+                if (rodzaj.Equals("KS")) tabela = "dok_kfa";
+                if (rodzaj.Equals("PA")) tabela = "dok_par";
+                if (tabela.Equals(""))
+                    return ("Błąd");
+
+                var query = string.Format(@"update t set wart_kp=wart_kp+{2} from {0} as t where t.ddout_id={1}"
+                    , tabela
+                    , zmr.varlong(id)
+                    , zmr.ReplaceAmrykany(zaplacono).Replace(",", "."));
+                if (pb1.WykonajUPD(user, g, idurzadzenia, query).Equals("wykonano"))
+                    return ("mk_zadluzenie_zaplac-OK");
+                return ("Błąd");
+            }
+            catch (Exception ts)
+            {
+                pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:mk_zadluzenie_zaplac:" + ts.ToString());
+                return ("Błąd");
+            }
         }
 
         [WebMethod]
