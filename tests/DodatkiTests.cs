@@ -21,7 +21,7 @@ namespace solmevel.tests
         }
 
         internal static string[] Wiersz(string odp, string poczatek) =>
-            odp.Split(new[] { "!@$!" }, StringSplitOptions.RemoveEmptyEntries).Select(w => w.Split('#')).First(w => w[0] == poczatek);
+            odp.Split(new[] { "!@$!" }, StringSplitOptions.RemoveEmptyEntries).Select(w => w.Split('#')).FirstOrDefault(w => w[0] == poczatek) ?? throw new Exception(odp);
 
         internal static decimal Liczba(string s) => decimal.Parse(s.Replace(',', '.'), CultureInfo.InvariantCulture);
 
