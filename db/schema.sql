@@ -2033,7 +2033,7 @@ CREATE TABLE kontrahenci (
   grupa7 nvarchar(255),
   kartotekakh nvarchar(255),
   kier_id1 int,
-  konh_activ bit,
+  konh_activ int,
   konh_kod nvarchar(255),
   konh_kodpocztowy nvarchar(255),
   KONH_miejscowosc nvarchar(255),

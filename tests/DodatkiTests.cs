@@ -72,15 +72,15 @@ namespace solmevel.tests
             var konh = Sklep();
             var inny = Baza.Wartosc("select konh_id from kontrahenci where konh_naz_skrot='" + INNY + "'");
             Baza.Wykonaj("delete from s_ankiety_skl", "delete from dok_ans_zawart where ddout_id in (9801,9802)", "delete from dok_ans where ddout_id in (9801,9802)",
-                "insert into s_ankiety_skl(id_pytania,pytanie,typ,active) values(1,'Czysto?','T',1)",
-                "insert into s_ankiety_skl(id_pytania,pytanie,typ,active) values(2,'Towar?','T',1)",
-                "insert into s_ankiety_skl(id_pytania,pytanie,typ,active) values(3,'Stare?','T',0)",
+                "insert into s_ankiety_skl(id_pytania,pytanie,typ,active) values(1,'Czysto?',1,1)",
+                "insert into s_ankiety_skl(id_pytania,pytanie,typ,active) values(2,'Towar?',1,1)",
+                "insert into s_ankiety_skl(id_pytania,pytanie,typ,active) values(3,'Stare?',1,0)",
                 "insert into dok_ans(ddout_id,konh_id,ddout_data_wyst) values(9801," + konh + ",getdate())",
                 "insert into dok_ans(ddout_id,konh_id,ddout_data_wyst) values(9802," + inny + ",getdate())",
                 "insert into dok_ans_zawart(ddout_id,id_pytania,odpowiedz) values(9801,1,'tak')",
                 "insert into dok_ans_zawart(ddout_id,id_pytania,odpowiedz) values(9802,2,'nie')");
             var odp = lista(SK).Replace("!@$!", "#").Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
-            Assert.Equal(new[] { "1", "Czysto?", "T", "tak", "2", "Towar?", "T" }, odp);
+            Assert.Equal(new[] { "1", "Czysto?", "1", "tak", "2", "Towar?", "1" }, odp);
         }
 
         [Fact] public void Ankieta_esklep() => Ankieta(a => new ws_esklep().ankieta_skl_lista("u", G, "1", a));

@@ -101,7 +101,7 @@ namespace solmevel
                 {
                     sql += string.Format(@"
                     and 
-                        (select replace(cast(round(sum(dzz.ilosc1),3) as nvarchar),'.000000','') from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
+                        (select round(sum(dzz.ilosc1),3) from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
                                 where dzz.prod_id=p.prod_id 
                                     and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}'),0)
                                     and {1}
