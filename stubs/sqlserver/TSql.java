@@ -243,8 +243,19 @@ public class TSql {
                 int at = m.start(k == 1 ? 1 : 3);
                 for (Map<String, Character> t : tables) {
                     Character c = t.get(col.toLowerCase());
-                    if (c != null && c != 'S') { repl.put(at, literal(c)); break; }
+                    if (c != null && (c != 'S' || k < 2)) { repl.put(at, c == 'S' ? "CAST('' AS VARCHAR(1))" : literal(c)); break; }  // H2 can't re-read '' compared in a derived table
                 }
+            }
+        }
+        Matcher sub = Pattern.compile("(?i)\\bisnull\\s*\\(\\s*(\\()\\s*select\\s+(?:top\\s+1\\s+)?" + ID + "\\s+from\\b").matcher(q);
+        while (sub.find()) {  // isnull((select top 1 col from ...), '')
+            int e = close(q, sub.start(1));
+            Matcher m = e < 0 ? null : Pattern.compile("\\G\\s*,\\s*('')\\s*\\)").matcher(q);
+            if (m == null || !m.find(e + 1)) continue;
+            String col = sub.group(2) != null ? sub.group(2) : sub.group(3);
+            for (Map<String, Character> t : tables) {
+                Character c = t.get(col.toLowerCase());
+                if (c != null && c != 'S') { repl.put(m.start(1), literal(c)); break; }
             }
         }
         Matcher n = Pattern.compile("(?i)\\bisnull\\s*\\(\\s*(\\(\\s*select\\s+(?:top\\s+\\d+\\s+)?\\d+\\s)").matcher(q);
