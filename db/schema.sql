@@ -359,7 +359,7 @@ CREATE TABLE dok_dz_zawart (
   ZDDOUT_ILOSC_UTYLIZACJA decimal(19,4) default 0,
   ZDDOUT_ILOSC_zwrotznadwyzki decimal(19,4) default 0,
   ZDDOUT_ILOSC_NIEWROCILO decimal(19,4) default 0,
-  zddout_ilosc_wybraki decimal(19,4),
+  zddout_ilosc_wybraki decimal(19,4) default 0,
   zddout_vat nvarchar(255),
   ZDDOUT_WART_B decimal(19,4),
   ZDDOUT_WART_N decimal(19,4),

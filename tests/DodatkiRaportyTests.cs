@@ -16,16 +16,17 @@ namespace solmevel.tests
         static string Raporty()
         {
             var konh = Sklep();
-            var k = new[] { "dok_dd", "dok_dz", "dok_par" }.SelectMany(t => new[] { "delete from " + t + "_zawart where ddout_id between 9801 and 9809", "delete from " + t + " where ddout_id between 9801 and 9809" });
-            Baza.Wykonaj(k.Concat(new[] { "delete from produkty where prod_id=9801",
-                "insert into produkty(prod_id,prod_naz_skrot,prod_nazwa_id,grupa7,prod_on,act_sale) values(9801,'DOD-P','DOD produkt','DODGR',1,1)",
-                "insert into dok_dd(ddout_id,konh_id,ddout_data_wyst) values(9801," + konh + ",getdate())",
-                "insert into dok_dd_zawart(ddout_id,prod_id,zddout_ilosc,zddout_ilosc_braki) values(9801,9801,10,0)",
-                "insert into dok_dz(ddout_id,konh_id,ddout_data_wyst) values(9801," + konh + ",getdate())",
-                "insert into dok_dz_zawart(ddout_id,prod_id,zddout_ilosc,zddout_ilosc_braki,zddout_ilosc_braki_unas,zddout_ilosc_utylizacja,zddout_ilosc_zwrotznadwyzki,zddout_ilosc_niewrocilo,zddout_ilosc_wybraki) values(9801,9801,3,1,0,0,0,0,0)",
-                "insert into dok_par(ddout_id,konh_id,id_sklepu,ddout_data_wyst,ddout_wart_n,ddout_wart_vat) values(9801," + konh + "," + konh + ",getdate(),100,23)",
-                "insert into dok_par_zawart(ddout_id,zdata_operacji) values(9801,getdate())",
-                "insert into dok_par_zawart(ddout_id,zdata_operacji) values(9801,getdate())" }).ToArray());
+            string doc(string t) => "insert into " + t + "_zawart(ddout_id,{0}) select max(ddout_id),{1} from " + t + " where konh_id=" + konh;
+            const string P = "(select prod_id from produkty where prod_naz_skrot='DOD-P')";
+            Baza.Wykonaj("delete from produkty where prod_naz_skrot='DOD-P'",
+                "insert into produkty(prod_naz_skrot,prod_nazwa_id,grupa7,prod_on,act_sale) values('DOD-P','DOD produkt','DODGR',1,1)",
+                "insert into dok_dd(konh_id,ddout_data_wyst) values(" + konh + ",getdate())",
+                string.Format(doc("dok_dd"), "prod_id,zddout_ilosc,zddout_ilosc_braki", P + ",10,0"),
+                "insert into dok_dz(konh_id,ddout_data_wyst) values(" + konh + ",getdate())",
+                string.Format(doc("dok_dz"), "prod_id,zddout_ilosc,zddout_ilosc_braki", P + ",3,1"),
+                "insert into dok_par(konh_id,id_sklepu,ddout_data_wyst,ddout_wart_n,ddout_wart_vat) values(" + konh + "," + konh + ",getdate(),100,23)",
+                string.Format(doc("dok_par"), "zdata_operacji", "getdate()"),
+                string.Format(doc("dok_par"), "zdata_operacji", "getdate()"));
             return DateTime.Today.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
         }
 
@@ -109,17 +110,15 @@ namespace solmevel.tests
         public void Zadluzenie_eodbiorcy()
         {
             var konh = Sklep();
-            var k = new[] { "dok_fak", "dok_kfa", "dok_par" }.Select(t => "delete from " + t + " where ddout_id between 9801 and 9809");
-            Baza.Wykonaj(k.Concat(new[] {
-                "insert into dok_fak(ddout_id,konh_id,ddout_numer,ddout_data_wyst,ddout_wart_n,ddout_wart_vat,wart_kp,wart_dd) values(9802," + konh + ",'F1',getdate()-2,100,23,0,20)",
-                "insert into dok_kfa(ddout_id,konh_id,ddout_numer,ddout_data_wyst,ddout_wart_n,ddout_wart_vat,wart_kp) values(9803," + konh + ",'K1',getdate()-1,-10,-2.3,0)",
-                "insert into dok_par(ddout_id,konh_id,ddout_numer,ddout_data_wyst,ddout_wart_n,ddout_wart_vat,wart_kp) values(9804," + konh + ",'P1',getdate(),50,0,50)" }).ToArray());
+            Baza.Wykonaj("insert into dok_fak(konh_id,ddout_numer,ddout_data_wyst,ddout_wart_n,ddout_wart_vat,wart_kp,wart_dd) values(" + konh + ",'F1',getdate()-2,100,23,0,20)",
+                "insert into dok_kfa(konh_id,ddout_numer,ddout_data_wyst,ddout_wart_n,ddout_wart_vat,wart_kp) values(" + konh + ",'K1',getdate()-1,-10,-2.3,0)",
+                "insert into dok_par(konh_id,ddout_numer,ddout_data_wyst,ddout_wart_n,ddout_wart_vat,wart_kp) values(" + konh + ",'P1',getdate(),50,0,50)");
             var s = new ws_eodbiorcy();
             var l = s.mk_zadluzenie_Lista_pozycje("u", G, "1", SK, "", "", "");
             Assert.Equal(new[] { "SV", "KS" }, l.Split(new[] { "!@$!" }, StringSplitOptions.RemoveEmptyEntries).Select(w => w.Split('#')[0]));
             Assert.Equal(103m, Liczba(Wiersz(l, "SV")[6]));
             Assert.Equal(-12.3m, Liczba(Wiersz(l, "KS")[6]));
-            Assert.Equal("mk_zadluzenie_zaplac-OK", s.mk_zadluzenie_zaplac("u", G, "1", "SV", "9802", "103"));
+            Assert.Equal("mk_zadluzenie_zaplac-OK", s.mk_zadluzenie_zaplac("u", G, "1", "SV", Baza.Wartosc("select ddout_id from dok_fak where konh_id=" + konh), "103"));
             Assert.Equal("KS", s.mk_zadluzenie_Lista_pozycje("u", G, "1", SK, "", "", "").Split('#')[0]);
             Assert.Equal(123m, Liczba(Wiersz(s.mk_zadluzenie_Lista_pozycje("u", G, "1", SK, "", "", "całość"), "SV")[5]));
         }
@@ -129,8 +128,8 @@ namespace solmevel.tests
         public void Torty_esklep()
         {
             Sklep();
-            Baza.Wykonaj("delete from produkty where prod_id=9811", "delete from dok_zam where zrodlo_importu='DOD'",
-                "insert into produkty(prod_id,prod_naz_skrot,prod_nazwa_id,prod_kod,grupa2,prod_on,act_mobile_sklep,prod_numer_id) values(9811,'DOD-TORT','Tort DOD','T1','Torty',1,1,1)",
+            Baza.Wykonaj("delete from produkty where prod_naz_skrot='DOD-TORT'", "delete from dok_zam where zrodlo_importu='DOD'",
+                "insert into produkty(prod_naz_skrot,prod_nazwa_id,prod_kod,grupa2,prod_on,act_mobile_sklep,prod_numer_id) values('DOD-TORT','Tort DOD','T1','Torty',1,1,1)",
                 "delete from s_zamowienia_detal", "delete from s_zamowienia_detal_slownik",
                 "insert into s_zamowienia_detal(id_lp,nazwa,id_cechy,rodzajpola,komunikat,active) values(1,'Napis',5,0,'',1)",
                 "insert into s_zamowienia_detal(id_lp,nazwa,id_cechy,rodzajpola,komunikat,active) values(2,'Uwagi',0,7,'',1)",
@@ -138,10 +137,11 @@ namespace solmevel.tests
             var s = new ws_esklep();
             var zam = s.mk_Dodaj_zam_dta("u", G, "1", SK, "", "1", DateTime.Today.AddDays(1).ToString("yyyyMMdd"), "0", "Pani Kowalska", "DOD");
             Assert.True(int.TryParse(zam, out _), zam);
-            Baza.Wykonaj("insert into dok_zam_zawart(zam_id,prod_id,id_poz,wyjazd,ilosc1) values(" + zam + ",9811,1,0,2)");
+            var tort = Baza.Wartosc("select prod_id from produkty where prod_naz_skrot='DOD-TORT'");
+            Baza.Wykonaj("insert into dok_zam_zawart(zam_id,prod_id,id_poz,wyjazd,ilosc1) values(" + zam + "," + tort + ",1,0,2)");
             Assert.Equal("Pani Kowalska", Wiersz(s.Zamowienia_Torty_Lista("u", G, "1", SK, ""), zam)[2]);
             Assert.Equal("Pani Kowalska", Wiersz(s.Zamowienia_Torty_Lista("u", G, "1", SK, "[pozostałe]"), zam)[2]);
-            var p = Wiersz(s.Zamowienia_Torty_Lista_pozycje("u", G, "1", SK, "", zam, ""), "9811");
+            var p = Wiersz(s.Zamowienia_Torty_Lista_pozycje("u", G, "1", SK, "", zam, ""), tort);
             Assert.Equal(new[] { "2", "1" }, new[] { Liczba(p[2]).ToString("0"), p[4] });
             Assert.Equal("mk_Zmien_zam_komentarz:wykonano", s.mk_Zmien_zam_komentarz("u", G, "1", zam, "0", "1", "", "bez orzechów"));
             Assert.Equal("Zamowienia_Torty_Lista_pozycje_opisowo_dodaj_pozycje:" + zam, s.Zamowienia_Torty_Lista_pozycje_opisowo_dodaj_pozycje("u", G, "1", zam, "1", "1", "DOD-TORT", "5", "", "Sto lat", ""));

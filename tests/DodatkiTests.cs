@@ -71,14 +71,14 @@ namespace solmevel.tests
         {
             var konh = Sklep();
             var inny = Baza.Wartosc("select konh_id from kontrahenci where konh_naz_skrot='" + INNY + "'");
-            Baza.Wykonaj("delete from s_ankiety_skl", "delete from dok_ans_zawart where ddout_id in (9801,9802)", "delete from dok_ans where ddout_id in (9801,9802)",
+            Baza.Wykonaj("delete from s_ankiety_skl",
                 "insert into s_ankiety_skl(id_pytania,pytanie,typ,active) values(1,'Czysto?',1,1)",
                 "insert into s_ankiety_skl(id_pytania,pytanie,typ,active) values(2,'Towar?',1,1)",
                 "insert into s_ankiety_skl(id_pytania,pytanie,typ,active) values(3,'Stare?',1,0)",
-                "insert into dok_ans(ddout_id,konh_id,ddout_data_wyst) values(9801," + konh + ",getdate())",
-                "insert into dok_ans(ddout_id,konh_id,ddout_data_wyst) values(9802," + inny + ",getdate())",
-                "insert into dok_ans_zawart(ddout_id,id_pytania,odpowiedz) values(9801,1,'tak')",
-                "insert into dok_ans_zawart(ddout_id,id_pytania,odpowiedz) values(9802,2,'nie')");
+                "insert into dok_ans(konh_id,ddout_data_wyst) values(" + konh + ",getdate())",
+                "insert into dok_ans(konh_id,ddout_data_wyst) values(" + inny + ",getdate())",
+                "insert into dok_ans_zawart(ddout_id,id_pytania,odpowiedz) select max(ddout_id),1,'tak' from dok_ans where konh_id=" + konh,
+                "insert into dok_ans_zawart(ddout_id,id_pytania,odpowiedz) select max(ddout_id),2,'nie' from dok_ans where konh_id=" + inny);
             var odp = lista(SK).Replace("!@$!", "#").Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal(new[] { "1", "Czysto?", "1", "tak", "2", "Towar?", "1" }, odp);
         }
