@@ -28,7 +28,7 @@ namespace solmevel.tests
         // 1. Notes: added, listed (StatusID default 0), marked done, gone from the list.
         static void Notatki(Func<string, string, string, string> dodaj, Func<string, string> lista, Func<string, string> ustaw)
         {
-            var konh = Sklep();
+            Sklep();
             Baza.Wykonaj("delete from kontrahenci_sprawy where odkogo='" + SK + "'");
             Assert.Equal("Notatki_Dodaj-OK:", dodaj(SK, "Brak chleba", "sys_opis_operacji:!$!:op1"));
             var w = Wiersz(lista(SK), "Brak chleba");
