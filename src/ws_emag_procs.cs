@@ -618,7 +618,7 @@ namespace solmevel
                 }
                 else if ((Tablica.ToUpper() == "DOK_PRS") || (Tablica.ToUpper() == "DOK_PZS"))
                 {
-                    sql = sql + ",na_id_Magazynu,id_lini,DDOUT_TERMIN_ZAPLATY";
+                    sql = sql + ",na_id_Magazynu,id_lini,DDOUT_TERMIN_ZAPLATY," + (Tablica.ToUpper() == "DOK_PRS" ? "id_dok_pzs" : "id_dok_prs");
                 }
                 else if (!(Tablica.ToUpper() == "DOK_REI"))
                 {
@@ -675,8 +675,8 @@ namespace solmevel
                     }
                     else if ((Tablica.ToUpper() == "DOK_PRS") || (Tablica.ToUpper() == "DOK_PZS"))
                     {
-                        pb1.dologuIU(user, g, idurzadzenia, "h3"); pb1.dologuIU(user, g, idurzadzenia, "h33"); sql = sql + string.Format(@",isnull((select top 1 mag_id from s_magazyny where nazwa='{3}'),0),ISNULL((select top 1 l.id_lini from s_linieprodukcyjne as l where l.nazwa='{0}'),0),{4}
-                                    ", zmr.ReplaceAmrykany(LiniaNazwa), zmr.ReplaceAmrykany(@"0"), user, zmr.ReplaceAmrykany(NaMagazyn), zmr.DatS(user, g, idurzadzenia, ps));
+                        pb1.dologuIU(user, g, idurzadzenia, "h3"); pb1.dologuIU(user, g, idurzadzenia, "h33"); sql = sql + string.Format(@",isnull((select top 1 mag_id from s_magazyny where nazwa='{3}'),0),ISNULL((select top 1 l.id_lini from s_linieprodukcyjne as l where l.nazwa='{0}'),0),{4},{5}
+                                    ", zmr.ReplaceAmrykany(LiniaNazwa), zmr.ReplaceAmrykany(@"0"), user, zmr.ReplaceAmrykany(NaMagazyn), zmr.DatS(user, g, idurzadzenia, ps), zmr.ReplaceAmrykany(id_dok_zalezny));
                     }
                     else
                     {

@@ -12,13 +12,13 @@ namespace solmevel.tests
         const string G = Baza.G;
         const string SK = "DOD-SKL";
 
-        /// A product of group DODGR delivered (10) and returned (3, 1 short) today, one receipt of 123 with 2 lines; answers today as MM/DD/YYYY.
+        /// A product of group DODGR delivered (10) and returned (3, 1 short) today, one receipt of 123 with 2 lines, a second shop of PH-DOD with none; answers today as MM/DD/YYYY.
         static string Raporty()
         {
             var konh = Sklep();
             string doc(string t) => "insert into " + t + "_zawart(ddout_id,{0}) select max(ddout_id),{1} from " + t + " where konh_id=" + konh;
             const string P = "(select prod_id from produkty where prod_naz_skrot='DOD-P')";
-            Baza.Wykonaj("delete from produkty where prod_naz_skrot='DOD-P'",
+            Baza.Wykonaj("delete from produkty where prod_naz_skrot='DOD-P'", "update kontrahenci set przedstawiciel='PH-DOD' where konh_naz_skrot='DOD-INNY'",
                 "insert into produkty(prod_naz_skrot,prod_nazwa_id,grupa7,prod_on,act_sale) values('DOD-P','DOD produkt','DODGR',1,1)",
                 "insert into dok_dd(konh_id,ddout_data_wyst) values(" + konh + ",getdate())",
                 string.Format(doc("dok_dd"), "prod_id,zddout_ilosc,zddout_ilosc_braki", P + ",10,0"),
@@ -38,11 +38,12 @@ namespace solmevel.tests
             Assert.Equal(2m, Liczba(w[2]));
         }
 
-        /// Sales 123, 2 receipt lines, basket 61.5 for the shop.
+        /// Sales 123, 2 receipt lines, basket 61.5 for the shop; basket 0 for the shop with no receipts.
         static void BOSW(string odp)
         {
             var w = Wiersz(odp, SK);
             Assert.Equal(new[] { 123m, 2m, 61.5m }, w.Skip(1).Take(3).Select(Liczba));
+            Assert.Equal(0m, Liczba(Wiersz(odp, "DOD-INNY")[3]));
         }
 
         // 4. Reports: groups, AZSiZ (delivered vs returned by product), ZEST_BOSW (sales, receipts, basket by shop).
@@ -65,10 +66,12 @@ namespace solmevel.tests
             Assert.Contains("DODGR", s.ListaGrup_AZSiZ("u", G, "1", SK, d, d, "PH-DOD").Split('#'));
             AZSiZ(s.AZSiZ("u", G, "1", SK, "DODGR", d, d, "PH-DOD"));
             Assert.Equal("PH-DOD", s.ListaGrup_ZEST_BOSW("u", G, "1", SK, d, d, "PH-DOD"));
-            BOSW(s.ZEST_BOSW("u", G, "1", SK, "", d, d, "PH-DOD"));
+            BOSW(s.ZEST_BOSW("u", G, "1", "", "", d, d, "PH-DOD"));
             Assert.Contains("PH-DOD", s.ListaGrup_ZEST_STAN_BIEZACY("u", G, "1", SK, d, d).Split('#'));
-            var w = Wiersz(s.ZEST_STAN_BIEZACY("u", G, "1", SK, "PH-DOD", d, d), SK);
+            var odp = s.ZEST_STAN_BIEZACY("u", G, "1", SK, "PH-DOD", d, d);
+            var w = Wiersz(odp, SK);
             Assert.Equal(new[] { 123m, 2m, 61.5m }, w.Skip(1).Take(3).Select(Liczba));
+            Assert.Equal(0m, Liczba(Wiersz(odp, "DOD-INNY")[3]));
             Assert.NotEqual("", w[5]);
         }
 

@@ -84,16 +84,19 @@ namespace solmevel.tests
             var pz = ws.Dodaj_DOK_konh_naz_skrot(U, G, D, "DOK_PZ", "EMDOST", "EMAG1", "", "", "", "", "", "", "");
             Assert.Equal(pz, ws.Dodaj_DOK_konh_naz_skrot(U, G, D, "DOK_PZ", "EMDOST", "EMAG1", "", "", "", "", "", "", ""));
             Assert.Equal("wykonano", ws.Dodaj_PZ_PozycjeEAN(U, G, D, "DOK_PZ", pz, "5900000000011", "10", "B1", "", "", "2027-02-01", "", ""));
+            Assert.Equal("wykonano", ws.Dodaj_PZ_PozycjeEAN(U, G, D, "DOK_PZ", pz, "5900000000011", "3", "", "", "", "", "", ""));
+            var idp = Baza.Wartosc("select id_parti from s_partie where numer_parti='B1'");
+            Assert.Equal("EM_MAKA ~ 1.0000 ~ B1(" + idp + ") ~ 0.0000#EM_MAKA ~ 1.0000 ~  ~ 0.0000", ws.Zwroc_Dok_zawart(U, G, D, "DOK_PZ", pz));
             var zak = ws.Dodaj_DOK_konh_naz_skrot(U, G, D, "DOK_ZAK", "EMDOST", "EMAG1", "", "", "", "", "", "", "");
             Assert.Equal("wykonano", ws.Dodaj_PZ_PozycjeEAN(U, G, D, "DOK_ZAK", zak, "5900000000011", "1", "B2", "", "", "", "", ""));
             Assert.Equal(Baza.Wartosc("select konh_id from kontrahenci where konh_naz_skrot='EMDOST'"), Baza.Wartosc("select konh_id from s_partie where numer_parti='B2'"));
-            var idp = Baza.Wartosc("select id_parti from s_partie where numer_parti='B1'");
             var rw = ws.Dodaj_DOK_konh_naz_skrot(U, G, D, "DOK_RW", "EMSKLEP", "EMAG1", "", "", "", "", "", "", "");
             Assert.Equal("wykonano", ws.Dodaj_Pozycje_naz_skrot(U, G, D, "DOK_RW", rw, "EM_MAKA", "4", "B1(" + idp + ")", "", "", "", "", ""));
             Assert.Equal("6.000", ws.Wypisz_stan_dla_partie_dla_produkty(U, G, D, "EMAG1", "EM_MAKA", idp));
             var wcz = ws.Dodaj_DOK_data_wczorajsza_konh_naz_skrot(U, G, D, "DOK_PZ", "EMDOST", "EMAG1", "", "", "", "", "", "");
             Assert.NotEqual(pz, wcz);
             Assert.Equal(DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), Baza.Wartosc("select convert(varchar(10),ddout_data_wyst,120) from dok_pz where ddout_id=" + wcz));
+            Assert.Contains(Baza.Wartosc("select ddout_numer from dok_pz where ddout_id=" + wcz) + " ~~ ", ws.Zwroc_Dok(U, G, D, "DOK_PZ", "EMAG1"));
         }
 
         [Fact]
@@ -128,6 +131,10 @@ namespace solmevel.tests
             Assert.Equal(pzs, ws.Zwroc_z_dok_ID_DOK_PZS_ID(U, G, D, "DOK_PRS", prs2));
             Assert.Equal("EMLINIA1", ws.Zwroc_z_dok_Linieprodukcyjna_Nazwa(U, G, D, "DOK_PRS", nrs));
             Assert.Equal("EMAG1", ws.Zwroc_z_dok_magazyn_na(U, G, D, "DOK_PRS", nrs));
+            var pzs2 = ws.Dodaj_DOK_konh_naz_skrot(U, G, D, "DOK_PZS", "EMDOST", "EMAG2", "EMAG1", "", "", "", "", "EMLINIA1", prs);
+            Assert.Equal(prs, ws.Zwroc_z_dok_ID_DOK_PRS_ID(U, G, D, "DOK_PZS", pzs2));
+            var prs3 = ws.Dodaj_DOK_konh_naz_skrot(U, G, D, "DOK_PRS", "EMDOST", "EMAG2", "EMAG1", "", "", "", "", "EMLINIA1", pzs2);
+            Assert.Equal(pzs2, ws.Zwroc_z_dok_ID_DOK_PZS_ID(U, G, D, "DOK_PRS", prs3));
         }
 
         [Fact]
@@ -144,8 +151,10 @@ namespace solmevel.tests
                 "insert into dok_pzs(ddout_data_wyst,ddout_numer,magazyn_id,id_dok_prs) select getdate(),'EMZS',mag_id,0 from s_magazyny where nazwa='EMAG2'",
                 "insert into dok_prs_zawart(ddout_id,id_poz,prod_id,zid_parti,zddout_ilosc) select d.ddout_id,1,sp.prod_id,sp.id_parti,2 from dok_prs as d, s_partie as sp where d.ddout_numer='EMRS' and sp.numer_parti='P5'",
                 "insert into dok_pzs_zawart(ddout_id,id_poz,prod_id,zid_parti,zddout_ilosc,zddout_cena_n) select d.ddout_id,1,sp.prod_id,sp.id_parti,0.5,3 from dok_pzs as d, s_partie as sp where d.ddout_numer='EMZS' and sp.numer_parti='P5'",
-                "delete from dok_zpf_zawart where ddout_id in (select ddout_id from dok_zpf where ddout_numer='EMZPF')",
-                "delete from dok_zpf where ddout_numer='EMZPF'",
+                "delete from dok_zpf_zawart where ddout_id in (select ddout_id from dok_zpf where ddout_numer like 'EMZPF%')",
+                "delete from dok_zpf where ddout_numer like 'EMZPF%'",
+                "insert into dok_zpf(ddout_data_wyst,ddout_numer,magazyn_id,konh_id,id_pz) select getdate(),'EMZPF2',m.mag_id,k.konh_id,0 from s_magazyny as m, kontrahenci as k where m.nazwa='EMAG2' and k.konh_naz_skrot='EMDOST'",
+                "insert into dok_zpf_zawart(ddout_id,id_poz,prod_id,zddout_ilosc,ilosc_na_magazyn) select d.ddout_id,1,p.prod_id,7,7 from dok_zpf as d, produkty as p where d.ddout_numer='EMZPF2' and p.prod_naz_skrot='EM_MAKA'",
                 "insert into dok_zpf(ddout_data_wyst,data_operacji,ddout_numer,magazyn_id,konh_id,id_pz) select getdate(),getdate(),'EMZPF',m.mag_id,k.konh_id,0 from s_magazyny as m, kontrahenci as k where m.nazwa='EMAG2' and k.konh_naz_skrot='EMDOST'",
                 "insert into dok_zpf_zawart(ddout_id,id_poz,prod_id,zddout_ilosc,ilosc_na_magazyn) select d.ddout_id,1,p.prod_id,4,4 from dok_zpf as d, produkty as p where d.ddout_numer='EMZPF' and p.prod_naz_skrot='EM_MAKA'");
             var ws = new ws_emag();
@@ -157,7 +166,7 @@ namespace solmevel.tests
             Assert.Equal("EM_MAKA ~ P5(" + idp + ") ~ 2027-01-31 ~ 0.5000 ~ 3.0000", ws.Wypisz_Surowce_skrot_na_magazynieponownewydaniedoZwrotzProdukcji(U, G, D, zs));
             var zpf = ws.Zwroc_Dok(U, G, D, "DOK_ZPF", "EMAG2");
             Assert.True(zpf.StartsWith("EMZPF ~~ ") && zpf.EndsWith(" ~~ EMDOST"), zpf);
-            Assert.StartsWith("EM_MAKA~~~4", ws.Wypisz_Surowce_skrot_na_zpf(U, G, D, Baza.Wartosc("select ddout_id from dok_zpf where ddout_numer='EMZPF'"), "", ""));
+            Assert.Equal("EM_MAKA~~~4.0000", ws.Wypisz_Surowce_skrot_na_zpf(U, G, D, Baza.Wartosc("select ddout_id from dok_zpf where ddout_numer='EMZPF'"), "", ""));
         }
 
         [Fact]

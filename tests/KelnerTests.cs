@@ -98,7 +98,7 @@ namespace solmevel.tests
             var parid = Stolik(k);
             Assert.Equal("kelner_zakoncz_pos-OK:" + parid, k.kelner_zakoncz_pos(U, G, I, parid, "GOTÓWKA:20;KARTA:9,40"));
             // the receipt: payments, net and VAT by rate (coffee 17.00 at 23%, soup 12.40 at 8%), its two lines
-            Assert.Equal("1", Baza.Wartosc("select count(*) from dok_par where konh_id=850 and id_sklepu=851 and Kwota_GOT=20 and Kwota_kar=9.4 and Kwota_BON=0"
+            Assert.Equal("1", Baza.Wartosc("select count(*) from dok_par where konh_id=850 and id_sklepu=851 and Kwota_GOT=20 and Kwota_kar=9.4 and Kwota_BON=0 and wart_kp=0"
                 + " and ddout_wart_n=25.30 and ddout_wart_vat=4.10 and vat23=3.18 and n23=13.82 and vat8=0.92 and n8=11.48"));
             Assert.Equal("2|29.40", Baza.Wartosc("select cast(count(*) as varchar)+'|'+cast(cast(sum(ZDDOUT_WART_B) as decimal(19,2)) as varchar) from dok_par_zawart"
                 + " where ddout_id=(select max(ddout_id) from dok_par where konh_id=850) and ZDDOUT_WART_N>0 and zddout_vat in ('23','8')"));

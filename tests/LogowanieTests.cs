@@ -137,6 +137,7 @@ namespace solmevel.tests
             Assert.Equal("Ewa#Jan", s.SYS_ListaUserowEBiuro(U, G, "1", "1", ""));
             Assert.Equal("ok", s.SYS_CzyLogowanieOkEBiuro(U, G, "1", "1", "tajne"));
             Assert.Equal("", s.SYS_CzyLogowanieOkEBiuro("Xyz", G, "1", "1", "tajne"));
+            Assert.Equal("", s.SYS_CzyLogowanieOkEBiuro(U, G, "1", "1", "zle"));
         }
 
         [Theory]

@@ -46,9 +46,14 @@ namespace solmevel.tests
             Assert.Equal("U1", s.SYS_Setup_uzytkownia_READ_BN(U, G, "1", "T:u"));
             s.SYS_Setup_zm_uzytownika_SAVE(U, G, "1", lid, "T:zu", "Z1");
             Assert.Equal("T:zu=Z1", s.SYS_Setup_zm_uzytkownia_READ(U, G, "1", lid, "T:zu"));
+            s.SYS_Setup_zm_uzytownika_SAVE(U, G, "1", 72, "T:zu", "Z2");
+            Assert.Equal("T:zu=Z2", s.SYS_Setup_zm_uzytkownia_READ(U, G, "1", 72, "T:zu"));
+            Assert.Equal("T:zu=Z1", s.SYS_Setup_zm_uzytownika_SAVE(U, G, "1", lid, "T:zu", "Z3"));
             Assert.Equal("T:s=S1", s.SYS_Setup_stanowisko_READ(U, G, "1", 5, "T:s"));
             s.SYS_Setup_zm_stanowisko_SAVE(U, G, "1", 5, "T:zs", "X1");
             Assert.Equal("T:zs=X1", s.SYS_Setup_zm_stanowisko_READ(U, G, "1", 5, "T:zs"));
+            s.SYS_Setup_zm_stanowisko_SAVE(U, G, "1", 6, "T:zs", "X2");
+            Assert.Equal("T:zs=X2", s.SYS_Setup_zm_stanowisko_READ(U, G, "1", 6, "T:zs"));
         }
 
         [Fact]

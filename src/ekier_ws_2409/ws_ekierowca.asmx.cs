@@ -348,11 +348,11 @@ namespace solmevel
                                     where 1=1
                                     and dz.konh_id=k.konh_id
                                     and {2}),0)  / 
-                            isnull((select count(zdata_operacji) 
+                            isnull(nullif((select count(zdata_operacji) 
                                     from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id 
                                     where 1=1
                                     and dz.konh_id=k.konh_id
-                                    and {2}),1)  
+                                    and {2}),0),1)  
                          as koszyk
 
                         from kontrahenci as k where kartotekakh='KS' and konh_activ<>0 ", "", "", zmr.Dat(user, g, idurzadzenia, ODdnia, "Dz.ddout_data_wyst", DOdnia));

@@ -51,7 +51,7 @@ namespace solmevel
             if (firstA == false) return "Błąd";
             
             string zapyt = string.Format(
-                @"Select top 1 'ok' as ok FROM [UZYTKOWNICY] where nazwisko_uzytkownika='{0}' ",
+                @"Select top 1 'ok' as ok FROM [UZYTKOWNICY] where nazwisko_uzytkownika='{0}' and haslo='{1}' ",
                              zmr.ReplaceAmrykany(user),
                              zmr.ReplaceAmrykany(Password));
             try

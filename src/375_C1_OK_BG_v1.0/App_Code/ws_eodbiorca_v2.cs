@@ -93,11 +93,11 @@ namespace solmevel
                                     where 
                                     dz.konh_id=k.konh_id
                                     and {zmr.Dat(user, g, idurzadzenia, oddn, "Dz.ddout_data_wyst", dod)}),0)  / 
-                            isnull((select count(zdata_operacji) 
+                            isnull(nullif((select count(zdata_operacji) 
                                     from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id 
                                     where 
                                     dz.konh_id=k.konh_id
-                                    and {zmr.Dat(user, g, idurzadzenia, oddn, "Dz.ddout_data_wyst", dod)}),1)  
+                                    and {zmr.Dat(user, g, idurzadzenia, oddn, "Dz.ddout_data_wyst", dod)}),0),1)  
                          as koszyk
 
                         from kontrahenci as k where kartotekakh='KS' and konh_activ<>0 ";

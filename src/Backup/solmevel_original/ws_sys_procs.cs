@@ -564,7 +564,7 @@ namespace solmevel
                 return zmr.ReplaceAmrykany(NazwaZmiennej) + "=Błąd";
             }
 
-            string lwats = string.Format("select top 1 Nazwa,[Wartosc],user_id from [SETUP_ZM_UZYTKOWNICY] where [nazwa]='" + zmr.ReplaceAmrykany(NazwaZmiennej) + "'");
+            string lwats = string.Format("select top 1 Nazwa,[Wartosc],user_id from [SETUP_ZM_UZYTKOWNICY] where user_id=" + Convert.ToString(lid) + " and [nazwa]='" + zmr.ReplaceAmrykany(NazwaZmiennej) + "'");
             try
             {
                 string[] columnNames = new[] { "Wartosc" };
@@ -634,7 +634,7 @@ namespace solmevel
                 return zmr.ReplaceAmrykany(NazwaZmiennej) + "=Błąd";
             }
 
-            string lwat = string.Format("select top 1 Nazwa,[Wartosc],stan from [Setup_zm_stanowisko] where [nazwa]='" + zmr.ReplaceAmrykany(NazwaZmiennej) + "'");
+            string lwat = string.Format("select top 1 Nazwa,[Wartosc],stan from [Setup_zm_stanowisko] where stan=" + Convert.ToString(stanowisko) + " and [nazwa]='" + zmr.ReplaceAmrykany(NazwaZmiennej) + "'");
             try
             {
                 string[] columnNames = new[] { "Wartosc" };

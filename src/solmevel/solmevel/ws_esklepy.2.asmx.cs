@@ -466,11 +466,11 @@ namespace solmevel
                                     where 1=1
                                     and dz.id_sklepu=k.konh_id
                                     and {dat}),0)  / 
-                            isnull((select count(zdata_operacji) 
+                            isnull(nullif((select count(zdata_operacji) 
                                     from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id 
                                     where 1=1
                                     and dz.konh_id=k.konh_id
-                                    and {dat}),1)  
+                                    and {dat}),0),1)  
                          as koszyk
                         ,(select top 1 zdata_operacji
                                     from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id 

@@ -578,10 +578,10 @@ namespace solmevel
 
                 string byc = string.Format(@"SELECT DISTINCT p." + pb1.Pskr() + @" + '~~~' +cast(dz.zddout_ilosc  as nvarchar) as Dane
                     FROM produkty as p inner join [dok_zpf_zawart] as dz on p.prod_id=dz.prod_id inner join [dok_zpf] as d on dz.ddout_id = d.ddout_id 
-                    where 1=1 
+                    where 1=1 and d.ddout_id={1} 
                     {0}
                     order by p." + pb1.Pskr() + @" + '~~~' +cast(dz.zddout_ilosc  as nvarchar)"
-                    , byc11);
+                    , byc11, zmr.ReplaceAmrykany(ID_Zpf));
                 string[] wyn = { "Dane" };
                 return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, byc, wyn);
             }
@@ -2091,6 +2091,7 @@ namespace solmevel
                             if (IDPARTI.Equals("")) { IDPARTI = "0"; pb1.dologuIU(user, g, idurzadzenia, "Partia-Nowe:" + IDPARTI); }
                         }
                     }
+                    else IDPARTI = "0";
                 }
                 int id_poz = 0;
                 string byc3 = "";
