@@ -263,7 +263,7 @@ namespace solmevel
                                 update t set tekst{2}='{1}' from DOK_ZAM_komentarze as t where zam_id={0} and prod_id=isnull((select top 1 [prod_id] from produkty where prod_naz_skrot='" + this.zmr.ReplaceAmrykany(prod_naz_skrot) + "'),0) and wyjazd=0 and id_poz={3}",
                     this.zmr.ReplaceAmrykany(dokid),
                     this.zmr.ReplaceAmrykany(tekst),
-                    this.zmr.ReplaceAmrykany(kurs),
+                    int.Parse(kurs),
                     this.zmr.ReplaceAmrykany(id_poz)
                     );
                 if (pb1.WykonajIIN_pusta(user, g, idurzadzenia,
@@ -326,7 +326,7 @@ namespace solmevel
                 from S_Zamowienia_detal 
                 where active<>0 
                 order by id_lp
-                ", dokid, this.zmr.ReplaceAmrykany(user),
+                ", long.Parse(dokid), this.zmr.ReplaceAmrykany(user),
                 this.zmr.DatDokładnie(user, g, idurzadzenia, DateTime.Today,
                 "d.data_utworzenia", DateTime.Now.AddHours(1.0)),
                    this.zmr.ReplaceAmrykany(kurs), curre_prodid
