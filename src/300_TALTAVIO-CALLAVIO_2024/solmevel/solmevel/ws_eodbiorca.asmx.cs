@@ -523,9 +523,9 @@ zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis)
 zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis), idNum.ToString(CultureInfo.InvariantCulture));
 
 
+                    pb1.WykonajUPD(user, g, idurzadzenia, cmd);
                     if (!_colupdata.Equals(""))
                     {
-                        pb1.WykonajUPD(user, g, idurzadzenia, cmd);
                         cmd = string.Format(
 @"update t set {0} from srodki_trwale_miejsca as t where t.id={1}",
 _colupdata.Substring(1), idNum.ToString(CultureInfo.InvariantCulture));
@@ -832,7 +832,7 @@ _colupdata.Substring(1), idNum.ToString(CultureInfo.InvariantCulture));
                                       and dzz.prod_id=p.prod_id  
                                       and dz.konh_id=k.konh_id
                                       and {2}),0) 
-                        -isnull((select round(sum(dzz.zddout_ilosc-dzz.zddout_ilosc_braki),3)
+                        -isnull((select round(sum(dzz.zddout_ilosc_braki),3)
                                     from  [" + dokzwr + @"] as dz inner join [" + dokzwr + @"_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join [kontrahenci] as k on dz.konh_id=k.konh_id
                                       where k.[konh_naz_skrot] = '{0}' 
