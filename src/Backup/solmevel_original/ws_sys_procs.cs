@@ -278,7 +278,7 @@ namespace solmevel
             else
             {
                 string SelectStringSQL;
-                SelectStringSQL = string.Format("Select top 1 wagaRodzaj from s_wagi where IDwagi=" + zmr.ReplaceAmrykany(idurzadzenia));
+                SelectStringSQL = string.Format("Select top 1 wagaRodzaj from s_wagi where IDwagi='" + zmr.ReplaceAmrykany(idurzadzenia) + "'");
                 try
                 {
                     string[] columnNames = new[] { "wagaRodzaj" };
@@ -797,7 +797,7 @@ namespace solmevel
                 return "brak autoryzacji.";
             }
             
-            string logowanieok = string.Format("Select top 1 'ok' as ok FROM [UZYTKOWNICY] where nazwisko_uzytkownika='{0}' and {2}={1} AND nazwisko_uzytkownika<>'' and nazwisko_uzytkownika<>'Konwersja' and ACTIVE=-1 and LOCKED=0 and ({2}<>0 or nazwisko_uzytkownika='Administrator')", zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(Password), zmr.ReplaceAmrykany(pole));
+            string logowanieok = string.Format("Select top 1 'ok' as ok FROM [UZYTKOWNICY] where nazwisko_uzytkownika='{0}' and [{2}]='{1}' AND nazwisko_uzytkownika<>'' and nazwisko_uzytkownika<>'Konwersja' and ACTIVE=-1 and LOCKED=0 and ([{2}]<>0 or nazwisko_uzytkownika='Administrator')", zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(Password), NazwaPola(pole));
             try 
             {
                 string[] columnNames = new[] { "ok" };
@@ -824,6 +824,11 @@ namespace solmevel
         {
             var base64EncodedBytes = System.Convert.FromBase64String(base64EncodedData);
             return System.Text.Encoding.UTF8.GetString(base64EncodedBytes);
+        }
+
+        private static string NazwaPola(string pole)
+        {
+            return (pole ?? "").Replace("]", "]]");
         }
 
         [WebMethod]
