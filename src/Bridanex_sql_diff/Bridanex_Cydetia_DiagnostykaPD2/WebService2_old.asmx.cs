@@ -883,7 +883,7 @@ namespace solmevel
                                 ,'{2}'
                                 ,{3}
                                 ,'{4}'
-                    )", zmr.ReplaceAmrykany(idkontr), zmr.ReplaceAmrykany(ids), zmr.ReplaceAmrykany(NrFaktury), TerminPlatnosciYYYYMMDD2[0], zmr.ReplaceAmrykany(Formaplatnosci));
+                    )", zmr.ReplaceAmrykany(idkontr), zmr.ReplaceAmrykany(ids), zmr.ReplaceAmrykany(NrFaktury), "'" + zmr.ReplaceAmrykany(TerminPlatnosciYYYYMMDD2[0]) + "'", zmr.ReplaceAmrykany(Formaplatnosci));
                 string iinwynik = pb1.WykonajIIN_pusta(user, g, idurzadzenia, zapytanie);
                 if (iinwynik.Equals("wykonano"))
                 {
@@ -1311,7 +1311,7 @@ namespace solmevel
             try
             {
                 string[] Wyrazenia_zwracane = { "Nazwa" };
-                return pb1.SQL_Select(user, g, idurzadzenia, sqlZapytanie, Wyrazenia_zwracane)[0];
+                return string.Join(";", pb1.SQL_Select(user, g, idurzadzenia, sqlZapytanie, Wyrazenia_zwracane));
             }
             catch (Exception ex)
             {
@@ -1376,14 +1376,14 @@ namespace solmevel
             {
                 string[] Wyrazenia_zwracane = { "konh_id" };
                 id = pb1.SQL_Select(user, g, idurzadzenia, sqlZapytanie, Wyrazenia_zwracane)[0];
-                if (id.Equals("")) { id = "0"; }
+                if (id.Equals("")) { id = "Błąd"; }
                 pb1.dologuIU(user, g, idurzadzenia, "ID_SKLEPU:" + id);
                 return id;
             }
             catch (Exception ex)
             {
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:ID_SKLEPU:" + ex.ToString());
-                return "0";
+                return "Błąd";
             }
         }
 
@@ -1435,7 +1435,7 @@ namespace solmevel
             }
 
             pb1.dologuIU(user, g, idurzadzenia, "POS_czyjestzamowienie");
-            string zapytanie1 = @"Select top 1 'ok' as wynik from dok_zam as dz where (select top 1 1 from dok_zam_zawart as dzz where dzz.zam_id=dz.zam_id and dzz.ilosc"+nrKursu+@"<>0) =1 ";
+            string zapytanie1 = @"Select top 1 'ok' as wynik from dok_zam as dz where (select top 1 1 from dok_zam_zawart as dzz where dzz.zam_id=dz.zam_id and dzz.ilosc"+zmr.varlong(nrKursu).ToString()+@"<>0) =1 ";
 
             pb1.dologuIU(user, g, idurzadzenia, "POS_czyjestzamowienie:1:" + zapytanie1);
             pb1.dologuIU(user, g, idurzadzenia, "POS_czyjestzamowienie:d:" + dzienYYYYMMDD);
@@ -1500,7 +1500,7 @@ namespace solmevel
                 return "Błąd";
             }
             string cena = "-1";
-            string sqlZapytanie = string.Format(@"Select top 1 prod_id from produkty where prod_id=isnull((select top 1 PRODUKTY_KODY_KAS.prod_id from PRODUKTY_KODY_KAS where PRODUKTY_KODY_KAS.Nr_w_kasie=" + zmr.ReplaceAmrykany(prod_plu) + " and PRODUKTY_KODY_KAS.NR_KODU=0),-1)");
+            string sqlZapytanie = string.Format(@"Select top 1 prod_id from produkty where prod_id=isnull((select top 1 PRODUKTY_KODY_KAS.prod_id from PRODUKTY_KODY_KAS where PRODUKTY_KODY_KAS.Nr_w_kasie='" + zmr.ReplaceAmrykany(prod_plu) + "' and PRODUKTY_KODY_KAS.NR_KODU=0),-1)");
             try
             {
                 string[] Wyrazenia_zwracane = { "prod_id" };
@@ -1526,7 +1526,7 @@ namespace solmevel
             {
                 idk = ID_KASY_Z_S_WAGI(user, g, idurzadzenia);
             }
-            string sqlZapytanie1 = string.Format(@"Select top 1 lcen_nazwa_id from kontrahenci where konh_id={0}", idk);
+            string sqlZapytanie1 = string.Format(@"Select top 1 lcen_nazwa_id from kontrahenci where konh_id='{0}'", zmr.ReplaceAmrykany(idk));
             try
             {
                 string[] Wyrazenia_zwracane = { "lcen_nazwa_id" };
