@@ -127,10 +127,16 @@ namespace solmevel
             {
                 string path = String.Format("{0}", AppDomain.CurrentDomain.BaseDirectory + "\\Logi\\");
                 string sciezka = "blad.log";
-                using (StreamWriter dane = File.AppendText(String.Format("{0}\\{1}", path, sciezka)))
+                try
                 {
-                    dane.WriteLine("-----------------" + DateTime.Now.ToLongTimeString() + " " + DateTime.Now.ToShortDateString() + "---------------\n");
-                    dane.WriteLine( ex.ToString() + "\n" );
+                    using (StreamWriter dane = File.AppendText(String.Format("{0}\\{1}", path, sciezka)))
+                    {
+                        dane.WriteLine("-----------------" + DateTime.Now.ToLongTimeString() + " " + DateTime.Now.ToShortDateString() + "---------------\n");
+                        dane.WriteLine( ex.ToString() + "\n" );
+                    }
+                }
+                catch
+                {
                 }
             }
 
