@@ -149,6 +149,7 @@ namespace solmevel
                         try { ID = res2[0]; }
                         catch (Exception ert2) { pb1.dologuBłądIU(user, g, idurzadzenia, "Bład odczytu numeru dodanego dokumentu (1028a):" + ert2.ToString()); return "Wyposazenie_Dodaj-Błąd:" + ert2.ToString(); }
                     }
+                    else { return "Wyposazenie_Dodaj-Błąd:"; }
                     pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wyposazenie_Pobierz_wg_id:2:id:" + ID);
 
                     if (polaSql.Contains(",DataOtrzymania") == false)
@@ -168,7 +169,7 @@ namespace solmevel
                     , polaSql
                     , wartSql
                     );
-                    pb1.WykonajIIN(user, g, idurzadzenia, SqlComanndstr3);
+                    if (pb1.WykonajIIN(user, g, idurzadzenia, SqlComanndstr3).Equals("wykonano") == false) { return "Wyposazenie_Dodaj-Błąd:"; }
                 }
                 else
                 {
@@ -176,11 +177,11 @@ namespace solmevel
                     string SqlComanndstr = string.Format(@"update t set 
                             Nazwa_st='{0}' 
                             , Opis='{1}'
-                            from srodki_trwale as t where t.id={2}", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis), zmr.ReplaceAmrykany(ID));
+                            from srodki_trwale as t where t.id='{2}'", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis), zmr.ReplaceAmrykany(ID));
+                    pb1.WykonajUPD(user, g, idurzadzenia, SqlComanndstr);
                     if (wartSqlUPD.Equals("") == false)
                     {
-                        pb1.WykonajUPD(user, g, idurzadzenia, SqlComanndstr);
-                        SqlComanndstr = string.Format(@"update t set {0} from srodki_trwale_miejsca as t where t.id={1}", wartSqlUPD.Substring(1), zmr.ReplaceAmrykany(ID));
+                        SqlComanndstr = string.Format(@"update t set {0} from srodki_trwale_miejsca as t where t.id='{1}'", wartSqlUPD.Substring(1), zmr.ReplaceAmrykany(ID));
                         pb1.WykonajUPD(user, g, idurzadzenia, SqlComanndstr);
                     }
                 }
