@@ -43,7 +43,7 @@ namespace solmevel
                     sql = " and numer_dok_wis = '" + broki_brak + "'";
                 }
 
-                string sql2 = String.Format(@"SELECT top 1 DDOUT_ID FROM {0}  as t
+                string sql2 = String.Format(@"SELECT top 1 DDOUT_ID FROM [{0}]  as t
                     where 
                         magazyn_id= isnull((select top 1 mag_id from s_magazyny where nazwa='{1}'),0) 
                     and id_grprod = isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{2}'), 0)
@@ -51,7 +51,7 @@ namespace solmevel
                     and {4}
                     {5}
                     ",
-                    Tablica,
+                    Tablica.Replace("]", "]]"),
                     zmr.ReplaceAmrykany(Magazyn),
                     zmr.ReplaceAmrykany(GrupaProd),
                     zmr.ReplaceAmrykany(kon_naz_skrot),
@@ -181,7 +181,7 @@ namespace solmevel
                 }
                 string pid = wynik[0].Replace(",", ".");
                 int id_poz = 0;
-                string SQL3 = String.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and Prod_id = " + zmr.ReplaceAmrykany(pid) + " order by id_poz desc", zmr.ReplaceAmrykany(Tablica));
+                string SQL3 = String.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id='" + zmr.ReplaceAmrykany(ZwrotId) + "' and Prod_id = " + zmr.ReplaceAmrykany(pid) + " order by id_poz desc", zmr.ReplaceAmrykany(Tablica));
                 string[] naglowki3 = new[] { "id_poz" };
                 string[] wynik3 = pb1.SQL_Select(user, g, idurzadzenia, SQL3, naglowki3);
                 try
@@ -240,7 +240,7 @@ namespace solmevel
                 else
                 {
                     string SQL4 = "";
-                    SQL4 = String.Format(@"update t set ilosc_stanfaktyczny={1} from {0}_ZAWART as t where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + id_poz + "", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
+                    SQL4 = String.Format(@"update t set ilosc_stanfaktyczny='{1}' from [{0}_ZAWART] as t where ddout_id='" + zmr.ReplaceAmrykany(ZwrotId) + "' and id_poz=" + id_poz + "", zmr.ReplaceAmrykany(Tablica).Replace("]", "]]"), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
                     dod = pb1.WykonajUPD_pusta(user, g, idurzadzenia, SQL4);
                 }
 
