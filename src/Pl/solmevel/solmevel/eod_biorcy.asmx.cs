@@ -216,7 +216,7 @@ namespace solmevel
                 var query = string.Format(@"update t set wart_kp=wart_kp+{2} from {0} as t where t.ddout_id={1}"
                     , tabela
                     , zmr.varlong(id)
-                    , zmr.ReplaceAmrykany(zaplacono).Replace(",", "."));
+                    , decimal.Parse(zmr.ReplaceAmrykany(zaplacono).Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture));
                 if (pb1.WykonajUPD(user, g, idurzadzenia, query).Equals("wykonano"))
                     return ("mk_zadluzenie_zaplac-OK");
                 return ("Błąd");
