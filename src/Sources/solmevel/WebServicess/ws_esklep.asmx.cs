@@ -148,11 +148,11 @@ namespace solmevel
                        , zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(i_dz - 7), "Dz.ddout_data_wyst", System.DateTime.Today.AddDays(i_dz - 7))
                        , zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(i_dz), "usunieto.DATA_DOKUMENTU", System.DateTime.Today.AddDays(i_dz))
                        , userID//7
-                       , user//8
-                       , idurzadzenia//9
+                       , zmr.ReplaceAmrykany(user)//8
+                       , zmr.ReplaceAmrykany(idurzadzenia)//9
                        , zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(i_dz - 7), "Dz.ddout_data_wyst", System.DateTime.Today.AddDays(i_dz - 7))//10
                        , zmi.CzyProdukujemyStrSW(user, g, idurzadzenia, System.DateTime.Today.AddDays(i_dz), "p")
-                       , zmr.ReplaceAmrykany(kurs));
+                       , new String(zmr.ReplaceAmrykany(kurs).Where(char.IsDigit).ToArray()));
                 }
                 else if (pb1.NIP.Equals("!9441860268") || pb1.NIP.Equals("!9442182089"))
                 {
@@ -224,12 +224,12 @@ namespace solmevel
                         , wagGrAso
                         , zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(i_dz), "usunieto.DATA_DOKUMENTU", System.DateTime.Today.AddDays(i_dz))
                         , userID
-                        , user
-                        , idurzadzenia
+                        , zmr.ReplaceAmrykany(user)
+                        , zmr.ReplaceAmrykany(idurzadzenia)
                         , zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(i_dz - 7), "Dz.ddout_data_wyst", System.DateTime.Today.AddDays(i_dz - 7))//9
                         , zmi.CzyProdukujemyStrSW(user, g, idurzadzenia, System.DateTime.Today.AddDays(i_dz), "p")
                         , ""
-                        , zmr.ReplaceAmrykany(kurs));
+                        , new String(zmr.ReplaceAmrykany(kurs).Where(char.IsDigit).ToArray()));
                 }
                 else
                 {
@@ -320,11 +320,11 @@ namespace solmevel
                        , zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(i_dz - 7), "Dz.ddout_data_wyst", System.DateTime.Today.AddDays(i_dz - 7))
                        , zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(i_dz), "usunieto.DATA_DOKUMENTU", System.DateTime.Today.AddDays(i_dz))
                        , userID
-                       , user
-                       , idurzadzenia
+                       , zmr.ReplaceAmrykany(user)
+                       , zmr.ReplaceAmrykany(idurzadzenia)
                        , zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(i_dz - 7), "Dz.ddout_data_wyst", System.DateTime.Today.AddDays(i_dz - 7))
                        , zmi.CzyProdukujemyStrSW(user, g, idurzadzenia, System.DateTime.Today.AddDays(i_dz), "p")
-                       , zmr.ReplaceAmrykany(kurs));
+                       , new String(zmr.ReplaceAmrykany(kurs).Where(char.IsDigit).ToArray()));
                 }
 
                 String cena = "";
@@ -374,7 +374,7 @@ namespace solmevel
                         , zmi.Conver_Szablony(user, g, idurzadzenia, System.DateTime.Today.AddDays(i_dz), "0")
                         , zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(i_dz - 7), "Dz.DATA", System.DateTime.Today.AddDays(i_dz - 7))
                         , wagGrAso
-                        , zmr.ReplaceAmrykany(kurs));
+                        , new String(zmr.ReplaceAmrykany(kurs).Where(char.IsDigit).ToArray()));
                 }
                 t += wagGrAso;
                 t += String.Format(@"
