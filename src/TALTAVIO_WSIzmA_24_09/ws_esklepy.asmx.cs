@@ -167,7 +167,7 @@ namespace solmevel
 
                 string sql = string.Format(@"update t set 
                     [status_id]=0,data_potwierdzenia_przez_sklep=getdate()
-                    from dok_zam as t where zam_id={0} and [status_id]=1", zmr.ReplaceAmrykany(zamid));
+                    from dok_zam as t where zam_id={0} and [status_id]=1", long.Parse(zamid));
 
                 string wykonaj = pb1.WykonajUPD(user, g, idurzadzenia, sql);
                 Out = "Dodaj_zam_pozycje_zmienStatus:" + wykonaj;
@@ -191,7 +191,7 @@ namespace solmevel
                 string sql = string.Format(@"update t set 
                     data_potwierdzenia_przez_sklep=getdate()
                     from {1} as t where ddout_id={0} and data_potwierdzenia_przez_sklep is null",
-                    zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(tablica));
+                    long.Parse(ZwrotId), zmr.ReplaceAmrykany(tablica));
 
                 string wykonaj = pb1.WykonajUPD(user, g, idurzadzenia, sql);
                 Out = "Potw_Dost_zmienStatus:" + wykonaj;
@@ -346,7 +346,7 @@ namespace solmevel
                 if (pb1.IsTokenOkIU(user, g, idurzadzenia) == false) { return "mk_zeruj_zamowienie-Błąd:"; }
                 if (!Regex.IsMatch(kurs ?? "", @"^\w*$")) { return "mk_zeruj_zamowienie-Błąd:"; }
 
-                string sql = string.Format(@"update t set t.ilosc" + kurs + "=0 from dok_zam_zawart as t where zam_id=" + zmr.ReplaceAmrykany(zamid));
+                string sql = string.Format(@"update t set t.ilosc" + kurs + "=0 from dok_zam_zawart as t where zam_id=" + long.Parse(zamid));
                 pb1.WykonajUPD(user, g, idurzadzenia, sql);
 
                 string Out = "mk_zeruj_zamowienie:OK";
@@ -409,7 +409,7 @@ namespace solmevel
                 ,0
                 from dok_zam_zawart as dz
                 where 
-                    dz.zam_id = {0} ", zmr.ReplaceAmrykany(zamid), zmr.ReplaceAmrykany(sklep_skrot)
+                    dz.zam_id = {0} ", long.Parse(zamid), zmr.ReplaceAmrykany(sklep_skrot)
                     , zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays(d2), "0")
                     , zmr.ReplaceAmrykany(grupaPr));
                 pb1.WykonajIIN(user, g, idurzadzenia, sql);
