@@ -33,11 +33,11 @@ namespace solmevel
             }
             if (!zamid.Equals(""))
             {
-                zapytanie = zapytanie + " and zam_id=" + zmr.ReplaceAmrykany(zamid);
+                zapytanie = zapytanie + " and zam_id='" + zmr.ReplaceAmrykany(zamid) + "'";
             }
             if (!Tablica.ToLower().Equals("dok_rei") && (!kurs.Equals("")))
             {
-                zapytanie = zapytanie + " and zmiany_nr=" + zmr.ReplaceAmrykany(kurs);
+                zapytanie = zapytanie + " and zmiany_nr='" + zmr.ReplaceAmrykany(kurs) + "'";
             }
             if (niedrukowano)
             {
@@ -84,11 +84,11 @@ namespace solmevel
             }
             if (!zamid.Equals(""))
             {
-                zapytanie = zapytanie + " and zam_id=" + zmr.ReplaceAmrykany(zamid);
+                zapytanie = zapytanie + " and zam_id='" + zmr.ReplaceAmrykany(zamid) + "'";
             }
             if (!Tablica.ToLower().Equals("dok_rei") && (!kurs.Equals("")))
             {
-                zapytanie = zapytanie + " and zmiany_nr=" + zmr.ReplaceAmrykany(kurs);
+                zapytanie = zapytanie + " and zmiany_nr='" + zmr.ReplaceAmrykany(kurs) + "'";
             }
             if (niedrukowano) 
             {
@@ -280,7 +280,7 @@ namespace solmevel
             zwrot = new System.Globalization.CultureInfo("pl-PL").DateTimeFormat.GetDayName(Dzień.DayOfWeek).ToString();
             if (KONH_ID.Equals("") || KONH_ID.Equals("0"))
             {
-                wynik = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "TRYB_t_w_1");
+                wynik = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "TRYB_t_w_2");
                 if (wynik.Equals("")) 
                 {
                     wynik = "0";
@@ -423,7 +423,7 @@ namespace solmevel
             try 
             {
                 string zapytanie = "";
-                zapytanie = String.Format(@"SELECT top 1 wielkoscopak FROM produkty_parametry as pp  where pp.prod_id={0}",
+                zapytanie = String.Format(@"SELECT top 1 wielkoscopak FROM produkty_parametry as pp  where pp.prod_id='{0}'",
                     zmr.ReplaceAmrykany(pid));
                 string[] kolumny = { "wielkoscopak" };
                 string[] stan = pb1.SQL_Select(user, g, idurzadzenia, zapytanie, kolumny);
@@ -447,7 +447,7 @@ namespace solmevel
                     {
                         //posprawdzam czy jest wielokrotnoscia
                         double d_ilosc = zmr.varduble(ilosc);
-                        if (d_ilosc % d_wielkosc_opak_pid == 0.0)
+                        if ((decimal)d_ilosc % (decimal)d_wielkosc_opak_pid == 0m)
                         {
                             return "OK";
                         }
@@ -506,7 +506,7 @@ namespace solmevel
                     else
                     {
                         //posprawdzam czy jest wielokrotnoscia
-                        if (d_ilosc % d_wielkosc_opak == 0.0)
+                        if ((decimal)d_ilosc % (decimal)d_wielkosc_opak == 0m)
                         {
                             return "OK";
                         }
@@ -627,7 +627,7 @@ namespace solmevel
                 {
                     return "Błąd";
                 }
-                string zapytanie = String.Format(@"Select id_receptury from [produkty_receptury] as d  where prod_id={0} order by id_receptury desc", pid);
+                string zapytanie = String.Format(@"Select id_receptury from [produkty_receptury] as d  where prod_id='{0}' order by id_receptury desc", zmr.ReplaceAmrykany(pid));
                 string[] kolumny = { "id_receptury" };
                 string wynik = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, zapytanie, kolumny);
                 pb1.dologuIU(user, g, idurzadzenia, "id_receptury:" + wynik);
