@@ -212,7 +212,7 @@ namespace solmevel
 
                 var sj1 = "";
 
-                sj1 = $@"SELECT top 1 DDOUT_ID FROM {Tablica} as d 
+                sj1 = $@"SELECT top 1 DDOUT_ID FROM [{Tablica.Replace("]", "]]")}] as d 
                         where magazyn_id= isnull((select top 1 mag_id from s_magazyny where nazwa='{zmr.ReplaceAmrykany(Magazyn)}'),0) 
                         and   id_grprod = isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{zmr.ReplaceAmrykany(GrupaProd)}'), 0)
                         and   konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{zmr.ReplaceAmrykany(kon_naz_skrot)}'),0)
@@ -256,7 +256,7 @@ namespace solmevel
 
                 if (tekst_Poprawczy.Equals("wykonano"))
                 {
-                    var sk = $"SELECT top 1 DDOUT_ID FROM {Tablica} order by DDOUT_ID desc";
+                    var sk = $"SELECT top 1 DDOUT_ID FROM [{Tablica.Replace("]", "]]")}] order by DDOUT_ID desc";
                     var wk = new[] { "DDOUT_ID" };
                     var rk = pb1.SQL_Select(user, g, idurzadzenia, sk, wk);
 
