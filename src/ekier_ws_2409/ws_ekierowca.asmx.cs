@@ -159,14 +159,14 @@ namespace solmevel
                                       and dzz.prod_id=p.prod_id  
                                       and dz.konh_id=k.konh_id
                                       and {2}),0) 
-                        -isnull((select round(sum(dzz.zddout_ilosc-dzz.zddout_ilosc_braki),3)
+                        -isnull((select round(sum(dzz.zddout_ilosc_braki),3)
                                     from  [dok_dz] as dz inner join [dok_dz_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join [kontrahenci] as k on dz.konh_id=k.konh_id
                                       where k.[konh_naz_skrot] = '{0}' 
                                       and dzz.prod_id=p.prod_id  
                                       and dz.konh_id=k.konh_id
                                       and {2}),0) 
-                        -isnull((select round(sum(dzz.zddout_ilosc-dzz.zddout_ilosc_braki),3)
+                        -isnull((select round(sum(dzz.zddout_ilosc_braki),3)
                                     from  [dok_pw] as dz inner join [dok_pw_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join [kontrahenci] as k on dz.konh_id=k.konh_id
                                       where k.[konh_naz_skrot] = '{0}' 
@@ -398,7 +398,7 @@ namespace solmevel
                         where dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                         and {2}
                         {1}
-                        and czyswiateczne={3}
+                        and czyswiateczne='{3}'
                         ", zmr.ReplaceAmrykany(Sklep_skr), war_grpr, zmr.Dat(user, g, idurzadzenia, ODdnia, "Dz.data", ODdnia), zmr.ReplaceAmrykany(czyswiateczne));
 
 
@@ -423,7 +423,7 @@ namespace solmevel
                                 ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                                 ,1
                                 ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{3}'),0)
-                                ,{4}
+                                ,'{4}'
                                 ,{5}
                                 ,isnull((select top 1 3 FROM Kontrahenci WHERE KONH_NAZ_SKROT = '{0}' and DOKRODZ_ID=4),1)
                                 )", zmr.ReplaceAmrykany(Sklep_skr), zmr.ReplaceAmrykany(Status), ODdnia.ToString("yyyy-MM-dd HH:mm:ss"), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(czyswiateczne), "'DZ2:user:" + zmr.ReplaceAmrykany(user) + "urz:" + zmr.ReplaceAmrykany(idurzadzenia) + "'");
