@@ -31,6 +31,7 @@ namespace solmevel
         {
             try
             {
+                if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta") == false) { return "Błąd"; }
                 pb1.dologuIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta");
                 // Od dnia
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta:oddnia:" + oddnia);
@@ -68,6 +69,7 @@ namespace solmevel
         {
             try
             {
+                if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista") == false) { return "Błąd"; }
                 string sql = String.Format(
                    @"SELECT TOP 20
                         d.zam_id,d.data FROM dok_zam as d  
@@ -150,7 +152,7 @@ namespace solmevel
                         inner join kontrahenci as s on dz.konh_id = s.konh_id 
                         inner join produkty as p on dzz.prod_id=p.prod_id
                         where s.[konh_naz_skrot] = '{0}' 
-                        and dz.zam_id={1}
+                        and dz.zam_id='{1}'
                         and dzz.prod_id=p.prod_id
                         order by p.prod_naz_skrot"
                     , zmr.ReplaceAmrykany(sklep_skrot), zmr.ReplaceAmrykany(zam_id));
@@ -174,6 +176,7 @@ namespace solmevel
             {
                 int dZam = 0; dZam = zmr.varlong(dniZam);
                 pb1.dologuIU(user, g, idurzadzenia, "jest_Szablon:" + Sklep_skr);
+                czyswiateczne = zmr.varlong(czyswiateczne).ToString();
 
 
                 string dod = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(GrupaProd));
@@ -223,6 +226,7 @@ namespace solmevel
             {
                 int dZam = 0; dZam = zmr.varlong(dniZam);
                 pb1.dologuIU(user, g, idurzadzenia, "jest_zam:" + Sklep_skr);
+                czyswiateczne = zmr.varlong(czyswiateczne).ToString();
 
                 string dod = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(GrupaProd));
                 string sql = "";
@@ -268,6 +272,7 @@ namespace solmevel
             {
                 int dZam = 0; dZam = zmr.varlong(dniZam);
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_zam:" + Sklep_skr);
+                czyswiateczne = zmr.varlong(czyswiateczne).ToString();
 
                 string dod = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(GrupaProd));
                 string sql = "";
@@ -406,6 +411,7 @@ namespace solmevel
                 DateTime oddniaDta = zmr.ToDateTimeMMDDYYYY(dzien, '/', ':', ',');
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_zam_dta:ODdnia:" + dzien.ToString());
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_zam_dta:" + Sklep_skr);
+                czyswiateczne = zmr.varlong(czyswiateczne).ToString();
                 
 
                 string dod = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(GrupaProd));
@@ -497,6 +503,7 @@ namespace solmevel
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_zam:" + Sklep_skr);
                 // Od dnia
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_zam:dzienYYYYMMDD:" + dzienYYYYMMDD);
+                czyswiateczne = zmr.varlong(czyswiateczne).ToString();
                 string format = "yyyy-MM-dd";
                 var dzien = DateTime.ParseExact(dzienYYYYMMDD, format, System.Globalization.CultureInfo.InvariantCulture);
                 
