@@ -21,7 +21,7 @@ namespace solmevel
                     return "Notatki_UStaw_wykoana-Błąd:";
 
 
-                string sql = string.Format(@"Update KONTRAHENCI_SPRAWY set StatusID=3,Data_Set_wykonano=getdate()  Where id_sprawy={0}", zmr.ReplaceAmrykany(id_sprawy));
+                string sql = string.Format(@"Update KONTRAHENCI_SPRAWY set StatusID=3,Data_Set_wykonano=getdate()  Where id_sprawy='{0}'", zmr.ReplaceAmrykany(id_sprawy));
                 pb1.WykonajUPD(user, g, idurzadzenia, sql);
 
                 return "Notatki_UStaw_wykoana-OK:";
@@ -151,7 +151,7 @@ namespace solmevel
                         ,stm.sys_opis_operacji+' ' as sys_opis_operacji
 
                     from SRODKI_TRWALE_MIEJSCA as stm
-                    where stm.id={0} 
+                    where stm.id='{0}' 
                         and (select top 1 st.data_zdj_e  from SRODKI_TRWALE as ST where st.id=stm.id) is null
                     order by ODDNIA desc
                 ", zmr.ReplaceAmrykany(id));
@@ -322,12 +322,12 @@ namespace solmevel
                     string sql_update = string.Format(@"update t set 
                             Nazwa_st='{0}' 
                             , Opis='{1}'
-                            from srodki_trwale as t where t.id={2}", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis), zmr.ReplaceAmrykany(ID));
+                            from srodki_trwale as t where t.id='{2}'", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis), zmr.ReplaceAmrykany(ID));
+                    pb1.WykonajUPD(user, g, idurzadzenia, sql_update);
                     if (!Pole3.Equals(""))
                     {
-                        pb1.WykonajUPD(user, g, idurzadzenia, sql_update);
 
-                        sql_update = string.Format(@"update t set {0} from srodki_trwale_miejsca as t where t.id={1}", Pole3.Substring(1), zmr.ReplaceAmrykany(ID));
+                        sql_update = string.Format(@"update t set {0} from srodki_trwale_miejsca as t where t.id='{1}'", Pole3.Substring(1), zmr.ReplaceAmrykany(ID));
                         pb1.WykonajUPD(user, g, idurzadzenia, sql_update);
                     }
                 }
