@@ -23,6 +23,7 @@ namespace solmevel
             pb1.dologuIU(user, g, idurzadzenia, "mk_Zamowienia_Lista_pozycje:dni:" + dni);
             pb1.dologuIU(user, g, idurzadzenia, "mk_Zamowienia_Lista_pozycje:grAso:" + grAso);
             pb1.dologuIU(user, g, idurzadzenia, "mk_Zamowienia_Lista_pozycje:kurs:" + kurs);
+            if (kurs != null) kurs = new String(kurs.Where(c => char.IsLetterOrDigit(c) || c == '_').ToArray());
             try
             {
                 String wyk = "";
