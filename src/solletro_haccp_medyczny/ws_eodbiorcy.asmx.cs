@@ -381,7 +381,7 @@ namespace solmevel
                         and id_grprod = isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{2}'), 0)
                         and id_sklepu = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{3}'),0)
                         and {4}
-", Tablica,
+", NazwaTablicy(Tablica),
                         zmr.ReplaceAmrykany(Magazyn),
                         zmr.ReplaceAmrykany(GrupaProd),
                         zmr.ReplaceAmrykany(kon_naz_skrot),
@@ -435,7 +435,7 @@ namespace solmevel
                 if (ok.Equals("wykonano"))
                 {
                     String sql12 = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc",
-                                Tablica);
+                                NazwaTablicy(Tablica));
                     string[] vardata2 =
                     {
                         "DDOUT_ID"
@@ -508,7 +508,7 @@ namespace solmevel
                     and {4}
                     {5}
                     ";
-                sql15 = String.Format(sql15a, Tablica,
+                sql15 = String.Format(sql15a, NazwaTablicy(Tablica),
                         zmr.ReplaceAmrykany(Magazyn),
                         zmr.ReplaceAmrykany(GrupaProd),
                         zmr.ReplaceAmrykany(kon_naz_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(idni), "t.ddout_data_wyst", DateTime.Today.AddDays(idni)),
@@ -585,7 +585,7 @@ namespace solmevel
                 if (ok.Equals("wykonano"))
                 {
                     String sql12 = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc",
-                                Tablica);
+                                NazwaTablicy(Tablica));
                     string[] vardata2 =
                     {
                         "DDOUT_ID"
@@ -614,6 +614,11 @@ namespace solmevel
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:mk_Dodaj_zwr:" + e.ToString());
                 return "Błąd";
             }
+        }
+
+        private static String NazwaTablicy(String nazwa)
+        {
+            return "[" + nazwa.Replace("]", "]]") + "]";
         }
     }
 }
