@@ -40,6 +40,9 @@ namespace solmevel
        {
            try
            {
+               if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta"))
+               { return "Błąd"; }
+
                pb1.dologuIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta");
 
                pb1.dologuBłądIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta:oddnia:" + oddnia);
@@ -75,6 +78,8 @@ namespace solmevel
          {
              try
              {
+                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista"))
+                 { return "Błąd"; }
 
                  string sw = string.Format(@"SELECT TOP 20
                         d.zam_id,d.data FROM dok_zam as d  
@@ -403,7 +408,7 @@ namespace solmevel
                                         ,{1}
                                         )",
                               stZamID,
-                              zmr.ReplaceAmrykany(stkond)
+                              TylkoLiczba(stkond)
                               );
                         pb1.WykonajIIN_pusta(user, g, idurzadzenia, stT1);
                         return stZamID;
