@@ -42,7 +42,7 @@ namespace solmevel
 
                 sel = string.Format(@"SELECT 
                     dz.ddout_numer
-                    from " + TablDST + @" as dz where 
+                    from " + NazwaTabl(TablDST) + @" as dz where 
                         data_potwierdzenia_przez_sklep is null
                         and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}'),0)
                         and {5}
@@ -150,7 +150,7 @@ namespace solmevel
                         ,isnull((select top 1 k.konh_naz_skrot from kontrahenci as k where k.konh_id=d.id_sklepu),'Centrala') as sklep
                         ,d.zmiany_nr as kurs
                         ,(case when d.data_potwierdzenia_przez_sklep is null then 1 else 0 end) as status_id
-                        from " + TablDST + @" as d where 1=1
+                        from " + NazwaTabl(TablDST) + @" as d where 1=1
                             and (select top 1 k.konh_naz_skrot from kontrahenci as k where k.konh_id=d.konh_id)='{0}'
                             and d.status_id=0
                             and {1}
@@ -223,7 +223,7 @@ namespace solmevel
                         p.prod_id as prod_id
                         ,p.prod_naz_skrot
                         ,p.prod_nazwa_id
-                        ,isnull((select sum(dzz.zddout_ilosc) from " + TablDST + @"_zawart as dzz inner join " + TablDST + @" as dz on dzz.ddout_id=dz.ddout_id
+                        ,isnull((select sum(dzz.zddout_ilosc) from " + NazwaTabl(TablDST + "_zawart") + @" as dzz inner join " + NazwaTabl(TablDST) + @" as dz on dzz.ddout_id=dz.ddout_id
                                         where dzz.prod_id=p.prod_id 
                                         and dz.konh_id=isnull((select top 1 konh_id from  kontrahenci as k where k.konh_naz_skrot='{5}'),0)
                                         and dz.id_sklepu=isnull((select top 1 konh_id from  kontrahenci as k where k.konh_naz_skrot='{0}'),0)
@@ -243,7 +243,7 @@ namespace solmevel
                     {
                         sel = sel + string.Format(@"
                         and ((
-                        isnull((select sum(dzz.zddout_ilosc) from " + TablDST + @"_zawart as dzz inner join " + TablDST + @" as dz on dzz.ddout_id=dz.ddout_id
+                        isnull((select sum(dzz.zddout_ilosc) from " + NazwaTabl(TablDST + "_zawart") + @" as dzz inner join " + NazwaTabl(TablDST) + @" as dz on dzz.ddout_id=dz.ddout_id
                                     where dzz.prod_id=p.prod_id 
                                         and dz.konh_id=isnull((select top 1 konh_id from  kontrahenci as k where k.konh_naz_skrot='{5}'),0)
                                         and dz.id_sklepu=isnull((select top 1 konh_id from  kontrahenci as k where k.konh_naz_skrot='{0}'),0)
@@ -271,7 +271,7 @@ namespace solmevel
                         p.prod_id as prod_id
                         ,p.prod_naz_skrot
                         ,p.prod_nazwa_id
-                        ,isnull((select sum(dzz.zddout_ilosc) from " + TablDST + @"_zawart as dzz inner join " + TablDST + @" as dz on dzz.ddout_id=dz.ddout_id
+                        ,isnull((select sum(dzz.zddout_ilosc) from " + NazwaTabl(TablDST + "_zawart") + @" as dzz inner join " + NazwaTabl(TablDST) + @" as dz on dzz.ddout_id=dz.ddout_id
                                         where dzz.prod_id=p.prod_id 
                                         and dz.ddout_id={2}
                          ),0) as ilosc
@@ -286,7 +286,7 @@ namespace solmevel
                     if (!(tryb.ToLower().Equals("całość")))
                     {
                         sel = sel + string.Format(@"
-                        and isnull((select sum(dzz.zddout_ilosc) from " + TablDST + @"_zawart as dzz inner join " + TablDST + @" as dz on dzz.ddout_id=dz.ddout_id
+                        and isnull((select sum(dzz.zddout_ilosc) from " + NazwaTabl(TablDST + "_zawart") + @" as dzz inner join " + NazwaTabl(TablDST) + @" as dz on dzz.ddout_id=dz.ddout_id
                                     where dzz.prod_id=p.prod_id and dz.ddout_id={2} 
                                    ),0) <>0
                             ",
@@ -376,6 +376,7 @@ namespace solmevel
                    string TablDST, string MMId, string pid, string Ilosc, string TablZWR, string znak)
         {
             Ilosc = Ilosc.Replace(",", ".");
+            znak = znak == "-" ? "-" : "";
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "wew_mk_Dodaj_dost_pozycje_pid")) { return "Błąd"; }
 
             try
@@ -453,7 +454,7 @@ namespace solmevel
                     pb1.dologuIU(user, g, idurzadzenia, "id_poz:" + id_poz.ToString());
 
 
-                    string rtz = TablZWR;
+                    string rtz = TablZWR.Replace("]", "]]");
                     string ZDDOUT_CENA_n_BEZR = string.Format(@"isnull((SELECT top 1 ZDDOUT_CENA_n_BEZR  FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)", rtz, konh_id, pid);
                     string ZDDOUT_CENA_B_BEZR = string.Format(@"isnull((SELECT top 1 ZDDOUT_CENA_B_BEZR  FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)", rtz, konh_id, pid);
                     string RABAT_CEN = string.Format(@"isnull((SELECT top 1 RABAT_CEN           FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)", rtz, konh_id, pid);
@@ -524,6 +525,11 @@ namespace solmevel
 
 
         }
+        private static string NazwaTabl(string nazwa)
+        {
+            return "[" + nazwa.Replace("]", "]]") + "]";
+        }
+
         [WebMethod]
         public string mk_Dodaj_MM(string user, string g, string idurzadzenia,
                    string TablDST, string sklep_skrot, string Magazyn, string na_sklep_skrot, string GrupaProd)
@@ -566,7 +572,7 @@ namespace solmevel
                         and {4} 
                         and status_id=1
                         "
-                                , TablDST
+                                , NazwaTabl(TablDST)
                                 , zmr.ReplaceAmrykany(Magazyn)
                                 , zmr.ReplaceAmrykany(GrupaProd)
                                 , zmr.ReplaceAmrykany(na_sklep_skrot)
@@ -632,8 +638,8 @@ namespace solmevel
 
                 if (mpk.Equals("wykonano"))
                 {
-                    string sel3 = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc"
-                                , TablDST
+                    string sel3 = string.Format(@"{0} order by DDOUT_ID desc"
+                                , ex
                                     );
                     string[] zmienne3 =
         {
