@@ -29,6 +29,7 @@ namespace solmevel
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "AP_WyslijDoCentrali")) { return "Błąd"; }
             try
             {
+                if (!A_BezpiecznaNazwa(kier_kod) || !A_BezpiecznaNazwa(pliknazwa)) { return "Błąd"; }
                 using (StreamWriter sw = File.AppendText(@"C:\TALTAVIO_POCKET\" + kier_kod + @"\ANDROID\IMP" + "\\" + pliknazwa))
                 {
                     sw.Write(plikdane);
@@ -50,6 +51,7 @@ namespace solmevel
             {
                 if (sklep_kod.Equals("")) { sklep_kod = "sklepy"; }
                 if (kasa_kod.Equals("")) { kasa_kod = "kasa"; }
+                if (!A_BezpiecznaNazwa(sklep_kod) || !A_BezpiecznaNazwa(kasa_kod) || !A_BezpiecznaNazwa(pliknazwa)) { return "Błąd"; }
                 using (StreamWriter sw = File.AppendText(@"C:\TALTAVIO_WYMIANA\" + sklep_kod + @"\" + kasa_kod + @"\ZeSklepu\" + pliknazwa))
                 {
                     sw.Write(plikdane);
@@ -68,6 +70,7 @@ namespace solmevel
         public string AP_PobierzZcentrali(string user, string g, string idurzadzenia, string kier_kod)
         {
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "AP_PobierzZcentrali")) { return "błąd"; }
+            if (!A_BezpiecznaNazwa(kier_kod)) { return "błąd"; }
             string sciezka = @"C:\TALTAVIO_POCKET\" + kier_kod + @"\ANDROID\EXP\";
             DirectoryInfo dir = new DirectoryInfo(sciezka);
             IEnumerable<FileInfo> fileList = dir.GetFiles("*.*", SearchOption.TopDirectoryOnly);
@@ -103,6 +106,7 @@ namespace solmevel
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "AS_PobierzZcentrali")) { return "błąd"; }
             if (sklep_kod.Equals("")) { sklep_kod = "sklepy"; }
             if (kasa_kod.Equals("")) { kasa_kod = "kasa"; }
+            if (!A_BezpiecznaNazwa(sklep_kod) || !A_BezpiecznaNazwa(kasa_kod)) { return "błąd"; }
             string sciezka = @"C:\TALTAVIO_WYMIANA\" + sklep_kod + @"\" + kasa_kod + @"\DoSklepu\";
             DirectoryInfo dir = new DirectoryInfo(sciezka);
             string[] rozszerzenia = new string[] { ".xml", ".7z", ".txt" };
@@ -224,6 +228,11 @@ namespace solmevel
                 string customerName = ""; numberOfLetters = "";
                 return customerName;
             }
+        }
+
+        private static bool A_BezpiecznaNazwa(string nazwa)
+        {
+            return string.IsNullOrEmpty(nazwa) || (nazwa.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && !nazwa.Contains(".."));
         }
 
         private byte[] A_Pobierz_Wskazany_Plik(string sciezka)
@@ -391,6 +400,7 @@ namespace solmevel
             string sendDateToSender = A_TakeDate(user, g, idurzadzenia, sql, out numberOfLetters, kolumny);
 
 
+            if (sendDateToSender.Equals("Błąd")) { return sendDateToSender; }
             sql = string.Format("Update KONTRAHENCI_SPRAWY set data_odczytu=getdate() \r\n                                        Where DOKOGO != '{1}' and KONH_ID = (Select KONH_ID from KONTRAHENCI\r\n                                        WHERE KONH_NAZWA = '{1}')", "", zmr.ReplaceAmrykany(kierowca));
             pb1.WykonajUPD(user, g, idurzadzenia, sql);
 
@@ -404,6 +414,7 @@ namespace solmevel
             try
             {
                 string[] toSend1 = pb1.SQL_Select(user, g, idurzadzenia, komenda, tabela);
+                if (toSend1.Length == 1 && toSend1[0].Equals("Błąd")) { return "Błąd"; }
 
 
                 if (tabela.Length == 2)
@@ -456,11 +467,14 @@ namespace solmevel
             numberOfLetters = "";
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia)) { return "Błąd"; }
 
-            string sql = string.Format("Select OPIS,DATA from KONTRAHENCI_SPRAWY where DOKOGO='{0}' and (data_odczytu is null  or data_odczytu='')", zmr.ReplaceAmrykany(kierowca));
+            string ostatni = pb1.SQL_Select(user, g, idurzadzenia, string.Format("Select isnull(max(id_sprawy),0) as ostatni from KONTRAHENCI_SPRAWY where DOKOGO='{0}'", zmr.ReplaceAmrykany(kierowca)), new string[] { "ostatni" })[0];
+            if (ostatni.Equals("Błąd")) { return ostatni; }
+            string sql = string.Format("Select OPIS,DATA from KONTRAHENCI_SPRAWY where DOKOGO='{0}' and (data_odczytu is null  or data_odczytu='') and id_sprawy<={1}", zmr.ReplaceAmrykany(kierowca), ostatni);
             string[] kolumny = new string[] { "Data", "OPIS" };
             string sendDateToSender = A_TakeDate(user, g, idurzadzenia, sql, out numberOfLetters, kolumny);
 
-            sql = string.Format("Update KONTRAHENCI_SPRAWY set data_odczytu=getdate() Where DOKOGO='{1}'", "", zmr.ReplaceAmrykany(kierowca));
+            if (sendDateToSender.Equals("Błąd")) { return sendDateToSender; }
+            sql = string.Format("Update KONTRAHENCI_SPRAWY set data_odczytu=getdate() Where DOKOGO='{1}' and id_sprawy<={2}", "", zmr.ReplaceAmrykany(kierowca), ostatni);
             pb1.WykonajUPD(user, g, idurzadzenia, sql);
             return sendDateToSender;
         }
@@ -516,6 +530,11 @@ namespace solmevel
         public byte[][] AP_FF_Kontrahent_Dzien(string user, string g, string idurzadzenia, string kontrahent, string kierowca, string data, string znacznik, out string pliki_do_wyslania, out string zw_znacznik)
         {
             zw_znacznik = znacznik;
+            pliki_do_wyslania = "błąd 1015";
+
+            //Dzięki poniższemu wyrażeniu sprawdzam, czy hasło jest prawidłowe. Wpp. zwracana jest wartość false i program nie opuszcza pierwszego wyrażenia if
+            if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "AP_FF_Kontrahent_Dzien")) { return new byte[0][]; }
+            if (!A_BezpiecznaNazwa(kierowca)) { return new byte[0][]; }
             string sciezka = @"C:\TALTAVIO_POCKET\" + kierowca + @"\ANDROID\EXP"; ;
             DirectoryInfo dir = new DirectoryInfo(sciezka); // Wczytuję rozmiar i zawartosc katalogu
             IEnumerable<FileInfo> fileList = dir.GetFiles("*.*", SearchOption.AllDirectories);
@@ -524,11 +543,6 @@ namespace solmevel
 
 
             int numerek = 0;
-
-            pliki_do_wyslania = "błąd 1015";
-
-            //Dzięki poniższemu wyrażeniu sprawdzam, czy hasło jest prawidłowe. Wpp. zwracana jest wartość false i program nie opuszcza pierwszego wyrażenia if
-            if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "AP_FF_Kontrahent_Dzien")) { return new byte[0][]; }
 
 
             string sql3 = string.Format("Select KONH_NAZ_SKROT,KONH_KOD  from KONTRAHENCI where KONH_NAZWA+' '+KONH_KOD like '{0}'", zmr.ReplaceAmrykany(kontrahent));
