@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using System.Web;
 using System.Web.Services;
@@ -26,6 +27,10 @@ namespace solmevel
                 if (prod_skrot.Equals(""))
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "Brak naz_skrot:" + prod_skrot);
+                    return "Błąd";
+                }
+                if (!JestLiczba(ZwrotId) || !JestNazwa(Tablica) || !JestLiczba(BrakiNadwyzki.Equals("") ? Ilosc : BrakiNadwyzki.Replace(",", ".")))
+                {
                     return "Błąd";
                 }
                 string zapytanie;
@@ -202,6 +207,17 @@ namespace solmevel
             }
         }
 
+
+        private static bool JestLiczba(string s)
+        {
+            decimal d;
+            return s != null && decimal.TryParse(s, NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out d);
+        }
+
+        private static bool JestNazwa(string s)
+        {
+            return !string.IsNullOrEmpty(s) && s.All(c => char.IsLetterOrDigit(c) || c == '_');
+        }
 
         [WebMethod]
         public string mk_parametrygrupy2(string user, string g, string idurzadzenia, string grupaPr)
@@ -409,6 +425,10 @@ namespace solmevel
                 {
                     return "mk_Dodaj_zam_pozycje_zmienStatus-Błąd:";
                 }
+                if (!JestLiczba(zamid))
+                {
+                    return "mk_Dodaj_zam_pozycje_zmienStatus-Błąd:";
+                }
 
 
                 string zapytanie = "";
@@ -434,6 +454,10 @@ namespace solmevel
             try
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia))
+                {
+                    return "mk_Potw_Dost_zmienStatus-Błąd:";
+                }
+                if (!JestLiczba(ZwrotId) || !JestNazwa(tablica))
                 {
                     return "mk_Potw_Dost_zmienStatus-Błąd:";
                 }
@@ -647,7 +671,7 @@ namespace solmevel
                 {
                     return "mk_zeruj_zamowienie-Błąd:";
                 }
-                if (kurs != null && !kurs.All(char.IsLetterOrDigit))
+                if ((kurs != null && !kurs.All(char.IsLetterOrDigit)) || !JestLiczba(zamid))
                 {
                     return "mk_zeruj_zamowienie-Błąd:";
                 }
