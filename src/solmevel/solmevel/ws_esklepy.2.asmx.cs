@@ -123,15 +123,15 @@ namespace solmevel
                         100.0*(isnull((select round(sum(dzz.zddout_ilosc-dzz.zddout_ilosc_braki),3) 
                                     from  [dok_dz] as dz inner join [dok_dz_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join [kontrahenci] as k on dz.konh_id=k.konh_id
-                                    where k.[konh_naz_skrot] = '{skrot}' 
-                                      and dzz.prod_id=p.prod_id  
+                                    where dzz.prod_id=p.prod_id  {sc}
+
                                       and dz.konh_id=k.konh_id
                                       and {dat}),0)  
                         +isnull((select round(sum(dzz.zddout_ilosc-dzz.zddout_ilosc_braki),3) 
                                     from  [dok_pw] as dz inner join [dok_pw_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join [kontrahenci] as k on dz.konh_id=k.konh_id
-                                      where k.[konh_naz_skrot] = '{skrot}' 
-                                      and dzz.prod_id=p.prod_id  
+                                    where dzz.prod_id=p.prod_id  {sc}
+
                                       and dz.konh_id=k.konh_id
                                       and {dat}),0) 
                         )
@@ -328,7 +328,7 @@ namespace solmevel
                          as iloscpar
                         ,case when isnull((select count(zdata_operacji) 
                                     from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id 
-                                    where dz.konh_id=k.konh_id
+                                    where dz.id_sklepu=k.konh_id
                                     and {dat}),0) =0 
                                    then 0 
                                    else
@@ -337,7 +337,7 @@ namespace solmevel
                                     where dz.id_sklepu=k.konh_id
                                     and {dat}),0)  /  isnull((select count(zdata_operacji) 
                                     from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id 
-                                    where dz.konh_id=k.konh_id
+                                    where dz.id_sklepu=k.konh_id
                                     and {dat}),0)
                                     end
                                
@@ -469,7 +469,7 @@ namespace solmevel
                             isnull(nullif((select count(zdata_operacji) 
                                     from  [dok_par] as dz inner join [dok_par_zawart] as dzz on dz.ddout_id=dzz.ddout_id 
                                     where 1=1
-                                    and dz.konh_id=k.konh_id
+                                    and dz.id_sklepu=k.konh_id
                                     and {dat}),0),1)  
                          as koszyk
                         ,(select top 1 zdata_operacji
