@@ -132,7 +132,7 @@ namespace solmevel
         {
             if (this.pb1.IsTokenOkIU(user, g, idurzadzenia, "SYS_Zaloguj") != true) { return "Błąd"; }
 
-            string cmdstr = string.Format(
+            string cmdstr = (
                 "Select top 1 USER_ID FROM [UZYTKOWNICY] where nazwisko_uzytkownika='" + zmr.ReplaceAmrykany(Login) + "' and haslo='" + zmr.ReplaceAmrykany(Password) + "' "
             );
             try
@@ -517,9 +517,9 @@ namespace solmevel
                             "from srodki_trwale as t where t.id={2}",
                     zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis), zmr.ReplaceAmrykany(ID)
                 );
+                pb1.WykonajUPD(user, g, idurzadzenia, cmdstr);
                 if (!kypdatestring.Equals(""))
                 {
-                    pb1.WykonajUPD(user, g, idurzadzenia, cmdstr);
                     cmdstr = string.Format(
                         "update t set {0} from srodki_trwale_miejsca as t where t.id={1}",
                         kypdatestring.Substring(1),zmr.ReplaceAmrykany(ID)
