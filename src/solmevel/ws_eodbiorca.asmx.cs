@@ -32,6 +32,12 @@ namespace solmevel
                     pb1.dologuIU(user, g, idurzadzenia, "Brak pid:" + pid);
                     return "Błąd";
                 }
+                ZwrotId = long.Parse(ZwrotId).ToString();
+                pid = long.Parse(pid).ToString();
+                if (!Tablica.All(c => char.IsLetterOrDigit(c) || c == '_'))
+                {
+                    return "Błąd";
+                }
                 int konha = 0;
                 string zpyt = string.Format("SELECT top 1 konh_id FROM [{0}] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " ", zmr.ReplaceAmrykany(Tablica));
                 string[] par0 = { "konh_id" };
@@ -436,7 +442,7 @@ namespace solmevel
                 }
 
                 string sql = "";
-                sql = string.Format(@"update t set t.ilosc" + kurs + "=0 from dok_zam_zawart as t where zam_id=" + zmr.ReplaceAmrykany(zamid));
+                sql = string.Format(@"update t set t.ilosc" + kurs + "=0 from dok_zam_zawart as t where zam_id=" + long.Parse(zamid).ToString());
                 pb1.WykonajUPD(user, g, idurzadzenia, sql);
                 return "mk_zeruj_zamowienie:OK";
             }
