@@ -71,6 +71,7 @@ namespace solmevel
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje");
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje:zamid:" + zamid);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje:prod_id:" + pid);
+                pid = long.Parse(pid).ToString();
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje:id_poz:" + id_poz);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje:ilosc:" + ilosc);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje:opis:" + opis);
@@ -142,7 +143,7 @@ namespace solmevel
                         komCountt = string.Format(@"SELECT top 1 countt,id_poz FROM [dok_zam_zawart] where zam_id={0} and prod_id={1} and id_poz={2}",
                         zmr.ReplaceAmrykany(zamid),
                         pid,
-                        id_poz
+                        long.Parse(id_poz)
                             );
                     }
                     
@@ -360,6 +361,7 @@ namespace solmevel
             try
             {
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw:" + kon_naz_skrot);
+                if (!TablDST.All(c => char.IsLetterOrDigit(c) || c == '_')) { return "Błąd"; }
                 string kom2 = "";
                 kom2 = string.Format(@"SELECT top 1 DDOUT_ID FROM {0}  as d
                         where magazyn_id= isnull((select top 1 mag_id from s_magazyny where nazwa='{1}'),0) 
@@ -409,8 +411,7 @@ namespace solmevel
                 if (odpo3.Equals("wykonano"))
                 {
                     //należy zrobić odczyt
-                    string kom4 = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", TablDST
-                                       );
+                    string kom4 = kom2 + " order by DDOUT_ID desc";
                     string[] nagl4 = { "DDOUT_ID" };
                     string[] odp4 = pb1.SQL_Select(user, g, idurzadzenia, kom4, nagl4);
 
@@ -451,6 +452,7 @@ namespace solmevel
             try
             {
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zwr:1");
+                if (!TablZWR.All(c => char.IsLetterOrDigit(c) || c == '_')) { return "Błąd"; }
                 string numer_dok_wis = "";
                 string war_numer_dok_wis = "";
                 numer_dok_wis = "Z";
@@ -559,8 +561,7 @@ namespace solmevel
                     string ddout_id2 = "";
                     for (int i2 = 0; i2 < 10; i2++)
                     {
-                        string kom4 = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", TablZWR
-                               );
+                        string kom4 = kom2 + " order by DDOUT_ID desc";
                         string[] nagl4 = { "DDOUT_ID" };
                         string[] odp4 = pb1.SQL_Select(user, g, idurzadzenia, kom4, nagl4);
                         try
