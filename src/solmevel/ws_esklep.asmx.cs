@@ -185,6 +185,15 @@ and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k
                 return "mk_Dodaj_zam_pozycje-Błąd(1):";
             }
 
+            long lid;
+            decimal dil;
+            if (!long.TryParse(zamid, out lid) || !long.TryParse(pid, out lid)
+                || !decimal.TryParse(ilosc, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dil)
+                || (kurs != null && !kurs.All(c => c >= '0' && c <= '9')))
+            {
+                return "mk_Dodaj_zam_pozycje-Błąd(1):";
+            }
+
             if (pb1.NIP.Equals("9441860268") || pb1.NIP.Equals("9442182089"))
             {
                 string sql = string.Format(@"Select top 1 data,id_grprod FROM [dok_zam] where zam_id={0}",
