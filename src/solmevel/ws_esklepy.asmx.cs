@@ -140,7 +140,7 @@ namespace solmevel
                         , whfccr_WarPr
                         , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniP - 7))
                         , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "usunieto.DATA_DOKUMENTU", DateTime.Today.AddDays(dniP))
-                        , whfccr_user, user, idurzadzenia, zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniP - 7))
+                        , whfccr_user, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniP - 7))
                         , zmi.CzyProdukujemyStrSW(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "p")
                         , kursKol
                         );
@@ -214,7 +214,7 @@ namespace solmevel
                         , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.DATA", DateTime.Today.AddDays(dniP - 7))
                         , whfccr_WarPr
                         , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "usunieto.DATA_DOKUMENTU", DateTime.Today.AddDays(dniP))
-                        , whfccr_user, user, idurzadzenia, zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniP - 7))
+                        , whfccr_user, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniP - 7))
                         , zmi.CzyProdukujemyStrSW(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "p")
                         , ""
                         , kursKol
@@ -297,7 +297,7 @@ namespace solmevel
                         , whfccr_WarPr
                         , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniP - 7))
                         , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "usunieto.DATA_DOKUMENTU", DateTime.Today.AddDays(dniP))
-                        , whfccr_user, user, idurzadzenia, zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniP - 7))
+                        , whfccr_user, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniP - 7))
                         , zmi.CzyProdukujemyStrSW(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "p")
                         , kursKol
                         );
