@@ -368,7 +368,7 @@ namespace solmevel
             if (!(pb1.IsTokenOkIU(user, g, idurzadzenia))) { return "Błąd"; }
 
             string sql = string.Format(
-                    "Select top 1 USER_ID FROM [UZYTKOWNICY] where nazwisko_uzytkownika='" + zmr.ReplaceAmrykany(Login) + "' and haslo='" + zmr.ReplaceAmrykany(Password) + "' "
+                    "Select top 1 USER_ID FROM [UZYTKOWNICY] where nazwisko_uzytkownika='{0}' and haslo='{1}' ", zmr.ReplaceAmrykany(Login), zmr.ReplaceAmrykany(Password)
                 );
             try
             {
