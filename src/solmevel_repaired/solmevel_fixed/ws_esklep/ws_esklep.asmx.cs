@@ -56,6 +56,8 @@ namespace solmevel
         {
             try
             {
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta")) return "Błąd";
+
                 pb1.dologuIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta");
                 pb1.dologuIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta:oddnia:" + oddnia);
                 DateTime ODdnia = zmr.ToDateTimeMMDDYYYY(oddnia, '/', ':', ',');
@@ -88,6 +90,7 @@ namespace solmevel
         {
             try
             {
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista")) return "Błąd";
                 string syntax1 = string.Format(@"SELECT TOP 20
                         d.zam_id,d.data FROM dok_zam as d  
                         where 
@@ -130,7 +133,7 @@ namespace solmevel
                         ,(select replace(cast(round(sum(dzz.ilosc2),3) as nvarchar),'.000000','') 
                          from  [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id=dzz.zam_id  
                          inner join kontrahenci as s on dz.konh_id = s.konh_id 
-                         inner join produkty as p on dzz.prod_id=p.prod_id
+                         inner join produkty as p2 on dzz.prod_id=p2.prod_id
                          where s.[konh_naz_skrot] = '{0}'  and dzz.prod_id=p.prod_id
                          and {2}) as ilosc2
                         ,'' as sys_op
@@ -138,7 +141,7 @@ namespace solmevel
                          from  [dok_zam] as dz inner join [dok_zam_zawart] as dzz on dz.zam_id=dzz.zam_id  
                          inner join [dok_zam_komentarze] as dzk on dzk.zam_id=dzz.zam_id and dzk.prod_id=dzz.prod_id and dzk.id_Poz=dzz.id_Poz 
                          inner join kontrahenci as s on dz.konh_id = s.konh_id 
-                         inner join produkty as p on dzz.prod_id=p.prod_id
+                         inner join produkty as p2 on dzz.prod_id=p2.prod_id
                          where s.[konh_naz_skrot] = '{0}'  and dzz.prod_id=p.prod_id
                          and {2}) as opis
                         from produkty as p where 
@@ -486,6 +489,7 @@ namespace solmevel
                                         )",
                             ZAM_ID,
                             zmr.ReplaceAmrykany(kod_kierowcy));
+                        pb1.WykonajIIN_pusta(user, g, idurzadzenia, syntax5);
 
                         return ZAM_ID;
                     }
