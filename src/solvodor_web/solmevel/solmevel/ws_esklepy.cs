@@ -83,7 +83,7 @@ namespace solmevel
                         ,stm.sys_opis_operacji+' ' as sys_opis_operacji
 
                     from SRODKI_TRWALE_MIEJSCA as stm
-                    where stm.id={0} 
+                    where stm.id='{0}' 
                         and (select top 1 st.data_zdj_e  from SRODKI_TRWALE as ST where st.id=stm.id) is null
                     order by ODDNIA desc
                 ",zmr.ReplaceAmrykany(id));
@@ -257,6 +257,10 @@ namespace solmevel
                                 return "Wyposazenie_Dodaj-Błąd:" + e.ToString();
                             } 
                         }
+                        else
+                        {
+                            return "Wyposazenie_Dodaj-Błąd:";
+                        }
                         pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wyposazenie_Pobierz_wg_id:2:id:" + ID);
                         if (!kolumny.Contains(",DataOtrzymania"))
                         {
@@ -272,7 +276,10 @@ namespace solmevel
                         ,-1
                         {3}
                         )", zmr.ReplaceAmrykany(ID), zmr.ReplaceAmrykany(sklep_skrot), kolumny, wartosci);
-                        pb1.WykonajIIN(user, g, idurzadzenia,sql);
+                        if (!pb1.WykonajIIN(user, g, idurzadzenia,sql).Equals("wykonano"))
+                        {
+                            return "Wyposazenie_Dodaj-Błąd:";
+                        }
                     }
                     else
                     {
@@ -282,11 +289,11 @@ namespace solmevel
                         $@"update t set 
                             Nazwa_st='{zmr.ReplaceAmrykany(Nazwa)}' 
                             , Opis='{zmr.ReplaceAmrykany(Opis)}'
-                            from srodki_trwale as t where t.id={zmr.ReplaceAmrykany(ID)}";
+                            from srodki_trwale as t where t.id='{zmr.ReplaceAmrykany(ID)}'";
+                        pb1.WykonajUPD(user, g, idurzadzenia, sql20);
                         if(!update.Equals(""))
                         {
-                            pb1.WykonajUPD(user, g, idurzadzenia, sql20);
-                            sql20 = $@"update t set {update.Substring(1)} from srodki_trwale_miejsca as t where t.id={zmr.ReplaceAmrykany(ID)}";
+                            sql20 = $@"update t set {update.Substring(1)} from srodki_trwale_miejsca as t where t.id='{zmr.ReplaceAmrykany(ID)}'";
                             pb1.WykonajUPD(user, g, idurzadzenia, sql20);
                         }
                     }
