@@ -33,6 +33,10 @@ namespace solmevel
             }
             try
             {
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta"))
+                {
+                    return "Błąd";
+                }
                 pb1.dologuIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta");
                 pb1.dologuIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta:oddnia:" + oddnia);
                 DateTime oddnia_data = zmr.ToDateTimeMMDDYYYY(oddnia, '/', ':', ',');
@@ -69,6 +73,10 @@ namespace solmevel
             }
             try
             {
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista"))
+                {
+                    return "Błąd";
+                }
                 string query = string.Format(@"SELECT TOP 20
                         d.zam_id,d.data FROM dok_zam as d  
                         where 
@@ -155,7 +163,7 @@ namespace solmevel
                         inner join kontrahenci as s on dz.konh_id = s.konh_id 
                         inner join produkty as p on dzz.prod_id=p.prod_id
                         where s.[konh_naz_skrot] = '{0}' 
-                        and dz.zam_id={1}
+                        and dz.zam_id='{1}'
                         and dzz.prod_id=p.prod_id
                         order by p.prod_naz_skrot", zmr.ReplaceAmrykany(sklep_skrot), zmr.ReplaceAmrykany(zam_id));
                 string[] ColumnNames = { "prod_id", "id_poz", "prod_naz_skrot", "ilosc1", "ilosc2", "opis", "sys_op" };
@@ -187,7 +195,7 @@ namespace solmevel
                 string grup = zms.SYS_WAR_grpr(user, g, idurzadzenia, @"dz.ID_GRPROD", zmr.ReplaceAmrykany(GrupaProd));
                 string query = string.Format(@"SELECT top 1 'ok' as ok
                     from dok_zam_szablony as dz
-                    where dz.czyswiateczne = {5}
+                    where dz.czyswiateczne = '{5}'
                     and dz.dzien = '{2}'
                     and dz.ACTIVE <> 0
                     and dz.konh_id = isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot = '{0}'), 0)
@@ -245,7 +253,7 @@ namespace solmevel
                         where dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                         and {2}
                         {1}
-                        and czyswiateczne={3}
+                        and czyswiateczne='{3}'
                         ", zmr.ReplaceAmrykany(Sklep_skr), grup, zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(dnizam), "Dz.data", System.DateTime.Today.AddDays(dnizam)), zmr.ReplaceAmrykany(czyswiateczne));
 
                 string[] ColumnNames = new string[] { "zam_id" };
@@ -298,7 +306,7 @@ namespace solmevel
                         where dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                         and {2}
                         {1}
-                        and czyswiateczne={3}
+                        and czyswiateczne='{3}'
                         ", zmr.ReplaceAmrykany(Sklep_skr), grup, zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(dnizam), "Dz.data", System.DateTime.Today.AddDays(dnizam)), zmr.ReplaceAmrykany(czyswiateczne));
 
                 string[] ColumnNames = new string[] { "zam_id" };
@@ -345,7 +353,7 @@ namespace solmevel
                                 ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                                 ,1
                                 ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{3}'),0)
-                                ,{4}
+                                ,'{4}'
                                 ,{5}
                                 ,isnull((select top 1 3 FROM Kontrahenci WHERE KONH_NAZ_SKROT = '{0}' and DOKRODZ_ID=4),1)
                                 )", zmr.ReplaceAmrykany(Sklep_skr), zmr.ReplaceAmrykany(Status), dnizam, zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(czyswiateczne), "'DZ1:user:" + zmr.ReplaceAmrykany(user) + @"urz:" + zmr.ReplaceAmrykany(idurzadzenia) + @"'");
@@ -355,7 +363,7 @@ namespace solmevel
                 {
 
                     string query2 = "";
-                    query2 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1");
+                    query2 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(Sklep_skr));
                     query2 += grup;
                     query2 += string.Format(@"order by ZAM_ID desc");
                     string[] ColumnNames2 = new string[] { "ZAM_ID" };
@@ -435,7 +443,7 @@ namespace solmevel
                         where dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                         and {2}
                         {1}
-                        and czyswiateczne={3}
+                        and czyswiateczne='{3}'
                         ", zmr.ReplaceAmrykany(Sklep_skr), grup, zmr.Dat(user, g, idurzadzenia, dzienn, "Dz.data", dzienn), zmr.ReplaceAmrykany(czyswiateczne));
 
                 string[] ColumnNames = new string[] { "zam_id" };
@@ -460,7 +468,7 @@ namespace solmevel
                                 ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                                 ,1
                                 ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{3}'),0)
-                                ,{4}
+                                ,'{4}'
                                 ,{5}
                                 ,isnull((select top 1 3 FROM Kontrahenci WHERE KONH_NAZ_SKROT = '{0}' and DOKRODZ_ID=4),1)
                                 )", zmr.ReplaceAmrykany(Sklep_skr), zmr.ReplaceAmrykany(Status), dzienn.ToString("yyyy-MM-dd HH:mm:ss"), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(czyswiateczne), "'DZ2:user:" + zmr.ReplaceAmrykany(user) + @"urz:" + zmr.ReplaceAmrykany(idurzadzenia) + @"'");
@@ -470,7 +478,7 @@ namespace solmevel
                 {
 
                     string query2 = "";
-                    query2 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1");
+                    query2 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(Sklep_skr));
                     query2 += grup;
                     query2 += string.Format(@"order by ZAM_ID desc");
                     string[] ColumnNames2 = new string[] { "ZAM_ID" };
@@ -532,7 +540,7 @@ namespace solmevel
                         where dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT ='{0}'),0)
                         and {2}
                         {1}
-                        and czyswiateczne={3}
+                        and czyswiateczne='{3}'
                         ", zmr.ReplaceAmrykany(Sklep_skr), grup, zmr.Dat(user, g, idurzadzenia, dzienn.Date, "Dz.data", dzienn.Date), zmr.ReplaceAmrykany(czyswiateczne));
 
                 string[] ColumnNames = new string[] { "zam_id" };
@@ -557,7 +565,7 @@ namespace solmevel
                                 ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                                 ,1
                                 ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{3}'),0)
-                                ,{4}
+                                ,'{4}'
                                 ,{5}
                                 ,isnull((select top 1 3 FROM Kontrahenci WHERE KONH_NAZ_SKROT = '{0}' and DOKRODZ_ID=4),1)
                                 )", zmr.ReplaceAmrykany(Sklep_skr), zmr.ReplaceAmrykany(Status), dzienn.ToString("yyyy-MM-dd HH:mm:ss"), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(czyswiateczne), "'DZ_sw:user:" + zmr.ReplaceAmrykany(user) + @"urz:" + zmr.ReplaceAmrykany(idurzadzenia) + @"'");
@@ -567,7 +575,7 @@ namespace solmevel
                 {
 
                     string query2 = "";
-                    query2 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1");
+                    query2 = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(Sklep_skr));
                     query2 += grup;
                     query2 += string.Format(@"order by ZAM_ID desc");
                     string[] ColumnNames2 = new string[] { "ZAM_ID" };
