@@ -34,6 +34,7 @@ namespace solmevel
         {
             try
             {
+                if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta") == false) { return "Błąd"; }
                 pb1.dologuIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta");
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta:oddnia:" + oddnia);
                 var oddniadta = zmr.ToDateTimeMMDDYYYY(oddnia, '/', ':', ',');
@@ -63,6 +64,7 @@ namespace solmevel
         {
             try
             {
+                if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista") == false) { return "Błąd"; }
                 string swarprod = string.Format(@"SELECT TOP 20
                         d.zam_id,d.data FROM dok_zam as d  
                         where 
