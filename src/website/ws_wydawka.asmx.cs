@@ -345,6 +345,8 @@ namespace solmevel
         {
             try
             {
+                if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Produkty_szczegoly") == false)
+                { return "Błąd"; }
                 kurs = TylkoCyfry(kurs);
 
                 DateTime dz = DateTime.ParseExact(dzienYYYYMMDD, "yyyy-MM-dd",
@@ -739,6 +741,8 @@ namespace solmevel
         {
             try
             {
+                if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Zam_Kontrahenci_szczegoly") == false)
+                { return "Błąd"; }
                 pb1.dologuIU(user, g, idurzadzenia, "Wypisz_Kontrahenci_szczegoly"
                              + dzienYYYYMMDD);
                 pb1.dologuIU(user, g, idurzadzenia, "Wypisz_Kontrahenci_szczegoly"
@@ -2130,7 +2134,7 @@ namespace solmevel
                     ss = ss + string.Format(
                         @" 
                     and  isnull((select sum(1) from [dok_zam_zawart] as zdzz where  zdzz.ilosc{1}<>0 and zdz.zam_id=zdzz.zam_id {6}) ,0)<>
-                    isnull((select sum(dzz." + polewydanie1 + @") from [dok_dd] as dz inner join [dok_dd_zawart] as dzz on          dz.ddout_id=dzz.ddout_id
+                    isnull((select sum(1) from [dok_dd] as dz inner join [dok_dd_zawart] as dzz on          dz.ddout_id=dzz.ddout_id
                       where dz.konh_id=k.konh_id and dz.zam_id=zdz.zam_id
                         and dz.zmiany_nr='{1}' 
                         {3}
