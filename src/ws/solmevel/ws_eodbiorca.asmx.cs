@@ -647,7 +647,16 @@ namespace solmevel
                 String wyn = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sqli);
                 if (wyn.Equals("wykonano"))
                 {
-                    sqlg = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
+                    sqlg = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} 
+                        where FAKOUT_WYST='{1}'
+                        and   numer_dok_wis='{2}'
+                        and   konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{3}'),0)
+                        and   id_sklepu = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{4}'),0)
+                        and   magazyn_id= isnull((select top 1 mag_id from s_magazyny where nazwa='{5}'),0) 
+                        and   id_grprod = isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{6}'), 0)
+                        order by DDOUT_ID desc", Tablica,
+                        zmr.ReplaceAmrykany(user), Register, zmr.ReplaceAmrykany(na_sklep_skrot), zmr.ReplaceAmrykany(sklep_skrot),
+                        zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd));
                     colNames = new string[1];
                     colNames[0] = "DDOUT_ID";
                     mags = pb1.SQL_Select(user, g, idurzadzenia, sqlg, colNames);
