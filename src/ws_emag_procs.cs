@@ -198,8 +198,8 @@ namespace solmevel
                     else
                     {
                         dodatnie = "-";
-                        ilosc = "ilosc_mmw";
-                        sql_dodat_filter = " and tryb_kor='-'";
+                        ilosc = "ilosc_mmp";
+                        sql_dodat_filter = " and tryb_kor='+'";
                     }
 
                     sql = string.Format(@"Insert into STANY_MAGAZYNOWE 
@@ -503,7 +503,7 @@ namespace solmevel
                             ,{1}{5}  
                             ,{4}{5}
                             ,ddout_data_sprz
-                            FROM {2} as t inner join {2}_zawart as tz on t.ddout_id=tz.ddout_id WHERE t.DDOUT_ID={3} and t.status_id=0 " + zmr.ReplaceAmrykany(sql_filter), zmr.ReplaceAmrykany(c_ilosc), zmr.ReplaceAmrykany(dodatnie), zmr.ReplaceAmrykany(tablica), zmr.ReplaceAmrykany(dokid), zmr.ReplaceAmrykany(result), zmr.ReplaceAmrykany(ilosc.Replace(",", ".")));
+                            FROM {2} as t inner join {2}_zawart as tz on t.ddout_id=tz.ddout_id WHERE t.DDOUT_ID={3} and t.status_id=0 " + (tablica.ToUpper() == "DOK_MMZ" ? " and tryb_kor='-'" : "") + zmr.ReplaceAmrykany(sql_filter), zmr.ReplaceAmrykany(c_ilosc), zmr.ReplaceAmrykany(dodatnie), zmr.ReplaceAmrykany(tablica), zmr.ReplaceAmrykany(dokid), zmr.ReplaceAmrykany(result), zmr.ReplaceAmrykany(ilosc.Replace(",", ".")));
                 string wynik = pb1.WykonajIIN(user, g, idurzadzenia, sql);
                 pb1.dologuIU(user, g, idurzadzenia, "uaktualniam magazyn" + tablica + ":" + dokid + ":" + idpoz + ":" + wynik);
                 if (tablica == "DOK_MMZ" && wynik.Equals("wykonano"))
@@ -997,7 +997,7 @@ namespace solmevel
                                     try
                                     {
                                         cennik_mag = sqll2[0];
-                                        pb1.dologuIU(user, g, idurzadzenia, "cennik mag:" + sqll0[0]);
+                                        pb1.dologuIU(user, g, idurzadzenia, "cennik mag:" + cennik_mag);
                                     }
                                     catch
                                     {
