@@ -164,13 +164,13 @@ namespace solmevel
 					nwys_string = " and numer_dok_wis = '" + swys_string + "'";
 				}
 				string komenda1 = "";
-				komenda1 = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} as d 
+				komenda1 = string.Format(@"SELECT top 1 DDOUT_ID FROM [{0}] as d 
 						where magazyn_id= isnull((select top 1 mag_id from s_magazyny where nazwa='{1}'),0) 
 						and   id_grprod = isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{2}'), 0)
 						and   konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{3}'),0)
 						{5}
 						and {4}
-						", TablDST, zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(kon_naz_skrot),
+						", TablDST.Replace("]", "]]"), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(kon_naz_skrot),
 						zmr.Dat(user, g, idurzadzenia, DateTime.Today, "D.ddout_data_wyst", DateTime.Today), nwys_string);
 
 				string[] queryColumns1 = { "DDOUT_ID" };
@@ -191,18 +191,18 @@ namespace solmevel
 								,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
 								,'{5}'
 								,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
-								,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
-								,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
+								,CONVERT(varchar(30),(isnull((select max(num_ndok) from [{3}] where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
+								,isnull((select max(num_ndok) from [{3}] where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
 								,'{8}'
 								,29
 								,'{9}'
 								,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{10}'), 0)
-								)", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(TablDST),
+								)", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), TablDST.Replace("]", "]]"),
 								 zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), "1", "", zmr.ReplaceAmrykany(Magazyn), user, swys_string, zmr.ReplaceAmrykany(GrupaProd));
 				string resulta = pb1.WykonajIIN_pusta(user, g, idurzadzenia, queryString);
 				if (resulta.Equals("wykonano"))
 				{
-					string komenda2 = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", TablDST);
+					string komenda2 = komenda1 + " order by DDOUT_ID desc";
 					string[] queryColumns2 = { "DDOUT_ID" };
 					string[] reso = pb1.SQL_Select(user, g, idurzadzenia, komenda2, queryColumns2);
 					try { string rr = reso[0]; pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_dost:" + rr); if (rr.Equals("")) { rr = "!pusta!"; } return rr; }
@@ -268,7 +268,7 @@ namespace solmevel
 				pb1.dologuIU(user, g, idurzadzenia, "wew_mk_Dodaj_zwr_pozycje_pid(ILOSC):" + Ilosc);
 				pb1.dologuIU(user, g, idurzadzenia, "wew_mk_Dodaj_zwr_pozycje_pid(Opis):" + Opis);
 				pb1.dologuIU(user, g, idurzadzenia, "wew_mk_Dodaj_zwr_pozycje_pid(NazwaZadania):" + NazwaZadania);
-				if (pid.Equals("")) { pb1.dologuIU(user, g, idurzadzenia, "Brak pid:" + pid); return "Błąd"; }
+				if (zmr.varlong(pid) == 0) { pb1.dologuIU(user, g, idurzadzenia, "Brak pid:" + pid); return "Błąd"; }
 				int konh_id = 0;
 				string komenda6 = string.Format(@"SELECT top 1 konh_id FROM [{0}] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " ", zmr.ReplaceAmrykany(TablZWR));
 				string[] queryColumns6 = { "konh_id" };
@@ -327,7 +327,7 @@ namespace solmevel
 					id_poz = id_poz + 1;
 					string cena = "0";
 					pb1.dologuIU(user, g, idurzadzenia, "id_poz:" + id_poz.ToString());
-					string TablDST_producenta = TablDST;
+					string TablDST_producenta = TablDST.Replace("]", "]]");
 
 					string kw_zwr_ZDDOUT_CENA_n_BEZR = string.Format(@"isnull((SELECT top 1 ZDDOUT_CENA_n_BEZR  FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)", TablDST_producenta, konh_id, pid);
 					string kw_zwr_ZDDOUT_CENA_B_BEZR = string.Format(@"isnull((SELECT top 1 ZDDOUT_CENA_B_BEZR  FROM [{0}_zawart] as tz inner join [{0}] as t on tz.ddout_id=t.ddout_id where t.konh_id={1} and tz.prod_id={2} order by t.ddout_id desc,id_poz desc),0)", TablDST_producenta, konh_id, pid);
