@@ -331,7 +331,7 @@ namespace solmevel
                         and   id_grprod = isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{2}'), 0)
                         and   id_sklepu = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{3}'),0)
                         and {4}
-                        ", Tablica, zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(kon_naz_skrot), zmr.Dat(user,g,idurzadzenia,DateTime.Today,"D.ddout_data_wyst",DateTime.Today));
+                        ", "[" + Tablica.Replace("]", "]]") + "]", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(kon_naz_skrot), zmr.Dat(user,g,idurzadzenia,DateTime.Today,"D.ddout_data_wyst",DateTime.Today));
                 
 
                 string[] str = { "DDOUT_ID" };
@@ -438,7 +438,7 @@ namespace solmevel
                         and   konh_id   = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{3}'),0)
                         and   {4}
                         {5}
-                        ", Tablica, zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(kon_naz_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today, "t.ddout_data_wyst", DateTime.Today), and2);
+                        ", "[" + Tablica.Replace("]", "]]") + "]", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(kon_naz_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today, "t.ddout_data_wyst", DateTime.Today), and2);
                 } else
                 {
                     sql = @"SELECT top 1 DDOUT_ID FROM {0}  as t 
@@ -448,7 +448,7 @@ namespace solmevel
                         and   {4}
                         {5}
                         ";
-                    sql = string.Format(sql,Tablica,zmr.ReplaceAmrykany(Magazyn),zmr.ReplaceAmrykany(GrupaProd),zmr.ReplaceAmrykany(kon_naz_skrot), zmr.Dat(user,g,idurzadzenia,DateTime.Today.AddDays(0),"t.ddout_data_wyst",DateTime.Today.AddDays(0)), and2);
+                    sql = string.Format(sql,"[" + Tablica.Replace("]", "]]") + "]",zmr.ReplaceAmrykany(Magazyn),zmr.ReplaceAmrykany(GrupaProd),zmr.ReplaceAmrykany(kon_naz_skrot), zmr.Dat(user,g,idurzadzenia,DateTime.Today.AddDays(0),"t.ddout_data_wyst",DateTime.Today.AddDays(0)), and2);
                 }
 
                 string[] str = { "DDOUT_ID" };
