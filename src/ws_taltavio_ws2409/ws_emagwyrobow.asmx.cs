@@ -39,6 +39,10 @@ namespace solmevel
         public string Drukuj(string user, string g, string idurzadzenia, string wydruk, string Magazyn, string trasa, string GrupaProd, string kurs, string mwp_id, string konh_naz_skrot)
         {
 
+            if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Drukuj"))
+            {
+                return "Błąd";
+            }
             pb1.dologuBłądIU(user, g, idurzadzenia, "Drukuj:wydruk" + wydruk);
             if (wydruk.Equals("EMAG:KIER:WYDRUK"))
             {
@@ -55,7 +59,7 @@ namespace solmevel
                     adczytu = adczytu + " and ID_GRPROD =isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='" + zmr.ReplaceAmrykany(GrupaProd) + "'),0)";
                     adczytu = adczytu + " and zmiany_nr='" + zmr.ReplaceAmrykany(kurs) + "'";
                     if (mwp_id.Equals("")) { mwp_id = "0"; }
-                    adczytu = adczytu + " and mwp_id=" + zmr.ReplaceAmrykany(mwp_id);
+                    adczytu = adczytu + " and mwp_id=" + long.Parse(mwp_id).ToString();
 
                     if (!konh_naz_skrot.Equals("") )
                     {
@@ -85,7 +89,7 @@ namespace solmevel
                         //**zapisanie wydruk w tabelalii drukowania
                         try
                         {
-                            string zapytanie2 = String.Format("Insert into [Wydruki_Kolejka]  (user_name,mac,ip,idwagi,wydruk,ddout_id) values('{0}','{1}','{2}',{3},'{4}',{5} )", zmr.ReplaceAmrykany(user), "", "", zmr.ReplaceAmrykany(idurzadzenia), zmr.ReplaceAmrykany(wydruk) ,  odp1[i]);
+                            string zapytanie2 = String.Format("Insert into [Wydruki_Kolejka]  (user_name,mac,ip,idwagi,wydruk,ddout_id) values('{0}','{1}','{2}',{3},'{4}',{5} )", zmr.ReplaceAmrykany(user), "", "", long.Parse(idurzadzenia).ToString(), zmr.ReplaceAmrykany(wydruk) ,  odp1[i]);
 
 
                             //**wykonanie dodania do tabeli drukowania
@@ -243,7 +247,7 @@ namespace solmevel
                                         ,ISNULL((select top 1 l.id_lini from s_linieprodukcyjne as l where l.nazwa='{8}'),0)
                                         ,{9}
                                         ,'{10}'
-                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(maggg), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(LiniaNazwa), zmr.ReplaceAmrykany(id_dok_zalezny), user);
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(maggg), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(LiniaNazwa), long.Parse(id_dok_zalezny).ToString(), zmr.ReplaceAmrykany(user));
                 }
                 else if (Tablica.ToUpper() == "DOK_PZS")
                 {
@@ -286,7 +290,7 @@ namespace solmevel
                 string wyniktwworz = pb1.WykonajIIN_pusta(user, g, idurzadzenia, dodajdok);
                 if (wyniktwworz.Equals("wykonano"))
                 {
-                    string zaptodaj = string.Format("SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
+                    string zaptodaj = string.Format("SELECT top 1 DDOUT_ID FROM [{0}] order by DDOUT_ID desc", Tablica.Replace("]", "]]"));
                     var odczytaj = new[] { "DDOUT_ID" };
                     var odp = pb1.SQL_Select(user, g, idurzadzenia, zaptodaj, odczytaj);
                     try
@@ -955,7 +959,7 @@ namespace solmevel
                 if (!trasa.Equals("")){
                     string sqlcmdkier;
 
-                    sqlcmdkier = string.Format(@" select top 1 [kier_id{2}] as kier FROM [trasy_dni]  where id_trasy=isnull((Select top 1 ID_KierTr from [s_trasyzam] WHERE nazwa_trasy = '{0}'),0) and  ID_GRPROD=isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{1}'),0) ", zmr.ReplaceAmrykany(trasa), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(kurs));
+                    sqlcmdkier = string.Format(@" select top 1 [kier_id{2}] as kier FROM [trasy_dni]  where id_trasy=isnull((Select top 1 ID_KierTr from [s_trasyzam] WHERE nazwa_trasy = '{0}'),0) and  ID_GRPROD=isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{1}'),0) ", zmr.ReplaceAmrykany(trasa), zmr.ReplaceAmrykany(GrupaProd), new string((kurs ?? "").Where(c => c >= '0' && c <= '9').ToArray()));
                     sqlcmdkier = sqlcmdkier + "order by data desc";
                     odczytaj = new[] { "kier" };
                     string[] odp =  pb1.SQL_Select(user, g, idurzadzenia, sqlcmdkier, odczytaj);
@@ -1035,7 +1039,7 @@ namespace solmevel
 
                 if (!mwp_id.Equals(""))
                 {
-                    sqlcmd1 = sqlcmd1 + string.Format(" and mwp_id={0} ", zmr.ReplaceAmrykany(mwp_id));
+                    sqlcmd1 = sqlcmd1 + string.Format(" and mwp_id={0} ", long.Parse(mwp_id).ToString());
                 }
 
                 if (!konh_naz_skrot.Equals(""))
@@ -1111,7 +1115,7 @@ namespace solmevel
                 //mwp_id
                 if (!mwp_id.Equals(""))
                 {
-                    zapytdodaj = zapytdodaj + string.Format(",{0}" , zmr.ReplaceAmrykany(mwp_id));
+                    zapytdodaj = zapytdodaj + string.Format(",{0}" , long.Parse(mwp_id).ToString());
                 }
 
                 zapytdodaj = zapytdodaj + string.Format(")");
@@ -1120,7 +1124,7 @@ namespace solmevel
                 string wyniktwworz = pb1.WykonajIIN_pusta(user, g, idurzadzenia, zapytdodaj);
                 if (wyniktwworz.Equals("wykonano"))
                 {
-                    string zaptodaj = string.Format("SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
+                    string zaptodaj = string.Format("SELECT top 1 DDOUT_ID FROM [{0}] order by DDOUT_ID desc", Tablica.Replace("]", "]]"));
                     var odczytajs = new[] { "DDOUT_ID" };
                     var odps = pb1.SQL_Select(user, g, idurzadzenia, zaptodaj, odczytajs);
                     try
