@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Web;
 using System.Web.Services;
@@ -102,8 +103,8 @@ namespace solmevel
                     for (int i = 0; i < 10; i++)
                     {
                         string sql_id = String.Format
-                       ("SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc"
-                       , Tablica);
+                       ("SELECT top 1 DDOUT_ID FROM {0} where konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{1}'),0) and magazyn_id = isnull((select top 1 mag_id from s_magazyny where nazwa='{2}'),0) and id_grprod = isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{3}'), 0) order by DDOUT_ID desc"
+                       , Tablica, zmr.ReplaceAmrykany(kon_naz_skrot), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd));
                         string[] dane = { "DDOUT_ID" };
                         string[] wartosci_id = pb1.SQL_Select(user, g, idurzadzenia, sql_id, dane);
 
@@ -151,6 +152,8 @@ namespace solmevel
             try
             {
 
+                ZwrotId = long.Parse(ZwrotId, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
+                Ilosc = decimal.Parse(Ilosc, NumberStyles.Float, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje(DDOUT_ID):" + ZwrotId);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje(prod_naz_skrot):" + prod_skrot);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje(ILOSC):" + Ilosc);
@@ -254,7 +257,7 @@ namespace solmevel
                 {
                     //Jest na dokumencie
                     string sql_komenda_2 = "";
-                    sql_komenda_2 = String.Format(@"update t set ilosc_stanfaktyczny=" + zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")) + " from " + zmr.ReplaceAmrykany(Tablica) + "_ZAWART as t where ddout_id="
+                    sql_komenda_2 = String.Format(@"update t set ilosc_stanfaktyczny=" + zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")) + " from [" + zmr.ReplaceAmrykany(Tablica).Replace("]", "]]") + "_ZAWART] as t where ddout_id="
                                                 + zmr.ReplaceAmrykany(ZwrotId)
                                                 + " and id_poz=" + id_poz_w_dok);
                     retval = pb1.WykonajUPD_pusta(user, g, idurzadzenia, sql_komenda_2);
@@ -285,6 +288,8 @@ namespace solmevel
 
             try
             {
+                ZwrotId = long.Parse(ZwrotId, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
+                Ilosc = decimal.Parse(Ilosc, NumberStyles.Float, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_dost_pozycje(DDOUT_ID):" + ZwrotId);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_dost_pozycje(prod_naz_skrot):" + prod_skrot);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_dost_pozycje(ILOSC):" + Ilosc);
@@ -479,8 +484,8 @@ namespace solmevel
                 if (wynik.Equals("wykonano"))
                 {
                     string sql_id = String.Format
-                   ("SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc"
-                   , Tablica);
+                   ("{0} order by DDOUT_ID desc"
+                   , sql_id_dok);
                     string[] dane = { "DDOUT_ID" };
                     string[] wartosci2 = pb1.SQL_Select(user, g, idurzadzenia, sql_id, dane);
 
