@@ -38,7 +38,9 @@ namespace solmevel
                     string Pean = "";
                     int poz = 0;
                     pb1.dologuIU(user, g, idurzadzenia, "Len(" + EAN.Length + ") > 13:"+EAN);
-                    while (poz < EAN.Length)
+                    int dl = EAN.Length;
+                    EAN = EAN + "                     ";
+                    while (poz < dl)
                     {
                         pb1.dologuIU(user, g, idurzadzenia, "poz:" + poz + ":wyc:" + EAN.Substring(poz, 2));
                         if (EAN.Substring(poz, 2).Equals("00"))
@@ -68,6 +70,7 @@ namespace solmevel
                         else
                             poz++;
                     }
+                    EAN = EAN.Substring(0, dl);
                     pb1.dologuIU(user, g, idurzadzenia, "Nazawa_Produktu_Po_EAN:KON:" + Pean);
                     string byc1 = string.Format("Select top 1 PROD_NAZWA_ID,PROD_ID,0 as id_parti from PRODUKTY Where PROD_kod_ean like '{0}'"
                         , zmr.ReplaceAmrykany(Pean));
@@ -530,7 +533,7 @@ namespace solmevel
                             inner join produkty as p on dz.prod_id=p.prod_id 
                             where sp.Numer_parti<>'' 
                             and dz.prod_id = sp.prod_id 
-                            and d.ddout_id = {0}
+                            and d.ddout_id = '{0}'
                             GROUP BY  d.MAGAZYN_ID,dz.zid_parti,d.ddout_id,dz.prod_id,d.data_utworzenia,p." + pb1.Pskr() + @",sp.Numer_parti,sp.Termin_waznosci,zddout_cena_n
                             HAVING {1}>0
                             and isnull(
@@ -803,7 +806,7 @@ namespace solmevel
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_stan_dla_partie_dla_produkty")) return "Błąd";
                 string byc = string.Format(@"Select replace(CAST(sum(SM.ILOSC_RAZEM)  AS decimal(19,3)),'.','.') as Ilosc FROM [STANY_MAGAZYNOWE] as SM inner join S_magazyny as m on sm.MAGAZYN_ID = m.mag_id inner join produkty as p on sm.prod_id=p.prod_id 
-                            WHERE m.[nazwa] = '{0}' and p." + pb1.Pskr() + @"='{1}' and sm.id_parti=" + zmr.ReplaceAmrykany(id_parti)
+                            WHERE m.[nazwa] = '{0}' and p." + pb1.Pskr() + @"='{1}' and sm.id_parti='" + zmr.ReplaceAmrykany(id_parti) + "'"
                     , zmr.ReplaceAmrykany(mag), zmr.ReplaceAmrykany(naz_skrot));
                 string[] wyn = { "Ilosc" };
                 return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, byc, wyn);
@@ -989,8 +992,8 @@ namespace solmevel
             try
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Zwroc_z_dok_ID_DOK_PRS_ID")) return "Błąd";
-                string byc = string.Format(@"Select top 1 ID_DOK_PRS from {0} as t where t.ddout_id='{1}'",
-                    zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(DDOUT_id));
+                string byc = string.Format(@"Select top 1 ID_DOK_PRS from [{0}] as t where t.ddout_id='{1}'",
+                    zmr.ReplaceAmrykany(Tablica).Replace("]", "]]"), zmr.ReplaceAmrykany(DDOUT_id));
                 string[] wyn = { "ID_DOK_PRS" };
                 return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, byc, wyn);
             }
@@ -1276,7 +1279,7 @@ namespace solmevel
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia)) return "Błąd";
                 string byc = "Select replace(CAST(sum(zddout_ilosc) AS decimal(19,0)),'.',',') as ilosc";
-                byc += " from DOK_PZ_zawart as dzz where ddout_id=" + zmr.ReplaceAmrykany(idd);
+                byc += " from DOK_PZ_zawart as dzz where ddout_id='" + zmr.ReplaceAmrykany(idd) + "'";
                 string[] wyn = { "ilosc" };
                 return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, byc, wyn);
             }
@@ -1294,7 +1297,7 @@ namespace solmevel
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia)) return "Błąd";
                 string byc = "Select replace(CAST(sum(ilosc_na_magazyn) AS decimal(19,0)),'.',',') as ilosc";
-                byc += " from DOK_PZ_zawart as dzz where ddout_id=" + zmr.ReplaceAmrykany(idd);
+                byc += " from DOK_PZ_zawart as dzz where ddout_id='" + zmr.ReplaceAmrykany(idd) + "'";
                 string[] wyn = { "ilosc" };
                 return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, byc, wyn);
             }
@@ -2620,7 +2623,7 @@ namespace solmevel
                 string byc1 = string.Format(@"Select konh_naz_skrot + ' ' + replace(CAST(sum(SM.ILOSC_RAZEM)  AS decimal(19,3)),'.','.') as Iloscop  FROM [STANY_MAGAZYNOWE] as SM
                         inner join  Produkty as P on P.PROD_ID = SM.PROD_ID
                         inner join kontrahenci as k on k.konh_id=sm.id_sklepu
-                        Where p." + pb1.Pskr() + "='{0}' and SM.ID_SKLEPU<>0 and SM.ID_GRPROD=0 and SM.MAGAZYN_ID=0  group by P.PROD_ID"
+                        Where p." + pb1.Pskr() + "='{0}' and SM.ID_SKLEPU<>0 and SM.ID_GRPROD=0 and SM.MAGAZYN_ID=0  group by P.PROD_ID,konh_naz_skrot"
                     , zmr.ReplaceAmrykany(prodnazskrot));
                 string[] wyn1 = { "Iloscop" };
 
