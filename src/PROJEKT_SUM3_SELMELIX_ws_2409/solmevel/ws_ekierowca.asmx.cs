@@ -152,6 +152,8 @@ namespace solmevel
             }
             try
             {
+                ZwrotId = long.Parse(ZwrotId).ToString();
+                Ilosc = decimal.Parse(Ilosc, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje(DDOUT_ID):" + ZwrotId);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje(prod_naz_skrot):" + prod_skrot);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje(ILOSC):" + Ilosc);
