@@ -635,7 +635,7 @@ namespace solmevel
                 if (zwr.Equals("wykonano"))
                 {
                     //pobranie wartości IDENT  
-                    string zapytanie1 = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
+                    string zapytanie1 = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} where id_sklepu = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{1}'),0) and magazyn_id = isnull((select top 1 mag_id from s_magazyny where nazwa='{2}'),0) and id_grprod = isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{3}'), 0) order by DDOUT_ID desc", Tablica, zmr.ReplaceAmrykany(kon_naz_skrot), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd));
                     string[] tabWynik1 = new string[] { "DDOUT_ID" };
                     string[] wynik1 = pb1.SQL_Select(user, g, idurzadzenia, zapytanie1, tabWynik1);
                     try
