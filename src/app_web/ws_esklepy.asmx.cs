@@ -36,6 +36,8 @@ namespace solmevel
 
             try
             {
+                ZwrotId = long.Parse(ZwrotId).ToString();
+                Ilosc = decimal.Parse(Ilosc, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_inw_pozycje(DDOUT_ID):" + ZwrotId);
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_inw_pozycje(prod_naz_skrot):" + prod_skrot);
@@ -121,6 +123,8 @@ namespace solmevel
 
             try
             {
+                ZwrotId = long.Parse(ZwrotId).ToString();
+                Ilosc = decimal.Parse(Ilosc, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_dost_pozycje(DDOUT_ID):" + ZwrotId);
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_dost_pozycje(prod_naz_skrot):" + prod_skrot);
