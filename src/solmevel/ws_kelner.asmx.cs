@@ -466,9 +466,9 @@ namespace solmevel
                                         , zmr.ReplaceAmrykany(user)
                                         , ""
                                         , ""
-                                        , zmr.ReplaceAmrykany(idurzadzenia)
+                                        , long.Parse(idurzadzenia).ToString()
                                         , zmr.ReplaceAmrykany(wydruk)
-                                        , zmr.ReplaceAmrykany(parid));
+                                        , long.Parse(parid).ToString());
                     string retSQL = pb1.WykonajIIN(user, g, idurzadzenia, sql);
                     if (retSQL.Equals("wykonano")) { return "kelner_Drukuj-OK:'" + wydruk + "'"; } else { return "Błąd"; }
 
