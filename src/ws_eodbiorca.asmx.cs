@@ -122,7 +122,7 @@ namespace solmevel
                     string val = "";
                     for (int i = 0; i < 10; i++)
                     {
-                        string komenda21 = string.Format("SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
+                        string komenda21 = komenda2 + " order by DDOUT_ID desc";
                         string[] pola21 = { "DDOUT_ID" };
                         string[] daneC21 = pb1.SQL_Select(user, g, idurzadzenia, komenda21, pola21);
                         try
@@ -373,6 +373,8 @@ namespace solmevel
 
             try
             {
+                ZwrotId = long.Parse(ZwrotId).ToString();
+                Ilosc = decimal.Parse(Ilosc, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_dost_pozycje(DDOUT_ID):" + ZwrotId);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_dost_pozycje(prod_naz_skrot):" + prod_skrot);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_dost_pozycje(ILOSC):" + Ilosc);
@@ -555,7 +557,7 @@ namespace solmevel
                 string daneC = pb1.WykonajIIN_pusta(user, g, idurzadzenia, komenda1);
                 if (daneC.Equals("wykonano"))
                 {
-                    string komenda21 = string.Format("SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
+                    string komenda21 = komenda2 + " order by DDOUT_ID desc";
                     string[] pola21 = { "DDOUT_ID" };
                     string[] daneC21 = pb1.SQL_Select(user, g, idurzadzenia, komenda21, pola21);
                     try
