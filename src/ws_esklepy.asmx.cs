@@ -359,15 +359,15 @@ namespace solmevel
                                 ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                                 ,'{5}'
                                 ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
-                                ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
-                                ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
+                                ,CONVERT(varchar(30),(isnull((select max(num_ndok) from [{3}] where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
+                                ,isnull((select max(num_ndok) from [{3}] where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
                                 ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{9}'), 0)
-                                )", zmr.ReplaceAmrykany(kon_naz_skrot),DateTime.Now.Month.ToString(),DateTime.Now.Year.ToString(),zmr.ReplaceAmrykany(Tablica),zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)),"1","", zmr.ReplaceAmrykany(Magazyn), user, zmr.ReplaceAmrykany(GrupaProd));
+                                )", zmr.ReplaceAmrykany(kon_naz_skrot),DateTime.Now.Month.ToString(),DateTime.Now.Year.ToString(),Tablica.Replace("]", "]]"),zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)),"1","", zmr.ReplaceAmrykany(Magazyn), user, zmr.ReplaceAmrykany(GrupaProd));
 
                 string ret0 = pb1.WykonajIIN_pusta(user,g, idurzadzenia,sqlu);
                 if (ret0.Equals("wykonano"))
                 {
-                    string sql1 = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc",Tablica);
+                    string sql1 = sql + " order by DDOUT_ID desc";
 
                     string[] str1 = { "DDOUT_ID" };
                     string[] ret1 = pb1.SQL_Select(user,g,idurzadzenia, sql1, str1);
@@ -468,8 +468,8 @@ namespace solmevel
 
                 pb1.dologuIU(user, g, idurzadzenia,Magazyn);
 
-                string nr = zmr.numer_numndok(zmr.ReplaceAmrykany(kon_naz_skrot),zmr.ReplaceAmrykany(Tablica),zmr.ReplaceAmrykany(Magazyn),zmr.ReplaceAmrykany(GrupaProd), pb1.NIP.Equals("9441860268") || pb1.NIP.Equals("9442182089"));
-                string nr3 = zmr.numer_str(zmr.ReplaceAmrykany(kon_naz_skrot), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd), pb1.NIP.Equals("9441860268") || pb1.NIP.Equals("9442182089"));
+                string nr = zmr.numer_numndok(zmr.ReplaceAmrykany(kon_naz_skrot),"[" + Tablica.Replace("]", "]]") + "]",zmr.ReplaceAmrykany(Magazyn),zmr.ReplaceAmrykany(GrupaProd), pb1.NIP.Equals("9441860268") || pb1.NIP.Equals("9442182089"));
+                string nr3 = zmr.numer_str(zmr.ReplaceAmrykany(kon_naz_skrot), "[" + Tablica.Replace("]", "]]") + "]", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd), pb1.NIP.Equals("9441860268") || pb1.NIP.Equals("9442182089"));
                 string FakWyst1 = "1";
                 if(pb1.NIP.Equals("9441860268") || pb1.NIP.Equals("9442182089"))
                 {
@@ -490,7 +490,7 @@ namespace solmevel
                             ,'{8}'
                             ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{11}'), 0)
                             ,'{12}'
-                            )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)),FakWyst1,"", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user),nr,nr3, zmr.ReplaceAmrykany(GrupaProd), numdokwis);
+                            )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), Tablica.Replace("]", "]]"), zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)),FakWyst1,"", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user),nr,nr3, zmr.ReplaceAmrykany(GrupaProd), numdokwis);
 
                 string ret0 = pb1.WykonajIIN_pusta(user, g, idurzadzenia,sqlu);
                 if (ret0.Equals("wykonano"))
@@ -498,7 +498,7 @@ namespace solmevel
                     string ret1num = "";
                     for (int j = 0; j < 10; j++)
                     {
-                        string sql1 = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
+                        string sql1 = sql + " order by DDOUT_ID desc";
 
                         string[] str1 = { "DDOUT_ID" };
                         string[] ret1 = pb1.SQL_Select(user, g, idurzadzenia,sql1, str1);
