@@ -178,6 +178,10 @@ namespace solmevel
             {
                 return "Błąd";
             }
+            if (!System.Text.RegularExpressions.Regex.IsMatch(Tablica, @"^\w+$"))
+            {
+                return "Błąd";
+            }
             try
             {
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_DOK:" + kon_naz_skrot);
@@ -210,7 +214,7 @@ namespace solmevel
                                         ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
                                         ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
                                         ,'{8}'
-                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(maggg), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user);
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(maggg), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user));
                 }
                 else if (Tablica.ToUpper() == "DOK_MMZ")
                 {
@@ -227,7 +231,7 @@ namespace solmevel
                                         ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
                                         ,isnull((select top 1 mag_id from s_magazyny where nazwa='{6}'),0)
                                         ,'{8}'
-                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(maggg), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user);
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(maggg), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user));
                 }
                 else if (Tablica.ToUpper() == "DOK_PRS")
                 {
@@ -267,7 +271,7 @@ namespace solmevel
                                         ,ISNULL((select top 1 l.id_lini from s_linieprodukcyjne as l where l.nazwa='{8}'),0)
                                         ,{9}
                                         ,'{10}'
-                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(maggg), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(LiniaNazwa), zmr.ReplaceAmrykany(id_dok_zalezny), user);
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(maggg), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(LiniaNazwa), long.Parse(id_dok_zalezny).ToString(), zmr.ReplaceAmrykany(user));
                 }
                 else
                 {
@@ -283,7 +287,7 @@ namespace solmevel
                                         ,CONVERT(varchar(30),(isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1)) +'/'+'{1}'+'/'+'{2}'+'{4}'
                                         ,isnull((select max(num_ndok) from {3} where year(ddout_data_wyst)={2} and magazyn_id=isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0) and  smz_id=0),0)+1
                                         ,'{8}'
-                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(maggg), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), user);
+                                        )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(maggg), zmr.ReplaceAmrykany(Status), zmr.ReplaceAmrykany(NaMagazyn), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user));
                 }
 
                 pb1.dologuIU(user, g, idurzadzenia, "2");
@@ -892,6 +896,10 @@ namespace solmevel
             {
                 return "Błąd";
             }
+            if (!System.Text.RegularExpressions.Regex.IsMatch(Tablica, @"^\w+$"))
+            {
+                return "Błąd";
+            }
 
             pb1.dologuIU(user, g, idurzadzenia, "kurs:" + kurs);
             pb1.dologuIU(user, g, idurzadzenia, "Status:" + Status);
@@ -983,7 +991,7 @@ namespace solmevel
                                 string[] odps;
                                 string filtrkiers;
 
-                                sqlcmdkiers = string.Format(@" select top 1 [kier_id{2}] as kier FROM [trasy_dni]  where id_trasy=isnull((Select top 1 ID_KierTr from [s_trasyzam] WHERE nazwa_trasy = '{0}'),0) and  ID_GRPROD=0 order by data desc", zmr.ReplaceAmrykany(trasa), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(kurs));
+                                sqlcmdkiers = string.Format(@" select top 1 [kier_id{2}] as kier FROM [trasy_dni]  where id_trasy=isnull((Select top 1 ID_KierTr from [s_trasyzam] WHERE nazwa_trasy = '{0}'),0) and  ID_GRPROD=0 order by data desc", zmr.ReplaceAmrykany(trasa), zmr.ReplaceAmrykany(GrupaProd), new string((kurs ?? "").Where(c => c >= '0' && c <= '9').ToArray()));
                                 odczytajs = new[] { "kier" };
                                 odps = pb1.SQL_Select(user, g, idurzadzenia, sqlcmdkiers, odczytajs);
                                 try
