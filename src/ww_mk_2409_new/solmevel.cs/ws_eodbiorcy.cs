@@ -390,7 +390,7 @@ namespace solmevel
                     pb1.dologuIU(user, g, idurzadzenia, "Poprawiam pozycję id_poz:" + id_poz_w_dok);
                     zmm.setmagazynDOKwyc_(user, g, idurzadzenia, Tablica, ZwrotId, id_poz_w_dok);
                     string sql_komenda_2 = "";
-                    sql_komenda_2 = String.Format(@"update t set Zddout_ilosc=" + zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")) + ",ilosc_na_magazyn=" + zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")) + " from " + zmr.ReplaceAmrykany(Tablica) + "_ZAWART as t where ddout_id="
+                    sql_komenda_2 = String.Format(@"update t set Zddout_ilosc=" + zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")) + ",ilosc_na_magazyn=" + zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")) + " from [" + zmr.ReplaceAmrykany(Tablica).Replace("]", "]]") + "_ZAWART] as t where ddout_id="
                                                 + zmr.ReplaceAmrykany(ZwrotId)
                                                 + " and id_poz=" + id_poz_w_dok);
                     retval = pb1.WykonajUPD_pusta(user, g, idurzadzenia, sql_komenda_2);
