@@ -656,12 +656,12 @@ namespace solmevel
                             select  sum(dz.zddout_ilosc) as ile from [dok_prs_zawart] as dz inner join [dok_prs]  as d on dz.ddout_id=d.ddout_id 
                             WHERE dz.prod_id = sp.prod_id 
                                  and dz.zid_parti=sp.id_parti 
-                                 AND D.DDOUT_ID={0} 
+                                 AND D.DDOUT_ID='{0}' 
                             ),0) + isnull((
                             Select sum(-dz.zddout_ilosc) as ile FROM [dok_pzs_zawart] as dz inner join [dok_pzs] as d on dz.ddout_id = d.ddout_id 
                             WHERE dz.prod_id = sp.prod_id 
                                  and dz.zid_parti=sp.id_parti 
-                                 and d.ddout_id={1}
+                                 and d.ddout_id='{1}'
                             ),0)
                             ) >0 ", zmr.ReplaceAmrykany(ID_Rs), zmr.ReplaceAmrykany(ID_Zs));
 
@@ -697,13 +697,13 @@ namespace solmevel
                             Select replace(CAST(sum(ff.ile)  AS decimal(19,3)),'.','.') as Ilosc   FROM 
                             (
                             select  dz.zddout_ilosc as ile from [dok_prs_zawart] as dz inner join [dok_prs]  as d on dz.ddout_id=d.ddout_id  inner join produkty as p on dz.prod_id=p.prod_id 
-                            WHERE d.ddout_id={0}
-                                 and dz.zid_parti={3}
+                            WHERE d.ddout_id='{0}'
+                                 and dz.zid_parti='{3}'
                                  and p." + pb1.Pskr() + @"='{2}' 
                             union all 
                             Select -dz.zddout_ilosc as ile FROM [dok_pzs_zawart] as dz inner join [dok_pzs] as d on dz.ddout_id = d.ddout_id inner join produkty as p on dz.prod_id=p.prod_id  
-                            WHERE d.ddout_id={1}
-                                 and dz.zid_parti={3}
+                            WHERE d.ddout_id='{1}'
+                                 and dz.zid_parti='{3}'
                                  and p." + pb1.Pskr() + @"='{2}' 
                             
                             ) as ff
@@ -1009,8 +1009,8 @@ namespace solmevel
             try
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Zwroc_z_dok_ID_DOK_PZS_ID")) return "Błąd";
-                string byc = string.Format(@"Select top 1 ID_DOK_PZS from {0} as t where t.ddout_id='{1}'",
-                    zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(DDOUT_id));
+                string byc = string.Format(@"Select top 1 ID_DOK_PZS from [{0}] as t where t.ddout_id='{1}'",
+                    zmr.ReplaceAmrykany(Tablica).Replace("]", "]]"), zmr.ReplaceAmrykany(DDOUT_id));
                 string[] wyn = { "ID_DOK_PZS" };
                 return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, byc, wyn);
             }
@@ -1026,8 +1026,8 @@ namespace solmevel
             try
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Zwroc_z_dok_ID_DOK_PRS")) return "Błąd";
-                string byc = string.Format(@"Select top 1 ID_DOK_PRS from {0} as t where t.DDOUT_numer='{1}'",
-                    zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(DDOUT_numer));
+                string byc = string.Format(@"Select top 1 ID_DOK_PRS from [{0}] as t where t.DDOUT_numer='{1}'",
+                    zmr.ReplaceAmrykany(Tablica).Replace("]", "]]"), zmr.ReplaceAmrykany(DDOUT_numer));
                 string[] wyn = { "ID_DOK_PRS" };
                 return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, byc, wyn);
             }
@@ -1043,8 +1043,8 @@ namespace solmevel
             try
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Zwroc_z_dok_ID_DOK_PZS")) return "Błąd";
-                string byc = string.Format(@"Select top 1 ID_DOK_PZS from {0} as t where t.DDOUT_numer='{1}'",
-                    zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(DDOUT_numer));
+                string byc = string.Format(@"Select top 1 ID_DOK_PZS from [{0}] as t where t.DDOUT_numer='{1}'",
+                    zmr.ReplaceAmrykany(Tablica).Replace("]", "]]"), zmr.ReplaceAmrykany(DDOUT_numer));
                 string[] wyn = { "ID_DOK_PZS" };
                 return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, byc, wyn);
             }
@@ -1060,8 +1060,8 @@ namespace solmevel
             try
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Zwroc_z_dok_Linieprodukcyjna_Nazwa")) return "Błąd";
-                string byc = string.Format(@"Select top 1 l.nazwa from {0} as t left join S_linieprodukcyjne as l on t.id_lini=l.id_lini where t.DDOUT_numer='{1}'",
-                   zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(DDOUT_numer));
+                string byc = string.Format(@"Select top 1 l.nazwa from [{0}] as t left join S_linieprodukcyjne as l on t.id_lini=l.id_lini where t.DDOUT_numer='{1}'",
+                   zmr.ReplaceAmrykany(Tablica).Replace("]", "]]"), zmr.ReplaceAmrykany(DDOUT_numer));
                 string[] wyn = { "nazwa" };
                 return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, byc, wyn);
             }
@@ -1076,8 +1076,8 @@ namespace solmevel
             try
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Zwroc_z_dok_magazyn")) return "Błąd";
-                string byc = string.Format(@"Select top 1 l.nazwa from {0} as t left join S_magazyny as l on l.mag_id=t.MAGAZYN_ID where t.DDOUT_numer='{1}'",
-                   zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(DDOUT_numer));
+                string byc = string.Format(@"Select top 1 l.nazwa from [{0}] as t left join S_magazyny as l on l.mag_id=t.MAGAZYN_ID where t.DDOUT_numer='{1}'",
+                   zmr.ReplaceAmrykany(Tablica).Replace("]", "]]"), zmr.ReplaceAmrykany(DDOUT_numer));
                 string[] wyn = { "nazwa" };
                 return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, byc, wyn);
             }
@@ -1093,8 +1093,8 @@ namespace solmevel
             try
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Zwroc_z_dok_magazyn_na")) return "Błąd";
-                string byc = string.Format(@"Select top 1 l.nazwa from {0} as t left join S_magazyny as l on l.mag_id=t.na_id_Magazynu where t.DDOUT_numer='{1}'",
-                   zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(DDOUT_numer));
+                string byc = string.Format(@"Select top 1 l.nazwa from [{0}] as t left join S_magazyny as l on l.mag_id=t.na_id_Magazynu where t.DDOUT_numer='{1}'",
+                   zmr.ReplaceAmrykany(Tablica).Replace("]", "]]"), zmr.ReplaceAmrykany(DDOUT_numer));
                 string[] wyn = { "nazwa" };
                 return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, byc, wyn);
             }
