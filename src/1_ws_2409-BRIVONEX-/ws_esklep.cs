@@ -141,7 +141,7 @@ namespace solmevel
                         where dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                         and {2}
                         {1}
-                        and czyswiateczne={3}
+                        and czyswiateczne='{3}'
                         and odbiorcastr='{4}'", this.zmr.ReplaceAmrykany(Sklep_skr), str,
                                    this.zmr.Dat(user, g, idurzadzenia, DateTime, "Dz.data", DateTime), this.zmr.ReplaceAmrykany(czyswiateczne),
                                    this.zmr.ReplaceAmrykany(odbiorca));
@@ -170,7 +170,7 @@ namespace solmevel
                                 ,isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                                 ,1
                                 ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='{3}'),0)
-                                ,{4}
+                                ,'{4}'
                                 ,{5}
                                 ,isnull((select top 1 3 FROM Kontrahenci WHERE KONH_NAZ_SKROT = '{0}' and DOKRODZ_ID=4),1)
                                 ,'{6}'
@@ -253,7 +253,7 @@ namespace solmevel
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Zmien_zam_komentarz(tekst):" + tekst);
                 string sql = "insert into DOK_ZAM_komentarze  ([zam_id], wyjazd,[prod_id],id_poz) " +
                             "values (" +
-                             this.zmr.ReplaceAmrykany(dokid) + @"
+                             long.Parse(dokid) + @"
                             ,0
                             ,isnull((select top 1 [prod_id] from produkty where prod_naz_skrot='" + this.zmr.ReplaceAmrykany(prod_naz_skrot) + @"'),0)
                             ," + this.zmr.ReplaceAmrykany(id_poz) + ")";
@@ -261,7 +261,7 @@ namespace solmevel
                 sql = "";
                 sql = string.Format(@"
                                 update t set tekst{2}='{1}' from DOK_ZAM_komentarze as t where zam_id={0} and prod_id=isnull((select top 1 [prod_id] from produkty where prod_naz_skrot='" + this.zmr.ReplaceAmrykany(prod_naz_skrot) + "'),0) and wyjazd=0 and id_poz={3}",
-                    this.zmr.ReplaceAmrykany(dokid),
+                    long.Parse(dokid),
                     this.zmr.ReplaceAmrykany(tekst),
                     int.Parse(kurs),
                     this.zmr.ReplaceAmrykany(id_poz)
@@ -364,10 +364,10 @@ namespace solmevel
                 pb1.dologuIU(user, g, idurzadzenia, "Zamowienia_Torty_Lista_pozycje_opisowo_dodaj_pozycje(dataYYYYMMDD):" + dzienYYYYMMDD);
                 string sql = "";
                 sql = pb1.WykonajUPD(user, g, idurzadzenia, "delete from DOK_ZAM_ZAWART_CECHY  where " +
-                              "zam_id=" + this.zmr.ReplaceAmrykany(dokid) + " and prod_id=isnull((select top 1 [prod_id] from produkty where prod_naz_skrot='" + this.zmr.ReplaceAmrykany(prod_naz_skrot) + @"'),0) and Wyjazd=0 and KURS=" + this.zmr.ReplaceAmrykany(kurs) + @" and NRCECHY=" + this.zmr.ReplaceAmrykany(NRCECHY) + @" and id_poz=" + this.zmr.ReplaceAmrykany(id_poz));
+                              "zam_id=" + long.Parse(dokid) + " and prod_id=isnull((select top 1 [prod_id] from produkty where prod_naz_skrot='" + this.zmr.ReplaceAmrykany(prod_naz_skrot) + @"'),0) and Wyjazd=0 and KURS=" + this.zmr.ReplaceAmrykany(kurs) + @" and NRCECHY=" + this.zmr.ReplaceAmrykany(NRCECHY) + @" and id_poz=" + this.zmr.ReplaceAmrykany(id_poz));
                 sql = "insert into DOK_ZAM_ZAWART_CECHY  ([zam_id], kurs,wyjazd,[prod_id],id_poz,NRCECHY,sur_id,OpisCechy) " +
                             "values (" +
-                             this.zmr.ReplaceAmrykany(dokid) + @"
+                             long.Parse(dokid) + @"
                             ," + this.zmr.ReplaceAmrykany(kurs) + @"
                             ,0
                             ,isnull((select top 1 [prod_id] from produkty where prod_naz_skrot='" + this.zmr.ReplaceAmrykany(prod_naz_skrot) + @"'),0)
