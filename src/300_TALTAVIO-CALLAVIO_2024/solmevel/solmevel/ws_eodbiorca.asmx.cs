@@ -472,6 +472,7 @@ zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis)
                         }
 
                     }
+                    else { return "Wyposazenie_Dodaj-Błąd:"; }
 
                     pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wyposazenie_Pobierz_wg_id:2:id:" + ID);
 
@@ -499,7 +500,7 @@ zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis)
         , _coldata
                    );
 
-                    pb1.WykonajIIN(user, g, idurzadzenia, cmd1);
+                    if (!pb1.WykonajIIN(user, g, idurzadzenia, cmd1).Equals("wykonano")) { return "Wyposazenie_Dodaj-Błąd:"; }
 
 
                 }
