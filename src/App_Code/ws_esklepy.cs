@@ -373,7 +373,7 @@ public partial class ws_esklepy : System.Web.Services.WebService
     {
         if (pb1.IsTokenOkIU(user, g, idurzadzenia) == false) { return "Błąd"; }
 
-        string zapytanie = string.Format(@"Select top 1 USER_ID FROM [UZYTKOWNICY] where nazwisko_uzytkownika='"+zmr.ReplaceAmrykany(Login)+"' and haslo='"+zmr.ReplaceAmrykany(Password)+"' ");
+        string zapytanie = (@"Select top 1 USER_ID FROM [UZYTKOWNICY] where nazwisko_uzytkownika='"+zmr.ReplaceAmrykany(Login)+"' and haslo='"+zmr.ReplaceAmrykany(Password)+"' ");
         try
         {
             string[] pola = new string[] { "USER_ID" };
