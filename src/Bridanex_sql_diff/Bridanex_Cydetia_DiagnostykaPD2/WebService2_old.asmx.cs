@@ -107,7 +107,7 @@ namespace solmevel
             cena = GetCenaB_plu(user, g, idurzadzenia, idkontr, plu);
 
             string sqlZapytanie = ""; 
-            sqlZapytanie = string.Format(@"Select Prod_nazwa_id as nazwa,naz_w_kasie,STVAT_ID,(select top 1 w_drukarcefisk from S_VAT_STAWKI where S_VAT_STAWKI.stvat_id=produkty.STVAT_ID) as LiteraVAT,grupa2 as grupa,isnull((select top 1 Nr_w_kasie from PRODUKTY_KODY_KAS where PRODUKTY_KODY_KAS.prod_id=produkty.prod_id and PRODUKTY_KODY_KAS.NR_KODU=0),0) as PLU, jednostkaceny," + cena.Replace(",", ".") + @" as cenaB ,prod_kod_ean as ean from produkty  where prod_id=isnull((select top 1 PRODUKTY_KODY_KAS.prod_id from PRODUKTY_KODY_KAS where PRODUKTY_KODY_KAS.Nr_w_kasie=" + zmr.ReplaceAmrykany(plu) + " and PRODUKTY_KODY_KAS.NR_KODU=0),-1)");
+            sqlZapytanie = string.Format(@"Select Prod_nazwa_id as nazwa,naz_w_kasie,STVAT_ID,(select top 1 w_drukarcefisk from S_VAT_STAWKI where S_VAT_STAWKI.stvat_id=produkty.STVAT_ID) as LiteraVAT,grupa2 as grupa,isnull((select top 1 Nr_w_kasie from PRODUKTY_KODY_KAS where PRODUKTY_KODY_KAS.prod_id=produkty.prod_id and PRODUKTY_KODY_KAS.NR_KODU=0),0) as PLU, jednostkaceny," + cena.Replace(",", ".") + @" as cenaB ,prod_kod_ean as ean from produkty  where prod_id=isnull((select top 1 PRODUKTY_KODY_KAS.prod_id from PRODUKTY_KODY_KAS where PRODUKTY_KODY_KAS.Nr_w_kasie='" + zmr.ReplaceAmrykany(plu) + "' and PRODUKTY_KODY_KAS.NR_KODU=0),-1)");
             try
             {
                 string[] Wyrazenia_zwracane = { "nazwa", "naz_w_kasie", "STVAT_ID", "LiteraVAT", "grupa", "PLU", "jednostkaceny", "cenaB", "ean" };
@@ -1348,7 +1348,7 @@ namespace solmevel
             if (pati2) { idurzadzenia = "30"; }
             if (mich2) { idurzadzenia = "11"; }
             string id = "";
-            string sqlZapytanie = string.Format(@"Select top 1 konh_id from s_wagi where IDwagi=" + zmr.ReplaceAmrykany(idurzadzenia) + "");
+            string sqlZapytanie = string.Format(@"Select top 1 konh_id from s_wagi where IDwagi='" + zmr.ReplaceAmrykany(idurzadzenia) + "'");
             try
             {
                 string[] Wyrazenia_zwracane = { "konh_id" };
@@ -1408,7 +1408,7 @@ namespace solmevel
         private string PROD_ID_Z_PLU(string user, string g, string idurzadzenia, string plu)
         {
             string pid = "";
-            string sqlZapytanie = string.Format(@"select top 1 PRODUKTY_KODY_KAS.prod_id from PRODUKTY_KODY_KAS where PRODUKTY_KODY_KAS.Nr_w_kasie=" + zmr.ReplaceAmrykany(plu) + " and PRODUKTY_KODY_KAS.NR_KODU=0");
+            string sqlZapytanie = string.Format(@"select top 1 PRODUKTY_KODY_KAS.prod_id from PRODUKTY_KODY_KAS where PRODUKTY_KODY_KAS.Nr_w_kasie='" + zmr.ReplaceAmrykany(plu) + "' and PRODUKTY_KODY_KAS.NR_KODU=0");
             try
             {
                 string[] Wyrazenia_zwracane = { "prod_id" };
