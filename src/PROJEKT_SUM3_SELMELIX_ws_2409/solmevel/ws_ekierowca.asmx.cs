@@ -183,7 +183,7 @@ namespace solmevel
                 }
                 string pid = wynik[0].Replace(",", ".");
                 int id_poz = 0;
-                string SQL3 = String.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id='" + zmr.ReplaceAmrykany(ZwrotId) + "' and Prod_id = " + zmr.ReplaceAmrykany(pid) + " order by id_poz desc", zmr.ReplaceAmrykany(Tablica));
+                string SQL3 = String.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id='" + zmr.ReplaceAmrykany(ZwrotId) + "' and Prod_id = " + zmr.ReplaceAmrykany(pid) + " order by id_poz desc", zmr.ReplaceAmrykany(Tablica).Replace("]", "]]"));
                 string[] naglowki3 = new[] { "id_poz" };
                 string[] wynik3 = pb1.SQL_Select(user, g, idurzadzenia, SQL3, naglowki3);
                 try
@@ -202,7 +202,7 @@ namespace solmevel
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "Dodaję nową pozycję");
                     string SQL33 = "";
-                    SQL33 = String.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " order by id_poz desc", zmr.ReplaceAmrykany(Tablica));
+                    SQL33 = String.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " order by id_poz desc", zmr.ReplaceAmrykany(Tablica).Replace("]", "]]"));
 
                     string[] naglowki33 = new[] { "id_poz" };
                     string[] wynik33 = pb1.SQL_Select(user, g, idurzadzenia, SQL33, naglowki33);
@@ -227,7 +227,7 @@ namespace solmevel
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje(ILOSC):" + Ilosc.Replace(",", "."));
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje(id_poz):" + id_poz);
                     string komenda = string.Format("Insert into [{0}_ZAWART](DDOUT_ID,PROD_ID,CENAMAG,ilosc_stanfaktyczny,zid_parti,id_poz) Values({1},{2},{3},{4},{5},{6})",
-                            zmr.ReplaceAmrykany(Tablica),
+                            zmr.ReplaceAmrykany(Tablica).Replace("]", "]]"),
                             zmr.ReplaceAmrykany(ZwrotId),
                             zmr.ReplaceAmrykany(pid),
                             zmr.ReplaceAmrykany(cena.Replace(",", ".")),
@@ -279,6 +279,8 @@ namespace solmevel
                     pb1.dologuIU(user, g, idurzadzenia, "Brak naz_skrot:" + prod_skrot);
                     return "Błąd";
                 }
+                ZwrotId = long.Parse(ZwrotId).ToString();
+                if (!Tablica.All(c => char.IsLetterOrDigit(c) || c == '_')) { return "Błąd"; }
 
                 if ((pb1.NIP.Equals("9441860268") || pb1.NIP.Equals("9442182089")))
                 {
