@@ -566,7 +566,7 @@ namespace solmevel
                 var spusta = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sw);
                 if (spusta.Equals("wykonano"))
                 {
-                    var scountx = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
+                    var scountx = s + " order by DDOUT_ID desc";
                     String[] kolumnyx = { "DDOUT_ID" };
                     String[] danex = pb1.SQL_Select(user, g, idurzadzenia, scountx, kolumnyx);
                     try
