@@ -33,6 +33,7 @@ namespace solmevel
             Ilosc = Ilosc.Replace(",", ".");
 
             if (pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje") == false) return "Błąd";
+            if (!Tablica.All(c => char.IsLetterOrDigit(c) || c == '_')) return "Błąd";
 
             try
             {
@@ -120,6 +121,7 @@ namespace solmevel
         {
             Ilosc = Ilosc.Replace(",", ".");
             if (pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_Dodaj_dost_pozycje") == false) return "Błąd";
+            if (!Tablica.All(c => char.IsLetterOrDigit(c) || c == '_')) return "Błąd";
 
             try
             {
@@ -260,7 +262,7 @@ namespace solmevel
 
                 if (tekst_Poprawczy.Equals("wykonano"))
                 {
-                    var sk = $"SELECT top 1 DDOUT_ID FROM [{Tablica.Replace("]", "]]")}] order by DDOUT_ID desc";
+                    var sk = sj1 + " order by DDOUT_ID desc";
                     var wk = new[] { "DDOUT_ID" };
                     var rk = pb1.SQL_Select(user, g, idurzadzenia, sk, wk);
 
@@ -298,6 +300,7 @@ namespace solmevel
             Ilosc = Ilosc.Replace(",", ".");
 
             if (pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_Dodaj_zwr_pozycje_") == false) return "Błąd";
+            if (!Tablica.All(c => char.IsLetterOrDigit(c) || c == '_')) return "Błąd";
 
             try
             {
