@@ -421,7 +421,7 @@ namespace solmevel
             {
                 return "Błąd";
             }
-            string sql = string.Format(@"Select top 1 USER_ID FROM [UZYTKOWNICY] where nazwisko_uzytkownika='" + zmr.ReplaceAmrykany(Login) + "' and haslo='" + zmr.ReplaceAmrykany(Password) + "' ");
+            string sql = (@"Select top 1 USER_ID FROM [UZYTKOWNICY] where nazwisko_uzytkownika='" + zmr.ReplaceAmrykany(Login) + "' and haslo='" + zmr.ReplaceAmrykany(Password) + "' ");
             try
             {
                 string[] sqlselect = new string[] { "USER_ID" };
