@@ -377,7 +377,7 @@ namespace solmevel
                                         ,{1}
                                         ,{1}
                                         ,{1}
-                                        )", ZAM_ID, zmr.ReplaceAmrykany(SZABLON)
+                                        )", ZAM_ID, zmr.varlong(SZABLON)
                             );
                         string sql44 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql4);
 
@@ -624,7 +624,7 @@ namespace solmevel
                                 rodzaj='zamowienia' and login_id={6}  and kto_usunol='{7}' and komp='ANDR:'+'{8}' and usunieto_zawart.prod_id=p.prod_id and {5}
                                 and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot = '{0}'),0) 
                                 ) is null"
-                    , zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)dZam), "Dz.DATA", DateTime.Today.AddDays((double)dZam)), zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays((double)dZam), "0"), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)(dZam- 7)), "Dz.DATA", DateTime.Today.AddDays((double)(dZam - 7))), "", zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)dZam), "usunieto.DATA_DOKUMENTU", DateTime.Today.AddDays((double)dZam)), userID, user, idurzadzenia)
+                    , zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)dZam), "Dz.DATA", DateTime.Today.AddDays((double)dZam)), zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays((double)dZam), "0"), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)(dZam- 7)), "Dz.DATA", DateTime.Today.AddDays((double)(dZam - 7))), "", zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)dZam), "usunieto.DATA_DOKUMENTU", DateTime.Today.AddDays((double)dZam)), userID, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia))
                    ;
 
                 sql = sql + dod.Replace("dz.", "p.");
