@@ -290,6 +290,7 @@ namespace solmevel
                             return "Wyposazenie_Dodaj-Błąd:" + b.ToString();
                         }
                     }
+                    else { return "Wyposazenie_Dodaj-Błąd:"; }
 
                     pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wyposazenie_Pobierz_wg_id:2:id:" + ID);
 
@@ -312,7 +313,7 @@ namespace solmevel
                         {3}
                         )", zmr.ReplaceAmrykany(ID), zmr.ReplaceAmrykany(sklep_skrot), Pole, Pole2);
 
-                    pb1.WykonajIIN(user, g, idurzadzenia, sql_insert2);
+                    if (!pb1.WykonajIIN(user, g, idurzadzenia, sql_insert2).Equals("wykonano")) { return "Wyposazenie_Dodaj-Błąd:"; }
                 }
                 else
                 {
@@ -514,8 +515,8 @@ namespace solmevel
                                       and dzz.prod_id=p.prod_id  
                                       and dz.konh_id=k.konh_id
                                       and {2}),0) 
-                        -isnull((select round(sum(" + pole_zwr + "),3)\r\n" +
-                                    @"from  [" + TablZWR + "] as dz inner join [" + TablZWR + "_zawart] as dzz on dz.ddout_id=dzz.ddout_id\r\n" +
+                        -isnull((select round(sum(dzz.zddout_ilosc_braki),3)
+                                    from  [" + TablZWR + "] as dz inner join [" + TablZWR + "_zawart] as dzz on dz.ddout_id=dzz.ddout_id\r\n" +
                                     @"inner join [kontrahenci] as k on dz.konh_id=k.konh_id
                                       where k.[konh_naz_skrot] = '{0}' 
                                       and dzz.prod_id=p.prod_id  
