@@ -19,6 +19,7 @@ namespace solmevel
         public String mk_Dodaj_zam_pozycje(String user, String g, String idurzadzenia, String zamid, String prod_skrot, String ilosc, String opis, String sklep_skrot, String odbiorca,String trybppd,String kurs)
         {
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje")) { return "mk_Dodaj_zam_pozycje-Błąd(1):"; }
+            if (kurs != null && !kurs.All(char.IsLetterOrDigit)) { return "mk_Dodaj_zam_pozycje-Błąd(1):"; }
             if (pb1.NIP.Equals("9441860268") || pb1.NIP.Equals("9442182089"))
             {
                 String sql20 =
@@ -434,8 +435,7 @@ namespace solmevel
                 String ok = pb1.WykonajIIN_pusta(user, g, idurzadzenia, insertSQL1);
                 if (ok.Equals("wykonano"))
                 {
-                    String sql12 = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc",
-                                NazwaTablicy(Tablica));
+                    String sql12 = sql11 + " order by DDOUT_ID desc";
                     string[] vardata2 =
                     {
                         "DDOUT_ID"
@@ -584,8 +584,7 @@ namespace solmevel
 
                 if (ok.Equals("wykonano"))
                 {
-                    String sql12 = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc",
-                                NazwaTablicy(Tablica));
+                    String sql12 = sql15 + " order by DDOUT_ID desc";
                     string[] vardata2 =
                     {
                         "DDOUT_ID"
