@@ -500,7 +500,7 @@ namespace solmevel
 
             //pobranie loginu kontrahenta
 
-            string pola2 = String.Format(@"Select top 1 USER_ID FROM [UZYTKOWNICY] where nazwisko_uzytkownika='" +
+            string pola2 = (@"Select top 1 USER_ID FROM [UZYTKOWNICY] where nazwisko_uzytkownika='" +
                 zmr.ReplaceAmrykany(Login) + "' and haslo='" + zmr.ReplaceAmrykany(Password) + "' ");
 
             try
