@@ -152,6 +152,7 @@ namespace solmevel
             try
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia)) { return "Błąd"; }
+                if (!A_BezpiecznaNazwa(kierowca)) { return "Błąd"; }
 
                 DirectoryInfo dir = new DirectoryInfo(sciezka); // Wczytuję rozmiar i zawartosc katalogu
                 IEnumerable<FileInfo> fileList = dir.GetFiles("*.*", SearchOption.AllDirectories);
@@ -186,6 +187,7 @@ namespace solmevel
             try
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia)) { return "Błąd"; }
+                if (!A_BezpiecznaNazwa(kierowca)) { return "Błąd"; }
 
                 DirectoryInfo dir = new DirectoryInfo(sciezka); // Wczytuję rozmiar i zawartosc katalogu
                 IEnumerable<FileInfo> fileList = dir.GetFiles("*.*", SearchOption.AllDirectories);
@@ -393,15 +395,17 @@ namespace solmevel
         [WebMethod]
         public string A_SMSToCustomerPOCKET(string user, string g, string idurzadzenia, string kierowca, out string numberOfLetters)
         {
-            string sql = string.Format("Select KS.OPIS,KS.DATA,KS.DOKOGO from KONTRAHENCI_SPRAWY KS\r\n                inner join KONTRAHENCI K on K.KONH_ID = KS.KONH_ID\r\n                where DOKOGO != '{0}' and(data_odczytu is null  or data_odczytu = '') and\r\n                K.KONH_NAZWA = '{0}' ", zmr.ReplaceAmrykany(kierowca));
             numberOfLetters = "";
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia)) { return "Błąd"; }
+            string ostatni = pb1.SQL_Select(user, g, idurzadzenia, string.Format("Select isnull(max(KS.id_sprawy),0) as ostatni from KONTRAHENCI_SPRAWY KS inner join KONTRAHENCI K on K.KONH_ID = KS.KONH_ID where DOKOGO != '{0}' and K.KONH_NAZWA = '{0}'", zmr.ReplaceAmrykany(kierowca)), new string[] { "ostatni" })[0];
+            if (ostatni.Equals("Błąd")) { return ostatni; }
+            string sql = string.Format("Select KS.OPIS,KS.DATA,KS.DOKOGO from KONTRAHENCI_SPRAWY KS\r\n                inner join KONTRAHENCI K on K.KONH_ID = KS.KONH_ID\r\n                where DOKOGO != '{0}' and(data_odczytu is null  or data_odczytu = '') and\r\n                K.KONH_NAZWA = '{0}' and KS.id_sprawy<={1} ", zmr.ReplaceAmrykany(kierowca), ostatni);
             string[] kolumny = new string[] { "Data", "OPIS", "DOKOGO" };
             string sendDateToSender = A_TakeDate(user, g, idurzadzenia, sql, out numberOfLetters, kolumny);
 
 
             if (sendDateToSender.Equals("Błąd")) { return sendDateToSender; }
-            sql = string.Format("Update KONTRAHENCI_SPRAWY set data_odczytu=getdate() \r\n                                        Where DOKOGO != '{1}' and KONH_ID = (Select KONH_ID from KONTRAHENCI\r\n                                        WHERE KONH_NAZWA = '{1}')", "", zmr.ReplaceAmrykany(kierowca));
+            sql = string.Format("Update KONTRAHENCI_SPRAWY set data_odczytu=getdate() \r\n                                        Where DOKOGO != '{1}' and KONH_ID = (Select KONH_ID from KONTRAHENCI\r\n                                        WHERE KONH_NAZWA = '{1}') and id_sprawy<={2}", "", zmr.ReplaceAmrykany(kierowca), ostatni);
             pb1.WykonajUPD(user, g, idurzadzenia, sql);
 
             return sendDateToSender;
@@ -483,6 +487,7 @@ namespace solmevel
         public string AP_NoweDanePOCKET(string user, string g, string idurzadzenia, string znacznik, string kierowca)
         {
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia)) { return "Błąd"; }
+            if (!A_BezpiecznaNazwa(kierowca)) { return "Błąd"; }
 
             string dataFromServer = "";
             string[] resultArray = new string[3] { "brak", "brak", "brak" };
