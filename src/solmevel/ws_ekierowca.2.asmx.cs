@@ -477,6 +477,7 @@ namespace solmevel
                         return "Wyposazenie_Dodaj-Błąd:" + es.ToString();
                     }
                 }
+                else { return "Wyposazenie_Dodaj-Błąd:"; }
 
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wyposazenie_Pobierz_wg_id:2:id:" + ID);
 
@@ -503,7 +504,7 @@ namespace solmevel
                 );
                 
 
-                pb1.WykonajIIN(user, g, idurzadzenia, cmdstr);
+                if (!pb1.WykonajIIN(user, g, idurzadzenia, cmdstr).Equals("wykonano")) { return "Wyposazenie_Dodaj-Błąd:"; }
             }
            else
             {
