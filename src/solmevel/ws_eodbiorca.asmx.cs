@@ -233,7 +233,7 @@ namespace solmevel
 
                 string sql = string.Format(@"update t set 
                     [status_id]=0,data_potwierdzenia_przez_sklep=getdate()
-                    from dok_zam as t where zam_id={0} and [status_id]=1", zmr.ReplaceAmrykany(zamid));
+                    from dok_zam as t where zam_id={0} and [status_id]=1", long.Parse(zamid));
 
 
                 string wynik = pb1.WykonajUPD(user, g, idurzadzenia, sql);
@@ -266,12 +266,12 @@ namespace solmevel
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Potw_Dost_zmienStatus:ZwrotId:" + ZwrotId);
                 string sql = string.Format(@"update t set 
                     data_potwierdzenia_przez_sklep=getdate()
-                    from {1} as t where ddout_id={0} and data_potwierdzenia_przez_sklep is null", zmr.ReplaceAmrykany(DostId), dokdok);
+                    from {1} as t where ddout_id={0} and data_potwierdzenia_przez_sklep is null", zmr.varlong(DostId), dokdok);
 
                 string wynik = pb1.WykonajUPD(user, g, idurzadzenia, sql);
                 sql = string.Format(@"update t set 
                     status_id=0,data_potwierdzenia_przez_sklep=getdate()
-                    from {1} as t where ddout_id={0} and status_id=1", zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(dokzwr));
+                    from {1} as t where ddout_id={0} and status_id=1", zmr.varlong(ZwrotId), zmr.ReplaceAmrykany(dokzwr));
 
                 wynik = pb1.WykonajUPD(user, g, idurzadzenia, sql);
 
@@ -312,12 +312,12 @@ namespace solmevel
                         p.prod_id
                         ,p.prod_naz_skrot
                         ,p.prod_nazwa_id
-                        ,isnull((select round((dzz.zddout_ilosc),3) from " + dokzwr + @"_zawart as dzz inner join " + dokzwr + @" as dz on dzz.ddout_id=dz.ddout_id 
+                        ,isnull((select round(sum(dzz.zddout_ilosc),3) from " + dokzwr + @"_zawart as dzz inner join " + dokzwr + @" as dz on dzz.ddout_id=dz.ddout_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}'),0) and {1}
                                         {2}
                                 ),0)
-                        +isnull((select round((dzz.ilosc2),3) from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
+                        +isnull((select round(sum(dzz.ilosc2),3) from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
                                     where dzz.prod_id=p.prod_id 
                                         and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}'),0) and {3}
                                         {2}
@@ -509,7 +509,7 @@ namespace solmevel
                 ,0
                 from dok_zam_zawart as dz
                 where 
-                    dz.zam_id = {0} ", zmr.ReplaceAmrykany(zamid), zmr.ReplaceAmrykany(sklep_skrot), zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays(dzn), "0"),zmr.ReplaceAmrykany(grupaPr));
+                    dz.zam_id = {0} ", long.Parse(zamid), zmr.ReplaceAmrykany(sklep_skrot), zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays(dzn), "0"),zmr.ReplaceAmrykany(grupaPr));
                 pb1.WykonajIIN(user, g, idurzadzenia, sql);
 
                 return "mk_zapisz_do_szablonu:OK";
