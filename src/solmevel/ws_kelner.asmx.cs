@@ -886,7 +886,7 @@ namespace solmevel
                 string prodsql = String.Format(@"
                         select top 1 prod_id 
                         from PRODUKTY_KODY_KAS 
-                        where PRODUKTY_KODY_KAS.Nr_w_kasie={0} 
+                        where PRODUKTY_KODY_KAS.Nr_w_kasie='{0}' 
                         and PRODUKTY_KODY_KAS.NR_KODU=0", zmr.ReplaceAmrykany(prod_plu));
                 string[] kol2 = { "prod_id" };
                 string[] retSelectArr1 = pb1.SQL_Select(user, g, idurzadzenia, prodsql, kol2);
@@ -977,7 +977,7 @@ namespace solmevel
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "GetCenaB_plu")) { return "Błąd"; }
 
             string prod_id = "-1";
-            string prodsql = String.Format(@"Select top 1 prod_id from produkty where prod_id=isnull((select top 1 PRODUKTY_KODY_KAS.prod_id from PRODUKTY_KODY_KAS where PRODUKTY_KODY_KAS.Nr_w_kasie=" + zmr.ReplaceAmrykany(prod_plu) + " and PRODUKTY_KODY_KAS.NR_KODU=0),-1)", "");
+            string prodsql = String.Format(@"Select top 1 prod_id from produkty where prod_id=isnull((select top 1 PRODUKTY_KODY_KAS.prod_id from PRODUKTY_KODY_KAS where PRODUKTY_KODY_KAS.Nr_w_kasie='" + zmr.ReplaceAmrykany(prod_plu) + "' and PRODUKTY_KODY_KAS.NR_KODU=0),-1)", "");
             try
             {
 
@@ -1005,7 +1005,7 @@ namespace solmevel
             {
                 idk = ID_KASY_Z_S_WAGI(user, g, idurzadzenia);
             }
-            string sqlk = String.Format(@"Select top 1 lcen_nazwa_id from kontrahenci where konh_id={0}", zmr.ReplaceAmrykany(idk));
+            string sqlk = String.Format(@"Select top 1 lcen_nazwa_id from kontrahenci where konh_id='{0}'", zmr.ReplaceAmrykany(idk));
             try
             {
                 string[] kol = { "lcen_nazwa_id" };
@@ -1111,7 +1111,7 @@ namespace solmevel
                 string konhid = ID_KASY_Z_S_WAGI(user, g, idurzadzenia);
                 string sklepid = ID_SKLEPU(user, g, idurzadzenia, konhid);
                 pb1.dologuIU(user, g, idurzadzenia, "DODAJ_DOK_PAR2");
-                if (sklepid.Equals("Błąd"))
+                if (sklepid.Equals("Błąd") || sklepid.Equals("0"))
                 {
                     return "Błąd";
                 }
@@ -1170,7 +1170,7 @@ namespace solmevel
             if (mich2) { idurzadzenia = "11"; }
 
             string kasaKontraID = "";
-            string sqlk1 = string.Format(@"Select top 1 konh_id from s_wagi where IDwagi=" + zmr.ReplaceAmrykany(idurzadzenia) ?? "");
+            string sqlk1 = string.Format(@"Select top 1 konh_id from s_wagi where IDwagi='" + zmr.ReplaceAmrykany(idurzadzenia) + "'" ?? "");
             try
             {
                 string[] kol = { "konh_id" };
