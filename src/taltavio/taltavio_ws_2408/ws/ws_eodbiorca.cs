@@ -387,7 +387,7 @@ namespace solmevel
                                         ,{1}
                                         ,{1}
                                         ,{1}
-                                        )", zam, zmr.ReplaceAmrykany(kier));
+                                        )", zam, zmr.varlong(kier));
                         wynikQuery4 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, query4);
                         if (zam.Equals(""))
                         {
