@@ -382,7 +382,7 @@ namespace solmevel
                                         ,{1}
                                         )"
                             , dp[0]
-                            , zmr.ReplaceAmrykany(iksz));
+                            , zmr.varlong(iksz));
                         pb1.WykonajIIN_pusta(user, g, idurzadzenia, zdmpx);
                         return dp[0];
                     }
