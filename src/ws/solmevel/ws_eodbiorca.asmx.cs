@@ -109,13 +109,13 @@ namespace solmevel
                     p.prod_nazwa_id
                     from produkty as p where 1=1
                         and prod_on <> 0 and Czymusibycwprowadzone <> 0
-                        and (select sum(dzz.ilosc1) from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
+                        and isnull((select sum(dzz.ilosc1) from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
                                 where dzz.prod_id=p.prod_id 
                                     and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}'),0)
                                     and {1}
                                     {4}
 									and (select top 1 1 from dok_zam_komentarze as dzk where dzk.zam_id=dzz.zam_id and dzk.prod_id=dzz.prod_id and dzk.id_poz=dzz.id_poz and dzk.wyjazd=dzz.wyjazd and OdbiorcaStr1<>'') is null
-                        ) =0
+                        ),0) =0
                      and {11}=0"
                     , (zmr.ReplaceAmrykany(sklep_skrot)), (zmr.Dat(user, g, idurzadzenia, d1.Date, "Dz.DATA", (d1.Date))), "", "", SW, "", "", "", "", "", "", zmi.CzyProdukujemyStrSW(user, g, idurzadzenia, d1.Date, "p"));
              
