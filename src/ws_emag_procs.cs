@@ -698,12 +698,12 @@ namespace solmevel
                 {
                     if (!kurs.Equals(""))
                     {
-                        sql = sql + "," + zmr.ReplaceAmrykany(kurs);
+                        sql = sql + ",'" + zmr.ReplaceAmrykany(kurs) + "'";
                     }
                 }
                 if (!zamid.Equals(""))
                 {
-                    sql = sql + "," + zmr.ReplaceAmrykany(zamid);
+                    sql = sql + ",'" + zmr.ReplaceAmrykany(zamid) + "'";
                 }
                 sql = sql + ")";
 
