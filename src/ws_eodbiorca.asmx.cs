@@ -333,9 +333,9 @@ namespace solmevel
                 {
                     //update wgl id_poz
                     string komenda33 = "";
-                    komenda33 = string.Format(@"update t set ilosc_stanfaktyczny={1} 
-                        from {0}_ZAWART as t 
-                        where ddout_id={2} and id_poz={3}", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")), zmr.ReplaceAmrykany(ZwrotId),max_id_poz);
+                    komenda33 = string.Format(@"update t set ilosc_stanfaktyczny='{1}' 
+                        from [{0}_ZAWART] as t 
+                        where ddout_id='{2}' and id_poz={3}", zmr.ReplaceAmrykany(Tablica).Replace("]", "]]"), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")), zmr.ReplaceAmrykany(ZwrotId),max_id_poz);
                     val = pb1.WykonajUPD_pusta(user, g, idurzadzenia, komenda33);
                 }
                 if (val.Equals("wykonano"))
