@@ -1475,7 +1475,7 @@ CREATE TABLE dok_rei_zawart (
 );
 CREATE TABLE dok_rud (
   ddout_id int identity(1,1) primary key,
-  data_utworzenia datetime,
+  data_utworzenia datetime default getdate(),
   ddout_data_wyst datetime,
   FAKOUT_WYST nvarchar(255),
   konh_id int,
@@ -1533,7 +1533,7 @@ CREATE TABLE dok_rud_zawart (
   ddout_id int,
   id_RUD int,
   kwota decimal(19,4),
-  zdata_operacji datetime,
+  zdata_operacji datetime default getdate(),
   CENAMAG decimal(19,4),
   id_poz int,
   ilosc_na_magazyn decimal(19,4),
