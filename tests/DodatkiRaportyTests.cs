@@ -12,30 +12,35 @@ namespace solmevel.tests
         const string G = Baza.G;
         const string SK = "DOD-SKL";
 
-        /// A product of group DODGR delivered (10) and returned (3, 1 short) today, one receipt of 123 with 2 lines, a second shop of PH-DOD with none; answers today as MM/DD/YYYY.
+        /// A product of group DODGR delivered (10) and returned (3, 1 short) today, one delivered (5) and returned (7, 5 short), one receipt of 123 with 2 lines, a second shop of PH-DOD with none; answers today as MM/DD/YYYY.
         static string Raporty()
         {
             var konh = Sklep();
             string doc(string t) => "insert into " + t + "_zawart(ddout_id,{0}) select max(ddout_id),{1} from " + t + " where konh_id=" + konh;
             const string P = "(select prod_id from produkty where prod_naz_skrot='DOD-P')";
-            Baza.Wykonaj("delete from produkty where prod_naz_skrot='DOD-P'", "update kontrahenci set przedstawiciel='PH-DOD' where konh_naz_skrot='DOD-INNY'",
+            const string B = "(select prod_id from produkty where prod_naz_skrot='DOD-B')";
+            Baza.Wykonaj("delete from produkty where prod_naz_skrot in ('DOD-P','DOD-B')", "update kontrahenci set przedstawiciel='PH-DOD' where konh_naz_skrot='DOD-INNY'",
                 "insert into produkty(prod_naz_skrot,prod_nazwa_id,grupa7,prod_on,act_sale) values('DOD-P','DOD produkt','DODGR',1,1)",
+                "insert into produkty(prod_naz_skrot,prod_nazwa_id,grupa7,prod_on,act_sale) values('DOD-B','DOD brak','DODGR',1,1)",
                 "insert into dok_dd(konh_id,ddout_data_wyst) values(" + konh + ",getdate())",
                 string.Format(doc("dok_dd"), "prod_id,zddout_ilosc,zddout_ilosc_braki", P + ",10,0"),
+                string.Format(doc("dok_dd"), "prod_id,zddout_ilosc,zddout_ilosc_braki", B + ",5,0"),
                 "insert into dok_dz(konh_id,ddout_data_wyst) values(" + konh + ",getdate())",
                 string.Format(doc("dok_dz"), "prod_id,zddout_ilosc,zddout_ilosc_braki", P + ",3,1"),
+                string.Format(doc("dok_dz"), "prod_id,zddout_ilosc,zddout_ilosc_braki", B + ",7,5"),
                 "insert into dok_par(konh_id,id_sklepu,ddout_data_wyst,ddout_wart_n,ddout_wart_vat) values(" + konh + "," + konh + ",getdate(),100,23)",
                 string.Format(doc("dok_par"), "zdata_operacji", "getdate()"),
                 string.Format(doc("dok_par"), "zdata_operacji", "getdate()"));
             return DateTime.Today.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
         }
 
-        /// Delivered less returned short (9) and returned (2) for the product.
+        /// Delivered less returned short (9) and returned (2) for the product; 0 delivered for the one whose delivery is all short.
         static void AZSiZ(string odp)
         {
             var w = Wiersz(odp, "DOD produkt");
             Assert.Equal(9m, Liczba(w[1]));
             Assert.Equal(2m, Liczba(w[2]));
+            Assert.Equal(0m, Liczba(Wiersz(odp, "DOD brak")[1]));
         }
 
         /// Sales 123, 2 receipt lines, basket 61.5 for the shop; basket 0 for the shop with no receipts.

@@ -44,7 +44,7 @@ namespace solmevel.tests
         [Fact] public void Notatki_eodbiorcy() { var s = new ws_eodbiorcy(); Notatki((a, b, c) => s.Notatki_Dodaj("u", G, "1", a, b, c), a => s.Notatki_Pobierz_liste("u", G, "1", a), a => s.Notatki_Ustaw_wykoana("u", G, "1", a)); }
         [Fact] public void Notatki_ekierowca() { var s = new ws_ekierowca(); Notatki((a, b, c) => s.Notatki_Dodaj("u", G, "1", a, b, c), a => s.Notatki_Pobierz_liste("u", G, "1", a), a => s.Notatki_Ustaw_wykoana("u", G, "1", a)); }
 
-        // 2. Equipment: an item added shows in the shop's list and by id; an edit (OpisZdaniaPrzeniesienia) reads back.
+        // 2. Equipment: an item added shows in the shop's list and by id; an edit (OpisZdaniaPrzeniesienia) reads back, a rename with no other field too.
         static void Wyposazenie(Func<string, string, string, string, string> dodaj, Func<string, string> lista, Func<string, string> wgId)
         {
             var konh = Sklep();
@@ -58,6 +58,8 @@ namespace solmevel.tests
             var k = wgId(id).Split('#');
             Assert.Equal("DOD lada 2", k[1]);
             Assert.Equal("do magazynu", k[13]);
+            Assert.Equal("Wyposazenie_Dodaj -OK:", dodaj(id, "DOD lada 3", "mroźnicza", ""));
+            Assert.Equal("DOD lada 3", wgId(id).Split('#')[1]);
         }
 
         [Fact] public void Wyposazenie_esklep() { var s = new ws_esklep(); Wyposazenie((a, b, c, d) => s.Wyposazenie_Dodaj("u", G, "1", SK, a, b, c, d), a => s.Wyposazenie_Pobierz_liste("u", G, "1", a), a => s.Wyposazenie_Pobierz_wg_id("u", G, "1", a)); }

@@ -40,6 +40,13 @@ namespace solmevel.tests
             return w.Split('#');
         }
 
+        /// A second return of shop k today with 2 of product p.
+        internal static void DrugiZwrot(string k, string p)
+        {
+            Baza.Wykonaj("insert into dok_dz(konh_id,ddout_data_wyst) values(" + k + ",getdate())",
+                "insert into dok_dz_zawart(ddout_id,prod_id,zddout_ilosc) select max(ddout_id)," + p + ",2 from dok_dz where konh_id=" + k);
+        }
+
         internal static decimal L(string s)
         {
             return decimal.Parse(s.Replace(',', '.'), CultureInfo.InvariantCulture);
@@ -59,8 +66,9 @@ namespace solmevel.tests
             var lista = s.mk_Zwroty_Lista_pozycje(U, G, I, "EZW", "", "0", "", "dok_dd", "dok_dz", ZWR);
             Assert.Equal(5m, L(Wiersz(lista, k[1])[2]));
             Assert.Equal(3m, L(Wiersz(lista, k[2])[2]));
+            DrugiZwrot(k[0], k[1]);
             var lista2 = s.mk_Zwroty_Lista_pozycje2(U, G, I, "EZW", "", "dok_dz");
-            Assert.Equal(5m, L(Wiersz(lista2, k[1])[3]));
+            Assert.Equal(7m, L(Wiersz(lista2, k[1])[3]));
         }
 
         [Fact]
@@ -109,6 +117,9 @@ namespace solmevel.tests
             Assert.Equal("mk_Dodaj_dost_pozycje:" + nowa, s.mk_Dodaj_dost_pozycje(U, G, I, "dok_dd", nowa, "EDSP2", "6"));
             Assert.Equal("mk_Dodaj_dost_pozycje:" + nowa, s.mk_Dodaj_dost_pozycje(U, G, I, "dok_dd", nowa, "EDSP2", "7"));
             Assert.Equal(7m, L(Wiersz(s.mk_dost_Lista_pozycje(U, G, I, "EDS", "", "0", "", nowa, "dok_dd", "dok_dz"), k[2])[2]));
+            var bn = s.mk_Dodaj_zwr(U, G, I, "dok_dz", "EDS", "0", "", "", nowa, "BRAKI W DOSTAWIE");
+            s.mk_Dodaj_zwr_pozycje(U, G, I, "dok_dd", "dok_dz", bn, "EDSP2", "2", "", "BRAKI W DOSTAWIE");
+            Assert.Equal(2m, L(Wiersz(s.mk_dost_Lista_pozycje(U, G, I, "EDS", "", "0", "", nowa, "dok_dd", "dok_dz"), k[2])[6]));
         }
 
         [Fact]
@@ -158,11 +169,14 @@ namespace solmevel.tests
             var id = s.mk_Dodaj_RUD(U, G, I, "ERU");
             Assert.Equal(id, s.mk_Dodaj_RUD(U, G, I, "ERU"));
             Assert.Equal("mk_Dodaj_RUD_pozycje:" + id, s.mk_Dodaj_RUD_pozycje(U, G, I, id, "901", "12,5"));
-            Assert.Equal("mk_Dodaj_RUD_pozycje:" + id, s.mk_Dodaj_RUD_pozycje(U, G, I, id, "902", "7"));
             Assert.Equal("mk_Dodaj_RUD_pozycje:" + id, s.mk_Dodaj_RUD_pozycje(U, G, I, id, "901", "13"));
+            Baza.Wykonaj("update dok_rud set data_utworzenia=dateadd(hour,-2,getdate()) where ddout_id=" + id, "update dok_rud_zawart set zdata_operacji=dateadd(hour,-2,getdate()) where ddout_id=" + id);
+            Assert.Equal("mk_Dodaj_RUD_pozycje:" + id, s.mk_Dodaj_RUD_pozycje(U, G, I, id, "902", "7"));
             var lista = s.mk_RUD_lista(U, G, I, "ERU", "");
             Assert.Equal(13m, L(Wiersz(lista, id + "#901")[3]));
             Assert.Equal(7m, L(Wiersz(lista, id + "#902")[3]));
+            Assert.Equal("", Wiersz(lista, id + "#901")[5]);
+            Assert.Equal("Upłynął czas na modyfikację", Wiersz(lista, id + "#902")[5]);
         }
         [Fact]
         public void EodbiorcaZwrotyDokumentLinieLista()
@@ -178,7 +192,8 @@ namespace solmevel.tests
             var lista = s.mk_Zwroty_Lista_pozycje(U, G, I, "OZW", "", "0", "");
             Assert.Equal(5m, L(Wiersz(lista, k[1])[2]));
             Assert.Equal(3m, L(Wiersz(lista, k[2])[2]));
-            Assert.Equal(5m, L(Wiersz(s.mk_Zwroty_Lista_pozycje2(U, G, I, "OZW", ""), k[1])[3]));
+            DrugiZwrot(k[0], k[1]);
+            Assert.Equal(7m, L(Wiersz(s.mk_Zwroty_Lista_pozycje2(U, G, I, "OZW", ""), k[1])[3]));
         }
 
         [Fact]
@@ -240,7 +255,12 @@ namespace solmevel.tests
             Assert.Equal(id, s.mk_Dodaj_RUD(U, G, I, "ORU"));
             Assert.Equal("mk_Dodaj_RUD_pozycje:" + id, s.mk_Dodaj_RUD_pozycje(U, G, I, id, "901", "12,5"));
             Assert.Equal("mk_Dodaj_RUD_pozycje:" + id, s.mk_Dodaj_RUD_pozycje(U, G, I, id, "901", "13"));
-            Assert.Equal(13m, L(Wiersz(s.mk_RUD_lista(U, G, I, "ORU", ""), id + "#901")[3]));
+            Baza.Wykonaj("update dok_rud set data_utworzenia=dateadd(hour,-2,getdate()) where ddout_id=" + id, "update dok_rud_zawart set zdata_operacji=dateadd(hour,-2,getdate()) where ddout_id=" + id);
+            Assert.Equal("mk_Dodaj_RUD_pozycje:" + id, s.mk_Dodaj_RUD_pozycje(U, G, I, id, "902", "7"));
+            var lista = s.mk_RUD_lista(U, G, I, "ORU", "");
+            Assert.Equal(13m, L(Wiersz(lista, id + "#901")[3]));
+            Assert.Equal("", Wiersz(lista, id + "#901")[5]);
+            Assert.Equal("Upłynął czas na modyfikację", Wiersz(lista, id + "#902")[5]);
         }
     }
 }

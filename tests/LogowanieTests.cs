@@ -57,6 +57,7 @@ namespace solmevel.tests
             var s = new ws_esklep();
             Sklep(() => s.SYS_ListaUserow(U, G, "1", "1", "SKLEP1"), (u, h) => s.SYS_CzyLogowanieOk(u, G, "1", "SKLEP1", "1", h), u => s.SYS_Wyloguj(u, G, "1", "SKLEP1"));
             Assert.Equal("2", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
+            Assert.Equal("!pusta!", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "{tajne}"));
             Assert.Equal("KS", s.SYS_katoteka_kontrahenta(U, G, "1", "SKLEP1"));
         }
 
@@ -66,6 +67,7 @@ namespace solmevel.tests
             var s = new ws_eodbiorca();
             Sklep(() => s.SYS_ListaUserow(U, G, "1", "1", "SKLEP1"), (u, h) => s.SYS_CzyLogowanieOk(u, G, "1", "SKLEP1", "1", h), u => s.SYS_Wyloguj(u, G, "1", "SKLEP1"));
             Assert.Equal("2", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
+            Assert.Equal("!pusta!", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "{tajne}"));
         }
 
         [Fact]
@@ -75,6 +77,7 @@ namespace solmevel.tests
             Sesja("ActESklepy", h => s.SYS_CzyLogowanieOk(U, G, "1", "1", h), g => s.SYS_Wyloguj(U, g, "1"));
             Assert.Equal("Jan", s.SYS_ListaUserow(U, G, "1", "1", ""));
             Assert.Equal("2", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
+            Assert.Equal("", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "{tajne}"));
         }
 
         [Fact]
@@ -84,6 +87,7 @@ namespace solmevel.tests
             Sesja("ActEOdbiorcy", h => s.SYS_CzyLogowanieOk(U, G, "1", "1", h), g => s.SYS_Wyloguj(U, g, "1"));
             Assert.Equal("Jan", s.SYS_ListaUserow(U, G, "1", "1", ""));
             Assert.Equal("2", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
+            Assert.Equal("", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "{tajne}"));
         }
 
         [Fact]
@@ -94,6 +98,7 @@ namespace solmevel.tests
             Assert.Equal("Jan", s.ListaUserow(U, G, "1", "1", ""));
             Assert.Equal("Ewa#Jan", s.SYS_ListaUserow(U, G, "1", "1", ""));
             Assert.Equal("2", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "tajne"));
+            Assert.Equal("", s.SYS_Zaloguj(U, G, "1", "1", "Jan", "{tajne}"));
         }
 
         [Fact]

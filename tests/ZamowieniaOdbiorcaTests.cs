@@ -37,8 +37,11 @@ namespace solmevel.tests
         {
             Zaladuj();
             var s = new ws_eodbiorca();
+            Assert.Equal("Chleb#!@$!", s.mk_czy_sa_musibycwprowadzone(U, G, I, "ZS1", ""));
+            Baza.Wykonaj("delete from kontrahenci_kierowcy where konh_id=9602");
             var inny = s.mk_Dodaj_zam(U, G, I, "ZS2", "", "", "1", "0");
             var id = s.mk_Dodaj_zam(U, G, I, "ZS1", "", "", "1", "0");
+            Kierowcy(inny, id);
             Assert.NotEqual(inny, id);
             Assert.Equal(id, s.mk_Dodaj_zam(U, G, I, "ZS1", "", "", "1", "0"));
             Assert.Equal(id, s.jest_zam(U, G, I, "ZS1", "", "", "1", "0"));
@@ -52,6 +55,8 @@ namespace solmevel.tests
             Baza.Wykonaj("insert into kontrahenci_parametry(konh_id,otwarty_tyd_do,otwarty_sob_do,otwarty_nie_do) values(9601,'23:59','23:59','23:59')",
                 "insert into setup(nazwa,wartosc,user_id) values('psp987','0',0)");
             Assert.Equal("zamówienie można wprowadzać od godziny:23:59", s.mk_czy_moge_wpr_zam(U, G, I, "ZS1", "", ""));
+            Baza.Wykonaj("update kontrahenci_parametry set otwarty_nie_do='00:00' where konh_id=9601");
+            Assert.Equal("ok", s.mk_czy_moge_wpr_zam(U, G, I, "ZS1", "", Dzien((7 - (int)System.DateTime.Today.DayOfWeek) % 7, "yyyy/MM/dd")));
         }
 
         [Fact]
@@ -116,8 +121,10 @@ namespace solmevel.tests
         {
             Zaladuj();
             var s = new ws_eodbiorcy();
+            Baza.Wykonaj("delete from kontrahenci_kierowcy where konh_id=9602");
             var inny = s.mk_Dodaj_zam(U, G, I, "ZS2", "", "", "1", "0");
             var id = s.mk_Dodaj_zam(U, G, I, "ZS1", "", "", "1", "0");
+            Kierowcy(inny, id);
             Assert.NotEqual(inny, id);
             Assert.Equal(id, s.mk_Dodaj_zam(U, G, I, "ZS1", "", "", "1", "0"));
             Assert.Equal(id, s.jest_zam(U, G, I, "ZS1", "", "", "1", "0"));
@@ -176,8 +183,10 @@ namespace solmevel.tests
         {
             Zaladuj();
             var s = new ws_ekierowca();
+            Baza.Wykonaj("delete from kontrahenci_kierowcy where konh_id=9602");
             var inny = s.mk_Dodaj_zam(U, G, I, "ZS2", "", "", "1", "0");
             var id = s.mk_Dodaj_zam(U, G, I, "ZS1", "", "", "1", "0");
+            Kierowcy(inny, id);
             Assert.NotEqual(inny, id);
             Assert.Equal(id, s.mk_Dodaj_zam(U, G, I, "ZS1", "", "", "1", "0"));
             Assert.Equal(id, s.jest_zam(U, G, I, "ZS1", "", "", "1", "0"));

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using Xunit;
 
 namespace solmevel.tests
@@ -10,6 +11,13 @@ namespace solmevel.tests
         const string U = "u", G = Baza.G, I = "1";
 
         internal static string Dzien(int d, string f) { return DateTime.Today.AddDays(d).ToString(f, CultureInfo.InvariantCulture); }
+
+        /// The driver row of a new order: 0 for a shop with no driver, the shop's driver (9603) otherwise.
+        internal static void Kierowcy(string bez, string z)
+        {
+            Assert.Equal("0", Baza.Wartosc("select kier_id1 from dok_zam_kierowcy where zam_id=" + bez));
+            Assert.Equal("9603", Baza.Wartosc("select kier_id1 from dok_zam_kierowcy where zam_id=" + z));
+        }
 
         /// Shops ZS1 and ZS2 (driver ZK1), products ZP1 and ZP2 (package of 6), both priced for the shops; no orders.
         internal static void Zaladuj()
@@ -71,8 +79,11 @@ namespace solmevel.tests
         {
             Zaladuj();
             var s = new ws_esklep();
+            Assert.Equal("Chleb#!@$!", s.mk_czy_sa_musibycwprowadzone(U, G, I, "ZS1", ""));
+            Baza.Wykonaj("delete from kontrahenci_kierowcy where konh_id=9602");
             var inny = s.mk_Dodaj_zam(U, G, I, "ZS2", "", "", "1", "", "imp");
             var id = s.mk_Dodaj_zam(U, G, I, "ZS1", "", "", "1", "", "imp");
+            Kierowcy(inny, id);
             Assert.NotEqual(inny, id);
             Assert.Equal(id, s.mk_Dodaj_zam(U, G, I, "ZS1", "", "", "1", "", "imp"));
             Assert.Equal(id, s.jest_zam(U, G, I, "ZS1", "", "", "1", "", "imp"));
@@ -120,6 +131,8 @@ namespace solmevel.tests
             Assert.Equal("2", Baza.Wartosc("select count(*) from dok_zam_zawart where zam_id=" + kopia));
             Assert.Equal("mk_zeruj_zamowienie:OK", s.mk_zeruj_zamowienie(U, G, I, id, "1"));
             Assert.Equal("0", Baza.Wartosc("select cast(sum(ilosc1) as int) from dok_zam_zawart where zam_id=" + id));
+            Baza.Wykonaj("update produkty_parametry set wielkoscopak=0.2 where prod_id=9612");
+            Assert.Equal("mk_Dodaj_zam_pozycje:" + id, s.mk_Dodaj_zam_pozycje_pid(U, G, I, id, "9612", "0.6", "", "ZS1", "", "", "1"));
         }
 
         [Fact]
@@ -135,6 +148,9 @@ namespace solmevel.tests
             Assert.Contains("9611#1#ZP1 Chleb#5.0000#", l);
             Assert.Contains("!@$!9612#2#ZP2 Bulka#12.0000#", l);
             Assert.Contains("9611#0#ZP1 Chleb#5.0000#", s.Zamowienia_Lista_pozycje_dta(U, G, I, "ZS1", dzien));
+            s.mk_Dodaj_zam_pozycje_pid_id_poz(U, G, I, id, "9611", "4", "", "ZS1", "", "", "2", "1");
+            var dta = s.Zamowienia_Lista_pozycje_dta(U, G, I, "ZS1", dzien);
+            Assert.Equal(new[] { 4m, 0m }, new[] { "9611", "9612" }.Select(p => DokumentyTests.L(DokumentyTests.Wiersz(dta, p)[4])));
             var t = s.mk_Zamowienia_Lista(U, G, I, "ZK1", "", "0", "0", "całość", "dok_dz");
             Assert.Contains("S1#Sklep Jeden#9601#ZAM##ZS1##" + id + "#1#", t);
             Assert.Contains("S2#Sklep Dwa#9602###ZS2##0#1#", t);
@@ -168,6 +184,7 @@ namespace solmevel.tests
             var s = new ws_esklepy();
             var id = Zamow(s);
             Assert.Contains("9611#ZP1#5.0000#", s.mk_Zamowienia_Lista_pozycje(U, G, I, "ZS1", "", "0", "całość", "", "1"));
+            Assert.Contains("9611#ZP1#5.0000#", s.mk_Zamowienia_Lista_pozycje("d'Arc", G, I, "ZS1", "", "0", "całość", "", "1"));
             var sw = s.mk_Dodaj_zam_sw(U, G, I, "ZS1", "", "", ZamowieniaSklepTests.Dzien(2, "yyyy-MM-dd"), "1");
             s.mk_Dodaj_zam_pozycje(U, G, I, sw, "ZP1", "3", "", "ZS1", "Jan", "", "1");
             Assert.Contains("9611#ZP1#", s.mk_Zamowienia_Lista_pozycje_SW(U, G, I, "ZS1", "", ZamowieniaSklepTests.Dzien(2, "yyyy-MM-dd"), ""));
@@ -182,8 +199,11 @@ namespace solmevel.tests
         {
             ZamowieniaSklepTests.Zaladuj();
             var s = new ws_esklepy();
+            Assert.Equal("Chleb#!@$!", s.mk_czy_sa_musibycwprowadzone(U, G, I, "ZS1", "", ZamowieniaSklepTests.Dzien(0, "yyyy-MM-dd")));
+            Baza.Wykonaj("delete from kontrahenci_kierowcy where konh_id=9602");
             var inny = s.mk_Dodaj_zam(U, G, I, "ZS2", "", "", "1", "0");
             var id = s.mk_Dodaj_zam(U, G, I, "ZS1", "", "", "1", "0");
+            ZamowieniaSklepTests.Kierowcy(inny, id);
             Assert.NotEqual(inny, id);
             Assert.Equal(id, s.mk_Dodaj_zam(U, G, I, "ZS1", "", "", "1", "0"));
             Assert.Equal(id, s.jest_zam(U, G, I, "ZS1", "", "", "1", "0"));
