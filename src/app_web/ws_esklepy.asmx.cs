@@ -33,9 +33,12 @@ namespace solmevel
             Ilosc = Ilosc.Replace(",", ".");
 
             if (pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje") == false) return "Błąd";
+            if (!Tablica.All(c => char.IsLetterOrDigit(c) || c == '_')) return "Błąd";
 
             try
             {
+                ZwrotId = long.Parse(ZwrotId).ToString();
+                Ilosc = decimal.Parse(Ilosc, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_inw_pozycje(DDOUT_ID):" + ZwrotId);
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_inw_pozycje(prod_naz_skrot):" + prod_skrot);
@@ -118,9 +121,12 @@ namespace solmevel
         {
             Ilosc = Ilosc.Replace(",", ".");
             if (pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_Dodaj_dost_pozycje") == false) return "Błąd";
+            if (!Tablica.All(c => char.IsLetterOrDigit(c) || c == '_')) return "Błąd";
 
             try
             {
+                ZwrotId = long.Parse(ZwrotId).ToString();
+                Ilosc = decimal.Parse(Ilosc, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_dost_pozycje(DDOUT_ID):" + ZwrotId);
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_dost_pozycje(prod_naz_skrot):" + prod_skrot);
@@ -212,7 +218,7 @@ namespace solmevel
 
                 var sj1 = "";
 
-                sj1 = $@"SELECT top 1 DDOUT_ID FROM {Tablica} as d 
+                sj1 = $@"SELECT top 1 DDOUT_ID FROM [{Tablica.Replace("]", "]]")}] as d 
                         where magazyn_id= isnull((select top 1 mag_id from s_magazyny where nazwa='{zmr.ReplaceAmrykany(Magazyn)}'),0) 
                         and   id_grprod = isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{zmr.ReplaceAmrykany(GrupaProd)}'), 0)
                         and   konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{zmr.ReplaceAmrykany(kon_naz_skrot)}'),0)
@@ -256,7 +262,7 @@ namespace solmevel
 
                 if (tekst_Poprawczy.Equals("wykonano"))
                 {
-                    var sk = $"SELECT top 1 DDOUT_ID FROM {Tablica} order by DDOUT_ID desc";
+                    var sk = sj1 + " order by DDOUT_ID desc";
                     var wk = new[] { "DDOUT_ID" };
                     var rk = pb1.SQL_Select(user, g, idurzadzenia, sk, wk);
 
@@ -294,6 +300,7 @@ namespace solmevel
             Ilosc = Ilosc.Replace(",", ".");
 
             if (pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_Dodaj_zwr_pozycje_") == false) return "Błąd";
+            if (!Tablica.All(c => char.IsLetterOrDigit(c) || c == '_')) return "Błąd";
 
             try
             {

@@ -21,7 +21,7 @@ namespace solmevel
                     return "Notatki_UStaw_wykoana-Błąd:";
 
 
-                string sql = string.Format(@"Update KONTRAHENCI_SPRAWY set StatusID=3,Data_Set_wykonano=getdate()  Where id_sprawy={0}", zmr.ReplaceAmrykany(id_sprawy));
+                string sql = string.Format(@"Update KONTRAHENCI_SPRAWY set StatusID=3,Data_Set_wykonano=getdate()  Where id_sprawy='{0}'", zmr.ReplaceAmrykany(id_sprawy));
                 pb1.WykonajUPD(user, g, idurzadzenia, sql);
 
                 return "Notatki_UStaw_wykoana-OK:";
@@ -151,7 +151,7 @@ namespace solmevel
                         ,stm.sys_opis_operacji+' ' as sys_opis_operacji
 
                     from SRODKI_TRWALE_MIEJSCA as stm
-                    where stm.id={0} 
+                    where stm.id='{0}' 
                         and (select top 1 st.data_zdj_e  from SRODKI_TRWALE as ST where st.id=stm.id) is null
                     order by ODDNIA desc
                 ", zmr.ReplaceAmrykany(id));
@@ -290,6 +290,7 @@ namespace solmevel
                             return "Wyposazenie_Dodaj-Błąd:" + b.ToString();
                         }
                     }
+                    else { return "Wyposazenie_Dodaj-Błąd:"; }
 
                     pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wyposazenie_Pobierz_wg_id:2:id:" + ID);
 
@@ -312,7 +313,7 @@ namespace solmevel
                         {3}
                         )", zmr.ReplaceAmrykany(ID), zmr.ReplaceAmrykany(sklep_skrot), Pole, Pole2);
 
-                    pb1.WykonajIIN(user, g, idurzadzenia, sql_insert2);
+                    if (!pb1.WykonajIIN(user, g, idurzadzenia, sql_insert2).Equals("wykonano")) { return "Wyposazenie_Dodaj-Błąd:"; }
                 }
                 else
                 {
@@ -322,12 +323,12 @@ namespace solmevel
                     string sql_update = string.Format(@"update t set 
                             Nazwa_st='{0}' 
                             , Opis='{1}'
-                            from srodki_trwale as t where t.id={2}", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis), zmr.ReplaceAmrykany(ID));
+                            from srodki_trwale as t where t.id='{2}'", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis), zmr.ReplaceAmrykany(ID));
+                    pb1.WykonajUPD(user, g, idurzadzenia, sql_update);
                     if (!Pole3.Equals(""))
                     {
-                        pb1.WykonajUPD(user, g, idurzadzenia, sql_update);
 
-                        sql_update = string.Format(@"update t set {0} from srodki_trwale_miejsca as t where t.id={1}", Pole3.Substring(1), zmr.ReplaceAmrykany(ID));
+                        sql_update = string.Format(@"update t set {0} from srodki_trwale_miejsca as t where t.id='{1}'", Pole3.Substring(1), zmr.ReplaceAmrykany(ID));
                         pb1.WykonajUPD(user, g, idurzadzenia, sql_update);
                     }
                 }
@@ -514,8 +515,8 @@ namespace solmevel
                                       and dzz.prod_id=p.prod_id  
                                       and dz.konh_id=k.konh_id
                                       and {2}),0) 
-                        -isnull((select round(sum(" + pole_zwr + "),3)\r\n" +
-                                    @"from  [" + TablZWR + "] as dz inner join [" + TablZWR + "_zawart] as dzz on dz.ddout_id=dzz.ddout_id\r\n" +
+                        -isnull((select round(sum(dzz.zddout_ilosc_braki),3)
+                                    from  [" + TablZWR + "] as dz inner join [" + TablZWR + "_zawart] as dzz on dz.ddout_id=dzz.ddout_id\r\n" +
                                     @"inner join [kontrahenci] as k on dz.konh_id=k.konh_id
                                       where k.[konh_naz_skrot] = '{0}' 
                                       and dzz.prod_id=p.prod_id  

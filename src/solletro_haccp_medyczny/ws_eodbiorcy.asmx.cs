@@ -19,6 +19,7 @@ namespace solmevel
         public String mk_Dodaj_zam_pozycje(String user, String g, String idurzadzenia, String zamid, String prod_skrot, String ilosc, String opis, String sklep_skrot, String odbiorca,String trybppd,String kurs)
         {
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje")) { return "mk_Dodaj_zam_pozycje-Błąd(1):"; }
+            if (kurs != null && !kurs.All(char.IsLetterOrDigit)) { return "mk_Dodaj_zam_pozycje-Błąd(1):"; }
             if (pb1.NIP.Equals("9441860268") || pb1.NIP.Equals("9442182089"))
             {
                 String sql20 =
@@ -381,7 +382,7 @@ namespace solmevel
                         and id_grprod = isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{2}'), 0)
                         and id_sklepu = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{3}'),0)
                         and {4}
-", Tablica,
+", NazwaTablicy(Tablica),
                         zmr.ReplaceAmrykany(Magazyn),
                         zmr.ReplaceAmrykany(GrupaProd),
                         zmr.ReplaceAmrykany(kon_naz_skrot),
@@ -434,8 +435,7 @@ namespace solmevel
                 String ok = pb1.WykonajIIN_pusta(user, g, idurzadzenia, insertSQL1);
                 if (ok.Equals("wykonano"))
                 {
-                    String sql12 = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc",
-                                Tablica);
+                    String sql12 = sql11 + " order by DDOUT_ID desc";
                     string[] vardata2 =
                     {
                         "DDOUT_ID"
@@ -508,7 +508,7 @@ namespace solmevel
                     and {4}
                     {5}
                     ";
-                sql15 = String.Format(sql15a, Tablica,
+                sql15 = String.Format(sql15a, NazwaTablicy(Tablica),
                         zmr.ReplaceAmrykany(Magazyn),
                         zmr.ReplaceAmrykany(GrupaProd),
                         zmr.ReplaceAmrykany(kon_naz_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(idni), "t.ddout_data_wyst", DateTime.Today.AddDays(idni)),
@@ -584,8 +584,7 @@ namespace solmevel
 
                 if (ok.Equals("wykonano"))
                 {
-                    String sql12 = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc",
-                                Tablica);
+                    String sql12 = sql15 + " order by DDOUT_ID desc";
                     string[] vardata2 =
                     {
                         "DDOUT_ID"
@@ -614,6 +613,11 @@ namespace solmevel
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:mk_Dodaj_zwr:" + e.ToString());
                 return "Błąd";
             }
+        }
+
+        private static String NazwaTablicy(String nazwa)
+        {
+            return "[" + nazwa.Replace("]", "]]") + "]";
         }
     }
 }

@@ -132,7 +132,7 @@ namespace solmevel
         {
             if (this.pb1.IsTokenOkIU(user, g, idurzadzenia, "SYS_Zaloguj") != true) { return "Błąd"; }
 
-            string cmdstr = string.Format(
+            string cmdstr = (
                 "Select top 1 USER_ID FROM [UZYTKOWNICY] where nazwisko_uzytkownika='" + zmr.ReplaceAmrykany(Login) + "' and haslo='" + zmr.ReplaceAmrykany(Password) + "' "
             );
             try
@@ -477,6 +477,7 @@ namespace solmevel
                         return "Wyposazenie_Dodaj-Błąd:" + es.ToString();
                     }
                 }
+                else { return "Wyposazenie_Dodaj-Błąd:"; }
 
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wyposazenie_Pobierz_wg_id:2:id:" + ID);
 
@@ -503,7 +504,7 @@ namespace solmevel
                 );
                 
 
-                pb1.WykonajIIN(user, g, idurzadzenia, cmdstr);
+                if (!pb1.WykonajIIN(user, g, idurzadzenia, cmdstr).Equals("wykonano")) { return "Wyposazenie_Dodaj-Błąd:"; }
             }
            else
             {
@@ -517,9 +518,9 @@ namespace solmevel
                             "from srodki_trwale as t where t.id={2}",
                     zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis), zmr.ReplaceAmrykany(ID)
                 );
+                pb1.WykonajUPD(user, g, idurzadzenia, cmdstr);
                 if (!kypdatestring.Equals(""))
                 {
-                    pb1.WykonajUPD(user, g, idurzadzenia, cmdstr);
                     cmdstr = string.Format(
                         "update t set {0} from srodki_trwale_miejsca as t where t.id={1}",
                         kypdatestring.Substring(1),zmr.ReplaceAmrykany(ID)

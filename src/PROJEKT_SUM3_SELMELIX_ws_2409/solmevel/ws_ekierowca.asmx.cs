@@ -43,7 +43,7 @@ namespace solmevel
                     sql = " and numer_dok_wis = '" + broki_brak + "'";
                 }
 
-                string sql2 = String.Format(@"SELECT top 1 DDOUT_ID FROM {0}  as t
+                string sql2 = String.Format(@"SELECT top 1 DDOUT_ID FROM [{0}]  as t
                     where 
                         magazyn_id= isnull((select top 1 mag_id from s_magazyny where nazwa='{1}'),0) 
                     and id_grprod = isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{2}'), 0)
@@ -51,7 +51,7 @@ namespace solmevel
                     and {4}
                     {5}
                     ",
-                    Tablica,
+                    Tablica.Replace("]", "]]"),
                     zmr.ReplaceAmrykany(Magazyn),
                     zmr.ReplaceAmrykany(GrupaProd),
                     zmr.ReplaceAmrykany(kon_naz_skrot),
@@ -152,6 +152,8 @@ namespace solmevel
             }
             try
             {
+                ZwrotId = long.Parse(ZwrotId).ToString();
+                Ilosc = decimal.Parse(Ilosc, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje(DDOUT_ID):" + ZwrotId);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje(prod_naz_skrot):" + prod_skrot);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje(ILOSC):" + Ilosc);
@@ -181,7 +183,7 @@ namespace solmevel
                 }
                 string pid = wynik[0].Replace(",", ".");
                 int id_poz = 0;
-                string SQL3 = String.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and Prod_id = " + zmr.ReplaceAmrykany(pid) + " order by id_poz desc", zmr.ReplaceAmrykany(Tablica));
+                string SQL3 = String.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id='" + zmr.ReplaceAmrykany(ZwrotId) + "' and Prod_id = " + zmr.ReplaceAmrykany(pid) + " order by id_poz desc", zmr.ReplaceAmrykany(Tablica).Replace("]", "]]"));
                 string[] naglowki3 = new[] { "id_poz" };
                 string[] wynik3 = pb1.SQL_Select(user, g, idurzadzenia, SQL3, naglowki3);
                 try
@@ -200,7 +202,7 @@ namespace solmevel
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "Dodaję nową pozycję");
                     string SQL33 = "";
-                    SQL33 = String.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " order by id_poz desc", zmr.ReplaceAmrykany(Tablica));
+                    SQL33 = String.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " order by id_poz desc", zmr.ReplaceAmrykany(Tablica).Replace("]", "]]"));
 
                     string[] naglowki33 = new[] { "id_poz" };
                     string[] wynik33 = pb1.SQL_Select(user, g, idurzadzenia, SQL33, naglowki33);
@@ -225,7 +227,7 @@ namespace solmevel
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje(ILOSC):" + Ilosc.Replace(",", "."));
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje(id_poz):" + id_poz);
                     string komenda = string.Format("Insert into [{0}_ZAWART](DDOUT_ID,PROD_ID,CENAMAG,ilosc_stanfaktyczny,zid_parti,id_poz) Values({1},{2},{3},{4},{5},{6})",
-                            zmr.ReplaceAmrykany(Tablica),
+                            zmr.ReplaceAmrykany(Tablica).Replace("]", "]]"),
                             zmr.ReplaceAmrykany(ZwrotId),
                             zmr.ReplaceAmrykany(pid),
                             zmr.ReplaceAmrykany(cena.Replace(",", ".")),
@@ -240,7 +242,7 @@ namespace solmevel
                 else
                 {
                     string SQL4 = "";
-                    SQL4 = String.Format(@"update t set ilosc_stanfaktyczny={1} from {0}_ZAWART as t where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + id_poz + "", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
+                    SQL4 = String.Format(@"update t set ilosc_stanfaktyczny='{1}' from [{0}_ZAWART] as t where ddout_id='" + zmr.ReplaceAmrykany(ZwrotId) + "' and id_poz=" + id_poz + "", zmr.ReplaceAmrykany(Tablica).Replace("]", "]]"), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
                     dod = pb1.WykonajUPD_pusta(user, g, idurzadzenia, SQL4);
                 }
 
@@ -277,6 +279,8 @@ namespace solmevel
                     pb1.dologuIU(user, g, idurzadzenia, "Brak naz_skrot:" + prod_skrot);
                     return "Błąd";
                 }
+                ZwrotId = long.Parse(ZwrotId).ToString();
+                if (!Tablica.All(c => char.IsLetterOrDigit(c) || c == '_')) { return "Błąd"; }
 
                 if ((pb1.NIP.Equals("9441860268") || pb1.NIP.Equals("9442182089")))
                 {

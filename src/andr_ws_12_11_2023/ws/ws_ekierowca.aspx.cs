@@ -29,6 +29,9 @@ namespace solmevel
         {
             ilosc = ilosc.Replace(",", ".");
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje")) { return "mk_Dodaj_zam_pozycje-Błąd(1):"; }
+            long zamidNum;
+            if (!long.TryParse(zamid, out zamidNum)) { return "mk_Dodaj_zam_pozycje-Błąd(1):"; }
+            if (kurs != null && !Regex.IsMatch(kurs, @"^[A-Za-z0-9_]*$")) { return "mk_Dodaj_zam_pozycje-Błąd(1):"; }
             pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje");
             pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje:zamid:" + zamid);
             pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje:prod_skrot:" + prod_skrot);
@@ -563,7 +566,7 @@ namespace solmevel
                 var spusta = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sw);
                 if (spusta.Equals("wykonano"))
                 {
-                    var scountx = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
+                    var scountx = s + " order by DDOUT_ID desc";
                     String[] kolumnyx = { "DDOUT_ID" };
                     String[] danex = pb1.SQL_Select(user, g, idurzadzenia, scountx, kolumnyx);
                     try

@@ -29,6 +29,7 @@ namespace solmevel
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "AP_WyslijDoCentrali")) { return "Błąd"; }
             try
             {
+                if (!A_BezpiecznaNazwa(kier_kod) || !A_BezpiecznaNazwa(pliknazwa)) { return "Błąd"; }
                 using (StreamWriter sw = File.AppendText(@"C:\TALTAVIO_POCKET\" + kier_kod + @"\ANDROID\IMP" + "\\" + pliknazwa))
                 {
                     sw.Write(plikdane);
@@ -50,6 +51,7 @@ namespace solmevel
             {
                 if (sklep_kod.Equals("")) { sklep_kod = "sklepy"; }
                 if (kasa_kod.Equals("")) { kasa_kod = "kasa"; }
+                if (!A_BezpiecznaNazwa(sklep_kod) || !A_BezpiecznaNazwa(kasa_kod) || !A_BezpiecznaNazwa(pliknazwa)) { return "Błąd"; }
                 using (StreamWriter sw = File.AppendText(@"C:\TALTAVIO_WYMIANA\" + sklep_kod + @"\" + kasa_kod + @"\ZeSklepu\" + pliknazwa))
                 {
                     sw.Write(plikdane);
@@ -68,6 +70,7 @@ namespace solmevel
         public string AP_PobierzZcentrali(string user, string g, string idurzadzenia, string kier_kod)
         {
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "AP_PobierzZcentrali")) { return "błąd"; }
+            if (!A_BezpiecznaNazwa(kier_kod)) { return "błąd"; }
             string sciezka = @"C:\TALTAVIO_POCKET\" + kier_kod + @"\ANDROID\EXP\";
             DirectoryInfo dir = new DirectoryInfo(sciezka);
             IEnumerable<FileInfo> fileList = dir.GetFiles("*.*", SearchOption.TopDirectoryOnly);
@@ -103,6 +106,7 @@ namespace solmevel
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "AS_PobierzZcentrali")) { return "błąd"; }
             if (sklep_kod.Equals("")) { sklep_kod = "sklepy"; }
             if (kasa_kod.Equals("")) { kasa_kod = "kasa"; }
+            if (!A_BezpiecznaNazwa(sklep_kod) || !A_BezpiecznaNazwa(kasa_kod)) { return "błąd"; }
             string sciezka = @"C:\TALTAVIO_WYMIANA\" + sklep_kod + @"\" + kasa_kod + @"\DoSklepu\";
             DirectoryInfo dir = new DirectoryInfo(sciezka);
             string[] rozszerzenia = new string[] { ".xml", ".7z", ".txt" };
@@ -148,6 +152,7 @@ namespace solmevel
             try
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia)) { return "Błąd"; }
+                if (!A_BezpiecznaNazwa(kierowca)) { return "Błąd"; }
 
                 DirectoryInfo dir = new DirectoryInfo(sciezka); // Wczytuję rozmiar i zawartosc katalogu
                 IEnumerable<FileInfo> fileList = dir.GetFiles("*.*", SearchOption.AllDirectories);
@@ -182,6 +187,7 @@ namespace solmevel
             try
             {
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia)) { return "Błąd"; }
+                if (!A_BezpiecznaNazwa(kierowca)) { return "Błąd"; }
 
                 DirectoryInfo dir = new DirectoryInfo(sciezka); // Wczytuję rozmiar i zawartosc katalogu
                 IEnumerable<FileInfo> fileList = dir.GetFiles("*.*", SearchOption.AllDirectories);
@@ -224,6 +230,11 @@ namespace solmevel
                 string customerName = ""; numberOfLetters = "";
                 return customerName;
             }
+        }
+
+        private static bool A_BezpiecznaNazwa(string nazwa)
+        {
+            return string.IsNullOrEmpty(nazwa) || (nazwa.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && !nazwa.Contains(".."));
         }
 
         private byte[] A_Pobierz_Wskazany_Plik(string sciezka)
@@ -384,14 +395,17 @@ namespace solmevel
         [WebMethod]
         public string A_SMSToCustomerPOCKET(string user, string g, string idurzadzenia, string kierowca, out string numberOfLetters)
         {
-            string sql = string.Format("Select KS.OPIS,KS.DATA,KS.DOKOGO from KONTRAHENCI_SPRAWY KS\r\n                inner join KONTRAHENCI K on K.KONH_ID = KS.KONH_ID\r\n                where DOKOGO != '{0}' and(data_odczytu is null  or data_odczytu = '') and\r\n                K.KONH_NAZWA = '{0}' ", zmr.ReplaceAmrykany(kierowca));
             numberOfLetters = "";
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia)) { return "Błąd"; }
+            string ostatni = pb1.SQL_Select(user, g, idurzadzenia, string.Format("Select isnull(max(KS.id_sprawy),0) as ostatni from KONTRAHENCI_SPRAWY KS inner join KONTRAHENCI K on K.KONH_ID = KS.KONH_ID where DOKOGO != '{0}' and K.KONH_NAZWA = '{0}'", zmr.ReplaceAmrykany(kierowca)), new string[] { "ostatni" })[0];
+            if (ostatni.Equals("Błąd")) { return ostatni; }
+            string sql = string.Format("Select KS.OPIS,KS.DATA,KS.DOKOGO from KONTRAHENCI_SPRAWY KS\r\n                inner join KONTRAHENCI K on K.KONH_ID = KS.KONH_ID\r\n                where DOKOGO != '{0}' and(data_odczytu is null  or data_odczytu = '') and\r\n                K.KONH_NAZWA = '{0}' and KS.id_sprawy<={1} ", zmr.ReplaceAmrykany(kierowca), ostatni);
             string[] kolumny = new string[] { "Data", "OPIS", "DOKOGO" };
             string sendDateToSender = A_TakeDate(user, g, idurzadzenia, sql, out numberOfLetters, kolumny);
 
 
-            sql = string.Format("Update KONTRAHENCI_SPRAWY set data_odczytu=getdate() \r\n                                        Where DOKOGO != '{1}' and KONH_ID = (Select KONH_ID from KONTRAHENCI\r\n                                        WHERE KONH_NAZWA = '{1}')", "", zmr.ReplaceAmrykany(kierowca));
+            if (sendDateToSender.Equals("Błąd")) { return sendDateToSender; }
+            sql = string.Format("Update KONTRAHENCI_SPRAWY set data_odczytu=getdate() \r\n                                        Where DOKOGO != '{1}' and KONH_ID = (Select KONH_ID from KONTRAHENCI\r\n                                        WHERE KONH_NAZWA = '{1}') and id_sprawy<={2}", "", zmr.ReplaceAmrykany(kierowca), ostatni);
             pb1.WykonajUPD(user, g, idurzadzenia, sql);
 
             return sendDateToSender;
@@ -404,6 +418,7 @@ namespace solmevel
             try
             {
                 string[] toSend1 = pb1.SQL_Select(user, g, idurzadzenia, komenda, tabela);
+                if (toSend1.Length == 1 && toSend1[0].Equals("Błąd")) { return "Błąd"; }
 
 
                 if (tabela.Length == 2)
@@ -456,11 +471,14 @@ namespace solmevel
             numberOfLetters = "";
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia)) { return "Błąd"; }
 
-            string sql = string.Format("Select OPIS,DATA from KONTRAHENCI_SPRAWY where DOKOGO='{0}' and (data_odczytu is null  or data_odczytu='')", zmr.ReplaceAmrykany(kierowca));
+            string ostatni = pb1.SQL_Select(user, g, idurzadzenia, string.Format("Select isnull(max(id_sprawy),0) as ostatni from KONTRAHENCI_SPRAWY where DOKOGO='{0}'", zmr.ReplaceAmrykany(kierowca)), new string[] { "ostatni" })[0];
+            if (ostatni.Equals("Błąd")) { return ostatni; }
+            string sql = string.Format("Select OPIS,DATA from KONTRAHENCI_SPRAWY where DOKOGO='{0}' and (data_odczytu is null  or data_odczytu='') and id_sprawy<={1}", zmr.ReplaceAmrykany(kierowca), ostatni);
             string[] kolumny = new string[] { "Data", "OPIS" };
             string sendDateToSender = A_TakeDate(user, g, idurzadzenia, sql, out numberOfLetters, kolumny);
 
-            sql = string.Format("Update KONTRAHENCI_SPRAWY set data_odczytu=getdate() Where DOKOGO='{1}'", "", zmr.ReplaceAmrykany(kierowca));
+            if (sendDateToSender.Equals("Błąd")) { return sendDateToSender; }
+            sql = string.Format("Update KONTRAHENCI_SPRAWY set data_odczytu=getdate() Where DOKOGO='{1}' and id_sprawy<={2}", "", zmr.ReplaceAmrykany(kierowca), ostatni);
             pb1.WykonajUPD(user, g, idurzadzenia, sql);
             return sendDateToSender;
         }
@@ -469,6 +487,7 @@ namespace solmevel
         public string AP_NoweDanePOCKET(string user, string g, string idurzadzenia, string znacznik, string kierowca)
         {
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia)) { return "Błąd"; }
+            if (!A_BezpiecznaNazwa(kierowca)) { return "Błąd"; }
 
             string dataFromServer = "";
             string[] resultArray = new string[3] { "brak", "brak", "brak" };
@@ -516,6 +535,11 @@ namespace solmevel
         public byte[][] AP_FF_Kontrahent_Dzien(string user, string g, string idurzadzenia, string kontrahent, string kierowca, string data, string znacznik, out string pliki_do_wyslania, out string zw_znacznik)
         {
             zw_znacznik = znacznik;
+            pliki_do_wyslania = "błąd 1015";
+
+            //Dzięki poniższemu wyrażeniu sprawdzam, czy hasło jest prawidłowe. Wpp. zwracana jest wartość false i program nie opuszcza pierwszego wyrażenia if
+            if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "AP_FF_Kontrahent_Dzien")) { return new byte[0][]; }
+            if (!A_BezpiecznaNazwa(kierowca)) { return new byte[0][]; }
             string sciezka = @"C:\TALTAVIO_POCKET\" + kierowca + @"\ANDROID\EXP"; ;
             DirectoryInfo dir = new DirectoryInfo(sciezka); // Wczytuję rozmiar i zawartosc katalogu
             IEnumerable<FileInfo> fileList = dir.GetFiles("*.*", SearchOption.AllDirectories);
@@ -524,11 +548,6 @@ namespace solmevel
 
 
             int numerek = 0;
-
-            pliki_do_wyslania = "błąd 1015";
-
-            //Dzięki poniższemu wyrażeniu sprawdzam, czy hasło jest prawidłowe. Wpp. zwracana jest wartość false i program nie opuszcza pierwszego wyrażenia if
-            if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "AP_FF_Kontrahent_Dzien")) { return new byte[0][]; }
 
 
             string sql3 = string.Format("Select KONH_NAZ_SKROT,KONH_KOD  from KONTRAHENCI where KONH_NAZWA+' '+KONH_KOD like '{0}'", zmr.ReplaceAmrykany(kontrahent));

@@ -109,13 +109,13 @@ namespace solmevel
                     p.prod_nazwa_id
                     from produkty as p where 1=1
                         and prod_on <> 0 and Czymusibycwprowadzone <> 0
-                        and (select sum(dzz.ilosc1) from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
+                        and isnull((select sum(dzz.ilosc1) from dok_zam_zawart as dzz inner join dok_zam as dz on dzz.zam_id=dz.zam_id 
                                 where dzz.prod_id=p.prod_id 
                                     and dz.konh_id=isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot='{0}'),0)
                                     and {1}
                                     {4}
 									and (select top 1 1 from dok_zam_komentarze as dzk where dzk.zam_id=dzz.zam_id and dzk.prod_id=dzz.prod_id and dzk.id_poz=dzz.id_poz and dzk.wyjazd=dzz.wyjazd and OdbiorcaStr1<>'') is null
-                        ) =0
+                        ),0) =0
                      and {11}=0"
                     , (zmr.ReplaceAmrykany(sklep_skrot)), (zmr.Dat(user, g, idurzadzenia, d1.Date, "Dz.DATA", (d1.Date))), "", "", SW, "", "", "", "", "", "", zmi.CzyProdukujemyStrSW(user, g, idurzadzenia, d1.Date, "p"));
              
@@ -647,7 +647,16 @@ namespace solmevel
                 String wyn = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sqli);
                 if (wyn.Equals("wykonano"))
                 {
-                    sqlg = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", Tablica);
+                    sqlg = string.Format(@"SELECT top 1 DDOUT_ID FROM {0} 
+                        where FAKOUT_WYST='{1}'
+                        and   numer_dok_wis='{2}'
+                        and   konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{3}'),0)
+                        and   id_sklepu = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{4}'),0)
+                        and   magazyn_id= isnull((select top 1 mag_id from s_magazyny where nazwa='{5}'),0) 
+                        and   id_grprod = isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{6}'), 0)
+                        order by DDOUT_ID desc", Tablica,
+                        zmr.ReplaceAmrykany(user), Register, zmr.ReplaceAmrykany(na_sklep_skrot), zmr.ReplaceAmrykany(sklep_skrot),
+                        zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd));
                     colNames = new string[1];
                     colNames[0] = "DDOUT_ID";
                     mags = pb1.SQL_Select(user, g, idurzadzenia, sqlg, colNames);

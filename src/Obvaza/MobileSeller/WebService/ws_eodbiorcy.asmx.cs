@@ -149,6 +149,7 @@ namespace solmevel
                         try { ID = res2[0]; }
                         catch (Exception ert2) { pb1.dologuBłądIU(user, g, idurzadzenia, "Bład odczytu numeru dodanego dokumentu (1028a):" + ert2.ToString()); return "Wyposazenie_Dodaj-Błąd:" + ert2.ToString(); }
                     }
+                    else { return "Wyposazenie_Dodaj-Błąd:"; }
                     pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wyposazenie_Pobierz_wg_id:2:id:" + ID);
 
                     if (polaSql.Contains(",DataOtrzymania") == false)
@@ -168,7 +169,7 @@ namespace solmevel
                     , polaSql
                     , wartSql
                     );
-                    pb1.WykonajIIN(user, g, idurzadzenia, SqlComanndstr3);
+                    if (pb1.WykonajIIN(user, g, idurzadzenia, SqlComanndstr3).Equals("wykonano") == false) { return "Wyposazenie_Dodaj-Błąd:"; }
                 }
                 else
                 {
@@ -176,11 +177,11 @@ namespace solmevel
                     string SqlComanndstr = string.Format(@"update t set 
                             Nazwa_st='{0}' 
                             , Opis='{1}'
-                            from srodki_trwale as t where t.id={2}", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis), zmr.ReplaceAmrykany(ID));
+                            from srodki_trwale as t where t.id='{2}'", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis), zmr.ReplaceAmrykany(ID));
+                    pb1.WykonajUPD(user, g, idurzadzenia, SqlComanndstr);
                     if (wartSqlUPD.Equals("") == false)
                     {
-                        pb1.WykonajUPD(user, g, idurzadzenia, SqlComanndstr);
-                        SqlComanndstr = string.Format(@"update t set {0} from srodki_trwale_miejsca as t where t.id={1}", wartSqlUPD.Substring(1), zmr.ReplaceAmrykany(ID));
+                        SqlComanndstr = string.Format(@"update t set {0} from srodki_trwale_miejsca as t where t.id='{1}'", wartSqlUPD.Substring(1), zmr.ReplaceAmrykany(ID));
                         pb1.WykonajUPD(user, g, idurzadzenia, SqlComanndstr);
                     }
                 }
@@ -378,14 +379,14 @@ namespace solmevel
                                       and dzz.prod_id=p.prod_id  
                                       and dz.konh_id=k.konh_id
                                       and {2}),0) 
-                        -isnull((select round(sum(dzz.zddout_ilosc-dzz.zddout_ilosc_braki),3)
+                        -isnull((select round(sum(dzz.zddout_ilosc_braki),3)
                                     from  [dok_dz] as dz inner join [dok_dz_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join [kontrahenci] as k on dz.konh_id=k.konh_id
                                       where k.[konh_naz_skrot] = '{0}' 
                                       and dzz.prod_id=p.prod_id  
                                       and dz.konh_id=k.konh_id
                                       and {2}),0) 
-                        -isnull((select round(sum(dzz.zddout_ilosc-dzz.zddout_ilosc_braki),3)
+                        -isnull((select round(sum(dzz.zddout_ilosc_braki),3)
                                     from  [dok_pw] as dz inner join [dok_pw_zawart] as dzz on dz.ddout_id=dzz.ddout_id
                                     inner join [kontrahenci] as k on dz.konh_id=k.konh_id
                                       where k.[konh_naz_skrot] = '{0}' 
