@@ -6,7 +6,7 @@ using static solmevel.tests.DodatkiTests;
 
 namespace solmevel.tests
 {
-    /// Shop extras (issue 8): reports, debts and cake orders.
+    /// Shop extras: reports, debts and cake orders.
     public class DodatkiRaportyTests
     {
         const string G = Baza.G;

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace solmevel.tests
 {
-    /// Shop extras (issue 8): notes, equipment, survey in the shop, customer and driver apps.
+    /// Shop extras: notes, equipment, survey in the shop, customer and driver apps.
     public class DodatkiTests
     {
         const string G = Baza.G;

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace solmevel.tests
 {
-    /// ws_kelner (issue 9): taking orders, kitchen and bar panel with the print queue, payment and closing.
+    /// ws_kelner: taking orders, kitchen and bar panel with the print queue, payment and closing.
     public class KelnerTests
     {
         const string U = "u", I = "77";

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace solmevel.tests
 {
-    /// Lists of the shop, customer and driver apps (issue 5): menus and groups, shops and contractors, products and the product card.
+    /// Lists of the shop, customer and driver apps: menus and groups, shops and contractors, products and the product card.
     public class ListyTests
     {
         const string U = "u", I = "1";
