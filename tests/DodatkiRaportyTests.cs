@@ -51,7 +51,7 @@ namespace solmevel.tests
             Assert.Equal(0m, Liczba(Wiersz(odp, "DOD-INNY")[3]));
         }
 
-        // 4. Reports: groups, AZSiZ (delivered vs returned by product), ZEST_BOSW (sales, receipts, basket by shop).
+        // Reports: groups, AZSiZ (delivered vs returned by product), ZEST_BOSW (sales, receipts, basket by shop).
         [Fact]
         public void Raporty_esklep()
         {
@@ -113,7 +113,7 @@ namespace solmevel.tests
             BOSW(s.ZEST_BOSW("u", G, "1", SK, "PH-DOD", d, d));
         }
 
-        // 5. Debts: unpaid invoices, corrections and receipts; a paid invoice leaves the unpaid list, not the whole one.
+        // Debts: unpaid invoices, corrections and receipts; a paid invoice leaves the unpaid list, not the whole one.
         [Fact]
         public void Zadluzenie_eodbiorcy()
         {
@@ -131,7 +131,7 @@ namespace solmevel.tests
             Assert.Equal(123m, Liczba(Wiersz(s.mk_zadluzenie_Lista_pozycje("u", G, "1", SK, "", "", "całość"), "SV")[5]));
         }
 
-        // 6. Cake orders: header with a recipient, list, positions, comment, descriptive features, dictionaries.
+        // Cake orders: header with a recipient, list, positions, comment, descriptive features, dictionaries.
         [Fact]
         public void Torty_esklep()
         {

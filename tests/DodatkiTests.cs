@@ -25,7 +25,7 @@ namespace solmevel.tests
 
         internal static decimal Liczba(string s) => decimal.Parse(s.Replace(',', '.'), CultureInfo.InvariantCulture);
 
-        // 1. Notes: added, listed (StatusID default 0), marked done, gone from the list.
+        // Notes: added, listed (StatusID default 0), marked done, gone from the list.
         static void Notatki(Func<string, string, string, string> dodaj, Func<string, string> lista, Func<string, string> ustaw)
         {
             Sklep();
@@ -44,7 +44,7 @@ namespace solmevel.tests
         [Fact] public void Notatki_eodbiorcy() { var s = new ws_eodbiorcy(); Notatki((a, b, c) => s.Notatki_Dodaj("u", G, "1", a, b, c), a => s.Notatki_Pobierz_liste("u", G, "1", a), a => s.Notatki_Ustaw_wykoana("u", G, "1", a)); }
         [Fact] public void Notatki_ekierowca() { var s = new ws_ekierowca(); Notatki((a, b, c) => s.Notatki_Dodaj("u", G, "1", a, b, c), a => s.Notatki_Pobierz_liste("u", G, "1", a), a => s.Notatki_Ustaw_wykoana("u", G, "1", a)); }
 
-        // 2. Equipment: an item added shows in the shop's list and by id; an edit (OpisZdaniaPrzeniesienia) reads back, a rename with no other field too.
+        // Equipment: an item added shows in the shop's list and by id; an edit (OpisZdaniaPrzeniesienia) reads back, a rename with no other field too.
         static void Wyposazenie(Func<string, string, string, string, string> dodaj, Func<string, string> lista, Func<string, string> wgId)
         {
             var konh = Sklep();
@@ -68,7 +68,7 @@ namespace solmevel.tests
         [Fact] public void Wyposazenie_eodbiorcy() { var s = new ws_eodbiorcy(); Wyposazenie((a, b, c, d) => s.Wyposazenie_Dodaj("u", G, "1", SK, a, b, c, d), a => s.Wyposazenie_Pobierz_liste("u", G, "1", a), a => s.Wyposazenie_Pobierz_wg_id("u", G, "1", a)); }
         [Fact] public void Wyposazenie_ekierowca() { var s = new ws_ekierowca(); Wyposazenie((a, b, c, d) => s.Wyposazenie_Dodaj("u", G, "1", SK, a, b, c, d), a => s.Wyposazenie_Pobierz_liste("u", G, "1", a), a => s.Wyposazenie_Pobierz_wg_id("u", G, "1", a)); }
 
-        // 3. Survey: active questions with today's answers of this shop only (another shop's answer is not shown).
+        // Survey: active questions with today's answers of this shop only (another shop's answer is not shown).
         static void Ankieta(Func<string, string> lista)
         {
             var konh = Sklep();
