@@ -9,10 +9,10 @@ namespace solmevel
         {
             get { return baza; }
         }
-        private string user;
+        private string server;
         public string Server 
         {
-            get { return user; }
+            get { return server; }
         }
         private string login;
         public string Login 
@@ -60,7 +60,7 @@ namespace solmevel
             using (IniFile IniFile = new IniFile(String.Format(@"{0}", AppDomain.CurrentDomain.BaseDirectory) + "\\Dane.ini"))
             {
                 baza = IniFile.IniReadValue(Naglowek.Dane, Szczegoly.Baza_Danych);
-                user = IniFile.IniReadValue(Naglowek.Dane, Szczegoly.Uzytkownik_SQL);
+                server = IniFile.IniReadValue(Naglowek.Dane, Szczegoly.Uzytkownik_SQL);
                 haslo = IniFile.IniReadValue(Naglowek.Dane, Szczegoly.Haslo);
                 login = IniFile.IniReadValue(Naglowek.Dane, Szczegoly.Login);
                 s_partie = IniFile.IniReadValue(Naglowek.Dane, Szczegoly.S_partie);

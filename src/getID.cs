@@ -230,7 +230,7 @@ namespace solmevel
                 int dni_Zwr = 0;
                 dni_Zwr = zmr.varlong(dniZwr);
                 pb1.dologuIU(user, g, idurzadzenia, "Get_kid_id_kier:dniZwr:" + dniZwr);
-                string odmiana = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
+                string warunek_grpr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
                 string zapytanie = String.Format(@"SELECT 
                         k.konh_naz_skrot ");
                 zapytanie = zapytanie + String.Format(@"
@@ -242,7 +242,7 @@ namespace solmevel
                 {
                     zapytanie = zapytanie + String.Format( @"
                             and isnull((select top 1 dz.status_id from dok_zam as dz where dz.konh_id = k.konh_id and {0} ", zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dni_Zam), "Dz.DATA", DateTime.Today.AddDays(dni_Zam)));
-                    zapytanie = zapytanie + odmiana;
+                    zapytanie = zapytanie + warunek_grpr;
                     zapytanie = zapytanie + String.Format( @"),1)=1");
                 }
                 if (TylkoSzablon)
@@ -256,7 +256,7 @@ namespace solmevel
                                           and dz.konh_id=k.konh_id
                                           and dz.id_rodzaju_szablonu = isnull((select top 1 kp.id_rodzaju_szablonu from kontrahenci_parametry as kp where kp.konh_id = dz.konh_id), 0)
                                           {1}
-                                ),'')='SZABLON'",Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays(dni_Zam),"0"), odmiana);
+                                ),'')='SZABLON'",Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays(dni_Zam),"0"), warunek_grpr);
                 }
                 zapytanie = zapytanie + String.Format(@"
                         order by k.konh_nazwa");

@@ -104,8 +104,8 @@ namespace solmevel
                 );
             try
             {
-                string[] ffieldss = new string[1]; ffieldss[0] = "nazwisko_uzytkownika";
-                return this.pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, cmdstr, ffieldss);
+                string[] kolumny = new string[1]; kolumny[0] = "nazwisko_uzytkownika";
+                return this.pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, cmdstr, kolumny);
             }
             catch (Exception es)
             {
@@ -137,9 +137,9 @@ namespace solmevel
             );
             try
             {
-                string[] ffieldss = new string[1]; ffieldss[0] = "USER_ID";
+                string[] kolumny = new string[1]; kolumny[0] = "USER_ID";
 
-                return this.pb1.SQL_Select(user, g, idurzadzenia, cmdstr, ffieldss)[0];
+                return this.pb1.SQL_Select(user, g, idurzadzenia, cmdstr, kolumny)[0];
             }
             catch (Exception es)
             {
@@ -174,9 +174,9 @@ namespace solmevel
                 zmr.ReplaceAmrykany(sklep_skrot)
             );
 
-            string[] ffields = new string[4] { "OPIS", "Data", "id_sprawy", "sys_opis_operacji" };
+            string[] kolumny = new string[4] { "OPIS", "Data", "id_sprawy", "sys_opis_operacji" };
 
-            string ddd = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, cmdstr, ffields, "#", "!@$!");
+            string ddd = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, cmdstr, kolumny, "#", "!@$!");
 
             return ddd;
 
@@ -255,9 +255,9 @@ namespace solmevel
                 zmr.ReplaceAmrykany(sklep_skrot)
             );
 
-            string[] ffields = new string[4] { "IDWyposazenia", "Nazwa", "opis", "sys_opis_operacji" };
+            string[] kolumny = new string[4] { "IDWyposazenia", "Nazwa", "opis", "sys_opis_operacji" };
 
-            string ddd = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, cmdstr, ffields, "#", "!@$!");
+            string ddd = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, cmdstr, kolumny, "#", "!@$!");
 
             return ddd;
 
@@ -308,14 +308,14 @@ namespace solmevel
                 zmr.ReplaceAmrykany(id)
             );
 
-            string[] ffields = new string[19] { "IDWyposazenia", "Nazwa", "Opis"
+            string[] kolumny = new string[19] { "IDWyposazenia", "Nazwa", "Opis"
                 , "Zdjecie", "ZdjecieNazwa"
                 , "DataOtrzymania", "OpisOtrzymania", "OsobaPrzyjmujaca"
                 , "DataStwierdzeniaZniszczenia", "OpisZniszczenia", "OsobaStwierdzajacaZniszczenie"
                 ,"TerminZdaniaPrzeniesinia", "DataZdaniaPrzeniesienia","OpisZdaniaPrzeniesienia", "OsobaWykonujacaZdaniePrzeniesienie"
                 ,"TerminPrzegladu", "OsobaWykonujaca","Aktywny", "sys_opis_operacji" };
 
-            string ddd = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, cmdstr, ffields, "#", "!@$!");
+            string ddd = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, cmdstr, kolumny, "#", "!@$!");
 
             return ddd;
 
@@ -336,7 +336,7 @@ namespace solmevel
 
             string kfields = "";
             string kvalues = "";
-            string kypdatestring = "";
+            string kupdates = "";
 
             for (int xx = 0; xx < arr1.Length; xx++)
             {
@@ -345,105 +345,105 @@ namespace solmevel
                     string kval = zmr.ReplaceAmrykany(arr1[xx + 1]);
                     kfields += ",sys_opis_operacji ";
                     kvalues += string.Format(",'{0}'", kval);
-                    kypdatestring += string.Format(",sys_opis_operacji='{0}'", kval);
+                    kupdates += string.Format(",sys_opis_operacji='{0}'", kval);
                 }
                 if (arr1[xx].Equals("DataOtrzymania"))
                 {
                     string kval = zmr.ReplaceAmrykany(arr1[xx + 1]);
                     kfields += ",DataOtrzymania ";
                     kvalues += string.Format(",'{0}'", kval);
-                    kypdatestring += string.Format(",DataOtrzymania='{0}'", kval);
+                    kupdates += string.Format(",DataOtrzymania='{0}'", kval);
                 }
                 if (arr1[xx].Equals("OpisOtrzymania"))
                 {
                     string kval = zmr.ReplaceAmrykany(arr1[xx + 1]);
                     kfields += ",OpisOtrzymania ";
                     kvalues += string.Format(",'{0}'", kval);
-                    kypdatestring += string.Format(",OpisOtrzymania='{0}'", kval);
+                    kupdates += string.Format(",OpisOtrzymania='{0}'", kval);
                 }
                 if (arr1[xx].Equals("OsobaPrzyjmujaca"))
                 {
                     string kval = zmr.ReplaceAmrykany(arr1[xx + 1]);
                     kfields += ",OsobaPrzyjmujaca ";
                     kvalues += string.Format(",'{0}'", kval);
-                    kypdatestring += string.Format(",OsobaPrzyjmujaca='{0}'", kval);
+                    kupdates += string.Format(",OsobaPrzyjmujaca='{0}'", kval);
                 }
                 if (arr1[xx].Equals("Zdjecie"))
                 {
                     string kval = zmr.ReplaceAmrykany(arr1[xx + 1]);
                     kfields += ",IMGD3 ";
                     kvalues += string.Format(",'{0}'", kval);
-                    kypdatestring += string.Format(",IMGD3='{0}'", kval);
+                    kupdates += string.Format(",IMGD3='{0}'", kval);
                 }
                 if (arr1[xx].Equals("ZdjecieNazwa"))
                 {
                     string kval = zmr.ReplaceAmrykany(arr1[xx + 1]);
                     kfields += ",IMGD_PATH ";
                     kvalues += string.Format(",'{0}'", kval);
-                    kypdatestring += string.Format(",IMGD_PATH='{0}'", kval);
+                    kupdates += string.Format(",IMGD_PATH='{0}'", kval);
                 }
                 if (arr1[xx].Equals("DataStwierdzeniaZniszczenia"))
                 {
                     string kval = zmr.ReplaceAmrykany(arr1[xx + 1]);
                     kfields += ",DataStwierdzeniaZniszczenia ";
                     kvalues += string.Format(",'{0}'", kval);
-                    kypdatestring += string.Format(",DataStwierdzeniaZniszczenia='{0}'", kval);
+                    kupdates += string.Format(",DataStwierdzeniaZniszczenia='{0}'", kval);
                 }
                 if (arr1[xx].Equals("OpisZniszczenia"))
                 {
                     string kval = zmr.ReplaceAmrykany(arr1[xx + 1]);
                     kfields += ",OpisZniszczenia ";
                     kvalues += string.Format(",'{0}'", kval);
-                    kypdatestring += string.Format(",OpisZniszczenia='{0}'", kval);
+                    kupdates += string.Format(",OpisZniszczenia='{0}'", kval);
                 }                
                 if (arr1[xx].Equals("OsobaStwierdzajacaZniszczenie"))
                 {
                     string kval = zmr.ReplaceAmrykany(arr1[xx + 1]);
                     kfields += ",OsobaStwierdzajacaZniszczenie ";
                     kvalues += string.Format(",'{0}'", kval);
-                    kypdatestring += string.Format(",OsobaStwierdzajacaZniszczenie='{0}'", kval);
+                    kupdates += string.Format(",OsobaStwierdzajacaZniszczenie='{0}'", kval);
                 }
                 if (arr1[xx].Equals("TerminZdaniaPrzeniesinia"))
                 {
                     string kval = zmr.ReplaceAmrykany(arr1[xx + 1]);
                     kfields += ",TerminZdaniaPrzeniesinia ";
                     kvalues += string.Format(",'{0}'", kval);
-                    kypdatestring += string.Format(",TerminZdaniaPrzeniesinia='{0}'", kval);
+                    kupdates += string.Format(",TerminZdaniaPrzeniesinia='{0}'", kval);
                 }
                 if (arr1[xx].Equals("DataZdaniaPrzeniesienia"))
                 {
                     string kval = zmr.ReplaceAmrykany(arr1[xx + 1]);
                     kfields += ",DataZdaniaPrzeniesienia ";
                     kvalues += string.Format(",'{0}'", kval);
-                    kypdatestring += string.Format(",DataZdaniaPrzeniesienia='{0}'", kval);
+                    kupdates += string.Format(",DataZdaniaPrzeniesienia='{0}'", kval);
                 }
                 if (arr1[xx].Equals("OpisZdaniaPrzeniesienia"))
                 {
                     string kval = zmr.ReplaceAmrykany(arr1[xx + 1]);
                     kfields += ",OpisZdaniaPrzeniesienia ";
                     kvalues += string.Format(",'{0}'", kval);
-                    kypdatestring += string.Format(",OpisZdaniaPrzeniesienia='{0}'", kval);
+                    kupdates += string.Format(",OpisZdaniaPrzeniesienia='{0}'", kval);
                 }
                 if (arr1[xx].Equals("OsobaWykonujacaZdaniePrzeniesienie"))
                 {
                     string kval = zmr.ReplaceAmrykany(arr1[xx + 1]);
                     kfields += ",OsobaWykonujacaZdaniePrzeniesienie ";
                     kvalues += string.Format(",'{0}'", kval);
-                    kypdatestring += string.Format(",OsobaWykonujacaZdaniePrzeniesienie='{0}'", kval);
+                    kupdates += string.Format(",OsobaWykonujacaZdaniePrzeniesienie='{0}'", kval);
                 }
                 if (arr1[xx].Equals("TerminPrzegladu"))
                 {
                     string kval = zmr.ReplaceAmrykany(arr1[xx + 1]);
                     kfields += ",TerminPrzegladu ";
                     kvalues += string.Format(",'{0}'", kval);
-                    kypdatestring += string.Format(",TerminPrzegladu='{0}'", kval);
+                    kupdates += string.Format(",TerminPrzegladu='{0}'", kval);
                 }
                 if (arr1[xx].Equals("OsobaWykonujaca"))
                 {
                     string kval = zmr.ReplaceAmrykany(arr1[xx + 1]);
                     kfields += ",OsobaWykonujaca ";
                     kvalues += string.Format(",'{0}'", kval);
-                    kypdatestring += string.Format(",OsobaWykonujaca='{0}'", kval);
+                    kupdates += string.Format(",OsobaWykonujaca='{0}'", kval);
                 }
             }
 
@@ -463,9 +463,9 @@ namespace solmevel
                 {
                     string cmdstrsth = string.Format(
                     "SELECT top 1 id FROM srodki_trwale order by id desc");
-                    string[] ffields = new string[1] { "id" };
+                    string[] kolumny = new string[1] { "id" };
 
-                    string[] sth = pb1.SQL_Select(user, g, idurzadzenia, cmdstrsth, ffields);
+                    string[] sth = pb1.SQL_Select(user, g, idurzadzenia, cmdstrsth, kolumny);
 
                     try
                     {
@@ -519,11 +519,11 @@ namespace solmevel
                     zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis), zmr.ReplaceAmrykany(ID)
                 );
                 pb1.WykonajUPD(user, g, idurzadzenia, cmdstr);
-                if (!kypdatestring.Equals(""))
+                if (!kupdates.Equals(""))
                 {
                     cmdstr = string.Format(
                         "update t set {0} from srodki_trwale_miejsca as t where t.id={1}",
-                        kypdatestring.Substring(1),zmr.ReplaceAmrykany(ID)
+                        kupdates.Substring(1),zmr.ReplaceAmrykany(ID)
                     );
                     pb1.WykonajUPD(user, g, idurzadzenia, cmdstr);
 
@@ -553,9 +553,9 @@ namespace solmevel
                 "where active<>0 order by id_pytania", zmr.ReplaceAmrykany(sklep_skrot)
                 , DateTime.Today.Year, DateTime.Today.Month, DateTime.Today.Day);
 
-            string[] ffieldss = new string[4] { "id_pytania", "Pytanie", "typ", "odpowiedz" };
+            string[] kolumny = new string[4] { "id_pytania", "Pytanie", "typ", "odpowiedz" };
 
-            return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, commandstr, ffieldss);
+            return pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, commandstr, kolumny);
 
         } catch (Exception es) { pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:CheckLista_Lista:" + es.ToString()); return "ankieta_skl_lista-Błąd:" + es.ToString(); } }
 
@@ -578,8 +578,8 @@ namespace solmevel
                 );
             try
             {
-                string[] ffieldss = new string[1]; ffieldss[0] = "grupa7";
-                return this.pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, cmdstr, ffieldss);
+                string[] kolumny = new string[1]; kolumny[0] = "grupa7";
+                return this.pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, cmdstr, kolumny);
             }
             catch (Exception es)
             {

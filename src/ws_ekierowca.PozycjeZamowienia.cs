@@ -566,9 +566,9 @@ namespace solmevel
                 var spusta = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sw);
                 if (spusta.Equals("wykonano"))
                 {
-                    var scountx = s + " order by DDOUT_ID desc";
+                    var sql_id = s + " order by DDOUT_ID desc";
                     String[] kolumnyx = { "DDOUT_ID" };
-                    String[] danex = pb1.SQL_Select(user, g, idurzadzenia, scountx, kolumnyx);
+                    String[] danex = pb1.SQL_Select(user, g, idurzadzenia, sql_id, kolumnyx);
                     try
                     {
                         var danex1 = danex[0];

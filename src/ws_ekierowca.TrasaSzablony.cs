@@ -304,8 +304,8 @@ namespace solmevel
                 s += string.Format(@"
                         order by p.prod_naz_skrot");
 
-                string[] gdz = { "prod_id", "prod_naz_skrot", "prod_nazwa_id","ilosc"};
-                return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, s, gdz, "#", "!@$!");
+                string[] kolumny = { "prod_id", "prod_naz_skrot", "prod_nazwa_id","ilosc"};
+                return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, s, kolumny, "#", "!@$!");
             }
             catch (Exception e)
             {
@@ -443,8 +443,8 @@ namespace solmevel
                         order by k.konh_nazwa");
                 }
 
-                string[] gdz = { "konh_kod", "nazwa", "konh_id", "jestzam", "jestdz", "konh_naz_skrot", "jestszab","zamid","status_id", "dozaplaty" };
-                return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, s, gdz, "#", "!@$!");
+                string[] kolumny = { "konh_kod", "nazwa", "konh_id", "jestzam", "jestdz", "konh_naz_skrot", "jestszab","zamid","status_id", "dozaplaty" };
+                return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, s, kolumny, "#", "!@$!");
             }
             catch (Exception e)
             {

@@ -42,14 +42,14 @@ namespace solmevel
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta:dodnia:" + dodnia);
                 var dodniadta = zmr.ToDateTimeMMDDYYYY(dodnia, '/', ':', ',');
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Zamowienia_Lista_Dta:DOdnia:" + dodniadta.ToString());
-                string swarprod = string.Format(@"SELECT TOP 20
+                string sql = string.Format(@"SELECT TOP 20
                         d.zam_id,d.data FROM dok_zam as d  
                         where 
                             d.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                             and {1}                            
                         order by d.data desc", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, oddniadta, "D.DATA", dodniadta));
                 string[] ilekol = { "zam_id", "data" };
-                var d = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, swarprod, ilekol, "#", "!@$!");
+                var d = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, sql, ilekol, "#", "!@$!");
                 return d;
             }
             catch (Exception e)
@@ -65,14 +65,14 @@ namespace solmevel
             try
             {
                 if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista") == false) { return "Błąd"; }
-                string swarprod = string.Format(@"SELECT TOP 20
+                string sql = string.Format(@"SELECT TOP 20
                         d.zam_id,d.data FROM dok_zam as d  
                         where 
                             d.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                             and {1}                            
                         order by d.data desc", zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(-250), "D.DATA", DateTime.Today));
                 string[] ilekol = { "zam_id", "data" };
-                var d = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, swarprod, ilekol, "#", "!@$!");
+                var d = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, sql, ilekol, "#", "!@$!");
                 return d;
             }
             catch (Exception e)
@@ -96,7 +96,7 @@ namespace solmevel
                 var oddniadta = zmr.ToDateTimeMMDDYYYY(dzien, '/', ':', ',');
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Zamowienia_Lista_pozycje_dta:ODdnia:" + dzien.ToString());
                 //List rozwijana produktow
-                string swarprod = string.Format(@"SELECT 
+                string sql = string.Format(@"SELECT 
                         p.prod_id
                         ,0 as id_poz
                         ,p.prod_naz_skrot+' '+p.prod_nazwa_id AS prod_naz_skrot
@@ -112,7 +112,7 @@ namespace solmevel
                     , zmr.ReplaceAmrykany(sklep_skrot)
                     , zmi.CzyProdukujemyStrSW(user, g, idurzadzenia, oddniadta, "p"));
                 string[] ilekol = { "prod_id", "id_poz", "prod_naz_skrot", "ilosc1", "ilosc2", "opis", "sys_op" };
-                var d = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, swarprod, ilekol, "#", "!@$!");
+                var d = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, sql, ilekol, "#", "!@$!");
                 return d;
             }
             catch (Exception e)
@@ -129,7 +129,7 @@ namespace solmevel
             try
             {
                 if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Zamowienia_Lista_pozycje") == false) { return "Błąd"; }
-                string swarprod = string.Format(@"SELECT 
+                string sql = string.Format(@"SELECT 
                         dzz.prod_id
                         ,dzz.id_poz
                         ,p.prod_naz_skrot+' '+p.prod_nazwa_id AS prod_naz_skrot
@@ -146,7 +146,7 @@ namespace solmevel
                         order by p.prod_naz_skrot"
                 , zmr.ReplaceAmrykany(sklep_skrot), zmr.varlong(zmr.ReplaceAmrykany(zam_id)));
                 string[] ilekol = { "prod_id", "id_poz", "prod_naz_skrot", "ilosc1", "ilosc2", "opis", "sys_op" };
-                var d = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, swarprod, ilekol, "#", "!@$!");
+                var d = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, sql, ilekol, "#", "!@$!");
                 return d;
             }
             catch (Exception e)
@@ -173,8 +173,8 @@ namespace solmevel
                 int intdniZam = 0;
                 intdniZam = zmr.varlong(dniZam);
                 pb1.dologuIU(user, g, idurzadzenia, "jest_Szablon:" + Sklep_skr);
-                var swarzmgrz = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(GrupaProd));
-                var swarprod = string.Format(@"SELECT top 1 'ok' as ok
+                var warunek_grpr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(GrupaProd));
+                var sql = string.Format(@"SELECT top 1 'ok' as ok
                     from dok_zam_szablony as dz
                     where dz.czyswiateczne = {5}
                     and dz.dzien = '{2}'
@@ -187,11 +187,11 @@ namespace solmevel
                     , ""
                     , zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays(intdniZam), "0")
                     , ""
-                    , swarzmgrz
+                    , warunek_grpr
                     , zmr.varlong(zmr.ReplaceAmrykany(czyswiateczne))
                     );
                 string[] ilekol = { "ok" };
-                string[] d = pb1.SQL_Select(user, g, idurzadzenia, swarprod, ilekol);
+                string[] d = pb1.SQL_Select(user, g, idurzadzenia, sql, ilekol);
                 try
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "jest_Szablon:" + d[0]);
@@ -230,20 +230,20 @@ namespace solmevel
                 int intdniZam = 0;
                 intdniZam = zmr.varlong(dniZam);
                 pb1.dologuIU(user, g, idurzadzenia, "jest_zam:" + Sklep_skr);
-                var swarzmgrz = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(GrupaProd));
-                var swarprod = string.Format(@"SELECT top 1 zam_id FROM dok_zam as dz 
+                var warunek_grpr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(GrupaProd));
+                var sql = string.Format(@"SELECT top 1 zam_id FROM dok_zam as dz 
                         where dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                         and {2}
                         {1}
                         and czyswiateczne={3}
                         "
                     , zmr.ReplaceAmrykany(Sklep_skr)
-                    , swarzmgrz
+                    , warunek_grpr
                     , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(intdniZam), "Dz.data", DateTime.Today.AddDays(intdniZam))
                     , zmr.varlong(zmr.ReplaceAmrykany(czyswiateczne))
                     );
                 string[] ilekol = { "zam_id" };
-                string[] d = pb1.SQL_Select(user, g, idurzadzenia, swarprod, ilekol);
+                string[] d = pb1.SQL_Select(user, g, idurzadzenia, sql, ilekol);
                 try
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "jest_zam:" + d[0]);
@@ -283,21 +283,21 @@ namespace solmevel
                 int intdniZam = 0;
                 intdniZam = zmr.varlong(dniZam);
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam:" + Sklep_skr);
-                var swarzmgrz = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(GrupaProd));
+                var warunek_grpr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(GrupaProd));
 
-                var swarprod = string.Format(@"SELECT top 1 zam_id FROM dok_zam as dz 
+                var sql = string.Format(@"SELECT top 1 zam_id FROM dok_zam as dz 
                         where dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                         and {2}
                         {1}
                         and czyswiateczne={3}
                         "
                     , zmr.ReplaceAmrykany(Sklep_skr)
-                    , swarzmgrz
+                    , warunek_grpr
                     , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(intdniZam), "Dz.data", DateTime.Today.AddDays(intdniZam))
                     , zmr.varlong(zmr.ReplaceAmrykany(czyswiateczne))
                     );
                 string[] ilekol = { "zam_id" };
-                string[] d = pb1.SQL_Select(user, g, idurzadzenia, swarprod, ilekol);
+                string[] d = pb1.SQL_Select(user, g, idurzadzenia, sql, ilekol);
                 try
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "jest już dokument:" + d[0]);
@@ -313,22 +313,22 @@ namespace solmevel
 
                 #region szablon do sumowania
 
-                var iksz = "";
-                var swarzmszb = string.Format(@"SELECT top 1 kier_id1 
+                var kier_id = "";
+                var sql_kier = string.Format(@"SELECT top 1 kier_id1 
                                     FROM kontrahenci_kierowcy as dz  
                                     where dz.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)
                                     and dz.SZABLON=''
                                     and dz.wyjazd=0
                                     {1}
                                     ", zmr.ReplaceAmrykany(Sklep_skr)
-                                    , swarzmgrz
+                                    , warunek_grpr
                                     );
                 string[] ilekolsz = { "kier_id1" };
-                string[] dsz = pb1.SQL_Select(user, g, idurzadzenia, swarzmszb, ilekolsz);
+                string[] dsz = pb1.SQL_Select(user, g, idurzadzenia, sql_kier, ilekolsz);
                 try
                 {
-                    pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam:" + iksz);
-                    iksz = dsz[0];
+                    pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam:" + kier_id);
+                    kier_id = dsz[0];
                 }
                 catch (Exception e)
                 {
@@ -359,11 +359,11 @@ namespace solmevel
                 var xczy = pb1.WykonajIIN_pusta(user, g, idurzadzenia, zdm);
                 if (xczy.Equals("wykonano"))
                 {
-                    string swarpr = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1 and dz.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(Sklep_skr));
-                    swarpr += swarzmgrz;
-                    swarpr += string.Format(@"order by ZAM_ID desc");
+                    string sql_zam_id = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1 and dz.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(Sklep_skr));
+                    sql_zam_id += warunek_grpr;
+                    sql_zam_id += string.Format(@"order by ZAM_ID desc");
                     string[] ilekolpr = { "ZAM_ID" };
-                    string[] dp = pb1.SQL_Select(user, g, idurzadzenia, swarpr, ilekolpr);
+                    string[] dp = pb1.SQL_Select(user, g, idurzadzenia, sql_zam_id, ilekolpr);
                     try
                     {
                         pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam:" + dp[0]);
@@ -382,7 +382,7 @@ namespace solmevel
                                         ,{1}
                                         )"
                             , dp[0]
-                            , zmr.varlong(iksz));
+                            , zmr.varlong(kier_id));
                         pb1.WykonajIIN_pusta(user, g, idurzadzenia, zdmpx);
                         return dp[0];
                     }
@@ -420,21 +420,21 @@ namespace solmevel
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam:dzienYYYYMMDD:" + dzienYYYYMMDD);
                 var oddniadta = DateTime.ParseExact(dzienYYYYMMDD, "yyyy-MM-dd", CultureInfo.InvariantCulture);
 
-                var swarzmgrz = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(GrupaProd));
+                var warunek_grpr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(GrupaProd));
 
-                var swarprod = string.Format(@"SELECT top 1 zam_id FROM dok_zam as dz 
+                var sql = string.Format(@"SELECT top 1 zam_id FROM dok_zam as dz 
                         where dz.konh_id = isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT ='{0}'),0)
                         and {2}
                         {1}
                         and czyswiateczne={3}
                         "
                     , zmr.ReplaceAmrykany(Sklep_skr)
-                    , swarzmgrz
+                    , warunek_grpr
                     , zmr.Dat(user, g, idurzadzenia, oddniadta.Date, "Dz.data", oddniadta.Date)
                     , zmr.varlong(zmr.ReplaceAmrykany(czyswiateczne))
                     );
                 string[] ilekol = { "zam_id" };
-                string[] d = pb1.SQL_Select(user, g, idurzadzenia, swarprod, ilekol);
+                string[] d = pb1.SQL_Select(user, g, idurzadzenia, sql, ilekol);
                 try
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "jest już dokument:" + d[0]);
@@ -472,11 +472,11 @@ namespace solmevel
                 var xczy = pb1.WykonajIIN_pusta(user, g, idurzadzenia, zdm);
                 if (xczy.Equals("wykonano"))
                 {
-                    string swarpr = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1 and dz.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(Sklep_skr));
-                    swarpr += swarzmgrz;
-                    swarpr += string.Format(@"order by ZAM_ID desc");
+                    string sql_zam_id = string.Format(@"SELECT top 1 ZAM_ID FROM DOK_ZAM as dz where 1=1 and dz.konh_id=isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", zmr.ReplaceAmrykany(Sklep_skr));
+                    sql_zam_id += warunek_grpr;
+                    sql_zam_id += string.Format(@"order by ZAM_ID desc");
                     string[] ilekolpr = { "ZAM_ID" };
-                    string[] dp = pb1.SQL_Select(user, g, idurzadzenia, swarpr, ilekolpr);
+                    string[] dp = pb1.SQL_Select(user, g, idurzadzenia, sql_zam_id, ilekolpr);
                     try
                     {
                         pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam:" + dp[0]);

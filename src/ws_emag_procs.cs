@@ -876,22 +876,22 @@ namespace solmevel
                 pb1.dologuIU(user, g, idurzadzenia, "wew_Dodaj_Pozycje_naz_skrot(IDPARTI):" + idparti);
                 pb1.dologuIU(user, g, idurzadzenia, "wew_Dodaj_Pozycje_naz_skrot(Ilosc):" + Ilosc);
                 pb1.dologuIU(user, g, idurzadzenia, "wew_Dodaj_Pozycje_naz_skrot(IloscSzt):" + IloscSzt);
-                string iine5 = "";
+                string komenda5 = "";
                 if (Tablica.ToLower().Equals("dok_rei"))
                 {
-                    iine5 = string.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id={1} and Prod_id ={2} and zid_parti={3} order by id_poz desc", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(idparti), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
+                    komenda5 = string.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id={1} and Prod_id ={2} and zid_parti={3} order by id_poz desc", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(idparti), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
                 }
                 else if ((Tablica.ToUpper() == "DOK_PZ") || (Tablica.ToUpper() == "DOK_ZAK") || (Tablica.ToUpper() == "DOK_WZ"))
                 {
-                    iine5 = string.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id={1} and Prod_id ={2} and zid_parti={3} AND WSP_PRZEL_WSP4={4}  order by id_poz desc", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(idparti), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
+                    komenda5 = string.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id={1} and Prod_id ={2} and zid_parti={3} AND WSP_PRZEL_WSP4={4}  order by id_poz desc", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(idparti), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
                 }
                 else
                 {
-                    iine5 = string.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id={1} and Prod_id ={2} and zid_parti={3} order by id_poz desc", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(idparti), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
+                    komenda5 = string.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id={1} and Prod_id ={2} and zid_parti={3} order by id_poz desc", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(idparti), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")));
                 }
-                pb1.dologuIU(user, g, idurzadzenia, "wew_Dodaj_Pozycje_naz_skrot(komenda5):" + iine5);
+                pb1.dologuIU(user, g, idurzadzenia, "wew_Dodaj_Pozycje_naz_skrot(komenda5):" + komenda5);
                 string[] args5 = new string[] { "id_poz" };
-                string[] sqll5 = pb1.SQL_Select(user, g, idurzadzenia, iine5, args5);
+                string[] sqll5 = pb1.SQL_Select(user, g, idurzadzenia, komenda5, args5);
                 try
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "id_poz:" + sqll5[0]);
@@ -954,8 +954,8 @@ namespace solmevel
                         }
                         else
                         {
-                            string ixCena = "0";
-                            string ixRabatB = "0";
+                            string cenaN_bezr = "0";
+                            string cenaB_bezr = "0";
                             string sCeny5 = "0";
                             string sWN = "0";
                             string sWB = "0";
@@ -971,16 +971,16 @@ namespace solmevel
                                 pb1.dologuIU(user, g, idurzadzenia, "wew_Dodaj_Pozycje_naz_skrot:Ceny2:" + y[2]);
                                 pb1.dologuIU(user, g, idurzadzenia, "wew_Dodaj_Pozycje_naz_skrot:Ceny3:" + y[3]);
                                 pb1.dologuIU(user, g, idurzadzenia, "wew_Dodaj_Pozycje_naz_skrot:Ceny4:" + y[4]);
-                                ixCena = y[0];
-                                ixRabatB = y[1];
+                                cenaN_bezr = y[0];
+                                cenaB_bezr = y[1];
                                 sCeny5 = y[2];
                                 sWN = y[3];
                                 sWB = y[4];
                             }
-                            if (ixCena.Equals("")) { ixCena = "0"; } if (ixRabatB.Equals("")) { ixRabatB = "0"; } if (sCeny5.Equals("")) { sCeny5 = "0"; } if (sWN.Equals("")) { sWN = "0"; } if (sWB.Equals("")) { sWB = "0"; }
+                            if (cenaN_bezr.Equals("")) { cenaN_bezr = "0"; } if (cenaB_bezr.Equals("")) { cenaB_bezr = "0"; } if (sCeny5.Equals("")) { sCeny5 = "0"; } if (sWN.Equals("")) { sWN = "0"; } if (sWB.Equals("")) { sWB = "0"; }
                             if (sCeny5.Equals("0"))
                             {
-                                if (ixRabatB.Equals("0")) { ixCena = sWN; ixRabatB = sWB; } else { sWN = ixCena; sWB = ixRabatB; }
+                                if (cenaB_bezr.Equals("0")) { cenaN_bezr = sWN; cenaB_bezr = sWB; } else { sWN = cenaN_bezr; sWB = cenaB_bezr; }
                             }
 
                             if (Tablica.ToUpper().Equals("DOK_MP") || Tablica.ToUpper().Equals("DOK_MW"))
@@ -1060,8 +1060,8 @@ namespace solmevel
                                 ," + zmr.ReplaceAmrykany(idparti) + @"
                                 ," + id_poz.ToString() + @"
                                 ," + zmr.ReplaceAmrykany(IloscSzt.Replace(",", ".")) + @"
-                                ," + zmr.ReplaceAmrykany(ixCena.Replace(",", ".")) + @"
-                                ," + zmr.ReplaceAmrykany(ixRabatB.Replace(",", ".")) + @"
+                                ," + zmr.ReplaceAmrykany(cenaN_bezr.Replace(",", ".")) + @"
+                                ," + zmr.ReplaceAmrykany(cenaB_bezr.Replace(",", ".")) + @"
                                 ," + zmr.ReplaceAmrykany(sCeny5.Replace(",", ".")) + @"
                                 ," + zmr.ReplaceAmrykany(sWN.Replace(",", ".")) + @"
                                 ," + zmr.ReplaceAmrykany(sWB.Replace(",", ".")) + @"
@@ -1083,8 +1083,8 @@ namespace solmevel
                                 ," + zmr.ReplaceAmrykany(idparti) + @"
                                 ," + id_poz.ToString() + @"
                                 ," + zmr.ReplaceAmrykany(IloscSzt.Replace(",", ".")) + @"
-                                ," + zmr.ReplaceAmrykany(ixCena.Replace(",", ".")) + @"
-                                ," + zmr.ReplaceAmrykany(ixRabatB.Replace(",", ".")) + @"
+                                ," + zmr.ReplaceAmrykany(cenaN_bezr.Replace(",", ".")) + @"
+                                ," + zmr.ReplaceAmrykany(cenaB_bezr.Replace(",", ".")) + @"
                                 ," + zmr.ReplaceAmrykany(sCeny5.Replace(",", ".")) + @"
                                 ," + zmr.ReplaceAmrykany(sWN.Replace(",", ".")) + @"
                                 ," + zmr.ReplaceAmrykany(sWB.Replace(",", ".")) + @"
@@ -1109,8 +1109,8 @@ namespace solmevel
                                 ," + zmr.ReplaceAmrykany(idparti) + @"
                                 ," + id_poz.ToString() + @"
                                 ," + zmr.ReplaceAmrykany(IloscSzt.Replace(",", ".")) + @"
-                                ," + zmr.ReplaceAmrykany(ixCena.Replace(",", ".")) + @"
-                                ," + zmr.ReplaceAmrykany(ixRabatB.Replace(",", ".")) + @"
+                                ," + zmr.ReplaceAmrykany(cenaN_bezr.Replace(",", ".")) + @"
+                                ," + zmr.ReplaceAmrykany(cenaB_bezr.Replace(",", ".")) + @"
                                 ," + zmr.ReplaceAmrykany(sCeny5.Replace(",", ".")) + @"
                                 ," + zmr.ReplaceAmrykany(sWN.Replace(",", ".")) + @"
                                 ," + zmr.ReplaceAmrykany(sWB.Replace(",", ".")) + @"
@@ -1408,12 +1408,12 @@ namespace solmevel
                     return "Błąd";
                 }
                 string idparti = "0";
-                string calla = iloscdowyd;
+                string ilosc = iloscdowyd;
                 if (ean.Substring(0, 1).Equals("2"))
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "Dodaj_Pozycje_ean(waga 1):" + ean.Substring(7, 2));
                     pb1.dologuIU(user, g, idurzadzenia, "Dodaj_Pozycje_ean(waga 2):" + ean.Substring(9, 3));
-                    calla = ean.Substring(7, 2) + "." + ean.Substring(9, 3);
+                    ilosc = ean.Substring(7, 2) + "." + ean.Substring(9, 3);
                     IloscSzt = "1";
                 }
                 else if (iloscdowyd.Equals(""))
@@ -1430,13 +1430,13 @@ namespace solmevel
                         catch
                         {
                         }
-                        calla = ss.ToString();
-                        pb1.dologuIU(user, g, idurzadzenia, "Dodaj_Pozycje_ean(ilość):waga:ilosc:" + calla);
+                        ilosc = ss.ToString();
+                        pb1.dologuIU(user, g, idurzadzenia, "Dodaj_Pozycje_ean(ilość):waga:ilosc:" + ilosc);
                     }
                     else
                     {
                         pb1.dologuIU(user, g, idurzadzenia, "Dodaj_Pozycje_ean(ilość):jeden");
-                        calla = "1";
+                        ilosc = "1";
                     }
                 }
                 else
@@ -1455,35 +1455,35 @@ namespace solmevel
                         catch
                         {
                         }
-                        calla = (ll * ss).ToString();
-                        pb1.dologuIU(user, g, idurzadzenia, "Dodaj_Pozycje_ean(ilość):waga:ilosc:" + calla);
+                        ilosc = (ll * ss).ToString();
+                        pb1.dologuIU(user, g, idurzadzenia, "Dodaj_Pozycje_ean(ilość):waga:ilosc:" + ilosc);
                         IloscSzt = iloscdowyd;
                     }
                     else
                     {
-                        calla = iloscdowyd;
-                        pb1.dologuIU(user, g, idurzadzenia, "Dodaj_Pozycje_ean(ilość):ilosc" + calla);
+                        ilosc = iloscdowyd;
+                        pb1.dologuIU(user, g, idurzadzenia, "Dodaj_Pozycje_ean(ilość):ilosc" + ilosc);
                         IloscSzt = iloscdowyd;
                     }
                 }
-                pb1.dologuIU(user, g, idurzadzenia, "Dodaj_Pozycje_ean(waga liczba):" + calla);
+                pb1.dologuIU(user, g, idurzadzenia, "Dodaj_Pozycje_ean(waga liczba):" + ilosc);
 
-                string iine5 = "";
+                string komenda5 = "";
                 if (Tablica.ToLower().Equals("dok_rei"))
                 {
-                    iine5 = string.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id={1} and Prod_id ={2} and zid_parti={3} order by id_poz desc", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(idparti), zmr.ReplaceAmrykany(calla.Replace(",", ".")));
+                    komenda5 = string.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id={1} and Prod_id ={2} and zid_parti={3} order by id_poz desc", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(idparti), zmr.ReplaceAmrykany(ilosc.Replace(",", ".")));
                 }
                 else if ((Tablica.ToUpper() == "DOK_PZ") || (Tablica.ToUpper() == "DOK_ZAK") || (Tablica.ToUpper() == "DOK_WZ"))
                 {
-                    iine5 = string.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id={1} and Prod_id ={2} and zid_parti={3} AND WSP_PRZEL_WSP4={4}  order by id_poz desc", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(idparti), zmr.ReplaceAmrykany(calla.Replace(",", ".")));
+                    komenda5 = string.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id={1} and Prod_id ={2} and zid_parti={3} AND WSP_PRZEL_WSP4={4}  order by id_poz desc", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(idparti), zmr.ReplaceAmrykany(ilosc.Replace(",", ".")));
                 }
                 else
                 {
-                    iine5 = string.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id={1} and Prod_id ={2} and zid_parti={3} order by id_poz desc", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(idparti), zmr.ReplaceAmrykany(calla.Replace(",", ".")));
+                    komenda5 = string.Format("SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id={1} and Prod_id ={2} and zid_parti={3} order by id_poz desc", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(idparti), zmr.ReplaceAmrykany(ilosc.Replace(",", ".")));
                 }
-                pb1.dologuIU(user, g, idurzadzenia, "Dodaj_Pozycje_ean(komenda5):" + iine5);
+                pb1.dologuIU(user, g, idurzadzenia, "Dodaj_Pozycje_ean(komenda5):" + komenda5);
                 string[] args5 = new string[] { "id_poz" };
-                string[] sqll5 = pb1.SQL_Select(user, g, idurzadzenia, iine5, args5);
+                string[] sqll5 = pb1.SQL_Select(user, g, idurzadzenia, komenda5, args5);
                 try
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "id_poz:" + sqll5[0]);
@@ -1503,7 +1503,7 @@ namespace solmevel
                     {
                         pb1.dologuIU(user, g, idurzadzenia, "Dodaję nową pozycję PRZYJ");
                         sq = string.Format(@"Insert into [{7}_ZAWART](DDOUT_ID,PROD_ID,CENAMAG,Zddout_ilosc,ilosc_na_magazyn,zid_parti,WSP_PRZEL_WSP4)
-                        Values({0},{1},{2},{3},{4},{5},'{6}')", zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(cb.Replace(",", ".")), 1, zmr.ReplaceAmrykany(calla.Replace(",", ".")), zmr.ReplaceAmrykany(idparti), zmr.ReplaceAmrykany(calla.Replace(",", ".")), zmr.ReplaceAmrykany(Tablica));
+                        Values({0},{1},{2},{3},{4},{5},'{6}')", zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(cb.Replace(",", ".")), 1, zmr.ReplaceAmrykany(ilosc.Replace(",", ".")), zmr.ReplaceAmrykany(idparti), zmr.ReplaceAmrykany(ilosc.Replace(",", ".")), zmr.ReplaceAmrykany(Tablica));
                         pb1.dologuIU(user, g, idurzadzenia, "komenda" + sq);
                         sql2 = pb1.WykonajIIN(user, g, idurzadzenia, sq);
 
@@ -1542,7 +1542,7 @@ namespace solmevel
                         if (Tablica.ToLower().Equals("dok_rei"))
                         {
                             sq = string.Format(@"Insert into [{7}_ZAWART](DDOUT_ID,PROD_ID,CENAMAG,Ilosc_stanfaktyczny,zid_parti,id_poz)
-                        Values({0},{1},{2},{3},{5},{8})", zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(cb.Replace(",", ".")), zmr.ReplaceAmrykany(calla.Replace(",", ".")), zmr.ReplaceAmrykany(calla.Replace(",", ".")), zmr.ReplaceAmrykany(idparti), zmr.ReplaceAmrykany(calla.Replace(",", ".")), zmr.ReplaceAmrykany(Tablica), (id_poz));
+                        Values({0},{1},{2},{3},{5},{8})", zmr.ReplaceAmrykany(ZwrotId), zmr.ReplaceAmrykany(pid), zmr.ReplaceAmrykany(cb.Replace(",", ".")), zmr.ReplaceAmrykany(ilosc.Replace(",", ".")), zmr.ReplaceAmrykany(ilosc.Replace(",", ".")), zmr.ReplaceAmrykany(idparti), zmr.ReplaceAmrykany(ilosc.Replace(",", ".")), zmr.ReplaceAmrykany(Tablica), (id_poz));
                         }
                         else
                         {
@@ -1554,10 +1554,10 @@ namespace solmevel
                             pb1.dologuIU(user, g, idurzadzenia, "Dodaj_Pozycje_ean:Ceny2:" + y[2]);
                             pb1.dologuIU(user, g, idurzadzenia, "Dodaj_Pozycje_ean:Ceny3:" + y[3]);
                             pb1.dologuIU(user, g, idurzadzenia, "Dodaj_Pozycje_ean:Ceny4:" + y[4]);
-                            string ixCena = y[0];
-                            if (ixCena.Equals("")) { ixCena = "0"; }
-                            string ixRabatB = y[1];
-                            if (ixRabatB.Equals("")) { ixRabatB = "0"; }
+                            string cenaN_bezr = y[0];
+                            if (cenaN_bezr.Equals("")) { cenaN_bezr = "0"; }
+                            string cenaB_bezr = y[1];
+                            if (cenaB_bezr.Equals("")) { cenaB_bezr = "0"; }
                             string sCeny5 = y[2];
                             if (sCeny5.Equals("")) { sCeny5 = "0"; }
                             string sWN = y[3];
@@ -1566,7 +1566,7 @@ namespace solmevel
                             if (sWB.Equals("")) { sWB = "0"; }
                             if (sCeny5.Equals("0"))
                             {
-                                if (ixRabatB.Equals("0")) { ixCena = sWN; ixRabatB = sWB; } else { sWN = ixCena; sWB = ixRabatB; }
+                                if (cenaB_bezr.Equals("0")) { cenaN_bezr = sWN; cenaB_bezr = sWB; } else { sWN = cenaN_bezr; sWB = cenaB_bezr; }
                             }
                             sq = string.Format(@"Insert into [" + zmr.ReplaceAmrykany(Tablica) + @"_ZAWART](
                                 DDOUT_ID
@@ -1578,14 +1578,14 @@ namespace solmevel
                                 Values(
                                  " + zmr.ReplaceAmrykany(ZwrotId) + @"
                                 ," + zmr.ReplaceAmrykany(pid) + @"
-                                ," + zmr.ReplaceAmrykany(calla.Replace(",", ".")) + @"
-                                ," + zmr.ReplaceAmrykany(calla.Replace(",", ".")) + @"
-                                ," + zmr.ReplaceAmrykany(calla.Replace(",", ".")) + @"
+                                ," + zmr.ReplaceAmrykany(ilosc.Replace(",", ".")) + @"
+                                ," + zmr.ReplaceAmrykany(ilosc.Replace(",", ".")) + @"
+                                ," + zmr.ReplaceAmrykany(ilosc.Replace(",", ".")) + @"
                                 ," + zmr.ReplaceAmrykany(idparti) + @"
                                 ," + id_poz.ToString() + @"
                                 ," + zmr.ReplaceAmrykany(IloscSzt.Replace(",", ".")) + @"
-                                ," + zmr.ReplaceAmrykany(ixCena.Replace(",", ".")) + @"
-                                ," + zmr.ReplaceAmrykany(ixRabatB.Replace(",", ".")) + @"
+                                ," + zmr.ReplaceAmrykany(cenaN_bezr.Replace(",", ".")) + @"
+                                ," + zmr.ReplaceAmrykany(cenaB_bezr.Replace(",", ".")) + @"
                                 ," + zmr.ReplaceAmrykany(sCeny5.Replace(",", ".")) + @"
                                 ," + zmr.ReplaceAmrykany(sWN.Replace(",", ".")) + @"
                                 ," + zmr.ReplaceAmrykany(sWB.Replace(",", ".")) + @"
@@ -1608,14 +1608,14 @@ namespace solmevel
                     {
                         sql22 = string.Format(@"update t set ILOSC_STANFAKTYCZNY=ILOSC_STANFAKTYCZNY+{1} 
                                 ,zdata_operacji=getdate() 
-                                from {0}_ZAWART as t where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + id_poz, zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(calla.Replace(",", ".")));
+                                from {0}_ZAWART as t where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + id_poz, zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ilosc.Replace(",", ".")));
                         sql2 = pb1.WykonajUPD(user, g, idurzadzenia, sql22);
                     }
                     else if ((Tablica.ToUpper() == "DOK_PZ") || (Tablica.ToUpper() == "DOK_ZAK") || (Tablica.ToUpper() == "DOK_WZ"))
                     {
                         sql22 = string.Format(@"update t set Zddout_ilosc=Zddout_ilosc+{1}
                                 ,ilosc_na_magazyn=ilosc_na_magazyn+{1} 
-                                ,zdata_operacji=getdate() from {0}_ZAWART as t where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + id_poz, zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(calla.Replace(",", ".")));
+                                ,zdata_operacji=getdate() from {0}_ZAWART as t where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + id_poz, zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ilosc.Replace(",", ".")));
                         sql2 = pb1.WykonajUPD(user, g, idurzadzenia, sql22);
                     }
                     else if ((Tablica.ToUpper().Equals("DOK_FAK")) && (pb1.NIP.Equals("5491241016")))
@@ -1627,13 +1627,13 @@ namespace solmevel
                             ,t.ilosc_zwazona=t.ilosc_zwazona+{1}
                             ,t.ilosc_zwazonaszt=t.ilosc_zwazonaszt+1 
                             ,t.zdata_operacji=getdate() 
-                            from {0}_ZAWART as t inner join {0} as td on t.ddout_id=td.ddout_id where t.ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and t.id_poz=" + id_poz + " and td.zbiorczy_id=0", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(calla.Replace(",", ".")));
+                            from {0}_ZAWART as t inner join {0} as td on t.ddout_id=td.ddout_id where t.ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and t.id_poz=" + id_poz + " and td.zbiorczy_id=0", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ilosc.Replace(",", ".")));
                         sql2 = pb1.WykonajUPD(user, g, idurzadzenia, sql22);
 
                         sql22 = string.Format(@"update t set t.ilosc_na_magazyn=t.ilosc_na_magazyn+{1}
                             ,t.ilosc_zwazona=t.ilosc_zwazona+{1}
                             ,t.zdata_operacji=getdate() 
-                            from {0}_ZAWART as t inner join {0} as td on t.ddout_id=td.ddout_id where t.ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and t.id_poz=" + id_poz + " and td.zbiorczy_id<>0", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(calla.Replace(",", ".")));
+                            from {0}_ZAWART as t inner join {0} as td on t.ddout_id=td.ddout_id where t.ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and t.id_poz=" + id_poz + " and td.zbiorczy_id<>0", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ilosc.Replace(",", ".")));
                         string sql222 = pb1.WykonajUPD(user, g, idurzadzenia, sql22);
                         if (sql222.Equals("wykonano"))
                         {
@@ -1648,14 +1648,14 @@ namespace solmevel
                             ,t.ilosc_zwazona=t.ilosc_zwazona+{1}
                             ,t.ilosc_zwazonaszt=t.ilosc_zwazonaszt+1 
                             ,t.zdata_operacji=getdate() 
-                            from {0}_ZAWART as t inner join {0} as td on t.ddout_id=td.ddout_id where t.ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and t.id_poz=" + id_poz + " and td.zbiorczy_id=0", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(calla.Replace(",", ".")));
+                            from {0}_ZAWART as t inner join {0} as td on t.ddout_id=td.ddout_id where t.ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and t.id_poz=" + id_poz + " and td.zbiorczy_id=0", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ilosc.Replace(",", ".")));
                         sql2 = pb1.WykonajUPD(user, g, idurzadzenia, sql22);
 
                         sql22 = string.Format(@"update t set 
                              t.ilosc_na_magazyn=t.ilosc_na_magazyn+{1}
                             ,t.ilosc_zwazona=t.ilosc_zwazona+{1}
                             ,t.zdata_operacji=getdate() 
-                            from {0}_ZAWART as t inner join {0} as td on t.ddout_id=td.ddout_id where t.ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and t.id_poz=" + id_poz + " and td.zbiorczy_id<>0", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(calla.Replace(",", ".")));
+                            from {0}_ZAWART as t inner join {0} as td on t.ddout_id=td.ddout_id where t.ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and t.id_poz=" + id_poz + " and td.zbiorczy_id<>0", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ilosc.Replace(",", ".")));
                         string sql222 = pb1.WykonajUPD(user, g, idurzadzenia, sql22);
                         if (sql222.Equals("wykonano"))
                         {
@@ -1668,10 +1668,10 @@ namespace solmevel
                             ,ilosc_na_magazyn=ilosc_na_magazyn+{1}
                             ,ilosc_zwazona=ilosc_zwazona+{1}
                             ,ilosc_zwazonaszt=ilosc_zwazonaszt+1 
-                            ,zdata_operacji=getdate() from {0}_ZAWART as t where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + id_poz, zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(calla.Replace(",", ".")));
+                            ,zdata_operacji=getdate() from {0}_ZAWART as t where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and id_poz=" + id_poz, zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(ilosc.Replace(",", ".")));
                         sql2 = pb1.WykonajUPD(user, g, idurzadzenia, sql22);
                     }
-                    setmagazynDOK_ilosc_(user, g, idurzadzenia, Tablica, ZwrotId, id_poz, calla);
+                    setmagazynDOK_ilosc_(user, g, idurzadzenia, Tablica, ZwrotId, id_poz, ilosc);
                 }
                 Licznag_(user, g, idurzadzenia, Tablica, ZwrotId);
 
@@ -1759,8 +1759,8 @@ namespace solmevel
             string CenaB = "";
             string cb = "";
             string iCena = "";
-            string ikLRabat = "";
-            string CeZiB = "";
+            string rabat = "";
+            string cenaPoRabacie = "";
             string Ceny3 = "";
             string IDC = "0";
             if (!konh_naz_skrot.Equals(""))
@@ -1828,10 +1828,10 @@ namespace solmevel
                 {
                     string[] args2 = new string[] { "CENA_PO_RABACIE", "CENA_PO_RABACIE_B", "rabat" };
                     string[] sqll22 = pb1.SQL_Select(user, g, idurzadzenia, sql3b, args2);
-                    CeZiB = sqll22[0].Trim();
-                    if (!CeZiB.Equals(""))
+                    cenaPoRabacie = sqll22[0].Trim();
+                    if (!cenaPoRabacie.Equals(""))
                     {
-                        iCena = sqll22[1].Trim(); ikLRabat = sqll22[2].Trim();
+                        iCena = sqll22[1].Trim(); rabat = sqll22[2].Trim();
                     }
                     pb1.dologuIU(user, g, idurzadzenia, "GetCenaB:CenaRabatyCen:" + iCena);
                 }
@@ -1882,7 +1882,7 @@ namespace solmevel
                 if (!CenaB.Equals(""))
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "GetCenaB:zwracam3:" + iCena);
-                    return cb + ";" + CenaB + ";" + ikLRabat + ";" + CeZiB + ";" + iCena;
+                    return cb + ";" + CenaB + ";" + rabat + ";" + cenaPoRabacie + ";" + iCena;
                 }
             }
 
@@ -1906,7 +1906,7 @@ namespace solmevel
             if (!CenaB.Equals(""))
             {
                 pb1.dologuIU(user, g, idurzadzenia, "GetCenaB:zwracam4:" + iCena);
-                return cb + ";" + CenaB + ";" + ikLRabat + ";" + CeZiB + ";" + iCena;
+                return cb + ";" + CenaB + ";" + rabat + ";" + cenaPoRabacie + ";" + iCena;
             }
 
             if ((!cennik_nadrzedny.Equals("")) && (CenaB.Equals("")))
@@ -1931,7 +1931,7 @@ namespace solmevel
 
             }
 
-            return cb + ";" + CenaB + ";" + ikLRabat + ";" + CeZiB + ";" + iCena;
+            return cb + ";" + CenaB + ";" + rabat + ";" + cenaPoRabacie + ";" + iCena;
         }
         private string T_CENNIKI_IDC(string user, string g, string idurzadzenia, DateTime Dzień, string cennik)
         {

@@ -67,9 +67,9 @@ namespace solmevel
                 SQLSTR = SQLSTR + SW;
                 SQLSTR = SQLSTR + string.Format(@"
                         order by dz.ddout_numer");
-                string[] lisanz = { "ddout_numer"};
+                string[] kolumny = { "ddout_numer"};
 
-                String wyn = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, SQLSTR, lisanz, "#", "!@$!");
+                String wyn = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, SQLSTR, kolumny, "#", "!@$!");
 
                 return wyn;
             }
@@ -122,9 +122,9 @@ namespace solmevel
                 SQLSTR = SQLSTR + (SW.Replace("dz.", "p."));
                 SQLSTR = SQLSTR + string.Format(@"
                         order by p.prod_numer_id");
-                string[] lisanz = { "prod_nazwa_id" };
+                string[] kolumny = { "prod_nazwa_id" };
 
-                String wyn = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, SQLSTR, lisanz, "#", "!@$!");
+                String wyn = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, SQLSTR, kolumny, "#", "!@$!");
 
                 return wyn;
             }
@@ -184,9 +184,9 @@ namespace solmevel
                 }
                 SQLSTR = SQLSTR + string.Format(@"
                         order by d.ddout_id");
-                string[] lisanz = { "ddout_id", "ddout_numer", "sklep", "kurs", "status_id" };
+                string[] kolumny = { "ddout_id", "ddout_numer", "sklep", "kurs", "status_id" };
 
-                String wyn = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, SQLSTR, lisanz, "#", "!@$!");
+                String wyn = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, SQLSTR, kolumny, "#", "!@$!");
 
                 return wyn;
             }
@@ -297,9 +297,9 @@ namespace solmevel
                 SQLSTR = SQLSTR + string.Format(@"
                         order by p.prod_numer_id");
                 pb1.dologuIU(user, g, idurzadzenia, "mk_MM_Lista_pozycje:5");
-                string[] lisanz = { "prod_id", "prod_naz_skrot", "ilosc", "prod_nazwa_id" };
+                string[] kolumny = { "prod_id", "prod_naz_skrot", "ilosc", "prod_nazwa_id" };
 
-                String wyn = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, SQLSTR, lisanz, "#", "!@$!");
+                String wyn = pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, SQLSTR, kolumny, "#", "!@$!");
 
                 return wyn;
             }

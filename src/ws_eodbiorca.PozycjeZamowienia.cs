@@ -61,7 +61,7 @@ namespace solmevel
 
                 i_dzisiaj = zmr.varlong(dni);
 
-                string IloscD = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD",
+                string warunek_grpr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD",
                                                                   zmr.ReplaceAmrykany(grupaPr));
 
                 string i_user_id = zms.SYS_userID(user, g, idurzadzenia, zmr.ReplaceAmrykany(sklep_skrot));
@@ -92,7 +92,7 @@ namespace solmevel
                                  zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(i_dzisiaj), "usunieto.DATA_DOKUMENTU", DateTime.Today.AddDays(i_dzisiaj)),
                                  i_user_id, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia));
 
-                zapytanie += IloscD.Replace("dz.", "p.") + @"
+                zapytanie += warunek_grpr.Replace("dz.", "p.") + @"
                         order by p.prod_numer_id";
 
                 string[] tabWynik = new string[] { "jest" };

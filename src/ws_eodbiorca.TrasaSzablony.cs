@@ -326,8 +326,8 @@ namespace solmevel
                sql2 += warun1;
                sql2 += string.Format(@"
                         order by p.prod_naz_skrot",zmr.ReplaceAmrykany(sklep_skrot));
-                string[] skladcik = { "prod_id", "prod_naz_skrot", "prod_nazwa_id", "ilosc" };
-                return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, sql2, skladcik, "#", "!@$!");
+                string[] kolumny = { "prod_id", "prod_naz_skrot", "prod_nazwa_id", "ilosc" };
+                return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, sql2, kolumny, "#", "!@$!");
             }
             catch (Exception wyna)
             {
@@ -412,8 +412,8 @@ namespace solmevel
                     sql2 += string.Format(@"
                         order by k.konh_nazwa");
                 }
-                string[] skladcik = {"konh_kod", "nazwa","konh_id","jestzam","jestdz","konh_naz_skrot","jestszab", "zamid", "status_id" };
-                 return pb1.SQL_SelectStr_pusta(user, g,idurzadzenia, sql2, skladcik, "#", "!@$!");
+                string[] kolumny = {"konh_kod", "nazwa","konh_id","jestzam","jestdz","konh_naz_skrot","jestszab", "zamid", "status_id" };
+                 return pb1.SQL_SelectStr_pusta(user, g,idurzadzenia, sql2, kolumny, "#", "!@$!");
             }
             catch (Exception wyna)
             {

@@ -148,7 +148,7 @@ namespace solmevel
                 DateTime dzienX = zmr.ToDateTimeYYYYMMDD(dzienYYYYMMDD);
 
                 string ii = @zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
-                string jz = @zms.SYS_userID(user, g, idurzadzenia, zmr.ReplaceAmrykany(sklep_skrot));
+                string userID = @zms.SYS_userID(user, g, idurzadzenia, zmr.ReplaceAmrykany(sklep_skrot));
                x = string.Format(@"SELECT 
                     p.prod_id as prod_id
                     ,p.prod_naz_skrot
@@ -182,7 +182,7 @@ namespace solmevel
                         ii,
                         zmr.Dat(user, g, idurzadzenia, dzienX.Date, "Dz.ddout_data_wyst", dzienX.Date),
                         zmr.Dat(user, g, idurzadzenia, dzienX.Date, "usunieto.DATA_DOKUMENTU", dzienX.Date),
-                        jz,
+                        userID,
                         user,
                         idurzadzenia,
                         zmr.Dat(user, g, idurzadzenia, dzienX.Date, "Dz.ddout_data_wyst", dzienX.Date),
@@ -244,7 +244,7 @@ namespace solmevel
                 DateTime dzienX = zmr.ToDateTimeYYYYMMDD(dzienYYYYMMDD);
 
                 string ii = @zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
-                string jz = @zms.SYS_userID(user, g, idurzadzenia, zmr.ReplaceAmrykany(sklep_skrot));
+                string userID = @zms.SYS_userID(user, g, idurzadzenia, zmr.ReplaceAmrykany(sklep_skrot));
                 x = string.Format(@"SELECT 
                     dzk.OdbiorcaStr1                    
                     ,dzk.prod_id
@@ -267,7 +267,7 @@ namespace solmevel
                     ii,
                     zmr.Dat(user, g, idurzadzenia, dzienX.Date, "Dz.ddout_data_wyst", dzienX.Date),
                     zmr.Dat(user, g, idurzadzenia, dzienX.Date, "usunieto.DATA_DOKUMENTU", dzienX.Date),
-                    jz,
+                    userID,
                     user,
                     idurzadzenia,
                     zmr.Dat(user, g, idurzadzenia, dzienX.Date, "Dz.ddout_data_wyst", dzienX.Date),

@@ -25,12 +25,12 @@ namespace solmevel
                 String sql20 =
                 String.Format("Select top 1 data,id_grprod FROM [dok_zam] where zam_id={0}",
                 zmr.ReplaceAmrykany(zamid));
-                string[] haderr_data20 =
+                string[] kolumny20 =
                 {
                   "data",
                   "id_grprod"
                 };
-                String[] dane20 = pb1.SQL_Select(user, g, idurzadzenia, sql20, haderr_data20);
+                String[] dane20 = pb1.SQL_Select(user, g, idurzadzenia, sql20, kolumny20);
                 String sdt = dane20[0].Substring(0, 10);
                 DateTime dt = new DateTime();
                 String g2 = "";
@@ -113,11 +113,11 @@ namespace solmevel
                         select top 1 prod_id from PRODUKTY where prod_naz_skrot='{0}'",
                 zmr.ReplaceAmrykany(prod_skrot)
                 );
-                string[] haderr_data =
+                string[] kolumny =
                 {
                   "prod_id"
                 };
-                String[] dane = pb1.SQL_Select(user, g, idurzadzenia, sql, haderr_data);
+                String[] dane = pb1.SQL_Select(user, g, idurzadzenia, sql, kolumny);
                 try
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "pid:" + dane[0]);
@@ -136,11 +136,11 @@ namespace solmevel
                     {
                         String sql11 = String.Format("SELECT top 1 poprawiano_id FROM [usunieto] where id_dokumentu={0} and rodzaj='zamowienia' and login_id={1} and kto_usunol='{2}' and komp='ANDR:'+'{3}' order by poprawiano_id desc",
                                                     zmr.ReplaceAmrykany(zamid), idsklepu, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia));
-                        string[] haderr_data11 =
+                        string[] kolumny11 =
                         {  "poprawiano_id"            
                         };
 
-                        poprawiano_id = pb1.SQL_Select(user, g, idurzadzenia, sql11, haderr_data11)[0];
+                        poprawiano_id = pb1.SQL_Select(user, g, idurzadzenia, sql11, kolumny11)[0];
                         pb1.dologuIU(user, g, idurzadzenia, "poprawiano_id:" + poprawiano_id);
                         if (zmr.varlong(poprawiano_id) > 0)
                         {
@@ -170,11 +170,11 @@ namespace solmevel
                 {
                     String sqlc = String.Format("SELECT top 1 countt,id_poz FROM [dok_zam_zawart] where zam_id={0} and prod_id={1}",
                                                  zmr.ReplaceAmrykany(zamid), idprod);
-                    string[] haderr_datac =
+                    string[] kolumnyc =
                     {
                         "countt", "id_poz"
                     };
-                    String[] wynikc = pb1.SQL_Select(user, g, idurzadzenia, sqlc, haderr_datac);
+                    String[] wynikc = pb1.SQL_Select(user, g, idurzadzenia, sqlc, kolumnyc);
                     gotowe = wynikc[0];
                     id_poz = wynikc[1];
                     pb1.dologuIU(user, g, idurzadzenia, "countt:" + gotowe);
@@ -279,11 +279,11 @@ namespace solmevel
                     {
                         String sql1 = String.Format(@"SELECT top 1 id_poz FROM [dok_zam_zawart] where zam_id={0} order by id_poz desc",
                                                     zmr.ReplaceAmrykany(zamid));
-                        string[] haderr_data1 =
+                        string[] kolumny1 =
                         {  "id_poz"            
                         };
 
-                        String[] dane1 = pb1.SQL_Select(user, g, idurzadzenia, sql1, haderr_data1);
+                        String[] dane1 = pb1.SQL_Select(user, g, idurzadzenia, sql1, kolumny1);
                         pb1.dologuIU(user, g, idurzadzenia, "id_poz:" + dane1[0]);
                         id_poz = dane1[0];
                         try

@@ -63,12 +63,12 @@ namespace solmevel
                 ListaKolumn = new string[1];
                 ListaKolumn[0] = "konh_id";
 
-                string[] izs2 = pb1.SQL_Select(user, g, idurzadzenia, zapytanie, ListaKolumn);
+                string[] daneKonh = pb1.SQL_Select(user, g, idurzadzenia, zapytanie, ListaKolumn);
 
                 try
                 {
-                    pb1.dologuIU(user, g, idurzadzenia,"konh_id:"+ izs2[0]);
-                    konhid = zmr.varlong(izs2[0]);
+                    pb1.dologuIU(user, g, idurzadzenia,"konh_id:"+ daneKonh[0]);
+                    konhid = zmr.varlong(daneKonh[0]);
                 }
                 catch
                 {

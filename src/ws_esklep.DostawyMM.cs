@@ -37,7 +37,7 @@ namespace solmevel
 
 
 
-                string gl3 = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", (zmr.ReplaceAmrykany(grupaPr)));
+                string warunek_grpr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", (zmr.ReplaceAmrykany(grupaPr)));
 
 
                 sel = string.Format(@"SELECT 
@@ -50,7 +50,7 @@ namespace solmevel
                                     zmr.ReplaceAmrykany(sklep_skrot), "", "", "", "", zmr.Dat(user, g, idurzadzenia, datadzis.Date, "Dz.ddout_data_wyst", datadzis.Date)
                                     );
 
-                sel = sel + gl3;
+                sel = sel + warunek_grpr;
 
                 sel = sel + string.Format(@"
                         order by dz.ddout_numer"
@@ -86,7 +86,7 @@ namespace solmevel
 
                 DateTime datadzis = DateTime.Today.Date;
 
-                string gl3 = zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", (zmr.ReplaceAmrykany(grupaPr)));
+                string warunek_grpr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", (zmr.ReplaceAmrykany(grupaPr)));
 
 
                 sel = string.Format(@"SELECT 
@@ -101,10 +101,10 @@ namespace solmevel
 									and (select top 1 1 from dok_zam_komentarze as dzk where dzk.zam_id=dzz.zam_id and dzk.prod_id=dzz.prod_id and dzk.id_poz=dzz.id_poz and dzk.wyjazd=dzz.wyjazd and OdbiorcaStr1<>'') is null
                         ),0) =0
                      and {11}=0",
-                                    zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, datadzis.Date, "Dz.DATA", datadzis.Date), "", "", gl3, "", "", "", "", "", "", zmi.CzyProdukujemyStrSW(user, g, idurzadzenia, datadzis, "p")
+                                    zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, datadzis.Date, "Dz.DATA", datadzis.Date), "", "", warunek_grpr, "", "", "", "", "", "", zmi.CzyProdukujemyStrSW(user, g, idurzadzenia, datadzis, "p")
                                     );
 
-                sel = sel + gl3.Replace("dz.", "p.");
+                sel = sel + warunek_grpr.Replace("dz.", "p.");
 
                 sel = sel + string.Format(@"
                         order by p.prod_numer_id"
@@ -141,7 +141,7 @@ namespace solmevel
                 dniparts = zmr.varlong(dni);
 
 
-                string gl3 = zms.SYS_WAR_grpr(user, g, idurzadzenia, "d.ID_GRPROD", (zmr.ReplaceAmrykany(grupaPr)));
+                string warunek_grpr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "d.ID_GRPROD", (zmr.ReplaceAmrykany(grupaPr)));
 
 
                 sel = string.Format(@"SELECT 
@@ -158,7 +158,7 @@ namespace solmevel
                         ",
                                     zmr.ReplaceAmrykany(sklep_skrot)
                                      , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniparts), "d.ddout_data_wyst", DateTime.Today.AddDays(dniparts))
-                                     , gl3
+                                     , warunek_grpr
                                     );
 
                 if (!(tryb.ToLower().Equals("całość")))
@@ -211,7 +211,7 @@ namespace solmevel
                 pb1.dologuIU(user, g, idurzadzenia, "mk_MM_Lista_pozycje:1");
 
 
-                string gl3 = zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", (zmr.ReplaceAmrykany(grupaPr)));
+                string warunek_grpr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", (zmr.ReplaceAmrykany(grupaPr)));
 
 
                 if (ddout_id.Equals(""))
@@ -236,7 +236,7 @@ namespace solmevel
                                      , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniparts), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniparts))
                                      , ""
                                      , ""
-                                     , gl3
+                                     , warunek_grpr
                                      , zmr.ReplaceAmrykany(na_sklep_skrot)
                                     );
                     if (!(tryb.ToLower().Equals("całość")))
@@ -255,7 +255,7 @@ namespace solmevel
                                      , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniparts), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniparts))
                                      , ""
                                      , ""
-                                     , gl3
+                                     , warunek_grpr
                                      , zmr.ReplaceAmrykany(na_sklep_skrot)
                                         );
                     }
@@ -281,7 +281,7 @@ namespace solmevel
                                      , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniparts), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniparts))
                                      , zmr.ReplaceAmrykany(ddout_id)
                                      , Kon_naz
-                                     , gl3
+                                     , warunek_grpr
                                     );
                     if (!(tryb.ToLower().Equals("całość")))
                     {
@@ -294,13 +294,13 @@ namespace solmevel
                                      , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniparts), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniparts))
                                     , zmr.ReplaceAmrykany(ddout_id)
                                      , Kon_naz
-                                     , gl3
+                                     , warunek_grpr
                                     );
                     }
 
                 }
                 pb1.dologuIU(user, g, idurzadzenia, "mk_MM_Lista_pozycje:4");
-                sel = sel + gl3.Replace("dz.", "p.");
+                sel = sel + warunek_grpr.Replace("dz.", "p.");
 
                 sel = sel + string.Format(@"
                         order by p.prod_numer_id"
@@ -694,7 +694,7 @@ namespace solmevel
 
                 DateTime datadziswPrzyszlosc = DateTime.Today.Date.AddDays(60);
 
-                string gl3 = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", (zmr.ReplaceAmrykany(grupaPr)));
+                string warunek_grpr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", (zmr.ReplaceAmrykany(grupaPr)));
 
 
                 sel = string.Format(@"SELECT DISTINCT 
@@ -706,7 +706,7 @@ namespace solmevel
                     and {1}
                     {4}
 					          and (dz.odbiorcastr<>'')",
-                                    zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, datadzis.Date, "Dz.DATA", datadziswPrzyszlosc.Date), "", "", gl3
+                                    zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, datadzis.Date, "Dz.DATA", datadziswPrzyszlosc.Date), "", "", warunek_grpr
                                     );
 
                 sel = sel + string.Format(@"

@@ -41,12 +41,12 @@ namespace solmevel
                 if (!pb1.IsTokenOkIU(user, g, idurzadzenia))
                     return "Notatki_Dodaj-Błąd:";
 
-                string[] itmrDane = Dane.Split(new string[] { ":!$!:" }, StringSplitOptions.None);
+                string[] danedzielone = Dane.Split(new string[] { ":!$!:" }, StringSplitOptions.None);
                 string sys_opis_operacji = "";
 
-                for (int i1 = 0; i1 < itmrDane.Length; i1++)
+                for (int i1 = 0; i1 < danedzielone.Length; i1++)
                 {
-                    if (itmrDane[i1].Equals("sys_opis_operacji")) { sys_opis_operacji = zmr.ReplaceAmrykany(itmrDane[i1 + 1]); }
+                    if (danedzielone[i1].Equals("sys_opis_operacji")) { sys_opis_operacji = zmr.ReplaceAmrykany(danedzielone[i1 + 1]); }
                 }
 
 
@@ -191,75 +191,75 @@ namespace solmevel
                 pb1.dologuBłądIU(user, g, idurzadzenia, ":Wyposazenie_Dodaj:Opis:" + Opis);
                 pb1.dologuBłądIU(user, g, idurzadzenia, ":Wyposazenie_Dodaj:Dane:" + Dane);
 
-                string[] itmrDane = Dane.Split(new string[] { ":!$!:" }, StringSplitOptions.None);
+                string[] danedzielone = Dane.Split(new string[] { ":!$!:" }, StringSplitOptions.None);
                 string Pole = ""; string Pole2 = ""; string Pole3 = "";
 
-                for (int i1 = 0; i1 < itmrDane.Length; i1++)
+                for (int i1 = 0; i1 < danedzielone.Length; i1++)
                 {
-                    if (itmrDane[i1].Equals("sys_opis_operacji"))
+                    if (danedzielone[i1].Equals("sys_opis_operacji"))
                     {
-                        string sys_opis_operacji = zmr.ReplaceAmrykany(itmrDane[i1 + 1]);
+                        string sys_opis_operacji = zmr.ReplaceAmrykany(danedzielone[i1 + 1]);
                         Pole += ",sys_opis_operacji "; Pole2 += string.Format(",'{0}'", sys_opis_operacji); Pole3 += string.Format(",sys_opis_operacji='{0}'", sys_opis_operacji);
                         
                     }
 
 
 
-                    if (itmrDane[i1].Equals("DataOtrzymania")) 
+                    if (danedzielone[i1].Equals("DataOtrzymania")) 
                     {
-                        string DataOtrzymania = zmr.ReplaceAmrykany(itmrDane[i1 + 1]);  Pole += ",DataOtrzymania "; Pole2 += string.Format(",'{0}'", DataOtrzymania); Pole3 += string.Format(",DataOtrzymania='{0}'", DataOtrzymania); 
+                        string DataOtrzymania = zmr.ReplaceAmrykany(danedzielone[i1 + 1]);  Pole += ",DataOtrzymania "; Pole2 += string.Format(",'{0}'", DataOtrzymania); Pole3 += string.Format(",DataOtrzymania='{0}'", DataOtrzymania); 
                     }
-                    if (itmrDane[i1].Equals("OpisOtrzymania")) 
+                    if (danedzielone[i1].Equals("OpisOtrzymania")) 
                     {
-                        string OpisOtrzymania = zmr.ReplaceAmrykany(itmrDane[i1 + 1]);  Pole += ",OpisOtrzymania "; Pole2 += string.Format(",'{0}'", OpisOtrzymania); Pole3 += string.Format(",OpisOtrzymania='{0}'", OpisOtrzymania); 
+                        string OpisOtrzymania = zmr.ReplaceAmrykany(danedzielone[i1 + 1]);  Pole += ",OpisOtrzymania "; Pole2 += string.Format(",'{0}'", OpisOtrzymania); Pole3 += string.Format(",OpisOtrzymania='{0}'", OpisOtrzymania); 
                     }
-                    if (itmrDane[i1].Equals("OsobaPrzyjmujaca")) 
+                    if (danedzielone[i1].Equals("OsobaPrzyjmujaca")) 
                     {
-                        string OsobaPrzyjmujaca = zmr.ReplaceAmrykany(itmrDane[i1 + 1]);  Pole += ",OsobaPrzyjmujaca "; Pole2 += string.Format(",'{0}'", OsobaPrzyjmujaca); Pole3 += string.Format(",OsobaPrzyjmujaca='{0}'", OsobaPrzyjmujaca); 
+                        string OsobaPrzyjmujaca = zmr.ReplaceAmrykany(danedzielone[i1 + 1]);  Pole += ",OsobaPrzyjmujaca "; Pole2 += string.Format(",'{0}'", OsobaPrzyjmujaca); Pole3 += string.Format(",OsobaPrzyjmujaca='{0}'", OsobaPrzyjmujaca); 
                     }
-                    if (itmrDane[i1].Equals("Zdjecie")) 
+                    if (danedzielone[i1].Equals("Zdjecie")) 
                     {
-                        string Zdjecie = zmr.ReplaceAmrykany(itmrDane[i1 + 1]);  Pole += ",IMGD3 "; Pole2 += string.Format(",'{0}'", Zdjecie); Pole3 += string.Format(",IMGD3='{0}'", Zdjecie); 
+                        string Zdjecie = zmr.ReplaceAmrykany(danedzielone[i1 + 1]);  Pole += ",IMGD3 "; Pole2 += string.Format(",'{0}'", Zdjecie); Pole3 += string.Format(",IMGD3='{0}'", Zdjecie); 
                     }
-                    if (itmrDane[i1].Equals("ZdjecieNazwa")) 
+                    if (danedzielone[i1].Equals("ZdjecieNazwa")) 
                     {
-                        string ZdjecieNazwa = zmr.ReplaceAmrykany(itmrDane[i1 + 1]);  Pole += ",IMGD_PATH "; Pole2 += string.Format(",'{0}'", ZdjecieNazwa); Pole3 += string.Format(",IMGD_PATH='{0}'", ZdjecieNazwa); 
+                        string ZdjecieNazwa = zmr.ReplaceAmrykany(danedzielone[i1 + 1]);  Pole += ",IMGD_PATH "; Pole2 += string.Format(",'{0}'", ZdjecieNazwa); Pole3 += string.Format(",IMGD_PATH='{0}'", ZdjecieNazwa); 
                     }
-                    if (itmrDane[i1].Equals("DataStwierdzeniaZniszczenia")) 
+                    if (danedzielone[i1].Equals("DataStwierdzeniaZniszczenia")) 
                     {
-                        string DataStwierdzeniaZniszczenia = zmr.ReplaceAmrykany(itmrDane[i1 + 1]);  Pole += ",DataStwierdzeniaZniszczenia "; Pole2 += string.Format(",'{0}'", DataStwierdzeniaZniszczenia); Pole3 += string.Format(",DataStwierdzeniaZniszczenia='{0}'", DataStwierdzeniaZniszczenia); 
+                        string DataStwierdzeniaZniszczenia = zmr.ReplaceAmrykany(danedzielone[i1 + 1]);  Pole += ",DataStwierdzeniaZniszczenia "; Pole2 += string.Format(",'{0}'", DataStwierdzeniaZniszczenia); Pole3 += string.Format(",DataStwierdzeniaZniszczenia='{0}'", DataStwierdzeniaZniszczenia); 
                     }
-                    if (itmrDane[i1].Equals("OpisZniszczenia")) 
+                    if (danedzielone[i1].Equals("OpisZniszczenia")) 
                     {
-                        string OpisZniszczenia = zmr.ReplaceAmrykany(itmrDane[i1 + 1]);  Pole += ",OpisZniszczenia "; Pole2 += string.Format(",'{0}'", OpisZniszczenia); Pole3 += string.Format(",OpisZniszczenia='{0}'", OpisZniszczenia); 
+                        string OpisZniszczenia = zmr.ReplaceAmrykany(danedzielone[i1 + 1]);  Pole += ",OpisZniszczenia "; Pole2 += string.Format(",'{0}'", OpisZniszczenia); Pole3 += string.Format(",OpisZniszczenia='{0}'", OpisZniszczenia); 
                     }
-                    if (itmrDane[i1].Equals("OsobaStwierdzajacaZniszczenie")) 
+                    if (danedzielone[i1].Equals("OsobaStwierdzajacaZniszczenie")) 
                     {
-                        string OsobaStwierdzajacaZniszczenie = zmr.ReplaceAmrykany(itmrDane[i1 + 1]);  Pole += ",OsobaStwierdzajacaZniszczenie "; Pole2 += string.Format(",'{0}'", OsobaStwierdzajacaZniszczenie); Pole3 += string.Format(",OsobaStwierdzajacaZniszczenie='{0}'", OsobaStwierdzajacaZniszczenie); 
+                        string OsobaStwierdzajacaZniszczenie = zmr.ReplaceAmrykany(danedzielone[i1 + 1]);  Pole += ",OsobaStwierdzajacaZniszczenie "; Pole2 += string.Format(",'{0}'", OsobaStwierdzajacaZniszczenie); Pole3 += string.Format(",OsobaStwierdzajacaZniszczenie='{0}'", OsobaStwierdzajacaZniszczenie); 
                     }
-                    if (itmrDane[i1].Equals("TerminZdaniaPrzeniesinia")) 
+                    if (danedzielone[i1].Equals("TerminZdaniaPrzeniesinia")) 
                     {
-                        string TerminZdaniaPrzeniesinia = zmr.ReplaceAmrykany(itmrDane[i1 + 1]);  Pole += ",TerminZdaniaPrzeniesinia "; Pole2 += string.Format(",'{0}'", TerminZdaniaPrzeniesinia); Pole3 += string.Format(",TerminZdaniaPrzeniesinia='{0}'", TerminZdaniaPrzeniesinia); 
+                        string TerminZdaniaPrzeniesinia = zmr.ReplaceAmrykany(danedzielone[i1 + 1]);  Pole += ",TerminZdaniaPrzeniesinia "; Pole2 += string.Format(",'{0}'", TerminZdaniaPrzeniesinia); Pole3 += string.Format(",TerminZdaniaPrzeniesinia='{0}'", TerminZdaniaPrzeniesinia); 
                     }
-                    if (itmrDane[i1].Equals("DataZdaniaPrzeniesienia")) 
+                    if (danedzielone[i1].Equals("DataZdaniaPrzeniesienia")) 
                     {
-                        string DataZdaniaPrzeniesienia = zmr.ReplaceAmrykany(itmrDane[i1 + 1]);  Pole += ",DataZdaniaPrzeniesienia "; Pole2 += string.Format(",'{0}'", DataZdaniaPrzeniesienia); Pole3 += string.Format(",DataZdaniaPrzeniesienia='{0}'", DataZdaniaPrzeniesienia); 
+                        string DataZdaniaPrzeniesienia = zmr.ReplaceAmrykany(danedzielone[i1 + 1]);  Pole += ",DataZdaniaPrzeniesienia "; Pole2 += string.Format(",'{0}'", DataZdaniaPrzeniesienia); Pole3 += string.Format(",DataZdaniaPrzeniesienia='{0}'", DataZdaniaPrzeniesienia); 
                     }
-                    if (itmrDane[i1].Equals("OpisZdaniaPrzeniesienia")) 
+                    if (danedzielone[i1].Equals("OpisZdaniaPrzeniesienia")) 
                     {
-                        string OpisZdaniaPrzeniesienia = zmr.ReplaceAmrykany(itmrDane[i1 + 1]);  Pole += ",OpisZdaniaPrzeniesienia "; Pole2 += string.Format(",'{0}'", OpisZdaniaPrzeniesienia); Pole3 += string.Format(",OpisZdaniaPrzeniesienia='{0}'", OpisZdaniaPrzeniesienia);
+                        string OpisZdaniaPrzeniesienia = zmr.ReplaceAmrykany(danedzielone[i1 + 1]);  Pole += ",OpisZdaniaPrzeniesienia "; Pole2 += string.Format(",'{0}'", OpisZdaniaPrzeniesienia); Pole3 += string.Format(",OpisZdaniaPrzeniesienia='{0}'", OpisZdaniaPrzeniesienia);
                     }
-                    if (itmrDane[i1].Equals("OsobaWykonujacaZdaniePrzeniesienie")) 
+                    if (danedzielone[i1].Equals("OsobaWykonujacaZdaniePrzeniesienie")) 
                     {
-                        string OsobaWykonujacaZdaniePrzeniesienie = zmr.ReplaceAmrykany(itmrDane[i1 + 1]);  Pole += ",OsobaWykonujacaZdaniePrzeniesienie "; Pole2 += string.Format(",'{0}'", OsobaWykonujacaZdaniePrzeniesienie); Pole3 += string.Format(",OsobaWykonujacaZdaniePrzeniesienie='{0}'", OsobaWykonujacaZdaniePrzeniesienie); 
+                        string OsobaWykonujacaZdaniePrzeniesienie = zmr.ReplaceAmrykany(danedzielone[i1 + 1]);  Pole += ",OsobaWykonujacaZdaniePrzeniesienie "; Pole2 += string.Format(",'{0}'", OsobaWykonujacaZdaniePrzeniesienie); Pole3 += string.Format(",OsobaWykonujacaZdaniePrzeniesienie='{0}'", OsobaWykonujacaZdaniePrzeniesienie); 
                     }
-                    if (itmrDane[i1].Equals("TerminPrzegladu")) 
+                    if (danedzielone[i1].Equals("TerminPrzegladu")) 
                     {
-                        string TerminPrzegladu = zmr.ReplaceAmrykany(itmrDane[i1 + 1]);  Pole += ",TerminPrzegladu "; Pole2 += string.Format(",'{0}'", TerminPrzegladu);  Pole3 += string.Format(",TerminPrzegladu='{0}'", TerminPrzegladu); 
+                        string TerminPrzegladu = zmr.ReplaceAmrykany(danedzielone[i1 + 1]);  Pole += ",TerminPrzegladu "; Pole2 += string.Format(",'{0}'", TerminPrzegladu);  Pole3 += string.Format(",TerminPrzegladu='{0}'", TerminPrzegladu); 
                     }
-                    if (itmrDane[i1].Equals("OsobaWykonujaca")) 
+                    if (danedzielone[i1].Equals("OsobaWykonujaca")) 
                     {
-                        string OsobaWykonujaca = zmr.ReplaceAmrykany(itmrDane[i1 + 1]);  Pole += ",OsobaWykonujaca "; Pole2 += string.Format(",'{0}'", OsobaWykonujaca); Pole3 += string.Format(",OsobaWykonujaca='{0}'", OsobaWykonujaca); 
+                        string OsobaWykonujaca = zmr.ReplaceAmrykany(danedzielone[i1 + 1]);  Pole += ",OsobaWykonujaca "; Pole2 += string.Format(",'{0}'", OsobaWykonujaca); Pole3 += string.Format(",OsobaWykonujaca='{0}'", OsobaWykonujaca); 
                     }
                 }
 

@@ -199,15 +199,15 @@ and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k
                 string sql = string.Format(@"Select top 1 data,id_grprod FROM [dok_zam] where zam_id={0}",
                            zmr.ReplaceAmrykany(zamid));
                 string[] fds = new string[2] { "data", "id_grprod" };
-                string[] exsr = pb1.SQL_Select(user, g, idurzadzenia, sql, fds);
+                string[] dane = pb1.SQL_Select(user, g, idurzadzenia, sql, fds);
                 DateTime dt1;
                 string par_tdid;
-                string sdat = exsr[0].Substring(0, 10);
+                string sdat = dane[0].Substring(0, 10);
                 try
                 {
                     dt1 = DateTime.ParseExact(sdat, "yyyy-MM-dd",
                                           System.Globalization.CultureInfo.InvariantCulture);
-                    par_tdid = exsr[1];
+                    par_tdid = dane[1];
                     pb1.dologuIU(user, g, idurzadzenia, "data:" + dt1.ToString());
                 }
                 catch (Exception e)
@@ -277,7 +277,7 @@ and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k
                     return "Błąd:" + wiel;
                 }
 
-                string by = zms.SYS_userID(user, g, idurzadzenia, zmr.ReplaceAmrykany(sklep_skrot));
+                string userID = zms.SYS_userID(user, g, idurzadzenia, zmr.ReplaceAmrykany(sklep_skrot));
 
                 //odczyt danych zam
                 string id_poz = "";
@@ -290,7 +290,7 @@ and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k
                     try
                     {
                         string ss1 = string.Format(@"SELECT top 1 poprawiano_id FROM [usunieto] where id_dokumentu={0} and rodzaj='zamowienia' and login_id={1} and kto_usunol='{2}' and komp='ANDR:'+'{3}' order by poprawiano_id desc", zmr.ReplaceAmrykany(zamid),
-                    by, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia));
+                    userID, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia));
                         string[] fd1 = new string[1] { "poprawiano_id" };
                         dr = pb1.SQL_Select(user, g, idurzadzenia, ss1, fd1)[0];
                         pb1.dologuIU(user, g, idurzadzenia, "poprawiano_id:" + dr);
@@ -318,7 +318,7 @@ and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k
                                 ,'{2}'
                                 ,'ANDR:'+'{3}'
                                 ,''
-                                from dok_zam where zam_id={1}", by, zmr.ReplaceAmrykany(zamid),
+                                from dok_zam where zam_id={1}", userID, zmr.ReplaceAmrykany(zamid),
                     zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia));
 
                         pb1.WykonajIIN(user, g, idurzadzenia, ss2);
@@ -336,9 +336,9 @@ and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k
                 {
                     string sql = string.Format(@"SELECT top 1 countt,id_poz FROM [dok_zam_zawart] where zam_id={0} and prod_id={1}", zmr.ReplaceAmrykany(zamid), zmr.ReplaceAmrykany(pid));
                     string[] fds = new string[2] { "countt", "id_poz" };
-                    string[] exsr = pb1.SQL_Select(user, g, idurzadzenia, sql, fds);
-                    zcount = exsr[0];
-                    id_poz = exsr[1];
+                    string[] dane = pb1.SQL_Select(user, g, idurzadzenia, sql, fds);
+                    zcount = dane[0];
+                    id_poz = dane[1];
                     pb1.dologuIU(user, g, idurzadzenia, "countt:" + zcount);
                     pb1.dologuIU(user, g, idurzadzenia, "id_poz:" + id_poz);
                 }
@@ -370,7 +370,7 @@ and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k
                         from dok_zam_zawart as t where zam_id={3} and prod_id={4} and countt={5}",
                         zmr.ReplaceAmrykany(ilosc.Replace(", ", ".")),
                            1, "",
-                        zmr.ReplaceAmrykany(zamid), zmr.ReplaceAmrykany(pid), zcount, by, zmr.ReplaceAmrykany(kurs));
+                        zmr.ReplaceAmrykany(zamid), zmr.ReplaceAmrykany(pid), zcount, userID, zmr.ReplaceAmrykany(kurs));
                     }
                     else
                     {
@@ -382,7 +382,7 @@ and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k
                         zmr.ReplaceAmrykany(ilosc.Replace(", ", ".")),
                            1,
                         "",
-                        zmr.ReplaceAmrykany(zamid), zmr.ReplaceAmrykany(pid), zcount, by, zmr.ReplaceAmrykany(kurs));
+                        zmr.ReplaceAmrykany(zamid), zmr.ReplaceAmrykany(pid), zcount, userID, zmr.ReplaceAmrykany(kurs));
                     }
                     pb1.WykonajUPD(user, g, idurzadzenia, sql);
                     if (!dr.Equals(""))
@@ -430,9 +430,9 @@ and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k
                     {
                         string sql = string.Format(@"SELECT top 1 id_poz FROM [dok_zam_zawart] where zam_id={0} order by id_poz desc", zmr.ReplaceAmrykany(zamid));
                         string[] fds = new string[1] { "id_poz" };
-                        string[] exsr = pb1.SQL_Select(user, g, idurzadzenia, sql, fds);
-                        pb1.dologuIU(user, g, idurzadzenia, "id_poz:" + exsr[0]);
-                        id_poz = exsr[0];
+                        string[] dane = pb1.SQL_Select(user, g, idurzadzenia, sql, fds);
+                        pb1.dologuIU(user, g, idurzadzenia, "id_poz:" + dane[0]);
+                        id_poz = dane[0];
                         try
                         {
                             id_poz = (zmr.varlong(id_poz) + 1).ToString();
@@ -465,7 +465,7 @@ and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k
                          zmr.ReplaceAmrykany(ilosc.Replace(",", ".")),
                            zmr.ReplaceAmrykany(pid),
                            1,
-                           by, zmr.ReplaceAmrykany(kurs));
+                           userID, zmr.ReplaceAmrykany(kurs));
                         pb1.WykonajIIN(user, g, idurzadzenia, sql);
                     }
                     string sql1 = string.Format(@"Insert into usunieto_zawart (

@@ -505,7 +505,7 @@ namespace solmevel
 
                 _dni = zmr.varlong(dni);
 
-                string grupio = zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
+                string warunek_grpr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
                 cmd = string.Format(@"SELECT 
                         p.prod_id as prod_id
                         ,p.prod_naz_skrot
@@ -523,7 +523,7 @@ namespace solmevel
                             and prod_on <> 0 and act_sale <> 0 and NO_ACT_REI_SKLEP=0",
                                             zmr.ReplaceAmrykany(sklep_skrot),
                                             zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(_dni), "Dz.ddout_data_wyst", DateTime.Today.AddDays(_dni)),
-                                            "","",grupio                                                                                                                                        );
+                                            "","",warunek_grpr                                                                                                                                        );
                 if (!tryb.ToLower().Equals("całość"))
                 {
                     cmd += string.Format(@"
@@ -536,10 +536,10 @@ namespace solmevel
                          ),0) <>0
                         ", zmr.ReplaceAmrykany(sklep_skrot),
                                             zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(_dni), "Dz.ddout_data_wyst", DateTime.Today.AddDays(_dni)),
-                                            "", "", grupio);
+                                            "", "", warunek_grpr);
 
                 }
-                cmd += grupio.Replace("dz.","p.");
+                cmd += warunek_grpr.Replace("dz.","p.");
 
 
                 cmd +=string.Format(@"

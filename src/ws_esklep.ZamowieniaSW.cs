@@ -28,12 +28,12 @@ namespace solmevel
                 }
                 retAG = "";
                 string sqlxAG = "";
-                string dzidns;
+                string warunek_grpr;
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Zamowienia_Lista_pozycje_SW:dzienYYYYMMDD:" + dzienYYYYMMDD);
                 DateTime dzien2 = zmr.ToDateTimeYYYYMMDD(dzienYYYYMMDD);
-                dzidns = zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
-                dzidns += zms.SYS_WAR_swiąASO(user, g, idurzadzenia, zmr.ReplaceAmrykany(rodzajzam));
-                string su = zms.SYS_userID(user, g, idurzadzenia, zmr.ReplaceAmrykany(sklep_skrot));
+                warunek_grpr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
+                warunek_grpr += zms.SYS_WAR_swiąASO(user, g, idurzadzenia, zmr.ReplaceAmrykany(rodzajzam));
+                string userID = zms.SYS_userID(user, g, idurzadzenia, zmr.ReplaceAmrykany(sklep_skrot));
                 //----------------------------------------------------
                 sqlxAG = string.Format(@"SELECT 
                     p.prod_id as prod_id
@@ -67,10 +67,10 @@ namespace solmevel
                         zmr.Dat(user, g, idurzadzenia, dzien2.Date, "Dz.DATA", dzien2.Date),
                         zmi.Conver_Szablony(user, g, idurzadzenia, dzien2.Date,  "0"),
                         zmr.Dat(user, g, idurzadzenia, dzien2.Date, "Dz.DATA", dzien2.Date),
-                        dzidns,
+                        warunek_grpr,
                         zmr.Dat(user, g, idurzadzenia, dzien2.Date, "Dz.ddout_data_wyst", dzien2.Date),
                         zmr.Dat(user, g, idurzadzenia, dzien2.Date, "usunieto.DATA_DOKUMENTU", dzien2.Date),
-                        su,
+                        userID,
                         user,
                         idurzadzenia,
                         zmr.Dat(user, g, idurzadzenia, dzien2.Date, "Dz.ddout_data_wyst", dzien2.Date),
@@ -97,12 +97,12 @@ namespace solmevel
                         zmr.Dat(user, g, idurzadzenia, dzien2.Date, "Dz.DATA", dzien2.Date),
                         zmi.Conver_Szablony(user, g, idurzadzenia, dzien2.Date, "0"),
                         zmr.Dat(user, g, idurzadzenia, dzien2.Date, "Dz.DATA", dzien2.Date),
-                        dzidns
+                        warunek_grpr
                         );
                 }
                 //-------------------------------------- grupy...
 
-                sqlxAG += dzidns.Replace("dz.", "p.");
+                sqlxAG += warunek_grpr.Replace("dz.", "p.");
 
                 //------------------------------------
                 sqlxAG += string.Format(@"
@@ -139,11 +139,11 @@ namespace solmevel
                 }
                 retAG = "";
                 string sqlxAG = "";
-                string dzidns;
+                string warunek_grpr;
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Zamowienia_Lista_pozycje_detal_SW:dzienYYYYMMDD:" + dzienYYYYMMDD);
                 DateTime dzien2 = zmr.ToDateTimeYYYYMMDD(dzienYYYYMMDD);
-                dzidns = zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
-                string su = zms.SYS_userID(user, g, idurzadzenia, zmr.ReplaceAmrykany(sklep_skrot));
+                warunek_grpr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
+                string userID = zms.SYS_userID(user, g, idurzadzenia, zmr.ReplaceAmrykany(sklep_skrot));
                 //----------------------------------------------------
                 sqlxAG = string.Format(@"SELECT 
                     dzk.OdbiorcaStr1                    
@@ -166,10 +166,10 @@ namespace solmevel
                         zmr.Dat(user, g, idurzadzenia, dzien2.Date, "Dz.DATA", dzien2.Date),
                         zmi.Conver_Szablony(user, g, idurzadzenia, dzien2.Date, "0"),
                         zmr.Dat(user, g, idurzadzenia, dzien2.Date, "Dz.DATA", dzien2.Date),
-                        dzidns,
+                        warunek_grpr,
                         zmr.Dat(user, g, idurzadzenia, dzien2.Date, "Dz.ddout_data_wyst", dzien2.Date),
                         zmr.Dat(user, g, idurzadzenia, dzien2.Date, "usunieto.DATA_DOKUMENTU", dzien2.Date),
-                        su,
+                        userID,
                         user,
                         idurzadzenia,
                         zmr.Dat(user, g, idurzadzenia, dzien2.Date, "Dz.ddout_data_wyst", dzien2.Date),
@@ -177,7 +177,7 @@ namespace solmevel
                         );
                 //-------------------------------------- grupy...
 
-                sqlxAG += dzidns.Replace("dz.", "p.");
+                sqlxAG += warunek_grpr.Replace("dz.", "p.");
 
                 //------------------------------------
                 sqlxAG += string.Format(@"
@@ -219,8 +219,8 @@ namespace solmevel
                 int dzienIl;
                 dzienIl = zmr.varlong(dni);
                 //----------------------------------------------------
-                string dzidns;
-                dzidns = zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
+                string warunek_grpr;
+                warunek_grpr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
                 if (ddout_id.Equals(""))
                 {
                     sqlxAG = string.Format(@"SELECT 
@@ -270,7 +270,7 @@ namespace solmevel
                                 zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(dzienIl), "Dz.ddout_data_wyst", System.DateTime.Today.AddDays(dzienIl)),
                                 "",
                                 "",
-                                dzidns
+                                warunek_grpr
                                 );
                     if (tryb.ToLower().Equals("całość"))
                     {
@@ -280,16 +280,16 @@ namespace solmevel
                     if (tryb.ToLower().Equals("całość"))
                     {
                         //-----------------------
-                        string dXi = "";
-                        string sqxDi = string.Format("Select top 1 lcen_nazwa_id from kontrahenci where konh_naz_skrot='{0}'", zmr.ReplaceAmrykany(sklep_skrot));
+                        string nazwacen = "";
+                        string sql_cennik = string.Format("Select top 1 lcen_nazwa_id from kontrahenci where konh_naz_skrot='{0}'", zmr.ReplaceAmrykany(sklep_skrot));
                         try
                         {
-                            dXi = pb1.SQL_Select(user, g, idurzadzenia, sqxDi, new string[] { "lcen_nazwa_id" })[0];
-                            pb1.dologuIU(user, g, idurzadzenia, "GetCenaB:NAZWA(" + sklep_skrot + "):" + dXi);
+                            nazwacen = pb1.SQL_Select(user, g, idurzadzenia, sql_cennik, new string[] { "lcen_nazwa_id" })[0];
+                            pb1.dologuIU(user, g, idurzadzenia, "GetCenaB:NAZWA(" + sklep_skrot + "):" + nazwacen);
                         }
                         catch (Exception e)
                         {
-                            dXi = "!!!!@!@!@!@!@";
+                            nazwacen = "!!!!@!@!@!@!@";
                             pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:GetCenaB:rabatcen:" + e.ToString());
                         }
                         //--------------------
@@ -302,7 +302,7 @@ namespace solmevel
                                                             and rc.prod_id=p.prod_id 
                                                             and rc.[CENA_PO_RABACIE_B]<>0
                                         )=1"
-+ @" or " + zmw.T_CENNIKI_CenaStr(user, g, idurzadzenia, System.DateTime.Today.AddDays(dzienIl), dXi, "p.") + @"<>0";
++ @" or " + zmw.T_CENNIKI_CenaStr(user, g, idurzadzenia, System.DateTime.Today.AddDays(dzienIl), nazwacen, "p.") + @"<>0";
                         //--------------------
                         sqlxAG += @" " +
                                       @")" 
@@ -331,7 +331,7 @@ namespace solmevel
                 zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(dzienIl), "Dz.ddout_data_wyst", System.DateTime.Today.AddDays(dzienIl)),
                 "",
                 "",
-                dzidns
+                warunek_grpr
                 );
                     }
 
@@ -412,7 +412,7 @@ namespace solmevel
                                 zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(dzienIl), "Dz.ddout_data_wyst", System.DateTime.Today.AddDays(dzienIl)),
                                 zmr.ReplaceAmrykany(ddout_id),
                                 wybr,
-                                dzidns
+                                warunek_grpr
                                 );
                     if (tryb.ToLower().Equals("całość"))
                     {
@@ -422,16 +422,16 @@ namespace solmevel
                     if (tryb.ToLower().Equals("całość"))
                     {
                         //-----------------------
-                        string dXi = "";
-                        string sqxDi = string.Format("Select top 1 lcen_nazwa_id from kontrahenci where konh_naz_skrot='{0}'", zmr.ReplaceAmrykany(sklep_skrot));
+                        string nazwacen = "";
+                        string sql_cennik = string.Format("Select top 1 lcen_nazwa_id from kontrahenci where konh_naz_skrot='{0}'", zmr.ReplaceAmrykany(sklep_skrot));
                         try
                         {
-                            dXi = pb1.SQL_Select(user, g, idurzadzenia, sqxDi, new string[] { "lcen_nazwa_id" })[0];
-                            pb1.dologuIU(user, g, idurzadzenia, "GetCenaB:NAZWA(" + sklep_skrot + "):" + dXi);
+                            nazwacen = pb1.SQL_Select(user, g, idurzadzenia, sql_cennik, new string[] { "lcen_nazwa_id" })[0];
+                            pb1.dologuIU(user, g, idurzadzenia, "GetCenaB:NAZWA(" + sklep_skrot + "):" + nazwacen);
                         }
                         catch (Exception e)
                         {
-                            dXi = "!!!!@!@!@!@!@";
+                            nazwacen = "!!!!@!@!@!@!@";
                             pb1.dologuBłądIU(user, g, idurzadzenia, "Bład:GetCenaB:rabatcen:" + e.ToString());
                         }
                         //--------------------
@@ -444,7 +444,7 @@ namespace solmevel
                                                             and rc.prod_id=p.prod_id 
                                                             and rc.[CENA_PO_RABACIE_B]<>0
                                         )=1"
-+ @" or " + zmw.T_CENNIKI_CenaStr(user, g, idurzadzenia, System.DateTime.Today.AddDays(dzienIl), dXi, "p.") + @"<>0";
++ @" or " + zmw.T_CENNIKI_CenaStr(user, g, idurzadzenia, System.DateTime.Today.AddDays(dzienIl), nazwacen, "p.") + @"<>0";
                         //--------------------
                         sqlxAG += @" )";
                     }
@@ -470,13 +470,13 @@ namespace solmevel
                 zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(dzienIl), "Dz.ddout_data_wyst", System.DateTime.Today.AddDays(dzienIl)),
                 zmr.ReplaceAmrykany(ddout_id),
                 wybr,
-                dzidns
+                warunek_grpr
                 );
                     }
                 }
 
                 //-------------------------------------- grupy...
-                sqlxAG += dzidns.Replace("dz.", "p.");
+                sqlxAG += warunek_grpr.Replace("dz.", "p.");
                 //------------------------------------
                 sqlxAG += string.Format(@"
                         order by p.prod_numer_id");

@@ -35,14 +35,14 @@ namespace solmevel
                 // kurs becomes part of a column name, so only letters and digits are allowed
                 string kursKol = new string((zmr.ReplaceAmrykany(kurs) ?? "").Where(char.IsLetterOrDigit).ToArray());
 
-                string whfccr_WarPr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
+                string warunek_grpr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "p.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
                 if(grAso.Equals("") == false)
                 {
-                    whfccr_WarPr += String.Format(@"
+                    warunek_grpr += String.Format(@"
                         and p.grupa2 = '{0}'", zmr.ReplaceAmrykany(grAso));
                 }
 
-                string whfccr_user = zms.SYS_userID(user, g, idurzadzenia, zmr.ReplaceAmrykany(sklep_skrot));
+                string userID = zms.SYS_userID(user, g, idurzadzenia, zmr.ReplaceAmrykany(sklep_skrot));
                 if (pb1.NIP.Equals("6412035347"))
                 {
                     sql = String.Format(@"SELECT 
@@ -137,10 +137,10 @@ namespace solmevel
                         , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "Dz.DATA", DateTime.Today.AddDays(dniP))
                         , zmi.Conver_Szablony(user,g,idurzadzenia,DateTime.Today.AddDays(dniP), "0")
                         , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.DATA", DateTime.Today.AddDays(dniP - 7))
-                        , whfccr_WarPr
+                        , warunek_grpr
                         , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniP - 7))
                         , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "usunieto.DATA_DOKUMENTU", DateTime.Today.AddDays(dniP))
-                        , whfccr_user, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniP - 7))
+                        , userID, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniP - 7))
                         , zmi.CzyProdukujemyStrSW(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "p")
                         , kursKol
                         );
@@ -212,9 +212,9 @@ namespace solmevel
                         , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "Dz.DATA", DateTime.Today.AddDays(dniP))
                         , zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "0")
                         , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.DATA", DateTime.Today.AddDays(dniP - 7))
-                        , whfccr_WarPr
+                        , warunek_grpr
                         , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "usunieto.DATA_DOKUMENTU", DateTime.Today.AddDays(dniP))
-                        , whfccr_user, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniP - 7))
+                        , userID, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniP - 7))
                         , zmi.CzyProdukujemyStrSW(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "p")
                         , ""
                         , kursKol
@@ -294,10 +294,10 @@ namespace solmevel
                         , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "Dz.DATA", DateTime.Today.AddDays(dniP))
                         , zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "0")
                         , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.DATA", DateTime.Today.AddDays(dniP - 7))
-                        , whfccr_WarPr
+                        , warunek_grpr
                         , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniP - 7))
                         , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "usunieto.DATA_DOKUMENTU", DateTime.Today.AddDays(dniP))
-                        , whfccr_user, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniP - 7))
+                        , userID, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.ddout_data_wyst", DateTime.Today.AddDays(dniP - 7))
                         , zmi.CzyProdukujemyStrSW(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "p")
                         , kursKol
                         );
@@ -324,11 +324,11 @@ namespace solmevel
                             , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "Dz.DATA", DateTime.Today.AddDays(dniP))
                             , zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "0")
                             , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP - 7), "Dz.DATA", DateTime.Today.AddDays(dniP - 7))
-                            , whfccr_WarPr
+                            , warunek_grpr
                             , kursKol);
                 }
 
-                sql += whfccr_WarPr.Replace("dz.","p.");
+                sql += warunek_grpr.Replace("dz.","p.");
 
                 sql += String.Format(@"
                         order by p.prod_numer_id"
@@ -357,7 +357,7 @@ namespace solmevel
                 int dniP = 0;
                 dniP = zmr.varlong(dni);
 
-                string whfccr_WarPr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
+                string warunek_grpr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
 
                 sql += String.Format(@"
                         select top 1 dz.status_id from dok_zam as dz where dz.konh_id= isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot = '{0}'), 0)
@@ -366,7 +366,7 @@ namespace solmevel
                         "
                         , zmr.ReplaceAmrykany(sklep_skrot)
                         , zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "Dz.DATA", DateTime.Today.AddDays(dniP))
-                        , whfccr_WarPr
+                        , warunek_grpr
                         );
                 string[] kolumny1 = new string[] { "status_id" };
                 string[] tab1 = pb1.SQL_Select(user, g, idurzadzenia, sql, kolumny1);
@@ -407,7 +407,7 @@ namespace solmevel
                 int dniP = 0;
                 dniP = zmr.varlong(dni);
 
-                string whfccr_WarPr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
+                string warunek_grpr = zms.SYS_WAR_grpr(user, g, idurzadzenia, "dz.ID_GRPROD", zmr.ReplaceAmrykany(grupaPr));
 
                 sql += string.Format(@"
                         update dz set dz.status_id={3} from dok_zam as dz where dz.konh_id= isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot = '{0}'), 0)
@@ -416,7 +416,7 @@ namespace solmevel
                         ",
                         zmr.ReplaceAmrykany(sklep_skrot),
                         zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dniP), "Dz.DATA", DateTime.Today.AddDays(dniP)),
-                        whfccr_WarPr,
+                        warunek_grpr,
                         statusIdP
                         );
 

@@ -16,19 +16,19 @@ public partial class ws_esklepy : System.Web.Services.WebService
         {
             if (pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Produkty_skrot_na_sklepie_odp") == false) { return "Błąd"; }
 
-            string zwisk1 = "";
-            string zwisk2 = "";
-            string zdata1 = "";
-            string wsk0 = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "sklepywosobnejbazie");
-            if (!wsk0.Equals(""))
+            string stan_wczoraj = "";
+            string sprzet_wczoraj = "";
+            string godz_sprzedazy = "";
+            string sklepywosobnejbazie = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "sklepywosobnejbazie");
+            if (!sklepywosobnejbazie.Equals(""))
             {
-                string[] spl = wsk0.Split(new string[] { ";" }, StringSplitOptions.None);
-                zwisk1 = "replace(cast((0";
-                zwisk2 = "replace(cast((0";
-                zdata1 = "''";
+                string[] spl = sklepywosobnejbazie.Split(new string[] { ";" }, StringSplitOptions.None);
+                stan_wczoraj = "replace(cast((0";
+                sprzet_wczoraj = "replace(cast((0";
+                godz_sprzedazy = "''";
                 for (int i2 = 0; i2 < spl.Count(); i2++)
                 {
-                    zwisk1 = zwisk1 + string.Format(@"+isnull((select round(sum(dzz.zddout_ilosc), 3)
+                    stan_wczoraj = stan_wczoraj + string.Format(@"+isnull((select round(sum(dzz.zddout_ilosc), 3)
                                     from [{1}].dbo.[dok_par] as dz inner join [{1}].dbo.[dok_par_zawart] as dzz on dz.ddout_id = dzz.ddout_id
                                     inner join [{1}].dbo.kontrahenci as s2 on dz.id_sklepu = s2.konh_id
                                     inner join [{1}].dbo.produkty    as p2 on dzz.prod_id = p2.prod_id
@@ -36,7 +36,7 @@ public partial class ws_esklepy : System.Web.Services.WebService
                                     where s.[konh_naz_skrot] = '{0}'
                                       and year(dz.ddout_data_wyst + 1) = year(getdate()) and month(dz.ddout_data_wyst + 1) = month(getdate())  and day(dz.ddout_data_wyst + 1) = day(getdate())
                                       and p.prod_naz_skrot = p2.prod_naz_skrot) ,0)", zmr.ReplaceAmrykany(sklep_skrot), spl[i2]);
-                    zwisk2 = zwisk2 + string.Format(@"+isnull((select round(sum(dzz.zddout_ilosc), 3)
+                    sprzet_wczoraj = sprzet_wczoraj + string.Format(@"+isnull((select round(sum(dzz.zddout_ilosc), 3)
                                     from [{1}].dbo.[dok_par] as dz inner join [{1}].dbo.[dok_par_zawart] as dzz on dz.ddout_id = dzz.ddout_id
                                     inner join [{1}].dbo.kontrahenci as s2 on dz.id_sklepu = s2.konh_id
                                     inner join [{1}].dbo.produkty    as p2 on dzz.prod_id = p2.prod_id
@@ -44,7 +44,7 @@ public partial class ws_esklepy : System.Web.Services.WebService
                                     where s.[konh_naz_skrot] = '{0}'
                                       and year(dz.ddout_data_wyst ) = year(getdate()) and month(dz.ddout_data_wyst) = month(getdate())  and day(dz.ddout_data_wyst ) = day(getdate())
                                       and p.prod_naz_skrot = p2.prod_naz_skrot) ,0)", zmr.ReplaceAmrykany(sklep_skrot), spl[i2]);
-                    zdata1 = zdata1 + string.Format(@"+isnull((select top 1 cast(dzz.zdata_operacji as nvarchar)
+                    godz_sprzedazy = godz_sprzedazy + string.Format(@"+isnull((select top 1 cast(dzz.zdata_operacji as nvarchar)
                                     from [{1}].dbo.[dok_par] as dz inner join [{1}].dbo.[dok_par_zawart] as dzz on dz.ddout_id = dzz.ddout_id
                                     inner join [{1}].dbo.kontrahenci as s2 on dz.id_sklepu = s2.konh_id
                                     inner join [{1}].dbo.produkty    as p2 on dzz.prod_id = p2.prod_id
@@ -54,13 +54,13 @@ public partial class ws_esklepy : System.Web.Services.WebService
                                       and p.prod_naz_skrot = p2.prod_naz_skrot
                                       order by dzz.zdata_operacji desc) ,'-')", zmr.ReplaceAmrykany(sklep_skrot), spl[i2]);
                 }
-                zwisk1 = zwisk1 + ")  as nvarchar), '.000000', '')";
-                zwisk2 = zwisk2 + ")  as nvarchar), '.000000', '')";
-                zdata1 = zdata1 + "+''";
+                stan_wczoraj = stan_wczoraj + ")  as nvarchar), '.000000', '')";
+                sprzet_wczoraj = sprzet_wczoraj + ")  as nvarchar), '.000000', '')";
+                godz_sprzedazy = godz_sprzedazy + "+''";
             }
             else
             {
-                zwisk1 = string.Format(@"
+                stan_wczoraj = string.Format(@"
                                     replace(cast((isnull((select round(sum(dzz.zddout_ilosc), 3)
                                     from[dok_par] as dz inner join[dok_par_zawart] as dzz on dz.ddout_id = dzz.ddout_id
                                     inner join kontrahenci as s on dz.id_sklepu = s.konh_id
@@ -80,7 +80,7 @@ public partial class ws_esklepy : System.Web.Services.WebService
                                       and year(dz.ddout_data_wyst + 1) = year(getdate()) and month(dz.ddout_data_wyst + 1) = month(getdate())  and day(dz.ddout_data_wyst + 1) = day(getdate())
                                       and dzz.prod_id = p.prod_id) ,0)) as nvarchar), '.000000', '')
                                 ", zmr.ReplaceAmrykany(sklep_skrot));
-                zwisk2 = string.Format(@"
+                sprzet_wczoraj = string.Format(@"
                                     replace(cast((isnull((select round(sum(dzz.zddout_ilosc), 3)
                                     from[dok_par] as dz inner join[dok_par_zawart] as dzz on dz.ddout_id = dzz.ddout_id
                                     inner join kontrahenci as s on dz.id_sklepu = s.konh_id
@@ -100,7 +100,7 @@ public partial class ws_esklepy : System.Web.Services.WebService
                                       and year(dz.ddout_data_wyst ) = year(getdate()) and month(dz.ddout_data_wyst ) = month(getdate())  and day(dz.ddout_data_wyst ) = day(getdate())
                                       and dzz.prod_id = p.prod_id) ,0)) as nvarchar), '.000000', '')
                                 ", zmr.ReplaceAmrykany(sklep_skrot));
-                zdata1 = string.Format(@"
+                godz_sprzedazy = string.Format(@"
                                     isnull((select top 1 cast(dzz.zdata_operacji as nvarchar)
                                      from[dok_par] as dz inner join[dok_par_zawart] as dzz on dz.ddout_id = dzz.ddout_id
                                      inner join kontrahenci as s on dz.id_sklepu = s.konh_id
@@ -155,7 +155,7 @@ public partial class ws_esklepy : System.Web.Services.WebService
                                       and sm.prod_id=p.prod_id) ,'-') as Pole9
                         FROM produkty as p 
                         where P.[PROD_naz_skrot] = '{1}'
-                 ", zmr.ReplaceAmrykany(sklep_skrot), zmr.ReplaceAmrykany(prod_skrot), zwisk1, zwisk2, zdata1);
+                 ", zmr.ReplaceAmrykany(sklep_skrot), zmr.ReplaceAmrykany(prod_skrot), stan_wczoraj, sprzet_wczoraj, godz_sprzedazy);
             string[] pola = new string[] { "Pole1", "Pole2", "Pole3", "Pole4", "Pole6", "Pole7","Pole8", "Pole9" };
             return (pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, zapytanie, pola));
         }

@@ -692,7 +692,7 @@ namespace solmevel
                 sq = sq + string.Format(@"
                         order by konh_numer");
 
-                string[] grfg = new string[] { 
+                string[] kolumny = new string[] { 
                                "konh_naz_skrot"
                               ,"konh_kod"   
                               ,"zam"
@@ -707,7 +707,7 @@ namespace solmevel
                 try
                 {
                     return (pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, sq
-                                        , grfg, "#", "!@$!"));
+                                        , kolumny, "#", "!@$!"));
                 }
                 catch
                 {
@@ -1172,7 +1172,7 @@ namespace solmevel
                 sq = sq + string.Format(@"
                         order by prod_numer_id");
 
-                string[] grfg = new string[] { 
+                string[] kolumny = new string[] { 
                                "prod_naz_skrot"
                                ,"prod_nazwa_id"
                                ,"zam"  
@@ -1187,7 +1187,7 @@ namespace solmevel
                 try
                 {
                     return (pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, sq
-                                        , grfg, "#", "!@$!"));
+                                        , kolumny, "#", "!@$!"));
                 }
                 catch
                 {
@@ -1390,10 +1390,10 @@ namespace solmevel
                             sq = sq + "),'')";
                         }
                         sq = sq + " as polle";
-                        string[] fgg = new string[] {
+                        string[] kolumny = new string[] {
                         "polle"};
 
-                        return (pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, sq, fgg));
+                        return (pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, sq, kolumny));
                     }
                 }
             }
@@ -1610,10 +1610,10 @@ namespace solmevel
                                 );
                 }
                 sq = sq + " order by substring(convert(nvarchar,data,120),1,10)";
-                string[] dfgh = new string[] {
+                string[] kolumny = new string[] {
                         "dzien"};
 
-                return (pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, sq, dfgh));
+                return (pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, sq, kolumny));
             }
 
             catch (Exception e)
@@ -1789,10 +1789,10 @@ namespace solmevel
                 }
                 sq = sq + " order by t.nazwa_trasy";
 
-                string[] fgg = new string[] {
+                string[] kolumny = new string[] {
                         "nazwa_trasy"};
 
-                string ff = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sq, fgg);
+                string ff = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sq, kolumny);
                 if (!ff.Equals(""))
                 {
                     ff = ff + "#";
@@ -2018,9 +2018,9 @@ namespace solmevel
 
                 ss = ss + " order by p.prod_numer_id";
 
-                string[] fhgfhg = new string[] { "prod_Naz_skrot" };
+                string[] kolumny = new string[] { "prod_Naz_skrot" };
 
-                return (pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, ss, fhgfhg));
+                return (pb1.SQL_Select_ciag_PZ_pusta(user, g, idurzadzenia, ss, kolumny));
             }
             catch (Exception e)
             {
@@ -2248,11 +2248,11 @@ namespace solmevel
 
                 ss = ss + string.Format(@" order by k.konh_numer ");
 
-                string[] fhgfhg = new string[] 
+                string[] kolumny = new string[] 
                         { "konh_naz_skrot" 
                         , "zam_id"
                         , "dok" };
-                return (pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, ss, fhgfhg, "#","!@$!"));
+                return (pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, ss, kolumny, "#","!@$!"));
             }
             catch (Exception e)
             {
@@ -2273,9 +2273,9 @@ namespace solmevel
 
             try
             {
-                string[] grfg = new string[] { 
+                string[] kolumny = new string[] { 
                                "Grupaaso" };
-                string zm = (pb1.SQL_Select(user, g, idurzadzenia, sq, grfg))[0];
+                string zm = (pb1.SQL_Select(user, g, idurzadzenia, sq, kolumny))[0];
                 pb1.dologuIU(user, g, idurzadzenia, "Grupaaso:" + zm);
                 return zm;
             }
@@ -2298,9 +2298,9 @@ namespace solmevel
 
             try
             {
-                string[] grfg = new string[] { 
+                string[] kolumny = new string[] { 
                                "RodzajAso" };
-                string zm = (pb1.SQL_Select(user, g, idurzadzenia, sq, grfg))[0];
+                string zm = (pb1.SQL_Select(user, g, idurzadzenia, sq, kolumny))[0];
                 pb1.dologuIU(user, g, idurzadzenia, "SYS_RodzajAso_s_waga:" + zm);
                 return zm;
             }
