@@ -80,14 +80,13 @@ namespace solmevel
                 {
                     if (File.Exists(file.FullName))
                     {
-                        FileInfo fileend = new FileInfo(file.FullName);
                         string plik;
                         using (BinaryReader b = new BinaryReader(File.Open(file.FullName, FileMode.Open, FileAccess.Read)))
                         {
                             plik = b.ReadString();
                             b.Close();
                         }
-                        fileend.Delete();
+                        file.Delete();
                         return file.Name + "!@JJH1l210!0#" + plik;
                     }
                 }
@@ -118,14 +117,13 @@ namespace solmevel
                 {
                     if (File.Exists(file.FullName))
                     {
-                        FileInfo fileend = new FileInfo(file.FullName);
                         string plik;
                         using (BinaryReader b = new BinaryReader(File.Open(file.FullName, FileMode.Open, FileAccess.Read)))
                         {
                             plik = b.ReadString();
                             b.Close();
                         }
-                        fileend.Delete();
+                        file.Delete();
                         return file.Name + "!@JJH1l210!0#" + plik;
                     }
                 }

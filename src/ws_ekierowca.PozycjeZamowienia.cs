@@ -29,8 +29,7 @@ namespace solmevel
         {
             ilosc = ilosc.Replace(",", ".");
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje")) { return "mk_Dodaj_zam_pozycje-Błąd(1):"; }
-            long zamidNum;
-            if (!long.TryParse(zamid, out zamidNum)) { return "mk_Dodaj_zam_pozycje-Błąd(1):"; }
+            if (!long.TryParse(zamid, out _)) { return "mk_Dodaj_zam_pozycje-Błąd(1):"; }
             if (kurs != null && !Regex.IsMatch(kurs, @"^[A-Za-z0-9_]*$")) { return "mk_Dodaj_zam_pozycje-Błąd(1):"; }
             pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje");
             pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje:zamid:" + zamid);

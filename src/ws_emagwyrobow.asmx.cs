@@ -59,7 +59,7 @@ namespace solmevel
                     adczytu = adczytu + " and ID_GRPROD =isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam='" + zmr.ReplaceAmrykany(GrupaProd) + "'),0)";
                     adczytu = adczytu + " and zmiany_nr='" + zmr.ReplaceAmrykany(kurs) + "'";
                     if (mwp_id.Equals("")) { mwp_id = "0"; }
-                    adczytu = adczytu + " and mwp_id=" + long.Parse(mwp_id).ToString();
+                    adczytu = adczytu + " and mwp_id=" + long.Parse(mwp_id);
 
                     if (!konh_naz_skrot.Equals("") )
                     {
@@ -89,7 +89,7 @@ namespace solmevel
                         //**zapisanie wydruk w tabelalii drukowania
                         try
                         {
-                            string zapytanie2 = String.Format("Insert into [Wydruki_Kolejka]  (user_name,mac,ip,idwagi,wydruk,ddout_id) values('{0}','{1}','{2}',{3},'{4}',{5} )", zmr.ReplaceAmrykany(user), "", "", long.Parse(idurzadzenia).ToString(), zmr.ReplaceAmrykany(wydruk) ,  odp1[i]);
+                            string zapytanie2 = String.Format("Insert into [Wydruki_Kolejka]  (user_name,mac,ip,idwagi,wydruk,ddout_id) values('{0}','{1}','{2}',{3},'{4}',{5} )", zmr.ReplaceAmrykany(user), "", "", long.Parse(idurzadzenia), zmr.ReplaceAmrykany(wydruk) ,  odp1[i]);
 
 
                             //**wykonanie dodania do tabeli drukowania
@@ -1047,7 +1047,7 @@ namespace solmevel
 
                 if (!mwp_id.Equals(""))
                 {
-                    sqlcmd1 = sqlcmd1 + string.Format(" and mwp_id={0} ", long.Parse(mwp_id).ToString());
+                    sqlcmd1 = sqlcmd1 + string.Format(" and mwp_id={0} ", long.Parse(mwp_id));
                 }
 
                 if (!konh_naz_skrot.Equals(""))
@@ -1123,7 +1123,7 @@ namespace solmevel
                 //mwp_id
                 if (!mwp_id.Equals(""))
                 {
-                    zapytdodaj = zapytdodaj + string.Format(",{0}" , long.Parse(mwp_id).ToString());
+                    zapytdodaj = zapytdodaj + string.Format(",{0}" , long.Parse(mwp_id));
                 }
 
                 zapytdodaj = zapytdodaj + string.Format(")");

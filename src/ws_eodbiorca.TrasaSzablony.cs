@@ -442,7 +442,7 @@ namespace solmevel
                 }
 
                 string sql = "";
-                sql = string.Format(@"update t set t.ilosc" + kurs + "=0 from dok_zam_zawart as t where zam_id=" + long.Parse(zamid).ToString());
+                sql = string.Format(@"update t set t.ilosc" + kurs + "=0 from dok_zam_zawart as t where zam_id=" + long.Parse(zamid));
                 pb1.WykonajUPD(user, g, idurzadzenia, sql);
                 return "mk_zeruj_zamowienie:OK";
             }

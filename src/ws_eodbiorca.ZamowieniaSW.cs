@@ -6,7 +6,6 @@ using System.Web.Services;
 using System.Web.UI.WebControls;
 using System.Timers;
 
-using StrTablica = System.String[];
 using System.Web.Services.Description;
 
 
@@ -39,7 +38,7 @@ namespace solmevel
                         and " + zmr.Dat(user, g, idurzadzenia, System.DateTime.Today.AddDays(dnix), "Dz.DATA", System.DateTime.Today.AddDays(dnix)) + @"
                         "+ ii + @"
                         ";
-                StrTablica zx = { "status_id" };
+                string[] zx = { "status_id" };
                 string[] zxx = pb1.SQL_Select(user, g, idurzadzenia, x, zx);
                 try
                 {
@@ -212,7 +211,7 @@ namespace solmevel
                 x = x + string.Format(@"
                         order by p.prod_numer_id"
                         );
-                StrTablica zx = { "prod_id", "prod_naz_skrot", "ilosc1", "ilosc2", "iloscm7", "iloscsz", "prod_nazwa_id","iloscs7", "wpisano1","sprzedarzm7a","CzyProdukujemy" };
+                string[] zx = { "prod_id", "prod_naz_skrot", "ilosc1", "ilosc2", "iloscm7", "iloscsz", "prod_nazwa_id","iloscs7", "wpisano1","sprzedarzm7a","CzyProdukujemy" };
 
                 return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, x, zx, "#", "!@$!");
             }
@@ -277,7 +276,7 @@ namespace solmevel
                 x = x + string.Format(@"
                         order by p.prod_numer_id"
                         );
-                StrTablica zx = { "OdbiorcaStr1", "prod_id", "id_poz","prod_naz_skrot", "prod_nazwa_id","ilosc","cena" };
+                string[] zx = { "OdbiorcaStr1", "prod_id", "id_poz","prod_naz_skrot", "prod_nazwa_id","ilosc","cena" };
 
                 return pb1.SQL_SelectStr_pusta(user, g, idurzadzenia, x, zx, "#", "!@$!");
             }
@@ -347,7 +346,7 @@ namespace solmevel
                         string xx = string.Format(@"Select top 1 lcen_nazwa_id from kontrahenci where konh_naz_skrot='{0}'", zmr.ReplaceAmrykany(sklep_skrot));
                         try
                         {
-                            StrTablica xxx = { "lcen_nazwa_id" };
+                            string[] xxx = { "lcen_nazwa_id" };
                             nazwacen = pb1.SQL_Select(user, g, idurzadzenia, xx, xxx)[0];
                             pb1.dologuIU(user, g, idurzadzenia, "GetCenaB:NAZWA(" + sklep_skrot + "):" + nazwacen);
                         }
@@ -448,7 +447,7 @@ namespace solmevel
                         string xx = string.Format(@"Select top 1 lcen_nazwa_id from kontrahenci where konh_naz_skrot='{0}'", zmr.ReplaceAmrykany(sklep_skrot));
                         try
                         {
-                            StrTablica xxx = { "lcen_nazwa_id" };
+                            string[] xxx = { "lcen_nazwa_id" };
                             nazwacen = pb1.SQL_Select(user, g, idurzadzenia, xx, xxx)[0];
                             pb1.dologuIU(user, g, idurzadzenia, "GetCenaB:NAZWA(" + sklep_skrot + "):" + nazwacen);
                         }

@@ -483,9 +483,7 @@ namespace solmevel
 
                 if (wynik.Equals("wykonano"))
                 {
-                    string sql_id = String.Format
-                   ("{0} order by DDOUT_ID desc"
-                   , sql_id_dok);
+                    string sql_id = sql_id_dok + " order by DDOUT_ID desc";
                     string[] dane = { "DDOUT_ID" };
                     string[] wartosci2 = pb1.SQL_Select(user, g, idurzadzenia, sql_id, dane);
 

@@ -639,9 +639,7 @@ namespace solmevel
 
                 if (mpk.Equals("wykonano"))
                 {
-                    string sel3 = string.Format(@"{0} order by DDOUT_ID desc"
-                                , ex
-                                    );
+                    string sel3 = ex + " order by DDOUT_ID desc";
                     string[] zmienne3 =
         {
         "DDOUT_ID"

@@ -18,8 +18,7 @@ namespace solmevel
 
             ilosc = ilosc.Replace(",", ".");
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje")) { return "mk_Dodaj_zam_pozycje-Błąd(1):"; }
-            long lid; decimal dil;
-            if (!long.TryParse(zamid, out lid) || !decimal.TryParse(ilosc, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dil)
+            if (!long.TryParse(zamid, out _) || !decimal.TryParse(ilosc, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _)
                 || (kurs != null && !kurs.All(c => c >= '0' && c <= '9'))) { return "mk_Dodaj_zam_pozycje-Błąd(1):"; }
             //walidacja terminu zamówienia
             if (pb1.NIP.Equals("9441860268") || pb1.NIP.Equals("9442182089"))

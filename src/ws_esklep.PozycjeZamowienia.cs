@@ -185,10 +185,8 @@ and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k
                 return "mk_Dodaj_zam_pozycje-Błąd(1):";
             }
 
-            long lid;
-            decimal dil;
-            if (!long.TryParse(zamid, out lid) || !long.TryParse(pid, out lid)
-                || !decimal.TryParse(ilosc, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dil)
+            if (!long.TryParse(zamid, out _) || !long.TryParse(pid, out _)
+                || !decimal.TryParse(ilosc, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _)
                 || (kurs != null && !kurs.All(c => c >= '0' && c <= '9')))
             {
                 return "mk_Dodaj_zam_pozycje-Błąd(1):";

@@ -26,8 +26,7 @@ namespace solmevel
             {
                 return "mk_Dodaj_zam_pozycje-Błąd(1):";
             }
-            long zamidNum;
-            if (!long.TryParse(zamid, out zamidNum)) { return "mk_Dodaj_zam_pozycje-Błąd(1):"; }
+            if (!long.TryParse(zamid, out _)) { return "mk_Dodaj_zam_pozycje-Błąd(1):"; }
             if (kurs != null && !kurs.All(c => char.IsLetterOrDigit(c) || c == '_')) { return "mk_Dodaj_zam_pozycje-Błąd(1):"; }
             if (pb1.NIP.Equals("9441860268") || pb1.NIP.Equals("9442182089"))
             {

@@ -192,7 +192,7 @@ namespace solmevel
                     and dz.konh_id = isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot = '{0}'), 0)
                     and dz.id_rodzaju_szablonu = isnull((select top 1 kp.id_rodzaju_szablonu from kontrahenci_parametry as kp where kp.konh_id = dz.konh_id), 0)
                     {4}
-                    ", zmr.ReplaceAmrykany(Sklep_skr), "", zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays((double)dZam), "0"), "", dod, zmr.ReplaceAmrykany(czyswiateczne));
+                    ", zmr.ReplaceAmrykany(Sklep_skr), "", zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays(dZam), "0"), "", dod, zmr.ReplaceAmrykany(czyswiateczne));
 
 
                 string[] kolumny1 = { "ok" };
@@ -238,7 +238,7 @@ namespace solmevel
                         {1}
                         and czyswiateczne={3}
                         "
-                        , zmr.ReplaceAmrykany(Sklep_skr), dod, zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)dZam), "Dz.data", DateTime.Today.AddDays((double)dZam)), zmr.ReplaceAmrykany(czyswiateczne)
+                        , zmr.ReplaceAmrykany(Sklep_skr), dod, zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dZam), "Dz.data", DateTime.Today.AddDays(dZam)), zmr.ReplaceAmrykany(czyswiateczne)
                         );
 
 
@@ -284,7 +284,7 @@ namespace solmevel
                         {1}
                         and czyswiateczne={3}
                         "
-                        , zmr.ReplaceAmrykany(Sklep_skr), dod, zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)dZam), "Dz.data", DateTime.Today.AddDays((double)dZam)), zmr.ReplaceAmrykany(czyswiateczne)
+                        , zmr.ReplaceAmrykany(Sklep_skr), dod, zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dZam), "Dz.data", DateTime.Today.AddDays(dZam)), zmr.ReplaceAmrykany(czyswiateczne)
                         );
 
 
@@ -624,7 +624,7 @@ namespace solmevel
                                 rodzaj='zamowienia' and login_id={6}  and kto_usunol='{7}' and komp='ANDR:'+'{8}' and usunieto_zawart.prod_id=p.prod_id and {5}
                                 and usunieto.id_KONTRAHENTA = isnull((select top 1 konh_id from kontrahenci as k where k.konh_naz_skrot = '{0}'),0) 
                                 ) is null"
-                    , zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)dZam), "Dz.DATA", DateTime.Today.AddDays((double)dZam)), zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays((double)dZam), "0"), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)(dZam- 7)), "Dz.DATA", DateTime.Today.AddDays((double)(dZam - 7))), "", zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays((double)dZam), "usunieto.DATA_DOKUMENTU", DateTime.Today.AddDays((double)dZam)), userID, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia))
+                    , zmr.ReplaceAmrykany(sklep_skrot), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dZam), "Dz.DATA", DateTime.Today.AddDays(dZam)), zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays(dZam), "0"), zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dZam- 7), "Dz.DATA", DateTime.Today.AddDays(dZam - 7)), "", zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(dZam), "usunieto.DATA_DOKUMENTU", DateTime.Today.AddDays(dZam)), userID, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia))
                    ;
 
                 sql = sql + dod.Replace("dz.", "p.");

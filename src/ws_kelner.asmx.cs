@@ -466,9 +466,9 @@ namespace solmevel
                                         , zmr.ReplaceAmrykany(user)
                                         , ""
                                         , ""
-                                        , long.Parse(idurzadzenia).ToString()
+                                        , long.Parse(idurzadzenia)
                                         , zmr.ReplaceAmrykany(wydruk)
-                                        , long.Parse(parid).ToString());
+                                        , long.Parse(parid));
                     string retSQL = pb1.WykonajIIN(user, g, idurzadzenia, sql);
                     if (retSQL.Equals("wykonano")) { return "kelner_Drukuj-OK:'" + wydruk + "'"; } else { return "Błąd"; }
 
