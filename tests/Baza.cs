@@ -22,7 +22,7 @@ namespace solmevel.tests
             return String.Format("server={0};database={1};User ID={2};Password={3}", k.Server, k.Baza, k.Login, k.Haslo);
         }
 
-        /// Runs each statement; the first commit's setup row W:NIP is put in first.
+        /// Runs each statement after putting in the setup row W:NIP (the tax number the program reads).
         public static void Wykonaj(params string[] polecenia)
         {
             using (var c = new SqlConnection(Polaczenie()))
