@@ -78,6 +78,10 @@ namespace solmevel.tests
             Assert.Equal(new[] { 123m, 2m, 61.5m }, w.Skip(1).Take(3).Select(Liczba));
             Assert.Equal(0m, Liczba(Wiersz(odp, "DOD-INNY")[3]));
             Assert.NotEqual("", w[5]);
+            Assert.Equal(Wiersz(s.AZSiZ("u", G, "1", SK, "DODGR", d, d, "PH-DOD"), "DOD produkt")[3], Wiersz(s.AZSiZ("u", G, "1", "", "DODGR", d, d, "PH-DOD"), "DOD produkt")[3]);
+            Baza.Wykonaj("update dok_par set konh_id=0 where id_sklepu=" + Baza.Wartosc("select konh_id from kontrahenci where konh_naz_skrot='" + SK + "'"));
+            BOSW(s.ZEST_BOSW("u", G, "1", "", "", d, d, "PH-DOD"));
+            Assert.Equal(61.5m, Liczba(Wiersz(s.ZEST_STAN_BIEZACY("u", G, "1", SK, "PH-DOD", d, d), SK)[3]));
         }
 
         [Fact]

@@ -100,6 +100,18 @@ namespace solmevel.tests
         }
 
         [Fact]
+        public void PrzesuniecieMMZTejSamejPartiiDwaRazy()
+        {
+            Baza.Wykonaj("delete from dok_mmz_zawart where ddout_id in (select ddout_id from dok_mmz where magazyn_id=9011)", "delete from dok_mmz where magazyn_id=9011");
+            Seed("insert into s_magazyny(mag_id,nazwa,active,magprodukcyjny,magproby,magsurowcowy,wggruppordukcyjnych) values(9012,'EMAG2',-1,1,0,1,0)");
+            var ws = new ws_emag();
+            var mm = ws.Dodaj_DOK_konh_naz_skrot(U, G, D, "DOK_MMZ", "", "EMAG1", "EMAG2", "", "", "", "", "", "");
+            Assert.Equal("wykonano", ws.Dodaj_PZ_PozycjeEAN(U, G, D, "DOK_MMZ", mm, "5900000000011", "10", "B1", "", "", "", "", ""));
+            Assert.Equal("wykonano", ws.Dodaj_PZ_PozycjeEAN(U, G, D, "DOK_MMZ", mm, "5900000000011", "3", "B1", "", "", "", "", ""));
+            Assert.Equal("13/0", Baza.Wartosc("select cast(sum(ilosc_mmp) as int) from stany_magazynowe where magazyn_id=9012") + "/" + Baza.Wartosc("select cast(isnull(sum(ilosc_mmw),0) as int) from stany_magazynowe where magazyn_id=9012"));
+        }
+
+        [Fact]
         public void PrzegladanieDokumentow()
         {
             Seed("delete from s_linieprodukcyjne where nazwa='EMLINIA1'",
