@@ -25,6 +25,7 @@ namespace solmevel.tests
             var lista = s.mk_Zwroty_Lista_pozycje(U, G, I, "YZW", "", "0", "");
             Assert.Equal(5m, L(Wiersz(lista, k[1])[2]));
             Assert.Equal(3m, L(Wiersz(lista, k[2])[2]));
+            Assert.Equal(5m, L(Wiersz(s.mk_Zwroty_Lista_pozycje2(U, G, I, "YZW", ""), k[1])[3]));
             DrugiZwrot(k[0], k[1]);
             Assert.Equal(7m, L(Wiersz(s.mk_Zwroty_Lista_pozycje2(U, G, I, "YZW", ""), k[1])[3]));
         }
@@ -77,6 +78,7 @@ namespace solmevel.tests
             var lista = s.mk_Zwroty_Lista_pozycje(U, G, I, "BZW", "", "0", "");
             Assert.Equal(5m, L(Wiersz(lista, k[1])[2]));
             Assert.Equal(3m, L(Wiersz(lista, k[2])[2]));
+            Assert.Equal(5m, L(Wiersz(s.mk_Zwroty_Lista_pozycje2(U, G, I, "BZW", ""), k[1])[3]));
             DrugiZwrot(k[0], k[1]);
             Assert.Equal(7m, L(Wiersz(s.mk_Zwroty_Lista_pozycje2(U, G, I, "BZW", ""), k[1])[3]));
             Assert.Equal("mk_Dodaj_zwr_pozycje:" + id, s.mk_Dodaj_zwr_pozycje(U, G, I, "dok_dz", id, "BZWP2", "", "1,5"));
@@ -124,6 +126,7 @@ namespace solmevel.tests
             var lista = s.mk_Zwroty_Lista_pozycje(U, G, I, "CZW", "", "0", "");
             Assert.Equal(5m, L(Wiersz(lista, k[1])[2]));
             Assert.Equal(3m, L(Wiersz(lista, k[2])[2]));
+            Assert.Equal(5m, L(Wiersz(s.mk_Zwroty_Lista_pozycje2(U, G, I, "CZW", ""), k[1])[3]));
             DrugiZwrot(k[0], k[1]);
             Assert.Equal(7m, L(Wiersz(s.mk_Zwroty_Lista_pozycje2(U, G, I, "CZW", ""), k[1])[3]));
         }

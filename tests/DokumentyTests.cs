@@ -66,9 +66,10 @@ namespace solmevel.tests
             var lista = s.mk_Zwroty_Lista_pozycje(U, G, I, "EZW", "", "0", "", "dok_dd", "dok_dz", ZWR);
             Assert.Equal(5m, L(Wiersz(lista, k[1])[2]));
             Assert.Equal(3m, L(Wiersz(lista, k[2])[2]));
-            DrugiZwrot(k[0], k[1]);
             var lista2 = s.mk_Zwroty_Lista_pozycje2(U, G, I, "EZW", "", "dok_dz");
-            Assert.Equal(7m, L(Wiersz(lista2, k[1])[3]));
+            Assert.Equal(5m, L(Wiersz(lista2, k[1])[3]));
+            DrugiZwrot(k[0], k[1]);
+            Assert.Equal(7m, L(Wiersz(s.mk_Zwroty_Lista_pozycje2(U, G, I, "EZW", "", "dok_dz"), k[1])[3]));
         }
 
         [Fact]
@@ -152,12 +153,13 @@ namespace solmevel.tests
             Assert.Equal(3m, L(Wiersz(s.mk_MM_Lista_pozycje(U, G, I, "EMM", "", "0", "", "", "EMMN", "dok_dd"), k[2])[2]));
         }
 
-        /// Two RUD items for the day settlement.
+        /// Three RUD items for the day settlement.
         internal static void Rud()
         {
-            Baza.Wykonaj("delete from s_RUD where id_RUD in (901,902)",
+            Baza.Wykonaj("delete from s_RUD where id_RUD in (901,902,903)",
                 "insert into s_RUD(id_RUD,Nazwa,active,id_lp,Rodzajpola,komunikat) values(901,'Gotówka',1,1,1,'')",
-                "insert into s_RUD(id_RUD,Nazwa,active,id_lp,Rodzajpola,komunikat) values(902,'Karty',1,2,1,'')");
+                "insert into s_RUD(id_RUD,Nazwa,active,id_lp,Rodzajpola,komunikat) values(902,'Karty',1,2,1,'')",
+                "insert into s_RUD(id_RUD,Nazwa,active,id_lp,Rodzajpola,komunikat) values(903,'Bony',1,3,1,'')");
         }
 
         [Fact]
@@ -169,14 +171,16 @@ namespace solmevel.tests
             var id = s.mk_Dodaj_RUD(U, G, I, "ERU");
             Assert.Equal(id, s.mk_Dodaj_RUD(U, G, I, "ERU"));
             Assert.Equal("mk_Dodaj_RUD_pozycje:" + id, s.mk_Dodaj_RUD_pozycje(U, G, I, id, "901", "12,5"));
-            Assert.Equal("mk_Dodaj_RUD_pozycje:" + id, s.mk_Dodaj_RUD_pozycje(U, G, I, id, "901", "13"));
-            Baza.Wykonaj("update dok_rud set data_utworzenia=dateadd(hour,-2,getdate()) where ddout_id=" + id, "update dok_rud_zawart set zdata_operacji=dateadd(hour,-2,getdate()) where ddout_id=" + id);
             Assert.Equal("mk_Dodaj_RUD_pozycje:" + id, s.mk_Dodaj_RUD_pozycje(U, G, I, id, "902", "7"));
+            Assert.Equal("mk_Dodaj_RUD_pozycje:" + id, s.mk_Dodaj_RUD_pozycje(U, G, I, id, "901", "13"));
             var lista = s.mk_RUD_lista(U, G, I, "ERU", "");
             Assert.Equal(13m, L(Wiersz(lista, id + "#901")[3]));
             Assert.Equal(7m, L(Wiersz(lista, id + "#902")[3]));
+            Baza.Wykonaj("update dok_rud set data_utworzenia=dateadd(hour,-2,getdate()) where ddout_id=" + id, "update dok_rud_zawart set zdata_operacji=dateadd(hour,-2,getdate()) where ddout_id=" + id);
+            Assert.Equal("mk_Dodaj_RUD_pozycje:" + id, s.mk_Dodaj_RUD_pozycje(U, G, I, id, "903", "2"));
+            lista = s.mk_RUD_lista(U, G, I, "ERU", "");
             Assert.Equal("", Wiersz(lista, id + "#901")[5]);
-            Assert.Equal("Upłynął czas na modyfikację", Wiersz(lista, id + "#902")[5]);
+            Assert.Equal("Upłynął czas na modyfikację", Wiersz(lista, id + "#903")[5]);
         }
         [Fact]
         public void EodbiorcaZwrotyDokumentLinieLista()
@@ -192,6 +196,7 @@ namespace solmevel.tests
             var lista = s.mk_Zwroty_Lista_pozycje(U, G, I, "OZW", "", "0", "");
             Assert.Equal(5m, L(Wiersz(lista, k[1])[2]));
             Assert.Equal(3m, L(Wiersz(lista, k[2])[2]));
+            Assert.Equal(5m, L(Wiersz(s.mk_Zwroty_Lista_pozycje2(U, G, I, "OZW", ""), k[1])[3]));
             DrugiZwrot(k[0], k[1]);
             Assert.Equal(7m, L(Wiersz(s.mk_Zwroty_Lista_pozycje2(U, G, I, "OZW", ""), k[1])[3]));
         }

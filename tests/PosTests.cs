@@ -107,7 +107,6 @@ namespace solmevel.tests
                 "delete from setup_zm where nazwa='ostatnio sprawdzana lista towarów idurzadzenia:(" + K + ")'",
                 "delete from s_lokalizacje where nazwa='POS Sala'", "delete from s_stoliki where Lokalizacja='POS Sala'",
                 "insert into s_lokalizacje(nazwa,ACTIVE) values('POS Sala',-1)", "insert into s_stoliki(nazwa,Lokalizacja,ACTIVE) values('Stół 7','POS Sala',-1)",
-                "insert into s_stoliki(nazwa,Lokalizacja,ACTIVE) values('Stół 8','POS Sala',-1)",
             }).ToArray());
             var p = new ws_pos();
             Assert.Equal("3.5000", p.GetCenaB_plu(U, G, K, "", "91013"));
@@ -120,6 +119,8 @@ namespace solmevel.tests
             Assert.Contains("91013;", zmienione);
             Assert.DoesNotContain("91014;", zmienione);
             Assert.Contains("POS Sala;", p.POS_ListaLokalizacji(U, G, K));
+            Assert.Equal("Stół 7", p.POS_ListaSotlikowNazwy(U, G, "POS Sala", K));
+            Baza.Wykonaj("insert into s_stoliki(nazwa,Lokalizacja,ACTIVE) values('Stół 8','POS Sala',-1)");
             Assert.Equal("Stół 7;Stół 8", p.POS_ListaSotlikowNazwy(U, G, "POS Sala", K));
         }
 
