@@ -377,7 +377,7 @@ namespace solmevel
         {
             Ilosc = Ilosc.Replace(",", ".");
             znak = znak == "-" ? "-" : "";
-            if (!TablDST.All(c => char.IsLetterOrDigit(c) || c == '_')) { return "Błąd"; }
+            if (!CzyNazwa(TablDST)) { return "Błąd"; }
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "wew_mk_Dodaj_dost_pozycje_pid")) { return "Błąd"; }
 
             try

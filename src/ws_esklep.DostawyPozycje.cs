@@ -272,7 +272,7 @@ namespace solmevel
 				pb1.dologuIU(user, g, idurzadzenia, "wew_mk_Dodaj_zwr_pozycje_pid(NazwaZadania):" + NazwaZadania);
 				if (zmr.varlong(pid) == 0) { pb1.dologuIU(user, g, idurzadzenia, "Brak pid:" + pid); return "Błąd"; }
 				ZwrotId = long.Parse(ZwrotId).ToString();
-				if (!TablZWR.All(c => char.IsLetterOrDigit(c) || c == '_')) { return "Błąd"; }
+				if (!CzyNazwa(TablZWR)) { return "Błąd"; }
 				int konh_id = 0;
 				string komenda6 = string.Format(@"SELECT top 1 konh_id FROM [{0}] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " ", zmr.ReplaceAmrykany(TablZWR));
 				string[] queryColumns6 = { "konh_id" };

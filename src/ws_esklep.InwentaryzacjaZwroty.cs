@@ -363,7 +363,7 @@ namespace solmevel
             try
             {
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw:" + kon_naz_skrot);
-                if (!TablDST.All(c => char.IsLetterOrDigit(c) || c == '_')) { return "Błąd"; }
+                if (!CzyNazwa(TablDST)) { return "Błąd"; }
                 string kom2 = "";
                 kom2 = string.Format(@"SELECT top 1 DDOUT_ID FROM {0}  as d
                         where magazyn_id= isnull((select top 1 mag_id from s_magazyny where nazwa='{1}'),0) 
@@ -454,7 +454,7 @@ namespace solmevel
             try
             {
                 pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zwr:1");
-                if (!TablZWR.All(c => char.IsLetterOrDigit(c) || c == '_')) { return "Błąd"; }
+                if (!CzyNazwa(TablZWR)) { return "Błąd"; }
                 string numer_dok_wis = "";
                 string war_numer_dok_wis = "";
                 numer_dok_wis = "Z";
