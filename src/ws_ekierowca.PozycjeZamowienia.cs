@@ -560,7 +560,7 @@ namespace solmevel
                                 , zmr.ReplaceAmrykany(Tablica)
                                 , zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn))
                                 , "1", ""
-                                , zmr.ReplaceAmrykany(Magazyn), user, zmr.ReplaceAmrykany(GrupaProd));
+                                , zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(GrupaProd));
 
                 var spusta = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sw);
                 if (spusta.Equals("wykonano"))

@@ -54,7 +54,7 @@ namespace solmevel
                 else
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zwr:2c");
-                    num = num + ddout_id;
+                    num = num + zmr.ReplaceAmrykany(ddout_id);
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zwr:2d");
                     num_war = " and numer_dok_wis = '" + num + "'";
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zwr:2e");
@@ -115,7 +115,7 @@ namespace solmevel
                             ,'{8}'
                             ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{10}'), 0)
                             ,'{11}'
-                            )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), rodzdok, "", zmr.ReplaceAmrykany(Magazyn), user, num_ndok, zmr.ReplaceAmrykany(GrupaProd), num, numer_str);
+                            )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), rodzdok, "", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), num_ndok, zmr.ReplaceAmrykany(GrupaProd), num, numer_str);
                 string daneC = pb1.WykonajIIN_pusta(user, g, idurzadzenia, komenda1);
                 if (daneC.Equals("wykonano"))
                 {
@@ -276,6 +276,10 @@ namespace solmevel
                     pb1.dologuIU(user, g, idurzadzenia, "Brak pid:" + pid);
                     return "Błąd";
                 }
+                ZwrotId = long.Parse(ZwrotId).ToString();
+                pid = long.Parse(pid).ToString();
+                Ilosc = decimal.Parse(Ilosc, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                Tablica = Tablica.Replace("]", "]]");
                 #region wykonanie
                 int max_id_poz = 0;
                 string komenda 
@@ -335,7 +339,7 @@ namespace solmevel
                     string komenda33 = "";
                     komenda33 = string.Format(@"update t set ilosc_stanfaktyczny='{1}' 
                         from [{0}_ZAWART] as t 
-                        where ddout_id='{2}' and id_poz={3}", zmr.ReplaceAmrykany(Tablica).Replace("]", "]]"), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")), zmr.ReplaceAmrykany(ZwrotId),max_id_poz);
+                        where ddout_id='{2}' and id_poz={3}", zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(Ilosc.Replace(",", ".")), zmr.ReplaceAmrykany(ZwrotId),max_id_poz);
                     val = pb1.WykonajUPD_pusta(user, g, idurzadzenia, komenda33);
                 }
                 if (val.Equals("wykonano"))
@@ -553,7 +557,7 @@ namespace solmevel
                                 ,29
                                 ,'{9}'
                                 ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{10}'), 0)
-                                )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), "1", "", zmr.ReplaceAmrykany(Magazyn), user, num, zmr.ReplaceAmrykany(GrupaProd));
+                                )", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), "1", "", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), num, zmr.ReplaceAmrykany(GrupaProd));
                 string daneC = pb1.WykonajIIN_pusta(user, g, idurzadzenia, komenda1);
                 if (daneC.Equals("wykonano"))
                 {

@@ -92,7 +92,7 @@ namespace solmevel
                 , zmr.ReplaceAmrykany(Tablica)
                 , zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn))
                 , pole_priorytet_str
-                        , "", zmr.ReplaceAmrykany(Magazyn), user, sql_ndok, sql_nd_wew, zmr.ReplaceAmrykany(GrupaProd));
+                        , "", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), sql_ndok, sql_nd_wew, zmr.ReplaceAmrykany(GrupaProd));
 
 
                 string wynik = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql_zamowienie);
@@ -477,7 +477,7 @@ namespace solmevel
                                 , DateTime.Now.Year.ToString()
                                 , zmr.ReplaceAmrykany(Tablica)
                                 , zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn))
-                                , "1", "", zmr.ReplaceAmrykany(Magazyn), user, zmr.ReplaceAmrykany(GrupaProd));
+                                , "1", "", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(GrupaProd));
                 string wynik = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql_zamowienie);
 
 

@@ -20,6 +20,8 @@ namespace solmevel
 				pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje_pid(pid):" + pid);
 				pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_inw_pozycje_pid(ILOSC):" + Ilosc);
 				if (pid.Equals("")) { pb1.dologuIU(user, g, idurzadzenia, "Brak pid:" + pid); return "Błąd"; }
+				if (!CzyLiczba(ZwrotId) || !CzyLiczba(pid) || !CzyNazwa(TablDST)) { return "Błąd"; }
+				Ilosc = decimal.Parse(Ilosc, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture).ToString(System.Globalization.CultureInfo.InvariantCulture);
 				int id_poz = 0;
 				string komenda = string.Format(@"SELECT top 1 id_poz FROM [{0}_zawart] where ddout_id=" + zmr.ReplaceAmrykany(ZwrotId) + " and Prod_id = " + zmr.ReplaceAmrykany(pid) + " order by id_poz desc", zmr.ReplaceAmrykany(TablDST));
 				string[] queryColumns = { "id_poz" };
@@ -200,7 +202,7 @@ namespace solmevel
 								,'{9}'
 								,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{10}'), 0)
 								)", zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), TablDST.Replace("]", "]]"),
-								 zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), "1", "", zmr.ReplaceAmrykany(Magazyn), user, swys_string, zmr.ReplaceAmrykany(GrupaProd));
+								 zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), "1", "", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), swys_string, zmr.ReplaceAmrykany(GrupaProd));
 				string resulta = pb1.WykonajIIN_pusta(user, g, idurzadzenia, queryString);
 				if (resulta.Equals("wykonano"))
 				{

@@ -407,7 +407,7 @@ namespace solmevel
                                 ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{9}'), 0)
                                 )",
                                 zmr.ReplaceAmrykany(kon_naz_skrot), DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(), zmr.ReplaceAmrykany(TablDST),
-                                                          zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), "1", "", zmr.ReplaceAmrykany(Magazyn), user, zmr.ReplaceAmrykany(GrupaProd)
+                                                          zmr.ReplaceAmrykany(zmr.Magazyn2(Magazyn)), "1", "", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(GrupaProd)
                                 );
                 string odpo3 = pb1.WykonajIIN_pusta(user, g, idurzadzenia, komDod);
                 if (odpo3.Equals("wykonano"))

@@ -161,6 +161,7 @@ namespace solmevel.tests
             var k = Sklep("QBN");
             var a = new ws_eodbiorca();
             var id = a.mk_Dodaj_zwr(U, G, I, "dok_dz", "QBN", "0", "", "", "B", "");
+            Assert.Matches("^[0-9]+$", a.mk_Dodaj_zwr("O'Neil", G, I, "dok_dz", "QBNN", "0", "", "", "B", ""));
             a.mk_Dodaj_zwr_pozycje_pid(U, G, I, "dok_dz", id, k[1], "", "1");
             Assert.Equal("mk_Dodaj_zwr_pozycje:" + id, a.mk_Dodaj_zwr_pozycje_pid(U, G, I, "dok_dz", id, k[1], "3", "2"));
             var y = new ws_esklepy();
