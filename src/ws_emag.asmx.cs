@@ -1646,6 +1646,7 @@ namespace solmevel
             {
 
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_DOK_data_konh_naz_skrot:" + kon_naz_skrot);
+                if (!System.Text.RegularExpressions.Regex.IsMatch(Tablica, @"^\w+$")) return "Błąd";
                 if (Status.Equals("")) Status = "1";
                 Status = "0";
                 string mag = zmr.Magazyn2(Magazyn);
@@ -1801,6 +1802,7 @@ namespace solmevel
             {
 
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_DOK:" + kon_naz_skrot);
+                if (!System.Text.RegularExpressions.Regex.IsMatch(Tablica, @"^\w+$")) return "Błąd";
                 if (Status.Equals("")) Status = "1";
                 Status = "0";
                 string mag = zmr.Magazyn2(Magazyn);

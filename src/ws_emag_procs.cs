@@ -563,6 +563,7 @@ namespace solmevel
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Dodaj_DOK_konh_naz_skrot")) { return "Błąd"; }
             try
             {
+                if (!System.Text.RegularExpressions.Regex.IsMatch(Tablica, @"^\w+$")) return "Błąd";
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_DOK_konh_naz_skrot:Magazyn:" + Magazyn);
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_DOK_konh_naz_skrot:NaMagazyn:" + NaMagazyn);
                 pb1.dologuIU(user, g, idurzadzenia, "Dodaj_DOK_konh_naz_skrot:Sklep:" + Sklep);
@@ -649,7 +650,7 @@ namespace solmevel
                   ,CONVERT(varchar(30),{13}) +'/'+'{1}'+'/'+'{2}'+'{4}'
                   ,{13}
                                     ,'{8}'
-                  ", zmr.ReplaceAmrykany(kon_naz_skrot), ps.Month.ToString(), ps.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(abbd), zmr.ReplaceAmrykany(Status), "", zmr.ReplaceAmrykany(Magazyn), user, zmr.DatS(user, g, idurzadzenia, ps), "", "", "", maxdok);
+                  ", zmr.ReplaceAmrykany(kon_naz_skrot), ps.Month.ToString(), ps.Year.ToString(), zmr.ReplaceAmrykany(Tablica), zmr.ReplaceAmrykany(abbd), zmr.ReplaceAmrykany(Status), "", zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), zmr.DatS(user, g, idurzadzenia, ps), "", "", "", maxdok);
                 if (!Tablica.ToUpper().Equals("DOK_REI"))
                 {
                     sql = sql + string.Format(@",isnull((Select top 1 KONH_ID from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'),0)", (zmr.ReplaceAmrykany(kon_naz_skrot)));
@@ -1685,6 +1686,9 @@ namespace solmevel
         }
         public string Licznag_(string user, string g, string idurzadzenia, string Tablica, string ddout_id)
         {
+            long id;
+            if (!long.TryParse(ddout_id, out id) || !System.Text.RegularExpressions.Regex.IsMatch(Tablica ?? "", @"^\w+$")) return "Błąd";
+            ddout_id = id.ToString();
             string sql2 = "";
 
             if ((Tablica.ToUpper() == "DOK_PZ") || (Tablica.ToUpper() == "DOK_ZAK") || (Tablica.ToUpper() == "DOK_WZ") || (Tablica.ToUpper() == "DOK_FAK") || (Tablica.ToUpper() == "DOK_DD") || (Tablica.ToUpper() == "DOK_DZ") || (Tablica.ToUpper() == "DOK_RW") || (Tablica.ToUpper() == "DOK_PW") || (Tablica.ToUpper() == "DOK_PAR"))
