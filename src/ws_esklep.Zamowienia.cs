@@ -23,6 +23,7 @@ namespace solmevel
         {
             try
             {
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "SYS_katoteka_kontrahenta")) return "Błąd";
                 string syntax1 = string.Format(@"SELECT TOP 1 KartotekaKH from [KONTRAHENCI] WHERE KONH_NAZ_SKROT = '{0}'",
                                                         zmr.ReplaceAmrykany(konh_skrot));
 
