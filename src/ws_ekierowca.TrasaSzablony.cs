@@ -543,9 +543,10 @@ namespace solmevel
                 ,0
                 from dok_zam_zawart as dz
                 where 
-                    dz.zam_id = {0} ", zmr.ReplaceAmrykany(zamid),zmr.ReplaceAmrykany(sklep_skrot),zmi.Conver_Szablony(user, g, idurzadzenia, System.DateTime.Today.AddDays(dnik), "0"),zmr.ReplaceAmrykany(grupaPr));
+                    dz.zam_id = {0} ", long.Parse(zamid),zmr.ReplaceAmrykany(sklep_skrot),zmi.Conver_Szablony(user, g, idurzadzenia, System.DateTime.Today.AddDays(dnik), "0"),zmr.ReplaceAmrykany(grupaPr));
 
-                pb1.WykonajIIN(user, g, idurzadzenia, sql);
+                string wynik = pb1.WykonajIIN(user, g, idurzadzenia, sql);
+                if (!wynik.Equals("wykonano") && !wynik.Equals("Brak")) return "mk_zapisz_do_szablonu-Błąd:" + wynik;
                 
                 return "mk_zapisz_do_szablonu:OK";
             }

@@ -314,7 +314,9 @@ namespace solmevel
                 sql = string.Format(@"delete from dok_zam_zawart where zam_id={0}"
                     , zmr.ReplaceAmrykany(zamid)
                 );
-                pb1.WykonajDEL(user, g, idurzadzenia, sql);
+                if (!kurs.Equals(""))
+                    sql = string.Format(@"update t set t.ilosc{2}=isnull((select sum(z.ilosc{2}) from dok_zam_zawart as z where z.zam_id={1} and z.prod_id=t.prod_id and z.id_poz=t.id_poz),0) from dok_zam_zawart as t where t.zam_id={0}", zamid, z_zamid, kurs);
+                string zmieniono = pb1.WykonajDEL(user, g, idurzadzenia, sql);
                 string sql2 = "";
                 if (kurs.Equals(""))
                 {
@@ -354,7 +356,7 @@ namespace solmevel
                   ,prod_id
                   ,[ilosc_wds]
                   ,{5}
-                  from dok_zam_zawart WHERE zam_id={1}",
+                  from dok_zam_zawart as z WHERE zam_id={1} and not exists (select 1 from dok_zam_zawart as t where t.zam_id={0} and t.prod_id=z.prod_id and t.id_poz=z.id_poz)",
                         zmr.ReplaceAmrykany(zamid),
                         zmr.ReplaceAmrykany(z_zamid),
                         "",
@@ -365,7 +367,7 @@ namespace solmevel
                     );
                 }
                 string wynik = pb1.WykonajIIN(user, g, idurzadzenia, sql2);
-                if (wynik.Equals("wykonano"))
+                if (wynik.Equals("wykonano") || (wynik.Equals("Brak") && zmieniono.Equals("wykonano") && !kurs.Equals("")))
                     return "mk_kopiuj_zamowienie:OK";
                 else
                     if (wynik.Equals("Brak"))
@@ -462,7 +464,8 @@ namespace solmevel
                     , zmr.ReplaceAmrykany(sklep_skrot)
                     , this.zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays(dniZ), "0")
                     , zmr.ReplaceAmrykany(grupaPr));
-                pb1.WykonajIIN(user, g, idurzadzenia, sql);
+                string wynik = pb1.WykonajIIN(user, g, idurzadzenia, sql);
+                if (!wynik.Equals("wykonano") && !wynik.Equals("Brak")) return "mk_zapisz_do_szablonu-Błąd:" + wynik;
                
                 return "mk_zapisz_do_szablonu:OK";
             }

@@ -412,7 +412,8 @@ namespace solmevel
                     dz.zam_id = {0} ", long.Parse(zamid), zmr.ReplaceAmrykany(sklep_skrot)
                     , zmi.Conver_Szablony(user, g, idurzadzenia, DateTime.Today.AddDays(d2), "0")
                     , zmr.ReplaceAmrykany(grupaPr));
-                pb1.WykonajIIN(user, g, idurzadzenia, sql);
+                string wynik = pb1.WykonajIIN(user, g, idurzadzenia, sql);
+                if (!wynik.Equals("wykonano") && !wynik.Equals("Brak")) return "mk_zapisz_do_szablonu-Błąd:" + wynik;
 
                 string Out = "mk_zapisz_do_szablonu:OK";
                 return Out;

@@ -129,6 +129,10 @@ namespace solmevel.tests
             Assert.Equal("mk_kopiuj_zamowienie:OK", s.mk_kopiuj_zamowienie(U, G, I, kopia, "", id));
             Assert.Equal("mk_kopiuj_zamowienie:OK", s.mk_kopiuj_zamowienie(U, G, I, kopia, "", id));
             Assert.Equal("2", Baza.Wartosc("select count(*) from dok_zam_zawart where zam_id=" + kopia));
+            Baza.Wykonaj("update dok_zam_zawart set ilosc2=0 where zam_id=" + kopia);
+            Assert.Equal("mk_kopiuj_zamowienie:OK", s.mk_kopiuj_zamowienie(U, G, I, kopia, "2", id));
+            Assert.Equal("2/26/4", Baza.Wartosc("select count(*) from dok_zam_zawart where zam_id=" + kopia) + "/" + Baza.Wartosc("select cast(sum(ilosc1) as int) from dok_zam_zawart where zam_id=" + kopia)
+                + "/" + Baza.Wartosc("select cast(sum(ilosc2) as int) from dok_zam_zawart where zam_id=" + kopia));
             Assert.Equal("mk_zeruj_zamowienie:OK", s.mk_zeruj_zamowienie(U, G, I, id, "1"));
             Assert.Equal("0", Baza.Wartosc("select cast(sum(ilosc1) as int) from dok_zam_zawart where zam_id=" + id));
             Baza.Wykonaj("update produkty_parametry set wielkoscopak=0.2 where prod_id=9612");
