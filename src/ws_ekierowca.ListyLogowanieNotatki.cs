@@ -461,8 +461,7 @@ namespace solmevel
                 pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wyposazenie_Pobierz_wg_id:2");
                 if (pb1.WykonajIIN(user, g, idurzadzenia, cmdstr).Equals("wykonano"))
                 {
-                    string cmdstrsth = string.Format(
-                    "SELECT top 1 id FROM srodki_trwale order by id desc");
+                    string cmdstrsth = string.Format(@"SELECT top 1 id FROM srodki_trwale where Nazwa_st='{0}' and Opis='{1}' and RODZDOK=303 order by id desc", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis));
                     string[] kolumny = new string[1] { "id" };
 
                     string[] sth = pb1.SQL_Select(user, g, idurzadzenia, cmdstrsth, kolumny);

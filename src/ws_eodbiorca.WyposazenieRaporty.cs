@@ -452,9 +452,7 @@ zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis)
                     if (pb1.WykonajIIN(user, g, idurzadzenia, cmd).Equals("wykonano"))
                     {
 
-                        string cmdn = string.Format(
-@"SELECT top 1 id FROM srodki_trwale order by id desc"
-                        );
+                        string cmdn = string.Format(@"SELECT top 1 id FROM srodki_trwale where Nazwa_st='{0}' and Opis='{1}' and RODZDOK=303 order by id desc", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis));
 
                         string[] NAZWA_KOLNUM = { "id" };
                         string[] IDSklepu = pb1.SQL_Select(user, g, idurzadzenia, cmdn, NAZWA_KOLNUM);

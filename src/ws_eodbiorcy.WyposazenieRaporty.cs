@@ -143,7 +143,7 @@ namespace solmevel
                     pb1.dologuBłądIU(user, g, idurzadzenia, "Błąd:Wyposazenie_Pobierz_wg_id:2");
                     if (pb1.WykonajIIN(user, g, idurzadzenia, SqlComanndstr).Equals("wykonano") == true)
                     {
-                        string SqlComanndstr2 = string.Format(@"SELECT top 1 id FROM srodki_trwale order by id desc");
+                        string SqlComanndstr2 = string.Format(@"SELECT top 1 id FROM srodki_trwale where Nazwa_st='{0}' and Opis='{1}' and RODZDOK=303 order by id desc", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis));
                         string[] pola2 = { "id" };
                         string[] res2 = pb1.SQL_Select(user, g, idurzadzenia, SqlComanndstr2, pola2);
                         try { ID = res2[0]; }

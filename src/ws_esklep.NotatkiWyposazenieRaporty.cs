@@ -277,7 +277,7 @@ namespace solmevel
                     if (pb1.WykonajIIN(user, g, idurzadzenia, sql_insert).Equals("wykonano"))
                     {
 
-                        string sql_X = string.Format(@"SELECT top 1 id FROM srodki_trwale order by id desc");
+                        string sql_X = string.Format(@"SELECT top 1 id FROM srodki_trwale where Nazwa_st='{0}' and Opis='{1}' and RODZDOK=303 order by id desc", zmr.ReplaceAmrykany(Nazwa), zmr.ReplaceAmrykany(Opis));
                         string[] inny = { "id" };
                         string[] X = pb1.SQL_Select(user, g, idurzadzenia, sql_X, inny);
                         try
