@@ -886,7 +886,7 @@ namespace solmevel
             polonczenie.Close();
             return new byte[1];
         }
-        public string SQL_Select_ciag_Pocket(string user, string g, string idurzadzenia, string komenda, string[] nazwa_kolumny, string liczba_znakow_out)
+        public string SQL_Select_ciag_Pocket(string user, string g, string idurzadzenia, string komenda, string[] nazwa_kolumny, ref string liczba_znakow_out)
         {
             string wynik = "";
             string p = "";
